@@ -1,0 +1,9 @@
+using UnityEngine;
+using SmartLocalization;
+
+/// <summary>
+/// クラスパワーアップの特殊カプセル使用確認ダイアログ.
+/// </summary>
+public class PopupLegendRareCapsuleConfirmation : PopupController
+{
+}

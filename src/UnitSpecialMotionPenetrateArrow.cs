@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to UnitSpecialMotionBase.
+/// </summary>
+public class UnitSpecialMotionPenetrateArrow : UnitSpecialMotionBase
+{	
+}
