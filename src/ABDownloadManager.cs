@@ -1,5 +1,4 @@
 using UnityEngine;
-using DataStore;
 using System.Collections.Generic;
 
 public class ABDownloadManager : MonoBehaviour

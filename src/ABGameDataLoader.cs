@@ -1,5 +1,4 @@
 using UnityEngine;
-using SgLib;
 
 /// <summary>
 /// This is an empty component. Unity creates MonoBehaviours itself, so this constructor is not

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using s_window_text = StaticTextLoader.WindowParamList;
 
 /// <summary>
 /// Base for quest list popups: creates quest rows, shows the chosen quest's details and swaps to

@@ -1,4 +1,3 @@
-using GameStateBattle;
 using UnityEngine;
 
 public class BattleResultBehaviour : GMonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameStateBattle;
 
 public class BattleResultLose : BattleResultBehaviour {
 	private enum eState {

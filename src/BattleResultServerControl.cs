@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ServerManager;
+using static ServerManager;
 
 /// <summary>
 /// Sends the battle result and the optional friend request to the server, retrying through the

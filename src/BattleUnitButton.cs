@@ -1,7 +1,5 @@
 using System;
-using font;
 using GameClass;
-using OnigiriEngine.Data;
 using UnityEngine;
 
 public class BattleUnitButton : BattleBehaviour

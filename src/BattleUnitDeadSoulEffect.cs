@@ -1,7 +1,4 @@
 using UnityEngine;
-using NorvedexExtensions;
-using NorvedexExtensions.StateMachine;
-using MCRESOURCE;
 
 public class BattleUnitDeadSoulEffect : GMonoBehaviour {
 	

@@ -1,4 +1,3 @@
-using NorvedexExtensions;
 
 public class ButtonPause : GMonoBehaviour
 {

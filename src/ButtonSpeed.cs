@@ -1,5 +1,4 @@
 using UnityEngine;
-using NorvedexExtensions;
 
 // バトル倍速ボタン
 public class ButtonSpeed : GMonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using MCRESOURCE;
 
 /// <summary>
 /// スキル発動時のキャラクター表示クラス

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Linq;
-using ServerManager;
+using static ServerManager;
 using GameClass;
 
 /// <summary>

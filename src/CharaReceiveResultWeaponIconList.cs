@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using GameClass;
-using ServerManager;
+using static ServerManager;
 using System.Linq;
 
 /// <summary>

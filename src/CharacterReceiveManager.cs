@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using GameClass;
-using ServerDataDefine;
-using ServerManager;
+using static ServerManager;
 using System.Collections.Generic;
 
 /// <summary>

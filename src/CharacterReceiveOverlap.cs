@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ServerDataDefine;
 
 /// <summary>
 /// Result screen for a duplicate character: shows unit level cap and bond skill level gains,

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using ServerDataDefine;
 
 /// <summary>
 /// Result screen for a newly received character, showing stats, bond skill, options and special
@@ -157,7 +156,7 @@ public class CharacterReceiveResult : CharacterReceiveResultBase
         GlobalObject.Instance.soundManager.PlayBGM(14, 1.0f, 1.0f);
         GlobalObject.Instance.soundManager.StopAllVoice(0.0f);
 
-        GachaScenesManager.instance.backGroundEffect.GachaCharacterIllust.Dispose();
+        CharacterReceiveManager.instance.backGroundEffect.receiveCharacterIllust.Dispose();
         m_weapon_icon_list.Dispose();
 
         // Runs after the illustration and icon list are disposed so their released assets can be

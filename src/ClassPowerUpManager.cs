@@ -1,4 +1,3 @@
-using OrangeJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;

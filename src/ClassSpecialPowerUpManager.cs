@@ -1,4 +1,3 @@
-using OrangeJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

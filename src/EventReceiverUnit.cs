@@ -175,7 +175,7 @@ public class EventReceiverUnit : GMonoBehaviour
         {
             unit.SetMove(_anim_event.intParameter,
                             _anim_event.floatParameter,
-                            _anim_event.stringParameter == string.Empty ? Easing.EASING_TYPE.Linear : (Easing.EASING_TYPE)System.Enum.Parse(typeof(Easing.EASING_TYPE), _anim_event.stringParameter));
+                            _anim_event.stringParameter == string.Empty ? Easing.EASING_TYPE.LINEAR : (Easing.EASING_TYPE)System.Enum.Parse(typeof(Easing.EASING_TYPE), _anim_event.stringParameter));
         }
         else
         {
@@ -184,7 +184,7 @@ public class EventReceiverUnit : GMonoBehaviour
             {
                 unit_cnnan.SetMove(_anim_event.intParameter,
                                 _anim_event.floatParameter,
-                                _anim_event.stringParameter == string.Empty ? Easing.EASING_TYPE.Linear : (Easing.EASING_TYPE)System.Enum.Parse(typeof(Easing.EASING_TYPE), _anim_event.stringParameter));
+                                _anim_event.stringParameter == string.Empty ? Easing.EASING_TYPE.LINEAR : (Easing.EASING_TYPE)System.Enum.Parse(typeof(Easing.EASING_TYPE), _anim_event.stringParameter));
             }
         }
     }

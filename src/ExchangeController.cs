@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GameClass;
 using UnityEngine;
-using Debug = OpenPlatform.Debug;
 
 /// <summary>
 /// Drives one exchange through IDLE, MOVING_SHIP, TAP_WAIT_ON_BACK_SHIP, SERVER_TRADE_EXCHANGE and

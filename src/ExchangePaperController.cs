@@ -1,5 +1,4 @@
 using UnityEngine;
-using Debug = OpenPlatform.Debug;
 
 public class ExchangePaperController
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Debug = OpenPlatform.Debug;
 
 /// <summary>
 /// Shows the town footer badge once, when some town activity is ready; after that it stays on until

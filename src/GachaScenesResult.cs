@@ -9,7 +9,7 @@ public class GachaScenesResult : GachaScenesResultBase {
 	//-----------------------------------
 
 	[SerializeField]
-	private GachaResultWeaponIconList m_weapon_icon_list;
+	private CharaReceiveResultWeaponIconList m_weapon_icon_list;
 	[SerializeField]
 	private Transform m_info_obj;
 	[SerializeField]

@@ -17,7 +17,7 @@ public class MoveToItem : GMonoBehaviour
 
 	private Vector3 m_main_camera_StartPos;
 
-	public void SetMoveTo( Vector3 _startPosition, Vector3 _endPosition, float _time , Easing.EASING_TYPE easing = Easing.EASING_TYPE.NONE)
+	public void SetMoveTo( Vector3 _startPosition, Vector3 _endPosition, float _time , Easing.EASING_TYPE easing = Easing.EASING_TYPE.LINEAR)
 	{
 		m_isEnd = false;
 		m_time = _time;

@@ -142,7 +142,7 @@ public class OKUtility : MonoBehaviour
     public static readonly float COMBO_CONTINUE_MAXTIME = 8f;
 
     /******************** パラメータ表示 ********************/
-    public static readonly int INVALID_VALUE = -1;
+    public const int INVALID_VALUE = -1;
 
     public static readonly float PANEL_WIDTH_HALF = 320;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Network;
-using UnloadUnusedAssetsUtil;
 /// <summary>
 /// Slide-out side menu for switching between game areas; the last instance to run Awake is the one
 /// the static methods use.

@@ -1,4 +1,3 @@
-using GameParameter;
 using UnityEngine;
 /// <summary>
 /// Unit button: waits for the town to load, then shows the cooldown mask while inactive and the

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FTUE;
 
 /// <summary>
 /// Builds the option buttons once the town has loaded, then stays idle in STANDBY. isStandby tells

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameEnum;
 using GameClass;
 
 public class OtherFriendFollowList : MonoBehaviour

@@ -33,7 +33,7 @@ public class PopupAchievement : PopupController
     /// </summary>
     GameClass.AchievementInfo.eAchievementType m_achievement_type = GameClass.AchievementInfo.eAchievementType.WEEKLY;
 
-    static User m_before_user;
+    static GameClass.User m_before_user;
     readonly Dictionary<TimeUnit, string> m_time_unit_text_dictionary = new Dictionary<TimeUnit, string>();
 
 	#region override function

@@ -1,7 +1,5 @@
 using UnityEngine;
 using GameClass;
-using StateExtensions;
-using SimpleJSON;
 
 public class PopupCostLiberationConfirmation : PopupController
 {

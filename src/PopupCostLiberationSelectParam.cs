@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using GameClass;
-using StateExtensions;
-using SimpleJSON;
 
 /// <summary>
 /// Lets the player pick one of HP, attack or defence and previews the result before moving on to

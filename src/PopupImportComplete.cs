@@ -1,5 +1,4 @@
 using UnityEngine;
-using Town;
 
 /// <summary>
 /// CGの入手通知ウィンドウ

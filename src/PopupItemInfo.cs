@@ -2,7 +2,7 @@ using GameClass;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ServerManager;
+using static ServerManager;
 
 /// <summary>
 /// Item detail popup. A DETAIL layout is allowed only for elemental, rune and soul skill items;
@@ -576,7 +576,7 @@ public class PopupItemInfo : PopupController
 					UISprite	sprite	= trans.GetComponent<UISprite>();
 					if(sprite)
 					{
-						StageIconDatas data	= GlobalObject.Instance.stageIconDataManager.GetData(StageIconData.IconStatus.Unlock);
+						StageIconDatas data	= GlobalObject.Instance.stageIconDataManager.GetData(1);
 						if(data != null)
 						{
 							// The icon data is not null-checked. A stage with no icon entry throws
@@ -618,7 +618,7 @@ public class PopupItemInfo : PopupController
 				UISprite	sprite	= trans.GetComponent<UISprite>();
 				if(sprite)
 				{
-					StageIconDatas data	= GlobalObject.Instance.stageIconDataManager.GetData(StageIconData.IconStatus.Unlock);
+					StageIconDatas data	= GlobalObject.Instance.stageIconDataManager.GetData(1);
 					StageIconData icon_data	= data.GetIconData(m_quest.stage_id);
 					sprite.spriteName		= icon_data.IconSpriteName;
 				}
@@ -633,7 +633,7 @@ public class PopupItemInfo : PopupController
 				UISprite	sprite	= trans.GetComponent<UISprite>();
 				if(sprite)
 				{
-					StageIconDatas data	= GlobalObject.Instance.stageIconDataManager.GetData(StageIconData.IconStatus.Unlock);
+					StageIconDatas data	= GlobalObject.Instance.stageIconDataManager.GetData(1);
 					StageIconData icon_data	= data.GetIconData(m_quest.stage_id);
 					sprite.spriteName		= icon_data.IconSpriteName;
 				}

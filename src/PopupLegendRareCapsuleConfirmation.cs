@@ -1,5 +1,4 @@
 using UnityEngine;
-using SmartLocalization;
 
 /// <summary>
 /// クラスパワーアップの特殊カプセル使用確認ダイアログ.

@@ -1,9 +1,4 @@
 using UnityEngine;
-using CodeStage.AntiCheat.ObscuredTypes;
-using CallbackDefs;
-using MiniJSON;
-using SmartLocalization;
-using DG.Tweening;
 
 /// <summary>
 /// クラスパワーアップのレジェンド確認ダイアログ.

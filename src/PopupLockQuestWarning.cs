@@ -1,5 +1,4 @@
 using UnityEngine;
-using s_window_text = StaticTextLoader.WindowParamList;
 
 /// <summary>
 /// Shows the daily play-limit warning for lock stages, using the "LockStageDayLimit" window text.

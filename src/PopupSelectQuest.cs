@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using GameClass;
 using Stage = GameClass.Stage;
-using DecisionWithMessagePopup;
 
 /// <summary>
 /// 訓練所クエストポップアップ

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameClass;
-using DecisionWithMessagePopup;
 
 /// <summary>
 /// 訓練所クエストポップアップ(進化クエスト専用)

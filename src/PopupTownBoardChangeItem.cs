@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using ServerDataDefine;
-using ServerDataDefineUtil;
 
 /// <summary>
 /// 依頼板抽選アイテムを一つ交換するアイテム差し替え確認ポップアップコントローラ.

@@ -1,6 +1,4 @@
 using UnityEngine;
-using ServerDataDefine;
-using ServerDataDefineUtil;
 
 /// <summary>
 /// 街内の建物情報表示ポップアップ.

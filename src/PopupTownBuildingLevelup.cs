@@ -1,6 +1,4 @@
 using UnityEngine;
-using ServerDataDefine;
-using ServerDataDefineUtil;
 
 /// <summary>
 /// 建物のレベルアップを確認するポップアップコントローラ.

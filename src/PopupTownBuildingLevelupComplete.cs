@@ -1,6 +1,4 @@
 using UnityEngine;
-using ServerDataDefine;
-using ServerDataDefineUtil;
 
 /// <summary>
 /// 建物のレベルアップ完了を通知するポップアップコントローラ.

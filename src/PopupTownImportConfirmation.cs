@@ -2,11 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using GameClass;
-using ServerDataDefine;
-using ServerDefine;
-using ServerLogic;
-using ServerLogic.Purchase;
-using ServerParam;
 using UnityEngine;
 
 /// <summary>

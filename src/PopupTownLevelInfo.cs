@@ -1,6 +1,4 @@
 using GameClass;
-using ServerLogic;
-using ServerParam;
 using UnityEngine;
 
 /// <summary>

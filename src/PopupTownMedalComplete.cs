@@ -1,7 +1,4 @@
 using System.Runtime.CompilerServices;
-using ServerDataDefine;
-using ServerDefine;
-using ServerLogic;
 using UnityEngine;
 
 /// <summary>

@@ -3,9 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using GameEnum;
-using GameDataEnum;
-using GameDataEnum.SceneHome;
 using GameDataEnum.Town;
 
 public class PopupTownMemory : PopupController

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DataStore;
 
 public class Randomizer
 {

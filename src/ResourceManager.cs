@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using DataStore;
 
 /// <summary>
 /// GameObjectを除くリソースの管理を行います。

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using GameClass;
-using ServerManager;
+using static ServerManager;
 
 public class ServerCache : ScriptableObject
 {
@@ -12,7 +12,7 @@ public class ServerCache : ScriptableObject
 	/**
 	 *	@brief	ユーザーデータ取得
 	 */
-	public static User cacheUserData
+	public static GameClass.User cacheUserData
 	{
 		// Accessors return null or false instead of throwing when no instance exists.
 		get { return ( _instance ) ? _instance.m_user_data : null; }
@@ -204,7 +204,7 @@ public class ServerCache : ScriptableObject
 		return dictionary;
 	}
 
-	public static void WriteServerCache( User _user )
+	public static void WriteServerCache( GameClass.User _user )
 	{
 		if ( _instance != null && _user != null ) {
 			_instance.m_user_data = _user;
@@ -727,9 +727,9 @@ public class ServerCache : ScriptableObject
 		cacheGameData.worldMapQuestInfo.SetQuest(quest_list.ToArray());
 
 		// ステージ情報の更新
-		foreach (var stage in cacheGameData.worldMapQuestInfo.stages)
+		foreach (var cached_stage in cacheGameData.worldMapQuestInfo.stages)
 		{
-			stage.UpdateCliantDataByQuestConnection(_difficulty);
+			cached_stage.UpdateCliantDataByQuestConnection(_difficulty);
 		}
 	}
 
@@ -1055,7 +1055,7 @@ public class ServerCache : ScriptableObject
 	public List<NoticeInfo >	m_notice_info = new List<NoticeInfo >();
 	
 //---- ユーザーデータ ----
-	public User				m_user_data;
+	public GameClass.User				m_user_data;
 	
 //---- ゲームデータ ----
 	public GameDatas			m_game_data;

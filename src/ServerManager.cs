@@ -1083,7 +1083,7 @@ public partial class ServerManager
 	/// </summary>
 	public class ReqUserResult
 	{
-		public User							user;
+		public GameClass.User							user;
 		public string      			   result = string.Empty;
 		/// <summary>
 		/// 100 is the default when the reply omits the version.
@@ -2416,7 +2416,7 @@ public partial class ServerManager
 			public UserTown user_town;
 			public int get_exp;
 			public bool is_comp_flag;
-			public User new_user_data;
+			public GameClass.User new_user_data;
 			public List<UserTownObject> user_town_medal_objects;
 			public List<UserUnitMedal> user_unit_medal_datas;
 			public int user_town_resident_count;
@@ -2486,7 +2486,7 @@ public partial class ServerManager
 		public class Result : IResult
 		{
 			public string result;
-			public User user;
+			public GameClass.User user;
 			public UserTown user_town;
 			public List<UserTownBuilding> user_town_buildings;
 			public List<UserTownCreateMaterial> user_town_create_materials;
@@ -2572,7 +2572,7 @@ public partial class ServerManager
 		public class Result : IResult
 		{
 			public string result;
-			public User user;
+			public GameClass.User user;
 			public List<UserTownProcessedItem> user_town_proc_items;
 		}
 
@@ -2875,7 +2875,7 @@ public partial class ServerManager
 		public class Result : IResult
 		{
 			public string result = string.Empty;
-			public User user;
+			public GameClass.User user;
 			public List<UserTownExchangeItem> user_town_exchange_items;
 		}
 
@@ -3121,7 +3121,7 @@ public partial class ServerManager
 		public class Result : IResult
 		{
 			public string result = string.Empty;
-			public User user;
+			public GameClass.User user;
 			public UserTown user_town;
 			public List<UserTownImportItem> user_town_import_items;
 		}
@@ -3174,7 +3174,7 @@ public partial class ServerManager
 		public class Result : IResult
 		{
 			public string result = string.Empty;
-			public User user;
+			public GameClass.User user;
 			public List<UserTownProcessedItem> user_town_proc_items;
 			public List<UserTownStorageItem> user_town_storage_items;
 		}
@@ -3921,7 +3921,7 @@ public partial class ServerManager
 		public class Result
 		{
 			public string result = string.Empty;                 //SUCCSESS以外は失敗する。
-			public User user_data;
+			public GameClass.User user_data;
 			public UserCannonList userCannonList;
 		}
 
@@ -4087,7 +4087,7 @@ public partial class ServerManager
 		private class Result
 		{
 			public string result = string.Empty;                 //SUCCSESS以外は失敗する。
-			public User user_data;
+			public GameClass.User user_data;
 			public ServerCache.VariableItem[] item;
 			public int overflow_sale_value;
 		}
@@ -5586,7 +5586,7 @@ public partial class ServerManager
 		{
 			public string result;
 			public userLockStageStates lockStageState;
-			public User user_data;
+			public GameClass.User user_data;
 			public ServerCache.VariableItem[] user_item;
 		}
 		#endregion

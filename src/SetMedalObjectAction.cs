@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using GameDefine;
-
 /// <summary>
 /// Holds no fields or methods, so it adds nothing beyond GMonoBehaviour.
 /// </summary>

@@ -255,6 +255,15 @@ public class SoundInfo
 		TITLE_MOVE_SHIORI = 966,					//	しおりを動かす
 		TITLE_PROPELLER = 967,						//	風車
 		TITLE_SHINE_TITLE = 968,					//	タイトルロゴが輝く
+
+		//	クラスアップ (ClassEvolutionEffect)
+		CLASSTUNIT_0001 = 982,
+		CLASSTUNIT_0013 = 983,
+		CLASSTUNIT_0014 = 984,
+		CLASSTUNIT_0015 = 985,
+		CLASSTUNIT_0016 = 986,
+		CLASSTUNIT_0018 = 987,
+		CLASSTUNIT_0031 = 988,
 	}
 	
 	/// <summary>

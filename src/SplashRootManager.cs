@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using TapjoyUnity;
 
 public class SplashRootManager : SceneRootManagerBase {
 	public enum eState {

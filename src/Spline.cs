@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using DataStore;
 
 public class Spline {
 	private Vector2 mStartPos;

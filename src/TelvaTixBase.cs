@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using GameClass;
-using Clear.Net;
-using Cross;
 
 /**
  *  プレイヤーキャラの基底クラス

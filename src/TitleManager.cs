@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using UI;
 
 public class TitleManager : SceneRootManagerBase
 {

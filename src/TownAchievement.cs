@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using GameDefine;
-using FTUE;
-using Network;
 
 /// <summary>
 /// アチーブメント.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using ServerDataDefine;
 
 /// <summary>
 /// Production building that collects finished goods: a server request, then icons fly along a

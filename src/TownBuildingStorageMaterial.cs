@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using ServerDataDefine;
 
 /// <summary>
 /// Storage building for materials; a tap opens its warehouse menu, and each frame the shared

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using ServerDataDefine;
 
 /// <summary>
 /// Imported goods warehouse; below the release town level, a tap shows a notice popup instead of

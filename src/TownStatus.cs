@@ -1,5 +1,4 @@
 using UnityEngine;
-using Scm.Otomo;
 
 /*
 	街でのステータス表示クラス

@@ -4,6 +4,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using GameClass;
+using GameDefine;
 
 // 共通ユーティリティクラス
 public static class TownUtility

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Scm.Otomo;
 
 public class TutorialDialog : GMonoBehaviour {
 

@@ -72,6 +72,7 @@ public partial class UIContentsMaker {
 		/// </summary>
 		const string SEPARATE_TAG_LAST_TEXT_PATTERN = @"(?<=((?<value>(?:((\[img[^\]]+\])|(\[list[^\]]+\]))))))(?:(?<after>.*?))$";
 
+		public interface IContents {}
 		public class Text : IContents {
 			public string text;
 		}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SMLibrary;
 using GameClass;
 
 /// <summary>

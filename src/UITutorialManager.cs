@@ -1,5 +1,4 @@
 using UnityEngine;
-using SQUARE;
 using System.Collections;
 using System.Collections.Generic;
 

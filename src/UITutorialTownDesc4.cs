@@ -1,5 +1,4 @@
 using UnityEngine;
-using SMNetwork;
 using System.Collections.Generic;
 
 /// <summary>

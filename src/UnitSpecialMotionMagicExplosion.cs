@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameData;
 
 /// <summary>
 /// Spawns an element-specific magic effect on the ground at the target position that deals the

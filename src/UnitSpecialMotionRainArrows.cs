@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using GameData;
+using GameClass;
 
 /// <summary>
 /// Drops a volley of arrows spread at random across the area around the target, a few per frame

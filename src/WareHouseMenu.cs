@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameParameter;
 
 /// <summary>
 /// Town warehouse screen: lists stored items, opens sell or detail popups per item, and shows

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garnorex.Core;
 using SmartBeat;
 namespace SmartBeat
 {

@@ -1,0 +1,9 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class BattleResultUnit
+	{
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class CommonAction
+	{
+		public enum eComponentId
+		{
+		}
+
+		public enum eTrigger
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class EnemyGroup
+	{
+		public enum eAiType
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class GachaInfo
+	{
+		[Serializable]
+		public class Gacha
+		{
+		}
+	}
+}

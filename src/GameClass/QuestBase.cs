@@ -1,0 +1,16 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class QuestBase
+	{
+		public enum eClearFlags
+		{
+		}
+
+		public enum eIconState
+		{
+		}
+	}
+}

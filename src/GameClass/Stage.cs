@@ -1,0 +1,16 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class Stage
+	{
+		public enum eCategory
+		{
+		}
+
+		public enum eClearFlags
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class StageDataCache
+	{
+		[Serializable]
+		public class WrightCurrentCacheData
+		{
+		}
+	}
+}

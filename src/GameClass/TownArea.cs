@@ -1,0 +1,16 @@
+using System;
+
+namespace GameClass
+{
+	/// <summary>
+	/// エリアのスタティックデータ
+	/// </summary>
+	[Serializable]
+	public class TownArea
+	{
+		public int		id;
+		public string	name;
+		public float	position;				// カメラのX座標
+		public int		release_town_level;		// 解放される港レベル
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace GameClass
+{
+	/// <summary>
+	/// 建物のスタティックデータ
+	/// </summary>
+	[Serializable]
+	public class TownBuilding
+	{
+		public int				id;				// TownUtility.TownBuildingId
+		public eBuildingType	type;
+		public int				area_id;		// 建っているエリア
+		public string			name;
+		public string			description;
+	}
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class WeaponCostLiberationTable
+	{
+		[Serializable]
+		public class CostLibCount
+		{
+		}
+
+		[Serializable]
+		public class CostType
+		{
+		}
+
+		[Serializable]
+		public class Rarity
+		{
+		}
+	}
+}

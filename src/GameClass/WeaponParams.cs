@@ -1,0 +1,16 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class WeaponParams
+	{
+		public enum eGenderType
+		{
+		}
+
+		public enum eJobType
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class WeaponQuestInfo
+	{
+		[Serializable]
+		public class WeaponQuest
+		{
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GameClass
+{
+	[Serializable]
+	public class WorldMapQuestInfo
+	{	}
+}

@@ -1,0 +1,6 @@
+namespace GameClass
+{
+	public enum eAssetType
+	{
+	}
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Called by WorldMapSelectQuest.ChangeCoroutine once the selected quest has been changed.
+/// </summary>
+public delegate void OnChangeSelectQuestDelegate();

@@ -1,0 +1,48 @@
+// Stands in for NGUI's NGUIMath: measures the widgets under a transform.
+using UnityEngine;
+
+public static class NGUIMath
+{
+	/// <summary>The bounds of every widget under the transform (itself included), in its local space.</summary>
+	static public Bounds CalculateRelativeWidgetBounds(Transform trans, bool considerInactive)
+	{
+		return CalculateRelativeWidgetBounds(trans, trans, considerInactive);
+	}
+
+	static public Bounds CalculateRelativeWidgetBounds(Transform relativeTo, Transform content, bool considerInactive)
+	{
+		if (content == null || relativeTo == null) return new Bounds(Vector3.zero, Vector3.zero);
+		bool found = false;
+		Vector3 min = Vector3.zero, max = Vector3.zero;
+		foreach (UIWidget w in content.GetComponentsInChildren<UIWidget>(considerInactive))
+		{
+			if (!considerInactive && !w.enabled) continue;
+			foreach (Vector3 wc in w.worldCorners)
+			{
+				Vector3 v = relativeTo.InverseTransformPoint(wc);
+				if (!found)
+				{
+					min = max = v;
+					found = true;
+				}
+				else
+				{
+					min = Vector3.Min(min, v);
+					max = Vector3.Max(max, v);
+				}
+			}
+		}
+		if (!found) return new Bounds(Vector3.zero, Vector3.zero);
+		return new Bounds((min + max) * 0.5f, max - min);
+	}
+
+	/// <summary>The pivot as a fraction of the size: (0,0) bottom-left, (1,1) top-right.</summary>
+	static public Vector2 GetPivotOffset(UIWidget.Pivot pv)
+	{
+		float x = (pv == UIWidget.Pivot.TopLeft || pv == UIWidget.Pivot.Left || pv == UIWidget.Pivot.BottomLeft) ? 0f
+			: (pv == UIWidget.Pivot.TopRight || pv == UIWidget.Pivot.Right || pv == UIWidget.Pivot.BottomRight) ? 1f : 0.5f;
+		float y = (pv == UIWidget.Pivot.BottomLeft || pv == UIWidget.Pivot.Bottom || pv == UIWidget.Pivot.BottomRight) ? 0f
+			: (pv == UIWidget.Pivot.TopLeft || pv == UIWidget.Pivot.Top || pv == UIWidget.Pivot.TopRight) ? 1f : 0.5f;
+		return new Vector2(x, y);
+	}
+}

@@ -1,0 +1,188 @@
+// Stands in for NGUI's UIWidget: a rectangle on the screen that keeps its colour, alpha, depth,
+// size and pivot. Nothing is drawn.
+using UnityEngine;
+
+public class UIWidget : UIRect
+{
+	public enum Pivot
+	{
+		TopLeft,
+		Top,
+		TopRight,
+		Left,
+		Center,
+		Right,
+		BottomLeft,
+		Bottom,
+		BottomRight,
+	}
+
+	[SerializeField] protected Color mColor = Color.white;
+	[SerializeField] protected Pivot mPivot = Pivot.Center;
+	[SerializeField] protected int mWidth = 100;
+	[SerializeField] protected int mHeight = 100;
+	[SerializeField] protected int mDepth = 0;
+	[SerializeField] protected Material mMat;
+
+	bool m_changed = true;
+
+	public virtual Color color
+	{
+		get { return mColor; }
+		set
+		{
+			if (mColor != value)
+			{
+				mColor = value;
+				m_changed = true;
+			}
+		}
+	}
+
+	public override float alpha
+	{
+		get { return mColor.a; }
+		set
+		{
+			Color c = mColor;
+			c.a = value;
+			color = c;
+		}
+	}
+
+	public int depth
+	{
+		get { return mDepth; }
+		set { mDepth = value; m_changed = true; }
+	}
+
+	public Pivot pivot
+	{
+		get { return mPivot; }
+		set { mPivot = value; m_changed = true; }
+	}
+
+	public virtual int width
+	{
+		get { return mWidth; }
+		set { mWidth = Mathf.Max(value, minWidth); m_changed = true; }
+	}
+
+	public virtual int height
+	{
+		get { return mHeight; }
+		set { mHeight = Mathf.Max(value, minHeight); m_changed = true; }
+	}
+
+	public virtual int minWidth { get { return 2; } }
+	public virtual int minHeight { get { return 2; } }
+
+	public Vector2 localSize
+	{
+		get { return new Vector2(mWidth, mHeight); }
+	}
+
+	public virtual Material material
+	{
+		get { return mMat; }
+		set { mMat = value; m_changed = true; }
+	}
+
+	public bool hasChanged { get { return m_changed; } }
+
+	public Vector2 pivotOffset
+	{
+		get { return NGUIMath.GetPivotOffset(mPivot); }
+	}
+
+	/// <summary>Bottom-left, top-left, top-right, bottom-right in the widget's own space.</summary>
+	public Vector3[] localCorners
+	{
+		get
+		{
+			Vector2 po = pivotOffset;
+			float x0 = -po.x * mWidth;
+			float y0 = -po.y * mHeight;
+			float x1 = x0 + mWidth;
+			float y1 = y0 + mHeight;
+			return new Vector3[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) };
+		}
+	}
+
+	public Vector3[] worldCorners
+	{
+		get
+		{
+			Vector3[] c = localCorners;
+			for (int i = 0; i < 4; ++i) c[i] = transform.TransformPoint(c[i]);
+			return c;
+		}
+	}
+
+	/// <summary>Asks for the widget to be rebuilt.</summary>
+	public virtual void MarkAsChanged()
+	{
+		m_changed = true;
+	}
+
+	/// <summary>Fits the box collider on the object, if any, to the widget's rectangle.</summary>
+	public void ResizeCollider()
+	{
+		BoxCollider box = GetComponent<BoxCollider>();
+		if (box == null) return;
+		Vector3[] c = localCorners;
+		Vector3 center = (c[0] + c[2]) * 0.5f;
+		center.z = box.center.z;
+		box.center = center;
+		box.size = new Vector3(mWidth, mHeight, box.size.z);
+	}
+
+	/// <summary>Sizes the widget to its content; a plain widget has none.</summary>
+	public virtual void MakePixelPerfect()
+	{
+		Vector3 pos = transform.localPosition;
+		pos.x = Mathf.Round(pos.x);
+		pos.y = Mathf.Round(pos.y);
+		transform.localPosition = pos;
+	}
+
+	public override void UpdateAnchors()
+	{
+		if (!isAnchored) return;
+		Transform space = transform.parent;
+		Vector2 po = pivotOffset;
+		Vector3 pos = transform.localPosition;
+		float left = pos.x - po.x * mWidth;
+		float bottom = pos.y - po.y * mHeight;
+		float right = left + mWidth;
+		float top = bottom + mHeight;
+
+		if (leftAnchor.target != null)
+		{
+			Vector4 e = GetEdges(leftAnchor.target, space);
+			left = Mathf.Lerp(e.x, e.z, leftAnchor.relative) + leftAnchor.absolute;
+		}
+		if (rightAnchor.target != null)
+		{
+			Vector4 e = GetEdges(rightAnchor.target, space);
+			right = Mathf.Lerp(e.x, e.z, rightAnchor.relative) + rightAnchor.absolute;
+		}
+		if (bottomAnchor.target != null)
+		{
+			Vector4 e = GetEdges(bottomAnchor.target, space);
+			bottom = Mathf.Lerp(e.y, e.w, bottomAnchor.relative) + bottomAnchor.absolute;
+		}
+		if (topAnchor.target != null)
+		{
+			Vector4 e = GetEdges(topAnchor.target, space);
+			top = Mathf.Lerp(e.y, e.w, topAnchor.relative) + topAnchor.absolute;
+		}
+
+		mWidth = Mathf.Max(Mathf.RoundToInt(right - left), minWidth);
+		mHeight = Mathf.Max(Mathf.RoundToInt(top - bottom), minHeight);
+		pos.x = left + po.x * mWidth;
+		pos.y = bottom + po.y * mHeight;
+		transform.localPosition = pos;
+		m_changed = true;
+	}
+}

@@ -1,0 +1,14 @@
+// Stands in for the Unity engine: UnityEngine.CustomYieldInstruction, a wait that lasts while keepWaiting.
+using System.Collections;
+
+namespace UnityEngine
+{
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+
+		public object Current { get { return null; } }
+		public bool MoveNext() { return keepWaiting; }
+		public virtual void Reset() { }
+	}
+}

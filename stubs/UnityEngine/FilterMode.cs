@@ -1,0 +1,10 @@
+// Stands in for the Unity engine: UnityEngine.FilterMode.
+namespace UnityEngine
+{
+	public enum FilterMode
+	{
+		Point = 0,
+		Bilinear = 1,
+		Trilinear = 2
+	}
+}

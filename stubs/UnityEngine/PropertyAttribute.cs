@@ -1,0 +1,11 @@
+// Stands in for the Unity engine: UnityEngine.PropertyAttribute, the base of inspector attributes.
+using System;
+
+namespace UnityEngine
+{
+	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+	public abstract class PropertyAttribute : Attribute
+	{
+		public int order { get; set; }
+	}
+}

@@ -1,0 +1,14 @@
+// Stands in for the Unity engine: UnityEngine.Texture. Nothing is drawn: a texture keeps its size and settings.
+namespace UnityEngine
+{
+	public class Texture : Object
+	{
+		internal int m_Width;
+		internal int m_Height;
+
+		public virtual int width { get { return m_Width; } set { m_Width = value; } }
+		public virtual int height { get { return m_Height; } set { m_Height = value; } }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public TextureWrapMode wrapMode { get; set; }
+	}
+}

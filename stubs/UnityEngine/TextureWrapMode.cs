@@ -1,0 +1,9 @@
+// Stands in for the Unity engine: UnityEngine.TextureWrapMode.
+namespace UnityEngine
+{
+	public enum TextureWrapMode
+	{
+		Repeat = 0,
+		Clamp = 1
+	}
+}
