@@ -64,7 +64,7 @@ public class ABDownloadManager : MonoBehaviour
 			if(isRetryMaxOver)
 				return false;
 
-			ABLoader.ReqDownload( ab_name , ver , folder_name ,is_encrypt, is_pack ? ABLoader.DL_TYPE.PACK : ABLoader.DL_TYPE.NONE );
+			ABLoader.ReqDownload( ab_name , ver , folder_name ,is_encrypt, is_pack ? ABLoader.DL_TYPE.PACK : ABLoader.DL_TYPE.ASSET_BUNDLE );
 			dl_count++;
 			return true;
 		}

@@ -41,9 +41,9 @@ public class Alteration
                 {
                     // Example: attack power 200 with parameters[0] = 15 gives 30.
                     float work = _attacker.attackPower * ((parameters[0] * 1.0f) / 100.0f);
-                    // Only the element values from EARTH upward in the enum get the element
+                    // Only the element values from FIRE upward in the enum get the element
                     // correction.
-                    if (element >= UnitBase.eUnitElementType.EARTH)
+                    if (element >= UnitBase.eUnitElementType.FIRE)
                     {
                         if (_unit is TelvaTixBase)
                         {
@@ -607,7 +607,7 @@ public class Alteration
             return fx;
         }
         // Non-shared effects play through the unit's StateChange controller at that index.
-        return m_unit.PlayEffect("StateChange", _fx.index);
+        return m_unit.PlayEffect("StateChange", _fx.index, EffectController.EffectFlag.NONE);
     }
 
     public void Shorten(float _val)

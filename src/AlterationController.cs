@@ -86,7 +86,7 @@ public class AlterationController
 		m_rules[7]			= OVERWRITE_RULE.ALWAYS;
 		m_rules[12]= OVERWRITE_RULE.ALWAYS;
 		m_rules[(int)Alteration.ALTERATION_TYPE.MISS]			= OVERWRITE_RULE.HIGHER;
-		m_rules[(int)Alteration.ALTERATION_TYPE.DOWN_DAMAGE_CHANGE]			= OVERWRITE_RULE.HIGHER;
+		m_rules[(int)Alteration.ALTERATION_TYPE.DOWN_DAMAGE]			= OVERWRITE_RULE.HIGHER;
 		m_rules[(int)Alteration.ALTERATION_TYPE.ATTACK_RATE]	= OVERWRITE_RULE.ADDITIVE;
 		m_rules[(int)Alteration.ALTERATION_TYPE.ELEMENT_ATTACK_RATE]	= OVERWRITE_RULE.ADDITIVE;
 		m_rules[(int)Alteration.ALTERATION_TYPE.DEFENSE_RATE]	= OVERWRITE_RULE.ADDITIVE;
@@ -108,7 +108,7 @@ public class AlterationController
 		m_actions[(int)Alteration.ALTERATION_TYPE.MISS]               = 0;
 		// Starts at 100 rather than 0 so downDamageRate reads 1.0 when nothing applies; with the
 		// HIGHER rule, a value under 100 can only win if no other source is present.
-		m_actions[(int)Alteration.ALTERATION_TYPE.DOWN_DAMAGE_CHANGE] = 100.0f;
+		m_actions[(int)Alteration.ALTERATION_TYPE.DOWN_DAMAGE] = 100.0f;
 		m_actions[(int)Alteration.ALTERATION_TYPE.ATTACK_RATE]        = 0;
 		m_actions[(int)Alteration.ALTERATION_TYPE.ELEMENT_ATTACK_RATE]        = 0;
 		m_actions[(int)Alteration.ALTERATION_TYPE.DEFENSE_RATE]       = 0;
@@ -261,7 +261,7 @@ public class AlterationController
 		bool is_allow_dupl = false;
 		// Only the first live match is acted on: the same id rejects; a same-group entry of higher
 		// priority rejects, otherwise it is replaced.
-		if( alt.sameId == Alteration.ALTERATION_OVERWRITE.DENY )
+		if( alt.sameId == Alteration.ALTERATION_OVERWRITE.IGNORE )
 		{
 			for( int i=0; i<m_alterations.Count; i++ )
 			{
@@ -427,7 +427,7 @@ public class AlterationController
 				info.attack_collision.hit_effect_type = UnitBase.eHitEffectType.NONE;
 				// At least 1 damage, so a tiny percent still registers a hit.
 				damage = Mathf.Max( 1, damage );
-				if( _action.element > UnitBase.eUnitElementType.PHYSICS )
+				if( _action.element > UnitBase.eUnitElementType.NONE )
 				{
 					info.damage_hp_detail.element = damage;
 					info.attack_collision.atk_element = _action.element;
@@ -675,7 +675,7 @@ public class AlterationController
 	} }
 	public float weakness( UnitBase.eUnitElementType _type ){ return (m_weaknesses[(int)(_type)] / 100.0f); }
 	public float missProbability{ get{ return m_actions[(int)Alteration.ALTERATION_TYPE.MISS]; } }
-	public float downDamageRate{ get{ return m_actions[(int)Alteration.ALTERATION_TYPE.DOWN_DAMAGE_CHANGE] / 100.0f; } }
+	public float downDamageRate{ get{ return m_actions[(int)Alteration.ALTERATION_TYPE.DOWN_DAMAGE] / 100.0f; } }
 	public float attackRate { get{ return Mathf.Clamp( 1.0f + (m_actions[(int)Alteration.ALTERATION_TYPE.ATTACK_RATE] / 100.0f), 0.0f, 1.5f ); } }
 	public float elementAttackRate { get{ return Mathf.Clamp( 1.0f + (m_actions[(int)Alteration.ALTERATION_TYPE.ELEMENT_ATTACK_RATE] / 100.0f), 0.0f, 1.5f ); } }
 	public float defenseRate { get{ return Mathf.Clamp( 1.0f + (m_actions[(int)Alteration.ALTERATION_TYPE.DEFENSE_RATE] / 100.0f), 0.0f, 1.5f ); } }

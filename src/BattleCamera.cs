@@ -1642,7 +1642,7 @@ public class BattleCamera : CameraBase
 		if (flag && this.m_cutin_init > 0f)
 		{
 			float cutinOffset = (this.mainCamera.ViewportToWorldPoint(new UnityEngine.Vector3(0.3f, 0f, this.trsMainCamera.position.z)) - this.mainCamera.ViewportToWorldPoint(new UnityEngine.Vector3(0f, 0f, this.trsMainCamera.position.z))).magnitude;
-			if (this.battleUI.smUnit.moveDirection != UnitBase.eDIRECTION.RIGHT)
+			if (this.battleUI.smUnit.moveDirection != UnitBase.eMoveDirection.RIGHT)
 			{
 				cutinOffset = -cutinOffset;
 			}

@@ -97,7 +97,7 @@ public class BattleEffectDamage : GMonoBehaviour {
 	}
 
 	/// <summary>
-	/// Element damage is shown only for elements above TYPE_NORMAL with a positive element part.
+	/// Element damage is shown only for elements above NONE with a positive element part.
 	/// The displayed number is physics plus element, each truncated to int.
 	/// </summary>
 	public void SetDamageValue( UnitBase.DamageInfo _damage_info, float _max_hp, UnitBase.eMoveDirection _dir ) {
@@ -108,7 +108,7 @@ public class BattleEffectDamage : GMonoBehaviour {
 
 		// The attack element type is used as an index into m_element_colors, so the array order
 		// must match eUnitElementType.
-		if( m_element_points != null && _damage_info.attackElementType > UnitBase.eUnitElementType.TYPE_NORMAL && _damage_info.damage_hp_detail.element > 0.0f ) {
+		if( m_element_points != null && _damage_info.attackElementType > UnitBase.eUnitElementType.NONE && _damage_info.damage_hp_detail.element > 0.0f ) {
 			m_element_points.gameObject.SetActive( true );
 			// 属性カラーをセット.
 			m_element_points.SetColor( m_element_colors[(int)_damage_info.attackElementType] );
@@ -116,7 +116,7 @@ public class BattleEffectDamage : GMonoBehaviour {
 			m_element_points.SetupValue();
 		}
 		else if( m_element_points != null ) {
-			if( _damage_info.attackElementType <= UnitBase.eUnitElementType.TYPE_NORMAL || _damage_info.damage_hp_detail.element == 0.0f ) {
+			if( _damage_info.attackElementType <= UnitBase.eUnitElementType.NONE || _damage_info.damage_hp_detail.element == 0.0f ) {
 				m_element_points.gameObject.SetActive( false );
 			}
 		}

@@ -108,7 +108,7 @@ public class BattleMissionJudgement
     private bool CheckClasRank()
     {
         // Only player units are checked; the helper's rank does not count.
-        foreach (BattleParam b in BattleManager.battleData.playerUnits) {
+        foreach (GameClass.BattlePlayerUnit b in BattleManager.battleData.playerUnits) {
 			if ( b.weapon_level < m_mission_param )
                 return false;
         }
@@ -120,7 +120,7 @@ public class BattleMissionJudgement
     /// </summary>
     private bool CheckCharacterRank()
     {
-        foreach (BattleParam b in BattleManager.battleData.playerUnits ) {
+        foreach (GameClass.BattlePlayerUnit b in BattleManager.battleData.playerUnits ) {
 			if ( b.level < m_mission_param )
                 return false;
         }
@@ -152,7 +152,7 @@ public class BattleMissionJudgement
     /// </summary>
     private bool CheckElementLimit()
     {
-        foreach( BattleParam b in BattleManager.battleData.playerUnits ) {
+        foreach( GameClass.BattlePlayerUnit b in BattleManager.battleData.playerUnits ) {
             // Every player unit must have exactly the given element.
             if ((int)b.atk_element_type != m_mission_param)
                 return false;
@@ -170,7 +170,7 @@ public class BattleMissionJudgement
     /// </summary>
     private bool CheckClassLimit()
     {
-        foreach (BattleParam b in BattleManager.battleData.playerUnits ) {
+        foreach (GameClass.BattlePlayerUnit b in BattleManager.battleData.playerUnits ) {
             // ARIAL units are always allowed regardless of the required class.
             if (b.job_type != GameClass.WeaponParams.eJobType.ARIAL && (int)b.job_type != m_mission_param)
                 return false;
@@ -187,7 +187,7 @@ public class BattleMissionJudgement
     /// </summary>
     private bool CheckClassBan()
     {
-        foreach (BattleParam b in BattleManager.battleData.playerUnits ) {
+        foreach (GameClass.BattlePlayerUnit b in BattleManager.battleData.playerUnits ) {
             if ((int)b.job_type == m_mission_param)
                 return false;
         }
@@ -203,7 +203,7 @@ public class BattleMissionJudgement
     /// </summary>
     private bool CheckCharacterSex()
     {
-        foreach (BattleParam b in BattleManager.battleData.playerUnits ) {
+        foreach (GameClass.BattlePlayerUnit b in BattleManager.battleData.playerUnits ) {
             // The helper is checked unconditionally, with no check for an empty helper slot.
             if (b.gender != m_mission_param)
                 return false;
@@ -222,7 +222,7 @@ public class BattleMissionJudgement
     {
         int red_star_num = 0;
         for( int i = 0; i < BattleManager.battleData.playerUnits.Length; i++ ) {
-			BattleParam _param = BattleManager.battleData.playerUnits[i];
+			GameClass.BattlePlayerUnit _param = BattleManager.battleData.playerUnits[i];
 			// Rarity comes from the user's own weapon list, matched by weapon id.
 			GameClass.WeaponParams userWeapon = Array.Find( ServerCache.cacheGameData.userWeapons, w => w.weapon_id == _param.weapon_id );
             if ( userWeapon.red_star )
@@ -243,7 +243,7 @@ public class BattleMissionJudgement
     private bool CheckStarLimit()
     {
         for( int i = 0; i < BattleManager.battleData.playerUnits.Length; i++ ) {
-			BattleParam _param = BattleManager.battleData.playerUnits[i];
+			GameClass.BattlePlayerUnit _param = BattleManager.battleData.playerUnits[i];
 			GameClass.WeaponParams userWeapon = Array.Find( ServerCache.cacheGameData.userWeapons, w => w.weapon_id == _param.weapon_id );
             if (userWeapon.rarity < m_mission_param)
                 return false;

@@ -136,7 +136,7 @@ public class BattleTalkController : BattleBehaviour
 		GameClass.BattleTalkInfo info = m_talk_infos[m_talk_index];
 
 		// Any side that is not LEFT goes to the right bubble.
-		if( info.side == eTalkSide.LEFT )
+		if( info.side == BattleTalk.eType.LEFT )
 		{
 			m_left_talk.SetTalkInfo( info );
 

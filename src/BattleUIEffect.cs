@@ -202,7 +202,7 @@ public class BattleUIEffect : GMonoBehaviour
             var lblCount = timeLbl.GetComponent<UILabel>();
             if (lblCount != null)
             {
-                int count = BattleActionManager.playTime;
+                int count = BattleActionManager.playTime.GetTime();
                 lblCount.text = count.ToString();
             }
         }

@@ -4,7 +4,7 @@ public class ButtonPause : GMonoBehaviour
     /// <summary>
     /// バトルの一時停止とバトル再開を行うゲームオブジェクト(戻る処理からはPauseボタンを使用せず場合に利用)
     /// </summary>
-    private CacheComponent<BattleManager> m_battle_manager = new CacheComponent<BattleManager>( "SceneRoot" );
+    private CacheComponent<BattleManager> m_battle_manager = new CacheComponent<BattleManager>( "SceneRoot", FindType.WithTag );
     /// <summary>
     /// Defaults to pausing; SetPauseOff turns this into a resume button.
     /// </summary>

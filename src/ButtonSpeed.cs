@@ -25,7 +25,7 @@ public class ButtonSpeed : GMonoBehaviour
     /// <summary>
     /// キャッシュクラス。カメラを検索しデータを取得/書き換えするためのクラス
     /// </summary>
-    private CacheComponent<BattleCamera> m_battle_camera = new CacheComponent<BattleCamera>( "MainCamera" );
+    private CacheComponent<BattleCamera> m_battle_camera = new CacheComponent<BattleCamera>( "MainCamera", FindType.WithTag );
 	
     private void Update()
 	{

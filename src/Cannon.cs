@@ -119,7 +119,7 @@ public class Cannon : UnitBase, IEventBase, IEventCannon
 	/// <summary>次の何％がヒビ入りますか。レベル.</summary>
 	private int						m_break_point_level = 1;
 	/// <summary>バトルUI.</summary>
-	private CacheGameObject			m_battle_ui = new CacheGameObject("BattleHeader", CacheGameObject.FindType.WithTag);
+	private CacheGameObject			m_battle_ui = new CacheGameObject("BattleHeader", FindType.WithTag);
 
 	/// <summary>ドラッグ開始位置.</summary>
 	private Vector2					m_drag_start_pos;

@@ -471,7 +471,7 @@ public class CannonDockManager : AbstractPartyManager
         AssignAtlas();
 
         // BGM再生.
-        SoundUtil.PlayBGM(SoundInfo.eBgmID.SE_BGM_DOCK);
+        SoundUtil.PlayBGM((int)SoundInfo.eBGMId.BGM_ID_WORLD_MAP);
 
         // The screen starts in parameter view, with part selection hidden.
         this.m_param_select.gameObject.SetActive(true);
@@ -786,7 +786,7 @@ public class CannonDockManager : AbstractPartyManager
         if (cannonStage.IsPlayable(GameClass.Quest.eBattleDifficultyMode.COMMON, false))
         {
             // 大砲パートクエストを選択したことにして、ワールドマップシーンに遷移
-            yield return WorldMapSelectQuest.ChangeCoroutine(cannonStage, new WorldMapDataGetter(), GameClass.Quest.eBattleDifficultyMode.COMMON);
+            yield return WorldMapSelectQuest.ChangeCoroutine(cannonStage, new WorldMapDataGetter(), GameClass.Quest.eBattleDifficultyMode.COMMON, null);
 
             var scene_manager = SceneManager.Search();
             if (scene_manager != null)

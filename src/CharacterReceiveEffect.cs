@@ -78,16 +78,16 @@ public class CharacterReceiveEffect : GMonoBehaviour
         WeaponParams weapon_data = CharacterReceiveManager.instance.receiveCharacter.weaponData;
 
         // バトルアニメーションの読み込み
-        m_battle_unit = new UIBattleUnit(m_battle_unit_attach, weaponData: weapon_data);
+        m_battle_unit = new UIBattleUnit(m_battle_unit_attach, _weapon: weapon_data);
         m_battle_unit.Load(true);
         m_battle_unit.GetAnimationOverride().Init(null);
 
         //キャラクターイラストの読み込みはデータ選別に
-        m_unit_illust = new UIHeroIllust(m_illust_main_attach, weapon: weapon_data.baseWeapon);
+        m_unit_illust = new UIHeroIllust(m_illust_main_attach, _weapon: weapon_data.baseWeapon);
         m_unit_illust.ChangeRedStar(false);
         m_unit_illust.LoadBookMark();
 
-        m_unit_illust_sub = new UIHeroIllust(m_illust_sub_attach, weapon: weapon_data);
+        m_unit_illust_sub = new UIHeroIllust(m_illust_sub_attach, _weapon: weapon_data);
         m_unit_illust_sub.ChangeRedStar(false);
         m_unit_illust_sub.LoadBookMark();
 

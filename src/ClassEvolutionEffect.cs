@@ -67,7 +67,7 @@ public class ClassEvolutionEffect : MonoBehaviour
 		{
 			// Every SE value is cached up front so animation events can play them without a load
 			// stall.
-			SoundInfo.Record se = SoundUtil.GetSeDataById((int)id);
+			s_se_data_list.Record se = SoundUtil.GetSeDataById((int)id);
 			GlobalObject.Instance.soundManager.AddClipCache(se.path, se.name, true);
 		}
 	}

@@ -24,7 +24,7 @@ public class ClassPowerUpServerControl {
 			}
 			var popup	= PopupListManager.instance.Open<PopupHeroClassUpComplete>(_weapon);
 			// The event runs only after the completion popup has finished opening.
-			while(popup.state == PopupController.eState.OPENNING) {
+			while(popup.state == PopupController.eState.OPENNNG) {
 				yield return null;
 			}
 			_event.Execute();

@@ -9,7 +9,7 @@ public class ClassSpecialPowerUpServerControl
 	public static IEnumerator CostLiberation( )
 	{
 		GameClass.WeaponParams weapon = ClassSpecialPowerUpManager.instance.selectWeaponData;
-		if( ClassSpecialPowerUpManager.instance.selectParameterType != ClassSpecialPowerUpManager.PARAMETER_TYPE.NON && weapon != null )
+		if( ClassSpecialPowerUpManager.instance.selectParameterType != ClassSpecialPowerUpManager.eParameterType.NONE && weapon != null )
 		{
 			ServerManagerSingleton<ServerManager.LevelUpCostLiberation>.instance.Request(
 				GlobalObject.Instance.user_guid,

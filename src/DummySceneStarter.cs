@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class DummySceneStarter : MonoBehaviour
 {
@@ -7,6 +6,6 @@ public class DummySceneStarter : MonoBehaviour
 	void Start ()
 	{
 		// Any scene holding this component immediately switches to SplashScene.
-		SceneManager.LoadScene("SplashScene");
+		UnityEngine.SceneManagement.SceneManager.LoadScene("SplashScene");
 	}
 }

@@ -125,7 +125,7 @@ public class EventReceiverUnit : GMonoBehaviour
 		if (eventBase == null) return;
         eventBase.EventBaseCameraShakeEx(_anim_event.intParameter,
                                          _anim_event.floatParameter,
-                                         _anim_event.stringParameter == string.Empty ? BattleCamera.SHAKE_DIRECTION.Y : (BattleCamera.SHAKE_DIRECTION)System.Enum.Parse(typeof(BattleCamera.SHAKE_DIRECTION), _anim_event.stringParameter));
+                                         _anim_event.stringParameter == string.Empty ? BattleCamera.SHAKE_DIRECTION.BOTTOM : (BattleCamera.SHAKE_DIRECTION)System.Enum.Parse(typeof(BattleCamera.SHAKE_DIRECTION), _anim_event.stringParameter));
 	}
     
     // AnimationEventだと引数の制限が大きいので1引き数に絞る

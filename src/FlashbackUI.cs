@@ -75,7 +75,7 @@ public class FlashbackUI : BattleUI {
 	/// <summary>ミッション選択の表示.</summary>
 	public void ShowChoice() {
 		string next_donk_str = "目標ヘイトレッド、進軍せよ！";
-		scenarioButton.Init( 0, next_donk_str, 0.0f );
+		scenarioButton.Init( 0, next_donk_str, 0.0f, null, string.Empty );
 		scenarioButton.gameObject.SetActive(true);
 		// choiceLock stays true until OnClickSelect clears it.
 		choiceLock = true;

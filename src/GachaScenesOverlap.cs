@@ -81,7 +81,7 @@ public class GachaScenesOverlap : GachaScenesResultBase {
 		m_has_weapon = character_base_data.highRarityWeapon_inHasWeapon;
 		m_has_unit = m_has_weapon.unitData;
 
-		m_battle_unit=new UIBattleUnit( m_battle_unit_obj, m_has_weapon,isRedStar:false);
+		m_battle_unit=new UIBattleUnit( m_battle_unit_obj, m_has_weapon,_is_normal:true);
 		m_battle_unit.Load();
 		m_battle_unit.SetElementIcon( string.Empty );
 		m_battle_unit.SetWeaponIcon( string.Empty );

@@ -84,7 +84,7 @@ public class GachaScenesTop : GMonoBehaviour
 
 		// 演出開始
 		HeaderMenuController.instance.SetActive(true);
-		SoundUtil.PlayBGM((int)SoundInfo.BGM.BGM_014, 1.0f, 1.0f);
+		SoundUtil.PlayBGM((int)SoundInfo.eBGMId.BGM_ID_GACHA, 1.0f, 1.0f);
 
 		m_once_gacha_label.text = GachaScenesManager.instance.gachaInfo.once_gacha_price.ToString();
 		m_once_gacha_label.MarkAsChanged();

@@ -166,8 +166,8 @@ public class LSAreaBase : GMonoBehaviour
                                                                                   {
                 // Casts every enemy to UnitEnemyBase; any other type in enemyUnits would throw
                 // here.
-                return ( (UnitEnemyBase)unit ).m_enemy_data.species_1 == (OrangeBattleParamManager.Species)_sm_info.sub_target_condition_param
-                    || ( (UnitEnemyBase)unit ).m_enemy_data.species_2 == (OrangeBattleParamManager.Species)_sm_info.sub_target_condition_param;
+                return ( (UnitEnemyBase)unit ).m_enemy_data.species_1 == (GameClass.BattleEnemyUnit.eSpecies)_sm_info.sub_target_condition_param
+                    || ( (UnitEnemyBase)unit ).m_enemy_data.species_2 == (GameClass.BattleEnemyUnit.eSpecies)_sm_info.sub_target_condition_param;
             } );
             targets.AddRange( find_species_lost );
             break;

@@ -74,8 +74,8 @@ public class LSHitArea : LSAreaBase
 		if(area_width > m_player_unit.specialMotionMgr.skillRange){
 			area_width = m_player_unit.specialMotionMgr.skillRange / 2.0f;
 		}
-		ENUM_POINTING_DIRECTION player_direction = m_player_unit.moveDirection;
-		if( player_direction == ENUM_POINTING_DIRECTION.RIGHT ){
+		UnitBase.eMoveDirection player_direction = m_player_unit.moveDirection;
+		if( player_direction == UnitBase.eMoveDirection.RIGHT ){
 			area_width = -area_width;
 		}
 		// The offset is in local units and is multiplied by lossyScale.x to convert it to world X.

@@ -48,7 +48,7 @@ public class LocalSaveData {
 			file_path = PersistentDataPath;
 		}	
 		try{
-			File.WriteAllText(OKUtility.PathCombine(file_path,file_name),CEncrypt.EncryptString(write_data,"ENCRYPTION_KEY_PLACEHOLDER"));
+			File.WriteAllText(OKUtility.PathCombine(file_path,file_name),ABEncrypt.EncryptString(write_data,"ENCRYPTION_KEY_PLACEHOLDER"));
 			return true;
 		}catch(Exception e){
 			Debug.Log("SaveLoad/WriteReceiptSaveFile/Exception=[" + e.ToString() +"]");
@@ -70,7 +70,7 @@ public class LocalSaveData {
 
 				String enc_text = File.ReadAllText(OKUtility.PathCombine(file_path,file_name));
 
-				String save_text = CEncrypt.DecryptString(enc_text);
+				String save_text = ABEncrypt.DecryptString(enc_text,"ENCRYPTION_KEY_PLACEHOLDER");
 				
 				return save_text;
 		}catch(Exception e){

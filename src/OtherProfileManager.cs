@@ -174,7 +174,7 @@ public class OtherProfileManager : AbstractOtherManager
             }
 
             NameValidate.Result result = NameValidate.IsValid(PopupOtherChangeName.setName);
-            if (result == NameValidate.Result.VALID)
+            if (result == NameValidate.Result.Valid)
             {
                 // 変更処理
                 m_player_name.text = PopupOtherChangeName.setName;

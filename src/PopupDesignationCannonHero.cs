@@ -23,7 +23,7 @@ public class PopupDesignationCannonHero : PopupDesignationHero {
 		SoundUtil.PlaySE_PositiveButton();
 		// Saves to the cannon filter instead of the general hero filter.
 		ServerCache.cacheGameData.userConfig.narrow_cannon_weapon = m_narrow_param;
-		if(agree_action != null) { agree_action.Execute(); }
+		if(yg != null) { yg.Execute(); }
 		Close(false);
 	}
 }

@@ -27,7 +27,7 @@ public class PopupDesignationGroundHero : PopupDesignationHero {
 		SoundUtil.PlaySE_PositiveButton();
 		// Only the ground filter is written here; the general hero filter is left unchanged.
 		ServerCache.cacheGameData.userConfig.narrow_ground_weapon = m_narrow_param;
-		if(agree_action != null) { agree_action.Execute(); }
+		if(yg != null) { yg.Execute(); }
 		Close(false);
 	}
 }

@@ -154,7 +154,7 @@ public class PopupDesignationHero : PopupController {
 	public virtual void OnPressDoneButton() {
 		SoundUtil.PlaySE_PositiveButton();
 		ServerCache.cacheGameData.userConfig.narrow_hero = m_narrow_param;
-		if(agree_action != null) { agree_action.Execute(); }
+		if(yg != null) { yg.Execute(); }
 		Close(false);
 	}
 

@@ -174,7 +174,7 @@ public class PopupEnemyInfo : PopupController
 				gameObject.gameObject.SetActive(true);
 				list.Add(gameObject.transform);
 			}
-			this.m_option_icons.LoadIcon(optionInfosFromServerCache, null, 0);
+			this.m_option_icons.LoadIcon(optionInfosFromServerCache);
 			this.m_option_icons.DrawIcons(optionInfosFromServerCache, list.ToArray(), this.m_enemy_data.options);
 			global::SkillMessage[] componentsInChildren = grid.GetComponentsInChildren<global::SkillMessage>(true);
 			// The template may sit under the grid, so it is excluded so that indexes match
@@ -190,7 +190,7 @@ public class PopupEnemyInfo : PopupController
 			foreach (var entry in indexedMessages)
 			{
 				// Assumes one cloned icon per option, in creation order.
-				entry._value.SetMessage(optionInfosFromServerCache[entry._index], null);
+				entry._value.SetMessage(optionInfosFromServerCache[entry._index]);
 			}
 			grid.repositionNow = true;
 			base.Load();

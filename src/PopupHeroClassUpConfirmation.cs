@@ -327,7 +327,7 @@ public class PopupHeroClassUpConfirmation : PopupController
 		if (CanNotPress()) return;
 
 		SoundUtil.PlaySE_PositiveButton();
-		PopupListManager.instance.Open<PopupItemInfo>(_item, null).SetView(m_isShowSmallitemInfo ? PopupItemInfo.eViewType.VIEW_SMALL : PopupItemInfo.eViewType.VIEW_BIG);
+		PopupListManager.instance.Open<PopupItemInfo>(_item, null).SetView(m_isShowSmallitemInfo ? PopupItemInfo.eViewType.SIMPLE : PopupItemInfo.eViewType.DETAIL);
 	}
 
 	/// <summary>

@@ -295,7 +295,7 @@
 
             // Pairs each weapon with its position. The icon name "WeaponIcon" + index is what
             // OnPressWeaponIcon later looks up, so the two must stay in step.
-            foreach(kb<WeaponParams, int> item in this.m_selectable_weapon_list.Select((WeaponParams value, int index) => new kb<WeaponParams, int>(value, index)))
+            foreach(var item in this.m_selectable_weapon_list.Select((WeaponParams value, int index) => new { value, index }))
 			{
                 var _icon = IconWeapon.Create(this.m_grid_weapon_icon.transform, "WeaponIcon" + item.index);
 
@@ -333,6 +333,34 @@
         /// Hides every cached picture and model in both the normal and red-star caches, so only
         /// what the next Draw call shows is visible.
         /// </summary>
+        /// <summary>
+        /// Shows the unit's status-up options on the option icons named "...1", "...2", ... in
+        /// order; icons beyond the unit's option count stay hidden.
+        /// </summary>
+        private void SetUnitOption()
+        {
+            if (this.m_select_option_trans == null) return;
+            IconUnitOption[] options = this.m_select_option_trans.GetComponentsInChildren<IconUnitOption>(true);
+            foreach (IconUnitOption option in options)
+            {
+                option.gameObject.SetActive(false);
+            }
+
+            UserUnit unit_data = this.GetUnitData();
+            if (unit_data == null || unit_data.unit_option == null) return;
+            for (int i = 0; i < unit_data.unit_option.Length; i++)
+            {
+                IconUnitOption option = Array.Find(options, data => data.gameObject.name.EndsWith((i + 1).ToString()));
+                if (option == null) continue;
+                GameClass.UnitOptionData option_data = Array.Find(ServerCache.cacheGameData.unitOptions, data => data.id == unit_data.unit_option[i]);
+                if (option_data != null)
+                {
+                    option.SetData(option_data);
+                }
+                option.gameObject.SetActive(true);
+            }
+        }
+
         private void HideHeros()
         {
             foreach (UIHeroIllust item in m_hero_illust_list.Values)
@@ -486,7 +514,7 @@
 			
 			SkillMessage[]	ui_skill_message_skill_objs = this.m_abirity_option_obj.GetComponentsInChildren <SkillMessage>( true );
            
-            foreach(kb<SkillMessage, int> option_skill_item in ui_skill_message_skill_objs.Select((SkillMessage _value, int _index) => new kb<SkillMessage, int>(_value, _index)))
+            foreach(var option_skill_item in ui_skill_message_skill_objs.Select((SkillMessage _value, int _index) => new { value = _value, index = _index }))
             {
                 // Option message slots beyond the weapon's option count are hidden. For example, 2
                 // options and 4 slots show slots 0 and 1 and hide 2 and 3.
@@ -567,7 +595,7 @@
 
             SkillMessage[] ui_skill_message_skill_objs = this.m_abirity_option_obj.GetComponentsInChildren<SkillMessage>(true);
 
-            foreach (kb<SkillMessage, int> option_skill_item in ui_skill_message_skill_objs.Select((SkillMessage _value, int _index) => new kb<SkillMessage, int>(_value, _index)))
+            foreach (var option_skill_item in ui_skill_message_skill_objs.Select((SkillMessage _value, int _index) => new { value = _value, index = _index }))
             {
                 if (option_skill_item.index >= this.m_weapon.options.Length)
                 {

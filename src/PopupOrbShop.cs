@@ -113,7 +113,7 @@ public class PopupOrbShop : PopupPurchaseBase
 	{
 		// Presses are ignored unless the shop is in STANDBY, so a second purchase cannot start
 		// while one is already in progress.
-		if( m_eSatte != eState.STANDBY )
+		if( m_eSatte != e_State.IDEL )
 		{
 			return;
 		}
@@ -155,9 +155,9 @@ public class PopupOrbShop : PopupPurchaseBase
 			}) );
 		}
 
-		if( trackingEvent != null )
+		if( yg != null )
 		{
-			trackingEvent.Execute();
+			yg.Execute();
 		}
 	}
 

@@ -167,9 +167,9 @@ public class PopupOtherChangeLeader : PopupController
 		// The choice is committed only here. Closing any other way discards it.
 		OtherProfileManager.selectUserWeaponId = select_favorite_user_weapon_id;
 
-		if( trackingEvent != null )
+		if( yg != null )
 		{
-			trackingEvent.Execute();
+			yg.Execute();
 		}
 
 		Close();

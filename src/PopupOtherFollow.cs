@@ -105,10 +105,10 @@ public class PopupOtherFollow : PopupController
 		{
 			// The positive sound plays only when a tracking event is set. The popup closes in both
 			// cases.
-			if( trackingEvent != null )
+			if( yg != null )
 			{
 				SoundUtil.PlaySE_PositiveButton();
-				trackingEvent.Execute();
+				yg.Execute();
 			}
 
 			Close();

@@ -68,9 +68,9 @@ public class PopupOtherFollowMutual : PopupController
 			// Unlike the other follow dialogs, this one plays the positive sound even when no
 			// tracking event is set.
 			SoundUtil.PlaySE_PositiveButton();
-			if( trackingEvent != null )
+			if( yg != null )
 			{
-				trackingEvent.Execute();
+				yg.Execute();
 			}
 
 			Close();

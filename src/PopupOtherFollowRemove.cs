@@ -87,10 +87,10 @@ public class PopupOtherFollowRemove : PopupController
 		if( PopupListManager.instance.IsActivePopupORNothingActivePopup( this ) && state == eState.OPEN_DONE )
 		{
 			// The sound plays only when a tracking event is set. The popup closes in either case.
-			if( trackingEvent != null )
+			if( yg != null )
 			{
 				SoundUtil.PlaySE_PositiveButton();
-				trackingEvent.Execute();
+				yg.Execute();
 			}
 			Close();
 		}

@@ -87,9 +87,9 @@ public class PopupOtherFollowerRemove : PopupController
 	public void OnPressAgree()
 	{
 		SoundUtil.PlaySE_PositiveButton();
-		if( trackingEvent != null )
+		if( yg != null )
 		{
-			trackingEvent.Execute();
+			yg.Execute();
 		}
 	}
 

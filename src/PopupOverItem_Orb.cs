@@ -99,7 +99,7 @@ public class PopupOverItem_Orb : PopupController
         if (m_need_price > ServerCache.cacheUserData.ring) return;
 
         // リクエストチャージを行う
-        if(null != m_done_event) m_done_event.Execute();
+        if(null != yg) yg.Execute();
 
         Close();
     }

@@ -83,7 +83,7 @@ public class PopupPresentAllAccept : PopupController
 
 	private IEnumerator ServerAccessReceivedPresentDelete()
 	{
-		ServerManagerSingleton<ServerManager.ReceivedPresentDelete>.instance.Request(global::GlobalObject.Instance.user_guid, null, null);
+		ServerManagerSingleton<ServerManager.ReceivedPresentDelete>.instance.Request(global::GlobalObject.Instance.user_guid);
 		while (!ServerManagerSingleton<ServerManager.ReceivedPresentDelete>.instance.IsFinished())
 		{
 			yield return null;

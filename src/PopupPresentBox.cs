@@ -396,7 +396,7 @@ public class PopupPresentBox : PopupController
 
 	private IEnumerator ServerAccess()
 	{
-		ServerManagerSingleton<ServerManager.ReceivePresent>.instance.Request(this.m_select_present_id, this.m_select_is_reparation, null, null);
+		ServerManagerSingleton<ServerManager.ReceivePresent>.instance.Request(this.m_select_present_id, this.m_select_is_reparation);
 		while (!ServerManagerSingleton<ServerManager.ReceivePresent>.instance.IsFinished())
 		{
 			yield return null;

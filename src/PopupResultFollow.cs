@@ -168,6 +168,6 @@ public class PopupResultFollow : PopupController
 	{
 		SoundUtil.PlaySE_PositiveButton();
 		// Plays the sound only and does not close; closing is left to the agree action.
-		if( agree_action != null ) { agree_action.Execute(); }
+		if( yg != null ) { yg.Execute(); }
 	}
 }

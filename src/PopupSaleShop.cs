@@ -154,7 +154,7 @@ public class PopupSaleShop : PopupPurchaseBase
 		closing = true;
 
 		// Ignores the tap while a purchase is already in progress.
-		if(m_eSatte != eSTATE.NONE)
+		if(m_eSatte != e_State.IDEL)
 		{
 			return;
 		}

@@ -124,7 +124,7 @@ public class PopupScenarioSkipConfirmation : PopupController {
 
 		ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.AnimationType = ConnectingPanel.eType.CENTER;
 		// Retry calls pass is_retry true, so the server can tell a resend from a first request.
-		ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.Request (GlobalObject.Instance.user_guid, quest.quest_ui_id, is_skip: true, is_retry: _is_retry_flag);
+		ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.Request (GlobalObject.Instance.user_guid, quest.quest_ui_id, _is_skip: true, _is_retry: _is_retry_flag);
 
 		while(!ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.IsFinished())
 		{
@@ -166,7 +166,7 @@ public class PopupScenarioSkipConfirmation : PopupController {
 	// シナリオスキップリクエスト
 	private IEnumerator ServerRequestWeaponScenarioSkip() {
 		GameClass.WeaponQuestInfo.WeaponQuest weaponQuest = (GameClass.WeaponQuestInfo.WeaponQuest)data.quest;
-		yield return ClassPowerUpServerControl.WeaponScenarioResult (weaponQuest.weapon_quest_id, is_skip:true, is_retry:false);
+		yield return ClassPowerUpServerControl.WeaponScenarioResult (weaponQuest.weapon_quest_id, _skip:true, _retry:false);
 
 		// 通信完了待ち
 		while(!ServerManagerSingleton<ServerManager.WeaponQuestScenarioResult>.instance.IsFinished() || !ServerManagerSingleton<ServerManager.WeaponQuestScenarioResult>.instance.isSuccess)

@@ -139,7 +139,7 @@ public class PopupSelectFriend : PopupController {
 					PopupListManager.instance.Open<PopupSelectQuest> (new PopupSelectQuest.RequestData(
 						null,
 						null,
-						isNextOpen: true
+						_rebootFlag: true
 					));
 				})
 			);
@@ -151,7 +151,7 @@ public class PopupSelectFriend : PopupController {
 					PopupListManager.instance.Open<PopupSelectQuestEvolution> (new PopupSelectQuestEvolution.Params(
 						ClassPowerUpManager.instance.selectWeaponData,
 						null,
-						isNextOpen: true
+						_auto_find_quests: true
 					));
 				})
 			);

@@ -54,9 +54,9 @@ public class PopupSelectSoul : PopupController
 				soul_item.SetEvent(new EventDelegate(delegate()
 				{
 					SoundUtil.PlaySE_PositiveButton();
-					if (m_callback_event != null)
+					if (yg != null)
 					{
-						m_callback_event.Execute();
+						yg.Execute();
 					}
 					Close(false, null);
 				}));

@@ -219,7 +219,7 @@ public class PopupTownCameraConfimation : PopupController
         SoundUtil.PlaySE_PositiveButton();
 
 
-        Developer.Log.Zennora("アルバムがいっぱいの時の写真削除を行う");
+        Debug.Log("アルバムがいっぱいの時の写真削除を行う");
     }
 
     public void TapDeleteScreenshotNo()

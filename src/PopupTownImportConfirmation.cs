@@ -151,7 +151,7 @@ public class PopupTownImportConfirmation : PopupController {
       // エーテルで買えない時はボタン押せなくする.
       m_button_yes.isEnabled = false;
     } else {
-      int total_num = TownUtility.GetTownItemTotalNum();
+      int total_num = TownUtility.GetTownItemTotalNum( eProductionItemType.NONE );
       // Disabled when one more item would exceed capacity, e.g. 40 of 40 stored; this uses the
       // total item count, unlike the gauge, which uses GetTownItemNum.
       if( total_num+1 > receipt_num ) {

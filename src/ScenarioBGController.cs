@@ -66,7 +66,7 @@ public class ScenarioBGController : MonoBehaviour
 
 		GameObject o = UnityEngine.Object.Instantiate(rt) as GameObject;
 		o.SetActive(true);
-		Transform pivotTransform = Common.GoFindChild(o, "Pivot");
+		GameObject pivotTransform = Common.GoFindChild(o, "Pivot");
 		Common.GoSetLocalPos(pivotTransform, Vector3.zero);
 
 		GameObject parent;

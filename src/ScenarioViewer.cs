@@ -977,7 +977,7 @@ public class ScenarioViewer : MonoBehaviour, ScenarioInfo.IScenarioViewer {
 		this.m_popup_name_entry.SetCloseEvent(new EventDelegate(() => {
 			var result = NameValidate.IsValid(PopupOtherChangeName.setName);
 
-			if(result == NameValidate.Result.OK) {
+			if(result == NameValidate.Result.Valid) {
 				ServerCache.cacheUserData.nickname = PopupOtherChangeName.setName;
 				m_player_name = ServerCache.cacheUserData.nickname;
 				m_popup_name_entry = null;

@@ -29,7 +29,7 @@ public class SelectContent : AbstractUIManager
 		}
 
 		//SE:BGMを開始する
-		SoundUtil.PlayBGM( SoundDefine.eBGM.AT_ENLARGEMENT, 1.0f, 1.0f );
+		SoundUtil.PlayBGM( (int)SoundInfo.eBGMId.BGM_ID_WORLD_MAP, 1.0f, 1.0f );
 	}
 
 	/** ロード待機 */

@@ -121,7 +121,7 @@ public class ServerErrorManager : MonoBehaviour
 	static PopupServerError OpenCommonError(ErrorData _error_data, eButtonType _btn_type, PopupServerError.RetryMethod _retryMethod, PopupServerError.OkMethod _yesMethod)
 	{
 		//重複して出さない用の処理と初期化だけしてオブジェクト撒く
-		GameObject prefab = ResourceManager.LoadToLocal<PopupServerError>(OKUtility.PATH_ERROR_POPUP_PREFAB);
+		PopupServerError prefab = ResourceManager.LoadToLocal<PopupServerError>(OKUtility.PATH_ERROR_POPUP_PREFAB);
 		// Every call opens a new popup instance; nothing here stops two popups from showing at
 		// once.
 		GameObject view = prefab.OpenByChildAndGetInstance();

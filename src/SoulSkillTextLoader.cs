@@ -61,7 +61,7 @@ public class SoulSkillTextLoader
 			description_text += this.condition_text;
 
 			// 対象のテキスト。プレイヤー又はエネミーの入れ替わりが無ければスキップ。
-			if ((SoulSkillManager.eSoulSkillTargetType.NONE) != skill_info.target1)
+			if ((SoulSkillManager.eSoulSkillTarget.NONE) != skill_info.target1)
 			{
 				// Target 2 is added only when its record was found, so a target2 with no text
 				// entry silently produces a single-target phrase.

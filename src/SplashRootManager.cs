@@ -142,7 +142,7 @@ public class SplashRootManager : SceneRootManagerBase {
 	{
 		if( m_label_progress != null )
 		{
-			m_label_progress.text = m_cache_text + " " + (int)GlobalObject.Instance.State + "/" + (int)GlobalObject.eState.FINISH;
+			m_label_progress.text = m_cache_text + " " + (int)GlobalObject.Instance.State + "/" + (int)GlobalObject.eState.STANDBY;
 		}
 
 		m_global_state = GlobalObject.Instance.State;

@@ -184,13 +184,13 @@ public class StageIcon : MonoBehaviour
       if (enableEventByCatgegory != null)
       {
         // NOTE: スリムにしてもいいが、ここからはパラメータアップイベントのみを想定しているのでエラー条件を入れておく
-        if (enableEventByCatgegory.category <= EventManager.eCategory.PARAMETER_ADJUSTMENT)
+        if (enableEventByCatgegory.category <= EventManager.eCategory.PARAM_CHANGE_EVENT_START)
         {
           Debug.LogError("ステージに設定されているイベントに、パラメータ変動イベント以外の不正なデータが入っています。stageid:" + this.stageData.id + " groupid:" + this.stageData.event_group_id + " eventcategory:" + enableEventByCatgegory.category);
         }
         else
         {
-          this.m_event_child = this.m_event_parent.FindChild("Event" + ((int)(enableEventByCatgegory.category - EventManager.eCategory.PARAMETER_ADJUSTMENT)).ToString("D2"));
+          this.m_event_child = this.m_event_parent.FindChild("Event" + ((int)(enableEventByCatgegory.category - EventManager.eCategory.PARAM_CHANGE_EVENT_START)).ToString("D2"));
           // スタミナ半減とアイテムはDescriptionで取ることのできない値なのでここでは処理しない
           if (enableEventByCatgegory.category != EventManager.eCategory.STAMINA_HALF
             && enableEventByCatgegory.category != EventManager.eCategory.TREASURE_ADD)

@@ -97,7 +97,7 @@ public sealed class StateMachine<T>: IStateMachine where T: struct, IConvertible
 		m_context.LateUpdate();
 	} 	
 
-	public void Add(T _state, StateMachineContext.StateMethod _update, StateMachineContext.StateMethod _fixedUpdate = null, StateMachineContext.StateMethod _lateUpate = null, StateMachineContext.StateMethod _enter = null, StateMachineContext.StateMethod _exit = null)
+	public void Add(T _state, StateMachineContext.StateMethod _update = null, StateMachineContext.StateMethod _fixedUpdate = null, StateMachineContext.StateMethod _lateUpate = null, StateMachineContext.StateMethod _enter = null, StateMachineContext.StateMethod _exit = null)
 	{
 		// Adding the same state twice throws, because dictionary keys must be unique.
 		m_dictionary.Add(Convert.ToInt32(_state), new StateMachineContext (_enter, _update, _fixedUpdate, _lateUpate, _exit));

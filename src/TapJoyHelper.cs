@@ -103,7 +103,7 @@ public class TapJoyHelper {
 		TapjoyUnity.Tapjoy.TrackPurchase(productIdentifier, currencyCode, price, campaignId);
 	}
 
-	public static void TrackEvent(string category, string name, string parameter1, string parameter2) {
+	public static void TrackEvent(string category, string name, string parameter1, string parameter2 = "") {
 		if(!IsConnected)
 		{
 			return;

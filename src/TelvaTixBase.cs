@@ -478,11 +478,11 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
             m_atk_normal_collisions = new List<UnitAttackCollision>(_player_data.atk_normal_collisions);
             for (int i = 0; i < m_atk_normal_collisions.Count; ++i) {
                 // Entries with no element inherit the unit's element. Only real elements above
-                // NORMAL get the unit's element rate.
-                if (m_atk_normal_collisions[i].atk_element <= eElementType.NONE) {
+                // NONE get the unit's element rate.
+                if (m_atk_normal_collisions[i].atk_element <= eUnitElementType.EMPTY) {
                     m_atk_normal_collisions[i].atk_element = _player_data.atk_element_type;
                 }
-                if (m_atk_normal_collisions[i].atk_element <= eElementType.NORMAL) {
+                if (m_atk_normal_collisions[i].atk_element <= eUnitElementType.NONE) {
                     continue;
                 }
 
@@ -493,22 +493,21 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
         if (_player_data.atk_bound_collisions != null) {
             m_atk_bound_collisions = new List<UnitAttackCollision>(_player_data.atk_bound_collisions);
             for (int i = 0; i < m_atk_bound_collisions.Count; ++i) {
-                if (m_atk_bound_collisions[i].atk_element <= eElementType.NONE) {
+                if (m_atk_bound_collisions[i].atk_element <= eUnitElementType.EMPTY) {
                     m_atk_bound_collisions[i].atk_element = _player_data.atk_element_type;
                 }
-                if (m_atk_bound_collisions[i].atk_element <= eElementType.NORMAL) {
+                if (m_atk_bound_collisions[i].atk_element <= eUnitElementType.NONE) {
                     continue;
                 }
 
                 m_atk_bound_collisions[i].atk_element_rate = _player_data.atk_element_rate;
             }
         }
-        m_element_regist_table[(int)eElementType.FIRE] = 0.5f;
-        m_element_regist_table[(int)eElementType.ICE] = 0.5f;
-        m_element_regist_table[(int)eElementType.THUNDER] = 0.5f;
-        m_element_regist_table[(int)eElementType.AQUA] = 0.5f;
-        m_element_regist_table[(int)eElementType.DARK] = 0.5f;
-        m_element_regist_table[(int)eElementType.LIGHT] = 0.5f;
+        m_element_regist_table[(int)eUnitElementType.FIRE] = 0.5f;
+        m_element_regist_table[(int)eUnitElementType.WATER] = 0.5f;
+        m_element_regist_table[(int)eUnitElementType.WOOD] = 0.5f;
+        m_element_regist_table[(int)eUnitElementType.DARK] = 0.5f;
+        m_element_regist_table[(int)eUnitElementType.LIGHT] = 0.5f;
 
         m_icon_ab_path = _player_data.weaponIconABPath;
         m_icon_ab_name = _player_data.weaponIconABName;
@@ -544,7 +543,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
                 }
                 m_ability_skills.Add(info);
 
-                if (info.scope != SkillManager.eAbilityScope.NONE) {
+                if (info.scope != SkillManager.eAbilityScope.SELF) {
                     AddSharedOption(info);
                 }
             }
@@ -2210,7 +2209,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
 	            DamageInfo damage_info = CalcDamageValue(_attack, _damage_target, is_include_bosspoint );
                 damage_info.main_attacker = this;
                 damage_info.target = _target;
-                damage_info.attacktype = (m_bount_count_cur == 0) ? eAttackType.ATK_BOUND_FIRST : eAttackType.ATK_BOUND_NEXT;
+                damage_info.attacktype = (m_bount_count_cur == 0) ? eAttackType.ATK_BOUND_1ST : eAttackType.ATK_BOUND_ETC;
                 damage_info.is_weakpoint = (m_boss_weak_point_no != OKUtility.INVALID_VALUE) ? true : false;
                 damage_info.hit_position = _hit_position;
                 damage_info.damage_hp = damage_info.damage_hp * damage_rate;
@@ -4632,6 +4631,14 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
         NORMAL,
         ONLY_PLAYER,
         ONLY_ENEMY,
+    }
+
+    /// checkedColliders の添字: the guard checks read the right edge of BODY as Cannon does, and
+    /// an enemy's head collider takes the centre slot (UnitEnemyBase.ColliderCheck).
+    private enum HIT_COLLIDER {
+        BODY = eCollider.RIGHT,
+        CENTER = eCollider.CENTER,
+        HEAD = eCollider.CENTER,
     }
 
     /// 表情

@@ -21,6 +21,8 @@ public class TownBuildingBase : TownObjectBase
 
 	private int			m_grade		= 0;
 	private Animator	m_animator	= null;
+	private BoxCollider	m_collider	= null;
+	private Vector3		m_collider_center;
 
 	public override eType objType
 	{
@@ -64,9 +66,25 @@ public class TownBuildingBase : TownObjectBase
 	/// <summary>
 	/// 表示しているグレード
 	/// </summary>
-	public int grade
+	public int buildingGrade
 	{
 		get { return m_grade; }
+	}
+
+	/// <summary>
+	/// 建物のAnimator（無ければnull）
+	/// </summary>
+	protected Animator animator
+	{
+		get { return m_animator; }
+	}
+
+	/// <summary>
+	/// タップ時のアニメ名
+	/// </summary>
+	protected string tapAnimName
+	{
+		get { return string.Format( TAP_ANIME_NAME, buildingId, Mathf.Max( m_grade, 1 ) ); }
 	}
 
 	/// <summary>
@@ -93,6 +111,8 @@ public class TownBuildingBase : TownObjectBase
 		m_user_building = _user_building;
 		m_static_building = _static_building;
 		m_animator = GetComponentInChildren<Animator>();
+		m_collider = GetComponent<BoxCollider>();
+		if( m_collider != null ) m_collider_center = m_collider.center;
 		Setup( false );
 	}
 
@@ -168,8 +188,34 @@ public class TownBuildingBase : TownObjectBase
 	/// </summary>
 	public void TapAnimation()
 	{
+		_PlayAnim( tapAnimName );
+	}
+
+	/// <summary>
+	/// アニメを最初から再生
+	/// </summary>
+	protected void _PlayAnim( string _anim_name )
+	{
 		if( m_animator == null ) return;
-		m_animator.Play( string.Format( TAP_ANIME_NAME, buildingId, Mathf.Max( m_grade, 1 ) ), 0, 0.0f );
+		m_animator.Play( _anim_name, 0, 0.0f );
+	}
+
+	/// <summary>
+	/// Moves the building's collider by _offset_z (toward the camera for a negative value), so it
+	/// is hit before what stands in front of it; ResetColliderOffsetZ puts it back.
+	/// </summary>
+	protected void SetColliderOffsetZ( float _offset_z )
+	{
+		if( m_collider == null ) return;
+		Vector3 center = m_collider_center;
+		center.z += _offset_z;
+		m_collider.center = center;
+	}
+
+	protected void ResetColliderOffsetZ()
+	{
+		if( m_collider == null ) return;
+		m_collider.center = m_collider_center;
 	}
 
 	protected override void TappedAnimation()

@@ -46,7 +46,7 @@ public class TownBuildingCreateMaterial : TownBuildingCreateMaterialBase
 				}
 			}
 		}
-		m_material_grade = Mathf.Max( grade, 1 );
+		m_material_grade = Mathf.Max( buildingGrade, 1 );
 		foreach( ObjectController obj in m_create_object_list ) {
 			obj.SetGrade( m_material_grade );
 		}

@@ -352,7 +352,7 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 		int remain_sec_all = TownUtility.GetRemainCreatingTimeAll( buildingId );
 		// When stock is full nothing is being produced, so the total time left shows as zero.
 		if( m_create_ether_num == m_create_ether_num_max ) remain_sec_all = 0;
-		m_menu.Init( m_static_building.name, remain_sec_all, m_create_ether_num, m_create_ether_num_max, m_create_time );
+		m_menu.Init( m_static_building.name, remain_sec_all, m_create_ether_num, m_create_ether_num_max, m_create_time, TownUtility.GetDisplayCreatingNum( buildingId ) );
 		m_menu.SetBuilding( this );
 		SetMenuLabel( m_remain_sec, remain_sec_all, remain_sec_all );
 	}

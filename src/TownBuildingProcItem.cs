@@ -215,7 +215,7 @@ public class TownBuildingProcItem : TownBuildingBase
 		//!< メニュー作成
 		var obj = ResourceManager.LoadToLocal<GameObject>(PATH_PREFAB_MENU);
 		obj = GameObject.Instantiate(obj) as GameObject;
-		m_go_menu = obj.SetupGameObject(TownManager.instance.facilityUI);
+		m_go_menu = OKUtility.SetupGameObject(obj, TownManager.instance.facilityUI);
 		m_highgrade_material_menu = m_go_menu.AddComponent<HighGradeMaterialMenu>();
 
 		//!< 各種機能のロード
@@ -227,7 +227,7 @@ public class TownBuildingProcItem : TownBuildingBase
 			m_completion = TownUtility.LoadAssetBundle(PATH_COMPLETION_EMOTION_FOLDER, PATH_COMPLETION_EMOTION_DATA);
 			if (m_completion != null)
 			{
-				m_completion = m_completion.SetupGameObject(attach_icon);
+				m_completion = OKUtility.SetupGameObject(m_completion, attach_icon);
 				m_completion.transform.localPosition = Vector3.zero;
 			}
 
@@ -238,7 +238,7 @@ public class TownBuildingProcItem : TownBuildingBase
 			Transform item_attach = trans.FindChild(PATH_ITEM_ATTACH);
 			var obj2 = ResourceManager.LoadToLocal<GameObject>(PATH_PREFAB_ITEM_COLLECT);
 			obj2 = Instantiate(obj2) as GameObject;
-			m_go_item_collect = obj2.SetupGameObject(item_attach);
+			m_go_item_collect = OKUtility.SetupGameObject(obj2, item_attach);
 			m_go_item_collect.SetActive(false);
 			m_trans_eff_child = m_go_item_collect.transform.Find("Eff");
 		}
@@ -692,7 +692,7 @@ public class TownBuildingProcItem : TownBuildingBase
 				}
 
 				//!< recverlistは3D空間にあるError防止のためレイヤー処理にMain2Dを指定
-				icon.gameObject.SetLayerRecursive("Main2D");
+				OKUtility.SetLayerRecursive(icon.gameObject, "Main2D");
 
 				// Every item shares one Spline instance, and only each item's weight differs.
 				m_collect_item.Add(new CollectItem(icon.gameObject, m_spline));

@@ -57,7 +57,7 @@ public class TownBuildingStorageMaterial : TownBuildingBase
 		//!< メニュー作成
 		var obj = ResourceManager.LoadToLocal<GameObject>(PATH_PREFAB_MENU);
 		obj = GameObject.Instantiate(obj) as GameObject;
-		m_go_menu = obj.SetupGameObject(TownManager.instance.facilityUI);
+		m_go_menu = OKUtility.SetupGameObject(obj, TownManager.instance.facilityUI);
 		m_warehouse_menu = m_go_menu.GetComponent<LowGradeWareHouseMenu>();
 
 		// The label belongs to the shared town material UI, so each Update writes this building's

@@ -54,7 +54,7 @@ public class TownBuildingStorageWarehouse : TownBuildingBase
 		//!< メニュー作成
 		var obj = ResourceManager.LoadToLocal<GameObject>(PATH_PREFAB_MENU);
 		obj = GameObject.Instantiate(obj) as GameObject;
-		m_go_menu = obj.SetupGameObject(TownManager.instance.facilityUI);
+		m_go_menu = OKUtility.SetupGameObject(obj, TownManager.instance.facilityUI);
 
 		m_warehouse_menu = m_go_menu.AddComponent<WareHouseMenu>();
 	}

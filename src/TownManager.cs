@@ -189,13 +189,13 @@ public class TownManager : GMonoBehaviour
     {
         // Town sound effects are cached before the town BGM starts, so the first in-town effect
         // does not wait on a load.
-        List<s_se_data_list.Record> records = SoundUtil.GetSeDataListByCategory(GlobalDefine.SoundSeCategory.IN_TOWN);
+        List<s_se_data_list.Record> records = SoundUtil.GetSeDataListByCategory((int)SoundInfo.eSeCategoryId.SE_CATEGORY_TOWN);
         foreach (s_se_data_list.Record r in records)
         {
             GlobalObject.Instance.soundManager.AddClipCache(r.path, r.name, r.is_bundle == 1);
         }
         
-        GlobalObject.Instance.soundManager.PlayBGM(GlobalDefine.eSoundBGM.TOWN, 1, 1);
+        GlobalObject.Instance.soundManager.PlayBGM((int)SoundInfo.eBGMId.BGM_ID_TOWN, 1, 1);
         HeaderMenuController.instance.SetActive(true);
     }
     

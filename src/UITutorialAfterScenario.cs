@@ -23,8 +23,8 @@ public class UITutorialAfterScenario : UITutorialController
 				// Built on first use, starting in SET_SCENARIO. FINISH has no handlers, so the
 				// machine stops there.
 				m_state_machine = new StateMachine<eState>(eState.SET_SCENARIO);
-				m_state_machine.Add(eState.SET_SCENARIO, StmUpdateSetScenario, enter: StmEnterSetScenario);
-				m_state_machine.Add(eState.PLAY_SCENARIO, StmUpdatePlayScenario, enter: StmEnterPlayScenario);
+				m_state_machine.Add(eState.SET_SCENARIO, StmUpdateSetScenario, _enter: StmEnterSetScenario);
+				m_state_machine.Add(eState.PLAY_SCENARIO, StmUpdatePlayScenario, _enter: StmEnterPlayScenario);
 				m_state_machine.Add(eState.FINISH);
 			}
 			return m_state_machine;

@@ -565,7 +565,7 @@ public class UITutorialGacha : UITutorialController {
     /// </summary>
     private void BannerScrollActive(bool _is_active)
     {
-        GameObject root = SceneManager.Search().sceneRoot;
+        GameObject root = SceneManager.Search().sceneRootObject;
         ScrollObject banner_object = root.transform.FindChild("Camera(10)UI/Panel(02)UI/Bottom/Banner/Illust/Grid").GetComponent<ScrollObject>();
         banner_object.enable = _is_active;
     }

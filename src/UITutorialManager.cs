@@ -100,7 +100,7 @@ public class UITutorialManager : MonoBehaviour
 		// is 2 or less; later tutorials reuse the queue captured then.
 		if( _instance.m_join_weapons == null || (int)_flag <= 2 ){
 			_instance.m_join_weapons = new Queue<int>();
-			List<GameClass.WeaponParams> tmpList = ServerCache.GetHasWeapons();
+			GameClass.WeaponParams[] tmpList = ServerCache.GetHasWeapons();
 			foreach( var w in tmpList ){
 				if( w.unit_id == 46 ||
 					w.unit_id == 47 ||

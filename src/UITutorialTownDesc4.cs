@@ -207,7 +207,7 @@ public class UITutorialTownDesc4 : UITutorialController
 		float offset_y = 90.0f * m_trader_unit.transform.lossyScale.y * camera_scale;
 		Vector2 tutorialAttentionPos = new Vector2(m_trader_unit.transform.position.x + offset_x, m_trader_unit.transform.position.y + offset_y);
 		Vector2 tutorialAttentionScale = new Vector2(400.0f * camera_scale, 240.0f * camera_scale);
-		tutorialAttention.SetUpByWorldPos(tutorialAttentionPos, tutorialAttentionScale, flashing_flag:true);
+		tutorialAttention.SetUpByWorldPos(tutorialAttentionPos, tutorialAttentionScale, _disp_tap:true);
 		// The highlight is pushed to the tutorial camera's depth so it renders in front of the
 		// town.
 		tutorialAttention.SetPositionZ(-tutorialCamera.transform.localPosition.z);
@@ -301,7 +301,7 @@ public class UITutorialTownDesc4 : UITutorialController
 		Vector3 tutorial_attention_world_pos = m_town_ui_camera.WorldToScreenPoint(target_button.transform.position);
 		Vector3 tmp = tutorialCamera.ScreenToWorldPoint(tutorial_attention_world_pos);
 		tutorialAttention.SetPositionZ(0.0f);
-		tutorialAttention.SetUpByWorldPos(new Vector2(tmp.x, tmp.y), new Vector2(200.0f, 200.0f), flashing_flag:true);
+		tutorialAttention.SetUpByWorldPos(new Vector2(tmp.x, tmp.y), new Vector2(200.0f, 200.0f), _disp_tap:true);
 		tutorialMask.SetActive(false);
 	}
 
@@ -324,7 +324,7 @@ public class UITutorialTownDesc4 : UITutorialController
 		Vector3 tutorial_attention_world_pos = m_town_ui_camera.WorldToScreenPoint(target_button.transform.position);
 		Vector3 tmp = tutorialCamera.ScreenToWorldPoint(tutorial_attention_world_pos);
 		tutorialAttention.SetPositionZ(0.0f);
-		tutorialAttention.SetUpByWorldPos(new Vector2(tmp.x, tmp.y), new Vector2(200.0f, 200.0f), flashing_flag:true);
+		tutorialAttention.SetUpByWorldPos(new Vector2(tmp.x, tmp.y), new Vector2(200.0f, 200.0f), _disp_tap:true);
 	}
 
 	void StmUpdateTapTraderTrialSubmitWait()
@@ -422,7 +422,7 @@ public class UITutorialTownDesc4 : UITutorialController
 		float offset_y = 90.0f * m_trader_unit.transform.lossyScale.y * camera_scale;
 		Vector2 tutorialAttentionPos = new Vector2(m_trader_unit.transform.position.x + offset_x, m_trader_unit.transform.position.y + offset_y);
 		Vector2 tutorialAttentionScale = new Vector2(400.0f * camera_scale, 240.0f * camera_scale);
-		tutorialAttention.SetUpByWorldPos(tutorialAttentionPos, tutorialAttentionScale, flashing_flag:true);
+		tutorialAttention.SetUpByWorldPos(tutorialAttentionPos, tutorialAttentionScale, _disp_tap:true);
 		tutorialAttention.SetPositionZ(-tutorialCamera.transform.localPosition.z);
 		m_trade_board = SceneManager.Search().GetComponentInChildren<TownBuildingExchangeItem>();
 		m_trade_board.AddDelegateForOnTouchEvent(OnTap);
@@ -468,7 +468,7 @@ public class UITutorialTownDesc4 : UITutorialController
 		Vector3 tutorial_attention_world_pos = m_town_ui_camera.WorldToScreenPoint(target_button.transform.position);
 		Vector3 tmp = tutorialCamera.ScreenToWorldPoint(tutorial_attention_world_pos);
 		tutorialAttention.SetPositionZ(0.0f); //--- 距離が近くてスケールがおかしくなる
-		tutorialAttention.SetUpByWorldPos(new Vector2(tmp.x, tmp.y), new Vector2(200.0f, 100.0f), flashing_flag:true);
+		tutorialAttention.SetUpByWorldPos(new Vector2(tmp.x, tmp.y), new Vector2(200.0f, 100.0f), _disp_tap:true);
 		tutorialMask.SetActive(false);
 	}
 

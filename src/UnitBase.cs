@@ -106,6 +106,10 @@ public class UnitBase :
 		ENEMY_HEADQUARTER_80_50_10 = 50002,
 		ENEMY_HEADQUARTER_LAST	= 59999,
 
+		// 敵の味方 (EnemyPositionManager places them on line 5)
+		ENEMY_FRIEND_S			= 60001,
+		ENEMY_FRIEND_E			= 69999,
+
 		PLAYER_SCRIPTED			= 99998,
 		ENEMY_SCRIPTED			= 99999,
 	}
@@ -261,6 +265,7 @@ public class UnitBase :
 		SLASH,				// 斬り
 		BLOW,				// 突き
 		PEACE,				// 打撃
+		HAND_TOUCH_0,		// 手で触れる (FlashbackManager's last boss)
 	}
 
 	public enum eEnemyHitEffectType
@@ -1466,7 +1471,7 @@ public class UnitBase :
 	/**
 	 * 攻撃範囲内のターゲット検索
 	 */
-	public virtual AttackTarget SearchAttackTargetByRange(float _range, bool _skip_behind_target, List<UnitBase> _target_units = null, bool _ignore_height = false, bool _force_prior_distant = false)
+	public virtual AttackTarget SearchAttackTargetByRange(float _range, bool _skip_behind_target = false, List<UnitBase> _target_units = null, bool _ignore_height = false, bool _force_prior_distant = false)
 	{
 		attack_target.Clear();
 		m_on_cannon = false;
@@ -1725,7 +1730,7 @@ public class UnitBase :
 		{
 			// The first bound hit uses tween group 2. Every other attack type uses group 1.
 			int tween_group = _damage_info.attacktype != eAttackType.ATK_BOUND_1ST ? 1 : 2;
-			BattleEffectPoints.eType effect_type = this is UnitEnemyBase ? BattleEffectPoints.eType.ENEMY : BattleEffectPoints.eType.PLAYER;
+			BattleEffectPoints.eType effect_type = this is UnitEnemyBase ? BattleEffectPoints.eType.ATTACKER_PLAYER : BattleEffectPoints.eType.ATTACKER_ENEMY;
 			battle_damage.Init(0f, tween_group, effect_type, dmg_info.ui_scale);
 			battle_damage.SetDamageValue(dmg_info, lifeHpMax, moveDirection);
 		}

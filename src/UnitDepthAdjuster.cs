@@ -112,7 +112,7 @@ public class UnitDepthAdjuster
 	public float CalcTargetObjectDepth( UnitBase _obj,
 	                                      float _obj_width,
 	                                      float _reset_width,
-	                                      bool _isNarrowLeft )
+	                                      bool _isNarrowLeft = true )
 	{
 		float new_depth = m_default_depth;
 

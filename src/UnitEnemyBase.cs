@@ -1516,6 +1516,13 @@ public class UnitEnemyBase : UnitBase {
 		return ret;
 	}
 
+	/// <summary>
+	/// checkedColliders の添字: the head collider replaces the centre slot.
+	/// </summary>
+	protected enum eCheckColliderType {
+		HEAD = eCollider.CENTER,
+	}
+
 	public enum eTarget	{
 		ALL_SINGLE,
 		ALL_RANGE,

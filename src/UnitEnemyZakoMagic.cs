@@ -358,7 +358,7 @@ public class UnitEnemyZakoMagic : UnitEnemyZako
             ball.transform.localScale = action_object.transform.localScale;
 
             UnitBangEnemyBase bang_enemy_base = ball.AddComponent<UnitBangEnemyBase>();
-            bang_enemy_base.Init(this, null, null);
+            bang_enemy_base.Init(this, (GameClass.UnitAttackCollision)null, null);
         }
 
 

@@ -23,8 +23,8 @@ public class UnitManager : BattleBehaviour
 	private GameObject m_unit_base_prefab;
 	private List<UnitBase> m_player_units = new List<UnitBase>();
 	private List<UnitBase> m_enemy_units = new List<UnitBase>();
-	private List<UnitBase> m_wave_target_enemies = new List<UnitBase>();
-	private Dictionary<UnitBase, float> m_wave_target_start_pos_x = new Dictionary<UnitBase, float>();
+	private List<UnitEnemyBase> m_wave_target_enemies = new List<UnitEnemyBase>();
+	private Dictionary<UnitEnemyBase, float> m_wave_target_start_pos_x = new Dictionary<UnitEnemyBase, float>();
 	private List<UnitBase> m_ignore_stop_units = new List<UnitBase>();
 	private List<TelvaTixBase> m_voice_buff_units = new List<TelvaTixBase>();
 	private List<SoundInfo.eBattleVoiceGroup> m_voice_buff_groups = new List<SoundInfo.eBattleVoiceGroup>();
@@ -36,7 +36,7 @@ public class UnitManager : BattleBehaviour
 
 	public List<UnitBase> playerUnits { get { return m_player_units; } }
 	public List<UnitBase> enemyUnits { get { return m_enemy_units; } }
-	public List<UnitBase> waveTargetEnemies { get { return m_wave_target_enemies; } }
+	public List<UnitEnemyBase> waveTargetEnemies { get { return m_wave_target_enemies; } }
 	public Cannon cannonUnit { get { return m_cannon.Cache; } }
 	public TelvaTixBase helper { get { return m_helper; } }
 	/// <summary>
@@ -394,16 +394,17 @@ public class UnitManager : BattleBehaviour
 	/// </summary>
 	public UnitEnemyBase RemoveFromTargetList(UnitBase _unit)
 	{
-		if (!m_wave_target_enemies.Remove(_unit)) {
+		UnitEnemyBase enemy = _unit as UnitEnemyBase;
+		if (enemy == null || !m_wave_target_enemies.Remove(enemy)) {
 			return null;
 		}
-		m_last_target_enemy = _unit as UnitEnemyBase;
-		return m_last_target_enemy;
+		m_last_target_enemy = enemy;
+		return enemy;
 	}
 
 	public void ResetWaveTargetEnemyPos()
 	{
-		foreach (UnitBase enemy in m_wave_target_enemies) {
+		foreach (UnitEnemyBase enemy in m_wave_target_enemies) {
 			float pos_x;
 			if (m_wave_target_start_pos_x.TryGetValue(enemy, out pos_x)) {
 				enemy.transformex.localPositionX = pos_x;
@@ -436,7 +437,7 @@ public class UnitManager : BattleBehaviour
 	public void KillAllEnemy(bool _is_include_target, bool _is_immediate)
 	{
 		foreach (UnitBase enemy in m_enemy_units.ToArray()) {
-			if (!_is_include_target && m_wave_target_enemies.Contains(enemy)) {
+			if (!_is_include_target && m_wave_target_enemies.Contains(enemy as UnitEnemyBase)) {
 				continue;
 			}
 			if (enemy.IsStateDying()) {
@@ -476,8 +477,8 @@ public class UnitManager : BattleBehaviour
 	//--------------------------------------------------------
 	public void PlayIntro()
 	{
-		foreach (UnitBase enemy in m_wave_target_enemies) {
-			(enemy as UnitEnemyBase).PlayIntro(true);
+		foreach (UnitEnemyBase enemy in m_wave_target_enemies) {
+			enemy.PlayIntro(true);
 		}
 	}
 

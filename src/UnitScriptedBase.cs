@@ -185,7 +185,7 @@ public class UnitScriptedBase : UnitEnemyBase, AIBrain.IAIApi {
 
 	protected override IStateMachine CreateStateMachine () {
 		StateMachine<eState> sm = new StateMachine<eState>(eState.IDLE);
-		sm.Add(eState.IDLE, _UPDATE: StmEnemyUpdateIdle, _ENTER: StmBaseEnter);
+		sm.Add(eState.IDLE, _update: StmEnemyUpdateIdle, _enter: StmBaseEnter);
 		return sm;
 	}
 

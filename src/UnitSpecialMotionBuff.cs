@@ -98,14 +98,14 @@ public class UnitSpecialMotionBuff : UnitSpecialMotionBase
 	{
 		// Fires here unless the move is SINGLE-area with a POST condition, which
 		// OnEventSubPostAttack handles, so each sub fires from only one of the two.
-		if (m_is_sub && !(m_sm_info.area_type == SpecialMotionInfo.eAreaType.SINGLE && GetSubTiming(SUB_TIMING.POST)))
+		if (m_is_sub && !(m_sm_info.area_type == SpecialMotionInfo.eEffectAreaType.SINGLE && GetSubTiming(SUB_TIMING.POST)))
 		{
 			OnEventAttackForSub();
 		}
 	}
 	public void OnEventSubPostAttack()
 	{
-		if (m_is_sub && m_sm_info.area_type == SpecialMotionInfo.eAreaType.SINGLE && GetSubTiming(SUB_TIMING.POST))
+		if (m_is_sub && m_sm_info.area_type == SpecialMotionInfo.eEffectAreaType.SINGLE && GetSubTiming(SUB_TIMING.POST))
 		{
 			OnEventAttackForSub();
 		}

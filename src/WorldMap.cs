@@ -1060,7 +1060,7 @@ public class WorldMap : GMonoBehaviour
 			else
 			{
 				PopupCommonWindow.CommonWindowParam window_param = new PopupCommonWindow.CommonWindowParam();
-				window_param.button_type = PopupCommonWindow.eButtonType.OK_ONLY;
+				window_param.type = PopupCommonWindow.eButtonType.OK_ONLY;
 				s_window_text.Record text_data = StaticTextLoader.GetWindowText("EventQuestNone");
 				if(text_data != null)
 				{
@@ -1134,7 +1134,7 @@ public class WorldMap : GMonoBehaviour
 		}
 
 		PopupCommonWindow.CommonWindowParam window_param = new PopupCommonWindow.CommonWindowParam();
-		window_param.button_type = PopupCommonWindow.eButtonType.OK_ONLY;
+		window_param.type = PopupCommonWindow.eButtonType.OK_ONLY;
 		s_window_text.Record text_data = StaticTextLoader.GetWindowText("StageUpdateNotice");
 		if (text_data != null)
 		{

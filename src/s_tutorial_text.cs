@@ -14,7 +14,7 @@ public class s_tutorial_text : ScriptableObject
 		public string key;
 		public int num;
 		public string chara_name;
-		public string chara_sprite;
+		public int chara_sprite;
 		public int voice;
 		public string text;
 	}

@@ -2,8 +2,14 @@ using System;
 
 namespace GameClass
 {
+	/// <summary>
+	/// 砲艦の種類 ( data_name が見た目のプレハブ名 )
+	/// </summary>
 	[Serializable]
 	public class CannonShip
 	{
+		public int id;
+		public string name = string.Empty;
+		public string data_name = string.Empty;
 	}
 }

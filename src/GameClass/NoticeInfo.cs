@@ -2,8 +2,12 @@ using System;
 
 namespace GameClass
 {
+	/// <summary>
+	/// 本文つきのお知らせ
+	/// </summary>
 	[Serializable]
-	public class NoticeInfo
+	public class NoticeInfo : AbstractNoticeInfo.AbstractNotice
 	{
+		public string description = string.Empty;
 	}
 }

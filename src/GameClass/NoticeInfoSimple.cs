@@ -2,8 +2,11 @@ using System;
 
 namespace GameClass
 {
+	/// <summary>
+	/// 一覧用のお知らせ ( 本文なし )
+	/// </summary>
 	[Serializable]
-	public class NoticeInfoSimple
+	public class NoticeInfoSimple : AbstractNoticeInfo.AbstractNotice
 	{
 	}
 }

@@ -2,8 +2,18 @@ using System;
 
 namespace GameClass
 {
+	/// <summary>
+	/// 手に入れたキャラクター ( 武器 ): overlap is set when the weapon was already held and turned into
+	/// level-limit, kizuna and capsule gains.
+	/// </summary>
 	[Serializable]
 	public class ReceiveCharacter
 	{
+		public int weapon_id;
+		public WeaponParams weaponData;
+		public bool overlap;
+		public int unit_lv_limit_up_count;
+		public int kizuna_lv_up_count;
+		public int add_capsule_count;
 	}
 }

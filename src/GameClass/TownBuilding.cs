@@ -8,10 +8,11 @@ namespace GameClass
 	[Serializable]
 	public class TownBuilding
 	{
-		public int				id;				// TownUtility.TownBuildingId
+		public int				id;					// TownUtility.TownBuildingId
 		public eBuildingType	type;
-		public int				area_id;		// 建っているエリア
+		public int				area_id;			// 建っているエリア
 		public string			name;
 		public string			description;
+		public int				release_town_level;		// 建てられる港レベル
 	}
 }

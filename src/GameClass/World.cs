@@ -2,8 +2,12 @@ using System;
 
 namespace GameClass
 {
+	/// <summary>
+	/// ワールド
+	/// </summary>
 	[Serializable]
 	public class World
 	{
+		public int id;
 	}
 }

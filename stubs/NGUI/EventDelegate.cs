@@ -10,7 +10,8 @@ public class EventDelegate
 {
 	public delegate void Callback();
 
-	/// <summary>One argument of a named method: a fixed value, an object, or a field/property read from an object at call time.</summary>
+	/// <summary>One argument of a named method: a value, or an object (obj), or a field or property
+	/// of that object read at call time (obj and field).</summary>
 	[Serializable]
 	public class Parameter
 	{
@@ -31,13 +32,11 @@ public class EventDelegate
 				if (obj == null) return null;
 				string name = this.field;
 				if (string.IsNullOrEmpty(name)) return obj;
-				Type t = obj.GetType();
 				const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-				FieldInfo fi = t.GetField(name, flags);
+				FieldInfo fi = obj.GetType().GetField(name, flags);
 				if (fi != null) return fi.GetValue(obj);
-				PropertyInfo pi = t.GetProperty(name, flags);
-				if (pi != null) return pi.GetValue(obj, null);
-				return null;
+				PropertyInfo pi = obj.GetType().GetProperty(name, flags);
+				return pi != null ? pi.GetValue(obj, null) : null;
 			}
 			set
 			{
@@ -55,55 +54,11 @@ public class EventDelegate
 	[NonSerialized] Callback m_callback;
 	[NonSerialized] MethodInfo m_method;
 
-	public bool oneShot;
-
 	public EventDelegate() { }
-	public EventDelegate(Callback call) { Set(call); }
-	public EventDelegate(MonoBehaviour target, string methodName) { Set(target, methodName); }
 
-	public MonoBehaviour target
-	{
-		get { return m_target; }
-		set { Set(value, m_method_name); }
-	}
-
-	public string methodName
-	{
-		get { return m_method_name; }
-		set { Set(m_target, value); }
-	}
-
-	/// <summary>One entry for each argument of the named method.</summary>
-	public Parameter[] parameters
-	{
-		get { return m_parameters; }
-	}
-
-	public bool isValid
-	{
-		get
-		{
-			if (m_callback != null) return true;
-			return m_target != null && method != null;
-		}
-	}
-
-	public bool isEnabled
-	{
-		get
-		{
-			if (m_callback != null) return true;
-			return m_target != null && method != null && m_target.enabled;
-		}
-	}
-
-	void Set(Callback call)
+	public EventDelegate(Callback call)
 	{
 		m_callback = call;
-		m_target = null;
-		m_method_name = null;
-		m_method = null;
-		m_parameters = null;
 		if (call != null)
 		{
 			m_target = call.Target as MonoBehaviour;
@@ -111,18 +66,25 @@ public class EventDelegate
 		}
 	}
 
-	void Set(MonoBehaviour target, string methodName)
+	/// <summary>Calls the target's method of that name (public or not); parameters gets one entry for each of its arguments.</summary>
+	public EventDelegate(MonoBehaviour target, string methodName)
 	{
-		m_callback = null;
 		m_target = target;
 		m_method_name = methodName;
-		m_method = null;
-		m_parameters = null;
 		m_method = FindMethod(target, methodName);
 		if (m_method == null) return;
-
 		m_parameters = new Parameter[m_method.GetParameters().Length];
 		for (int i = 0; i < m_parameters.Length; ++i) m_parameters[i] = new Parameter();
+	}
+
+	public Parameter[] parameters
+	{
+		get { return m_parameters; }
+	}
+
+	public bool isValid
+	{
+		get { return m_callback != null || (m_target != null && method != null); }
 	}
 
 	MethodInfo method
@@ -134,7 +96,6 @@ public class EventDelegate
 		}
 	}
 
-	/// <summary>The instance method of that name on the target's class or a base class, public or not.</summary>
 	static MethodInfo FindMethod(MonoBehaviour target, string methodName)
 	{
 		if (target == null || string.IsNullOrEmpty(methodName)) return null;
@@ -182,121 +143,25 @@ public class EventDelegate
 		return true;
 	}
 
-	public void Clear()
-	{
-		Set((Callback)null);
-	}
-
-	public override string ToString()
-	{
-		if (m_target != null) return m_target.GetType().Name + "." + m_method_name;
-		return m_callback != null ? m_method_name : "[delegate]";
-	}
-
-	/// <summary>Runs each delegate of the list once; one-shot ones are taken out after they run.</summary>
+	/// <summary>Runs each delegate of the list, in order.</summary>
 	static public void Execute(List<EventDelegate> list)
 	{
 		if (list == null) return;
-		for (int i = 0; i < list.Count; )
+		foreach (EventDelegate del in list.ToArray())
 		{
-			EventDelegate del = list[i];
-			if (del == null) { ++i; continue; }
-			del.Execute();
-			if (i >= list.Count) break;
-			if (list[i] != del) continue;
-			if (del.oneShot) list.RemoveAt(i);
-			else ++i;
+			if (del != null) del.Execute();
 		}
 	}
 
-	static public bool IsValid(List<EventDelegate> list)
-	{
-		if (list == null) return false;
-		foreach (EventDelegate del in list)
-		{
-			if (del != null && del.isValid) return true;
-		}
-		return false;
-	}
-
-	static public EventDelegate Set(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return null;
-		EventDelegate del = new EventDelegate(callback);
-		list.Clear();
-		list.Add(del);
-		return del;
-	}
-
-	static public void Set(List<EventDelegate> list, EventDelegate del)
-	{
-		if (list == null) return;
-		list.Clear();
-		list.Add(del);
-	}
-
-	static public EventDelegate Add(List<EventDelegate> list, Callback callback)
-	{
-		return Add(list, callback, false);
-	}
-
-	static public EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
-	{
-		if (list == null) return null;
-		foreach (EventDelegate d in list)
-		{
-			if (d != null && d.m_callback != null && d.m_callback.Equals(callback)) return d;
-		}
-		EventDelegate del = new EventDelegate(callback);
-		del.oneShot = oneShot;
-		list.Add(del);
-		return del;
-	}
-
+	/// <summary>Adds the delegate unless an equal one (the same callback, or the same target and method) is in the list already.</summary>
 	static public void Add(List<EventDelegate> list, EventDelegate ev)
-	{
-		Add(list, ev, ev != null && ev.oneShot);
-	}
-
-	/// <summary>Adds the delegate unless an equal one (same callback, or same target and method) is in the list.</summary>
-	static public void Add(List<EventDelegate> list, EventDelegate ev, bool oneShot)
 	{
 		if (list == null || ev == null) return;
 		foreach (EventDelegate d in list)
 		{
 			if (d != null && d.Equals(ev)) return;
 		}
-		ev.oneShot = oneShot;
 		list.Add(ev);
-	}
-
-	static public bool Remove(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return false;
-		for (int i = 0; i < list.Count; ++i)
-		{
-			EventDelegate d = list[i];
-			if (d != null && d.m_callback != null && d.m_callback.Equals(callback))
-			{
-				list.RemoveAt(i);
-				return true;
-			}
-		}
-		return false;
-	}
-
-	static public bool Remove(List<EventDelegate> list, EventDelegate ev)
-	{
-		if (list == null) return false;
-		for (int i = 0; i < list.Count; ++i)
-		{
-			if (list[i] != null && list[i].Equals(ev))
-			{
-				list.RemoveAt(i);
-				return true;
-			}
-		}
-		return false;
 	}
 
 	public override bool Equals(object o)
@@ -310,6 +175,6 @@ public class EventDelegate
 
 	public override int GetHashCode()
 	{
-		return 0;
+		return m_method_name != null ? m_method_name.GetHashCode() : 0;
 	}
 }

@@ -3,33 +3,22 @@ using UnityEngine;
 
 public static class NGUIMath
 {
-	/// <summary>The bounds of every widget under the transform (itself included), in its local space.</summary>
+	/// <summary>The bounds of every enabled widget under the transform (itself included), in its
+	/// local space; inactive objects count too when considerInactive is set.</summary>
 	static public Bounds CalculateRelativeWidgetBounds(Transform trans, bool considerInactive)
 	{
-		return CalculateRelativeWidgetBounds(trans, trans, considerInactive);
-	}
-
-	static public Bounds CalculateRelativeWidgetBounds(Transform relativeTo, Transform content, bool considerInactive)
-	{
-		if (content == null || relativeTo == null) return new Bounds(Vector3.zero, Vector3.zero);
+		if (trans == null) return new Bounds(Vector3.zero, Vector3.zero);
 		bool found = false;
 		Vector3 min = Vector3.zero, max = Vector3.zero;
-		foreach (UIWidget w in content.GetComponentsInChildren<UIWidget>(considerInactive))
+		foreach (UIWidget w in trans.GetComponentsInChildren<UIWidget>(considerInactive))
 		{
 			if (!considerInactive && !w.enabled) continue;
 			foreach (Vector3 wc in w.worldCorners)
 			{
-				Vector3 v = relativeTo.InverseTransformPoint(wc);
-				if (!found)
-				{
-					min = max = v;
-					found = true;
-				}
-				else
-				{
-					min = Vector3.Min(min, v);
-					max = Vector3.Max(max, v);
-				}
+				Vector3 v = trans.InverseTransformPoint(wc);
+				min = found ? Vector3.Min(min, v) : v;
+				max = found ? Vector3.Max(max, v) : v;
+				found = true;
 			}
 		}
 		if (!found) return new Bounds(Vector3.zero, Vector3.zero);
@@ -37,7 +26,7 @@ public static class NGUIMath
 	}
 
 	/// <summary>The pivot as a fraction of the size: (0,0) bottom-left, (1,1) top-right.</summary>
-	static public Vector2 GetPivotOffset(UIWidget.Pivot pv)
+	static internal Vector2 GetPivotOffset(UIWidget.Pivot pv)
 	{
 		float x = (pv == UIWidget.Pivot.TopLeft || pv == UIWidget.Pivot.Left || pv == UIWidget.Pivot.BottomLeft) ? 0f
 			: (pv == UIWidget.Pivot.TopRight || pv == UIWidget.Pivot.Right || pv == UIWidget.Pivot.BottomRight) ? 1f : 0.5f;

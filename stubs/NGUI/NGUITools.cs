@@ -6,7 +6,7 @@ public static class NGUITools
 	/// <summary>A copy of the prefab placed under the parent at its origin, on the parent's layer.</summary>
 	static public GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		GameObject go = Object.Instantiate(prefab) as GameObject;
+		GameObject go = Object.Instantiate(prefab);
 		if (go != null && parent != null)
 		{
 			Transform t = go.transform;

@@ -1,25 +1,13 @@
-// Stands in for NGUI's TweenPosition: tweens the object's position (local, or world when
-// worldSpace) from `from` to `to`.
+// Stands in for NGUI's TweenPosition: tweens the object's local position from `from` to `to`.
 using UnityEngine;
 
 public class TweenPosition : UITweener
 {
 	public Vector3 from;
 	public Vector3 to;
-	public bool worldSpace = false;
-
-	public Vector3 value
-	{
-		get { return worldSpace ? transform.position : transform.localPosition; }
-		set
-		{
-			if (worldSpace) transform.position = value;
-			else transform.localPosition = value;
-		}
-	}
 
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
-		value = from * (1f - factor) + to * factor;
+		transform.localPosition = Vector3.Lerp(from, to, factor);
 	}
 }

@@ -1,5 +1,5 @@
-// Stands in for NGUI's UIAnchor: keeps its object at a side of the screen or of a container
-// widget. runOnlyOnce makes it place the object once and then switch itself off.
+// Stands in for NGUI's UIAnchor: keeps its object at the side of a container widget (the centre
+// unless a side is set); with runOnlyOnce it places the object once and then switches itself off.
 using UnityEngine;
 
 public class UIAnchor : MonoBehaviour
@@ -17,12 +17,9 @@ public class UIAnchor : MonoBehaviour
 		Center,
 	}
 
-	public Camera uiCamera;
 	public GameObject container;
 	public Side side = Side.Center;
 	public bool runOnlyOnce = true;
-	public Vector2 relativeOffset = Vector2.zero;
-	public Vector2 pixelOffset = Vector2.zero;
 
 	void Update()
 	{
@@ -37,8 +34,8 @@ public class UIAnchor : MonoBehaviour
 			float fy = (side == Side.BottomLeft || side == Side.Bottom || side == Side.BottomRight) ? 0f
 				: (side == Side.TopLeft || side == Side.Top || side == Side.TopRight) ? 1f : 0.5f;
 			Vector3 pos = transform.localPosition;
-			pos.x = Mathf.Lerp(min.x, max.x, fx + relativeOffset.x) + pixelOffset.x;
-			pos.y = Mathf.Lerp(min.y, max.y, fy + relativeOffset.y) + pixelOffset.y;
+			pos.x = Mathf.Lerp(min.x, max.x, fx);
+			pos.y = Mathf.Lerp(min.y, max.y, fy);
 			transform.localPosition = pos;
 		}
 		if (runOnlyOnce) enabled = false;

@@ -1,4 +1,5 @@
-// Stands in for NGUI's UIAtlas: a texture and the list of named sprites cut from it.
+// Stands in for NGUI's UIAtlas: a texture (through its material) and the list of named sprites
+// cut from it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,13 +11,6 @@ public class UIAtlas : MonoBehaviour
 	public List<UISpriteData> spriteList
 	{
 		get { return mSprites; }
-		set { mSprites = value; }
-	}
-
-	public Material spriteMaterial
-	{
-		get { return material; }
-		set { material = value; }
 	}
 
 	public Texture texture
@@ -24,13 +18,8 @@ public class UIAtlas : MonoBehaviour
 		get { return material != null ? material.mainTexture : null; }
 	}
 
-	public UISpriteData GetSprite(string name)
+	internal UISpriteData GetSprite(string name)
 	{
-		if (string.IsNullOrEmpty(name)) return null;
-		foreach (UISpriteData sd in mSprites)
-		{
-			if (sd != null && sd.name == name) return sd;
-		}
-		return null;
+		return mSprites.Find(sd => sd != null && sd.name == name);
 	}
 }

@@ -1,5 +1,5 @@
 // Stands in for NGUI's UIButton: runs its onClick delegates when its object gets the "OnClick"
-// message of a touch (see UICamera.Click), and swaps the target sprite with the state.
+// message of a touch (see UICamera.Click), unless it or its collider is switched off.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,82 +10,41 @@ public class UIButton : UIButtonColor
 
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
-	public string hoverSprite;
-	public string pressedSprite;
-	public string disabledSprite;
 	[SerializeField] string mNormalSprite;
 
-	[System.NonSerialized] bool m_disabled;
-
-	/// <summary>False when the button is off, or its collider is, so a touch would not reach it.</summary>
 	public override bool isEnabled
 	{
 		get
 		{
-			if (!enabled || m_disabled) return false;
+			if (!enabled) return false;
 			Collider col = GetComponent<Collider>();
 			return col == null || col.enabled;
 		}
 		set
 		{
-			m_disabled = !value;
 			Collider col = GetComponent<Collider>();
 			if (col != null) col.enabled = value;
-			SetState(value ? State.Normal : State.Disabled, false);
+			else enabled = value;
+			SetState(value ? State.Normal : State.Disabled);
 		}
 	}
 
-	/// <summary>The sprite shown in the Normal state.</summary>
+	/// <summary>The sprite shown when the button is not pressed; setting it shows it on the sprite of the object.</summary>
 	public string normalSprite
 	{
-		get
-		{
-			if (mNormalSprite == null)
-			{
-				UISprite sp = targetSprite;
-				mNormalSprite = sp != null ? sp.spriteName : null;
-			}
-			return mNormalSprite;
-		}
+		get { return mNormalSprite; }
 		set
 		{
 			mNormalSprite = value;
-			if (mState == State.Normal)
-			{
-				UISprite sp = targetSprite;
-				if (sp != null) sp.spriteName = value;
-			}
+			UISprite sp = GetComponent<UISprite>();
+			if (sp != null) sp.spriteName = value;
 		}
-	}
-
-	UISprite targetSprite
-	{
-		get
-		{
-			GameObject go = tweenTarget != null ? tweenTarget : gameObject;
-			return go.GetComponent<UISprite>();
-		}
-	}
-
-	public override void SetState(State state, bool instant)
-	{
-		string normal = normalSprite;
-		base.SetState(state, instant);
-		UISprite sp = targetSprite;
-		if (sp == null) return;
-		string name = normal;
-		switch (state)
-		{
-			case State.Hover: if (!string.IsNullOrEmpty(hoverSprite)) name = hoverSprite; break;
-			case State.Pressed: if (!string.IsNullOrEmpty(pressedSprite)) name = pressedSprite; break;
-			case State.Disabled: if (!string.IsNullOrEmpty(disabledSprite)) name = disabledSprite; break;
-		}
-		if (name != null) sp.spriteName = name;
 	}
 
 	protected virtual void OnClick()
 	{
-		if (current != null || !isEnabled) return;
+		if (!isEnabled) return;
+		UIButton prev = current;
 		current = this;
 		try
 		{
@@ -93,7 +52,7 @@ public class UIButton : UIButtonColor
 		}
 		finally
 		{
-			current = null;
+			current = prev;
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stands in for NGUI's UIButtonColor: follows presses on its object into a Normal / Hover /
-// Pressed / Disabled state and tints the target widget with the colour of that state.
+// Pressed / Disabled state and tints the widget on the object with the colour of that state.
 using UnityEngine;
 
 public class UIButtonColor : UIWidgetContainer
@@ -12,24 +12,22 @@ public class UIButtonColor : UIWidgetContainer
 		Disabled,
 	}
 
-	public GameObject tweenTarget;
 	public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
 	public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
 	public Color disabledColor = Color.grey;
-	public float duration = 0.2f;
 
 	[System.NonSerialized] protected State mState = State.Normal;
 	[System.NonSerialized] bool m_default_color_set;
 	[System.NonSerialized] Color m_default_color;
 
-	/// <summary>The colour of the Normal state; taken from the target widget the first time it is needed.</summary>
+	/// <summary>The colour of the Normal state; the widget's own colour until one is set.</summary>
 	public Color defaultColor
 	{
 		get
 		{
 			if (!m_default_color_set)
 			{
-				UIWidget w = targetWidget;
+				UIWidget w = GetComponent<UIWidget>();
 				m_default_color = w != null ? w.color : Color.white;
 				m_default_color_set = true;
 			}
@@ -45,7 +43,7 @@ public class UIButtonColor : UIWidgetContainer
 	public State state
 	{
 		get { return mState; }
-		set { SetState(value, false); }
+		set { SetState(value); }
 	}
 
 	public virtual bool isEnabled
@@ -54,38 +52,24 @@ public class UIButtonColor : UIWidgetContainer
 		set { enabled = value; }
 	}
 
-	protected UIWidget targetWidget
+	protected virtual void SetState(State state)
 	{
-		get
-		{
-			GameObject go = tweenTarget != null ? tweenTarget : gameObject;
-			return go.GetComponent<UIWidget>();
-		}
-	}
-
-	public virtual void SetState(State state, bool instant)
-	{
-		if (mState == state && !instant) return;
 		Color c = defaultColor;
 		mState = state;
-		switch (state)
-		{
-			case State.Hover: c = hover; break;
-			case State.Pressed: c = pressed; break;
-			case State.Disabled: c = disabledColor; break;
-		}
-		UIWidget w = targetWidget;
+		if (state == State.Hover) c = hover;
+		else if (state == State.Pressed) c = pressed;
+		else if (state == State.Disabled) c = disabledColor;
+		UIWidget w = GetComponent<UIWidget>();
 		if (w != null) w.color = c;
 	}
 
 	protected virtual void OnPress(bool isPressed)
 	{
-		if (!isEnabled) return;
-		SetState(isPressed ? State.Pressed : State.Normal, false);
+		if (isEnabled) SetState(isPressed ? State.Pressed : State.Normal);
 	}
 
 	protected virtual void OnDisable()
 	{
-		if (mState != State.Disabled) SetState(State.Normal, true);
+		if (mState == State.Pressed || mState == State.Hover) SetState(State.Normal);
 	}
 }

@@ -8,7 +8,7 @@ public class UICamera : MonoBehaviour
 	/// <summary>The world position of the last touch.</summary>
 	static public Vector3 lastWorldPosition = Vector3.zero;
 
-	/// <summary>Taps the object: a touch reaches only an active object whose collider, if any, is on.</summary>
+	/// <summary>Taps the object; a touch reaches only an active object whose collider, if it has one, is on.</summary>
 	static public bool Click(GameObject go)
 	{
 		if (go == null || !go.activeInHierarchy) return false;
@@ -16,14 +16,9 @@ public class UICamera : MonoBehaviour
 		if (col != null && !col.enabled) return false;
 
 		lastWorldPosition = go.transform.position;
-		Notify(go, "OnPress", true);
-		Notify(go, "OnPress", false);
-		Notify(go, "OnClick", null);
+		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		if (go.activeInHierarchy) go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		if (go.activeInHierarchy) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		return true;
-	}
-
-	static void Notify(GameObject go, string funcName, object obj)
-	{
-		if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
 	}
 }

@@ -12,17 +12,13 @@ public class UICenterOnChild : MonoBehaviour
 
 	public GameObject centeredObject { get { return m_centered; } }
 
-	UIScrollView scrollView
-	{
-		get { return GetComponentInParent<UIScrollView>(); }
-	}
-
 	/// <summary>Centres on the active child nearest to the middle of the view.</summary>
 	public void Recenter()
 	{
-		UIScrollView sv = scrollView;
+		UIScrollView sv = GetComponentInParent<UIScrollView>();
 		if (sv == null || sv.panel == null) return;
-		Vector3 center = ViewCenter(sv);
+		Vector4 view = sv.panel.finalClipRegion;
+		Vector3 center = sv.transform.TransformPoint(new Vector3(view.x, view.y, 0f));
 		Transform closest = null;
 		float best = float.MaxValue;
 		for (int i = 0; i < transform.childCount; ++i)
@@ -41,22 +37,13 @@ public class UICenterOnChild : MonoBehaviour
 
 	public void CenterOn(Transform target)
 	{
-		UIScrollView sv = scrollView;
-		if (sv == null || target == null) return;
-		Transform panelTrans = sv.transform;
-		Vector4 view = sv.panel != null ? sv.panel.finalClipRegion : Vector4.zero;
-		Vector3 local = panelTrans.InverseTransformPoint(target.position);
-		Vector3 offset = new Vector3(local.x - view.x, local.y - view.y, 0f);
-		if (!sv.canMoveHorizontally) offset.x = 0f;
-		if (!sv.canMoveVertically) offset.y = 0f;
+		UIScrollView sv = GetComponentInParent<UIScrollView>();
+		if (sv == null || sv.panel == null || target == null) return;
+		Vector4 view = sv.panel.finalClipRegion;
+		Vector3 local = sv.transform.InverseTransformPoint(target.position);
+		Vector3 offset = new Vector3(sv.canMoveHorizontally ? local.x - view.x : 0f, sv.canMoveVertically ? local.y - view.y : 0f, 0f);
 		sv.MoveRelative(-offset);
 		m_centered = target.gameObject;
 		if (onCenter != null) onCenter(m_centered);
-	}
-
-	static Vector3 ViewCenter(UIScrollView sv)
-	{
-		Vector4 view = sv.panel.finalClipRegion;
-		return sv.transform.TransformPoint(new Vector3(view.x, view.y, 0f));
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for NGUI's UIDragScrollView: lets a drag on an item move the scroll view it belongs to.
+// Stands in for NGUI's UIDragScrollView: names the scroll view that a drag on its item moves.
 using UnityEngine;
 
 public class UIDragScrollView : MonoBehaviour

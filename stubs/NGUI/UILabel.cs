@@ -1,35 +1,17 @@
-// Stands in for NGUI's UILabel: a widget showing text; it keeps the text, font, size, effect
-// colour and alignment set on it. With no font renderer, glyphs are laid out as fixed cells of
-// fontSize by fontSize for the link lookup.
+// Stands in for NGUI's UILabel: a widget showing text; it keeps the text, fonts, size, spacing,
+// effect colour and alignment set on it. With no font renderer, the link lookup lays the glyphs
+// out as cells of fontSize by fontSize.
 using System.Text.RegularExpressions;
 using UnityEngine;
 
 public class UILabel : UIWidget
 {
-	public enum Effect
-	{
-		None,
-		Shadow,
-		Outline,
-		Outline8,
-	}
-
-	public enum Overflow
-	{
-		ShrinkContent,
-		ClampContent,
-		ResizeFreely,
-		ResizeHeight,
-	}
-
 	[SerializeField] string mText = "";
 	[SerializeField] int mFontSize = 16;
 	[SerializeField] Font mTrueTypeFont;
 	[SerializeField] UIFont mFont;
-	[SerializeField] Effect mEffectStyle = Effect.None;
 	[SerializeField] Color mEffectColor = Color.black;
 	[SerializeField] NGUIText.Alignment mAlignment = NGUIText.Alignment.Automatic;
-	[SerializeField] Overflow mOverflow = Overflow.ShrinkContent;
 	[SerializeField] int mSpacingX = 0;
 	[SerializeField] int mSpacingY = 0;
 
@@ -52,7 +34,7 @@ public class UILabel : UIWidget
 	public int fontSize
 	{
 		get { return mFontSize; }
-		set { if (mFontSize != value) { mFontSize = value; MarkAsChanged(); } }
+		set { mFontSize = value; }
 	}
 
 	/// <summary>The size the text is drawn at; no shrinking is done here.</summary>
@@ -64,49 +46,37 @@ public class UILabel : UIWidget
 	public int spacingX
 	{
 		get { return mSpacingX; }
-		set { if (mSpacingX != value) { mSpacingX = value; MarkAsChanged(); } }
+		set { mSpacingX = value; }
 	}
 
 	public int spacingY
 	{
 		get { return mSpacingY; }
-		set { if (mSpacingY != value) { mSpacingY = value; MarkAsChanged(); } }
+		set { mSpacingY = value; }
 	}
 
 	public Font trueTypeFont
 	{
 		get { return mTrueTypeFont; }
-		set { if (mTrueTypeFont != value) { mTrueTypeFont = value; MarkAsChanged(); } }
+		set { mTrueTypeFont = value; }
 	}
 
 	public UIFont bitmapFont
 	{
 		get { return mFont; }
-		set { if (mFont != value) { mFont = value; MarkAsChanged(); } }
-	}
-
-	public Effect effectStyle
-	{
-		get { return mEffectStyle; }
-		set { if (mEffectStyle != value) { mEffectStyle = value; MarkAsChanged(); } }
+		set { mFont = value; }
 	}
 
 	public Color effectColor
 	{
 		get { return mEffectColor; }
-		set { if (mEffectColor != value) { mEffectColor = value; MarkAsChanged(); } }
+		set { mEffectColor = value; }
 	}
 
 	public NGUIText.Alignment alignment
 	{
 		get { return mAlignment; }
-		set { if (mAlignment != value) { mAlignment = value; MarkAsChanged(); } }
-	}
-
-	public Overflow overflowMethod
-	{
-		get { return mOverflow; }
-		set { if (mOverflow != value) { mOverflow = value; MarkAsChanged(); } }
+		set { mAlignment = value; }
 	}
 
 	/// <summary>The text as it is laid out, rebuilt after each change.</summary>
@@ -121,7 +91,6 @@ public class UILabel : UIWidget
 
 	public override void MarkAsChanged()
 	{
-		base.MarkAsChanged();
 		m_processed_text = null;
 	}
 

@@ -7,17 +7,18 @@ public class UIPanel : UIRect
 	public enum Clipping
 	{
 		None,
-		TextureMask,
 		SoftClip,
-		ConstrainButDontClip,
 	}
 
 	[SerializeField] float mAlpha = 1f;
 	[SerializeField] int mDepth = 0;
-	[SerializeField] Clipping mClipping = Clipping.None;
-	[SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
 	[SerializeField] Vector2 mClipOffset = Vector2.zero;
-	[SerializeField] Vector2 mClipSoftness = new Vector2(4f, 4f);
+
+	/// <summary>How the panel cuts its content: to baseClipRegion, or not at all (the whole screen).</summary>
+	public Clipping clipping = Clipping.None;
+
+	/// <summary>Centre (x, y) and size (z, w) of the clipping rectangle.</summary>
+	public Vector4 baseClipRegion = new Vector4(0f, 0f, 300f, 200f);
 
 	public override float alpha
 	{
@@ -31,41 +32,19 @@ public class UIPanel : UIRect
 		set { mDepth = value; }
 	}
 
-	public Clipping clipping
-	{
-		get { return mClipping; }
-		set { mClipping = value; }
-	}
-
-	/// <summary>Centre (x, y) and size (z, w) of the clipping rectangle.</summary>
-	public Vector4 baseClipRegion
-	{
-		get { return mClipRange; }
-		set { mClipRange = value; }
-	}
-
 	public Vector2 clipOffset
 	{
 		get { return mClipOffset; }
 		set { mClipOffset = value; }
 	}
 
-	public Vector2 clipSoftness
-	{
-		get { return mClipSoftness; }
-		set { mClipSoftness = value; }
-	}
-
-	/// <summary>The clipping rectangle moved by the offset; the whole screen when the panel does not clip.</summary>
-	public Vector4 finalClipRegion
+	/// <summary>The clipping rectangle moved by the offset, in the panel's space.</summary>
+	internal Vector4 finalClipRegion
 	{
 		get
 		{
-			if (mClipping == Clipping.None)
-			{
-				return new Vector4(0f, 0f, Screen.width, Screen.height);
-			}
-			return new Vector4(mClipRange.x + mClipOffset.x, mClipRange.y + mClipOffset.y, mClipRange.z, mClipRange.w);
+			if (clipping == Clipping.None) return new Vector4(mClipOffset.x, mClipOffset.y, Screen.width, Screen.height);
+			return new Vector4(baseClipRegion.x + mClipOffset.x, baseClipRegion.y + mClipOffset.y, baseClipRegion.z, baseClipRegion.w);
 		}
 	}
 

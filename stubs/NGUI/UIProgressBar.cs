@@ -7,17 +7,13 @@ public class UIProgressBar : UIWidgetContainer
 {
 	public delegate void OnDragFinished();
 
-	/// <summary>The bar whose onChange is running.</summary>
-	static public UIProgressBar current;
-
 	public Transform thumb;
 	public UIWidget foregroundWidget;
-	public UIWidget backgroundWidget;
 	public int numberOfSteps = 0;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	public OnDragFinished onDragFinished;
 
-	[SerializeField] protected float mValue = 1f;
+	[SerializeField] float mValue = 1f;
 
 	public float value
 	{
@@ -32,21 +28,12 @@ public class UIProgressBar : UIWidgetContainer
 			mValue = Mathf.Clamp01(value);
 			if (before == this.value) return;
 			ForceUpdate();
-			UIProgressBar prev = current;
-			current = this;
-			try
-			{
-				EventDelegate.Execute(onChange);
-			}
-			finally
-			{
-				current = prev;
-			}
+			EventDelegate.Execute(onChange);
 		}
 	}
 
 	/// <summary>Shows the value on the foreground: a filled sprite's fill amount.</summary>
-	public virtual void ForceUpdate()
+	public void ForceUpdate()
 	{
 		UIBasicSprite sp = foregroundWidget as UIBasicSprite;
 		if (sp != null && sp.type == UIBasicSprite.Type.Filled) sp.fillAmount = value;

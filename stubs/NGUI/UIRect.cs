@@ -4,6 +4,7 @@ using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
+	[System.Serializable]
 	public class AnchorPoint
 	{
 		public Transform target;
@@ -12,18 +13,11 @@ public abstract class UIRect : MonoBehaviour
 
 		public AnchorPoint() { }
 		public AnchorPoint(float relative) { this.relative = relative; }
-
-		public void Set(Transform target, float relative, float absolute)
-		{
-			this.target = target;
-			this.relative = relative;
-			this.absolute = Mathf.FloorToInt(absolute + 0.5f);
-		}
 	}
 
-	public AnchorPoint leftAnchor = new AnchorPoint();
+	public AnchorPoint leftAnchor = new AnchorPoint(0f);
 	public AnchorPoint rightAnchor = new AnchorPoint(1f);
-	public AnchorPoint bottomAnchor = new AnchorPoint();
+	public AnchorPoint bottomAnchor = new AnchorPoint(0f);
 	public AnchorPoint topAnchor = new AnchorPoint(1f);
 
 	public abstract float alpha { get; set; }
@@ -38,44 +32,31 @@ public abstract class UIRect : MonoBehaviour
 		}
 	}
 
-	public bool isAnchored
-	{
-		get { return leftAnchor.target != null || rightAnchor.target != null || bottomAnchor.target != null || topAnchor.target != null; }
-	}
-
 	/// <summary>Anchors all four edges to the target's edges, with no offset.</summary>
 	public void SetAnchor(Transform t)
 	{
-		leftAnchor.Set(t, 0f, 0f);
-		rightAnchor.Set(t, 1f, 0f);
-		bottomAnchor.Set(t, 0f, 0f);
-		topAnchor.Set(t, 1f, 0f);
+		leftAnchor.target = rightAnchor.target = bottomAnchor.target = topAnchor.target = t;
+		leftAnchor.relative = bottomAnchor.relative = 0f;
+		rightAnchor.relative = topAnchor.relative = 1f;
+		leftAnchor.absolute = rightAnchor.absolute = bottomAnchor.absolute = topAnchor.absolute = 0;
 		UpdateAnchors();
-	}
-
-	public void SetAnchor(GameObject go)
-	{
-		SetAnchor(go != null ? go.transform : null);
 	}
 
 	/// <summary>Moves the anchored edges to their targets now.</summary>
 	public virtual void UpdateAnchors() { }
 
-	/// <summary>The target's left, bottom, right and top edges in the given transform's local space;
+	/// <summary>The target's left, bottom, right and top edges in the given transform's space;
 	/// a target without a widget counts as a point.</summary>
 	static protected Vector4 GetEdges(Transform target, Transform space)
 	{
 		UIWidget w = target.GetComponent<UIWidget>();
-		Vector3 a, b;
+		Vector3 a = target.position;
+		Vector3 b = a;
 		if (w != null)
 		{
 			Vector3[] c = w.worldCorners;
 			a = c[0];
 			b = c[2];
-		}
-		else
-		{
-			a = b = target.position;
 		}
 		if (space != null)
 		{

@@ -1,8 +1,6 @@
-// Stands in for NGUI's UIRoot: the top of a user-interface tree, with its virtual screen height.
+// Stands in for NGUI's UIRoot: marks the top of a user-interface tree.
 using UnityEngine;
 
 public class UIRoot : MonoBehaviour
 {
-	public int manualWidth = 1280;
-	public int manualHeight = 720;
 }

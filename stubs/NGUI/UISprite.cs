@@ -10,50 +10,22 @@ public class UISprite : UIBasicSprite
 	public UIAtlas atlas
 	{
 		get { return mAtlas; }
-		set
-		{
-			if (mAtlas != value)
-			{
-				mAtlas = value;
-				MarkAsChanged();
-			}
-		}
+		set { mAtlas = value; }
 	}
 
 	public string spriteName
 	{
 		get { return mSpriteName; }
-		set
-		{
-			if (mSpriteName != value)
-			{
-				mSpriteName = value;
-				MarkAsChanged();
-			}
-		}
+		set { mSpriteName = value; }
 	}
 
-	public UISpriteData GetAtlasSprite()
-	{
-		return mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
-	}
-
-	public override Material material
-	{
-		get { return mAtlas != null ? mAtlas.spriteMaterial : base.material; }
-		set { base.material = value; }
-	}
-
-	/// <summary>Takes the sprite's own size from the atlas.</summary>
+	/// <summary>Also takes the sprite's own size from the atlas, for simple and filled sprites.</summary>
 	public override void MakePixelPerfect()
 	{
 		base.MakePixelPerfect();
-		UISpriteData sd = GetAtlasSprite();
-		if (sd == null) return;
-		if (type == Type.Simple || type == Type.Filled)
-		{
-			width = sd.width + sd.paddingLeft + sd.paddingRight;
-			height = sd.height + sd.paddingTop + sd.paddingBottom;
-		}
+		UISpriteData sd = mAtlas != null ? mAtlas.GetSprite(mSpriteName) : null;
+		if (sd == null || (type != Type.Simple && type != Type.Filled)) return;
+		width = sd.width;
+		height = sd.height;
 	}
 }

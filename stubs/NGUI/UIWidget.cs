@@ -1,5 +1,5 @@
 // Stands in for NGUI's UIWidget: a rectangle on the screen that keeps its colour, alpha, depth,
-// size and pivot. Nothing is drawn.
+// size, pivot and material. Nothing is drawn.
 using UnityEngine;
 
 public class UIWidget : UIRect
@@ -24,9 +24,7 @@ public class UIWidget : UIRect
 	[SerializeField] protected int mDepth = 0;
 	[SerializeField] protected Material mMat;
 
-	bool m_changed = true;
-
-	public virtual Color color
+	public Color color
 	{
 		get { return mColor; }
 		set
@@ -34,7 +32,7 @@ public class UIWidget : UIRect
 			if (mColor != value)
 			{
 				mColor = value;
-				m_changed = true;
+				MarkAsChanged();
 			}
 		}
 	}
@@ -53,54 +51,38 @@ public class UIWidget : UIRect
 	public int depth
 	{
 		get { return mDepth; }
-		set { mDepth = value; m_changed = true; }
+		set { mDepth = value; }
 	}
 
-	public Pivot pivot
-	{
-		get { return mPivot; }
-		set { mPivot = value; m_changed = true; }
-	}
-
-	public virtual int width
+	public int width
 	{
 		get { return mWidth; }
-		set { mWidth = Mathf.Max(value, minWidth); m_changed = true; }
+		set { mWidth = Mathf.Max(value, 2); MarkAsChanged(); }
 	}
 
-	public virtual int height
+	public int height
 	{
 		get { return mHeight; }
-		set { mHeight = Mathf.Max(value, minHeight); m_changed = true; }
+		set { mHeight = Mathf.Max(value, 2); MarkAsChanged(); }
 	}
-
-	public virtual int minWidth { get { return 2; } }
-	public virtual int minHeight { get { return 2; } }
 
 	public Vector2 localSize
 	{
 		get { return new Vector2(mWidth, mHeight); }
 	}
 
-	public virtual Material material
+	public Material material
 	{
 		get { return mMat; }
-		set { mMat = value; m_changed = true; }
-	}
-
-	public bool hasChanged { get { return m_changed; } }
-
-	public Vector2 pivotOffset
-	{
-		get { return NGUIMath.GetPivotOffset(mPivot); }
+		set { mMat = value; MarkAsChanged(); }
 	}
 
 	/// <summary>Bottom-left, top-left, top-right, bottom-right in the widget's own space.</summary>
-	public Vector3[] localCorners
+	internal Vector3[] localCorners
 	{
 		get
 		{
-			Vector2 po = pivotOffset;
+			Vector2 po = NGUIMath.GetPivotOffset(mPivot);
 			float x0 = -po.x * mWidth;
 			float y0 = -po.y * mHeight;
 			float x1 = x0 + mWidth;
@@ -109,7 +91,7 @@ public class UIWidget : UIRect
 		}
 	}
 
-	public Vector3[] worldCorners
+	internal Vector3[] worldCorners
 	{
 		get
 		{
@@ -119,10 +101,9 @@ public class UIWidget : UIRect
 		}
 	}
 
-	/// <summary>Asks for the widget to be rebuilt.</summary>
+	/// <summary>Asks for the widget to be rebuilt; there is no mesh to rebuild here.</summary>
 	public virtual void MarkAsChanged()
 	{
-		m_changed = true;
 	}
 
 	/// <summary>Fits the box collider on the object, if any, to the widget's rectangle.</summary>
@@ -137,7 +118,7 @@ public class UIWidget : UIRect
 		box.size = new Vector3(mWidth, mHeight, box.size.z);
 	}
 
-	/// <summary>Sizes the widget to its content; a plain widget has none.</summary>
+	/// <summary>Puts the widget on whole pixels; sprites also take their own size.</summary>
 	public virtual void MakePixelPerfect()
 	{
 		Vector3 pos = transform.localPosition;
@@ -148,9 +129,9 @@ public class UIWidget : UIRect
 
 	public override void UpdateAnchors()
 	{
-		if (!isAnchored) return;
+		if (leftAnchor.target == null && rightAnchor.target == null && bottomAnchor.target == null && topAnchor.target == null) return;
 		Transform space = transform.parent;
-		Vector2 po = pivotOffset;
+		Vector2 po = NGUIMath.GetPivotOffset(mPivot);
 		Vector3 pos = transform.localPosition;
 		float left = pos.x - po.x * mWidth;
 		float bottom = pos.y - po.y * mHeight;
@@ -178,11 +159,10 @@ public class UIWidget : UIRect
 			top = Mathf.Lerp(e.y, e.w, topAnchor.relative) + topAnchor.absolute;
 		}
 
-		mWidth = Mathf.Max(Mathf.RoundToInt(right - left), minWidth);
-		mHeight = Mathf.Max(Mathf.RoundToInt(top - bottom), minHeight);
+		mWidth = Mathf.Max(Mathf.RoundToInt(right - left), 2);
+		mHeight = Mathf.Max(Mathf.RoundToInt(top - bottom), 2);
 		pos.x = left + po.x * mWidth;
 		pos.y = bottom + po.y * mHeight;
 		transform.localPosition = pos;
-		m_changed = true;
 	}
 }

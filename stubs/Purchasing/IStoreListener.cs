@@ -1,4 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): what the game implements to hear from the store.
+using UnityEngine.Purchasing.Extension;
+
 namespace UnityEngine.Purchasing
 {
 	public interface IStoreListener

@@ -3,6 +3,7 @@
 // one frame later (as a real store answers later), unpaid unless a test has called StandInBilling.AnswerPaid.
 using System;
 using System.Collections.Generic;
+using UnityEngine.Purchasing.Extension;
 
 namespace UnityEngine.Purchasing
 {

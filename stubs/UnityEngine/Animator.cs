@@ -53,7 +53,6 @@ namespace UnityEngine
 			else if (!same) m_Time[l] = 0f;
 		}
 
-		public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName, -1, 0f); }
 		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer, 0f); }
 
 		// Layer names come from the controller asset, which can't be had: no layer is found.
@@ -76,10 +75,7 @@ namespace UnityEngine
 		}
 
 		public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }
-		public void SetBool(int id, bool value) { m_Parameters[id] = value; }
-		public bool GetBool(string name) { object v; return m_Parameters.TryGetValue(StringToHash(name), out v) && v is bool && (bool)v; }
 		public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
-		public float GetFloat(string name) { object v; return m_Parameters.TryGetValue(StringToHash(name), out v) && v is float ? (float)v : 0f; }
 		public void SetTrigger(string name) { m_Triggers.Add(StringToHash(name)); }
 		public void SetTrigger(int id) { m_Triggers.Add(id); }
 

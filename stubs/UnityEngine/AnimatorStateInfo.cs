@@ -16,6 +16,5 @@ namespace UnityEngine
 		public int fullPathHash { get { return m_Hash; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public bool loop { get { return false; } }
-		public float length { get { return 1f; } }
 	}
 }

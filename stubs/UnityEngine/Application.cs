@@ -6,11 +6,6 @@ namespace UnityEngine
 {
 	public static class Application
 	{
-		internal static bool s_Quitting;
-
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-		public static event LogCallback logMessageReceived;
-
 		public static string persistentDataPath
 		{
 			get
@@ -22,7 +17,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static string productName { get; set; } = "Game";
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool isQuitting { get { return s_Quitting; } }
 
 		public static bool HasProLicense() { return false; }
 		// Nothing is drawn: the capture is a blank (clear) PNG of the screen's size, written where Unity writes
@@ -77,16 +71,7 @@ namespace UnityEngine
 			s.Write(tail, 0, 4);
 		}
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
-		public static void Quit()
-		{
-			s_Quitting = true;
-			PlayerPrefs.Save();
-		}
-
-		internal static void RaiseLog(string condition, string stackTrace, LogType type)
-		{
-			LogCallback handler = logMessageReceived;
-			if (handler != null) handler(condition, stackTrace, type);
-		}
+		// There is no process of the player's own to end: the start program decides when to stop.
+		public static void Quit() { Debug.Log("Application.Quit"); }
 	}
 }

@@ -10,9 +10,7 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool isPlaying { get { return m_Playing; } }
 
 		public void Play() { m_Playing = clip != null; m_PlayTime = 0f; }
@@ -20,8 +18,6 @@ namespace UnityEngine
 		public void Stop() { m_Playing = false; m_Paused = false; }
 		public void Pause() { m_Paused = m_Playing; m_Playing = false; }
 		public void UnPause() { if (m_Paused) m_Playing = true; m_Paused = false; }
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
 		internal override bool EngineTicks { get { return true; } }
 		internal override void EngineUpdate(float deltaTime)

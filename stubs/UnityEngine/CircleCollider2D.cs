@@ -7,7 +7,7 @@ namespace UnityEngine
 
 		public float radius { get { return m_Radius; } set { m_Radius = value; } }
 
-		float WorldRadius { get { Vector3 s = transform.lossyScale; return m_Radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); } }
+		internal float WorldRadius { get { Vector3 s = transform.lossyScale; return m_Radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); } }
 
 		public override Bounds bounds
 		{

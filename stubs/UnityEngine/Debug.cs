@@ -1,5 +1,5 @@
 // Stands in for the Unity engine: UnityEngine.Debug, the log. Messages go to the console (EngineHost.LogLevel
-// chooses how much) and to Application.logMessageReceived.
+// chooses how much).
 using System;
 
 namespace UnityEngine
@@ -35,7 +35,6 @@ namespace UnityEngine
 				if (type == LogType.Log) Console.Out.WriteLine(text);
 				else Console.Error.WriteLine("[" + type + "] " + text + (stackTrace != null ? "\n" + stackTrace : ""));
 			}
-			Application.RaiseLog(text, stackTrace ?? "", type);
 		}
 	}
 }

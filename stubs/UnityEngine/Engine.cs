@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -21,10 +20,10 @@ namespace UnityEngine
 		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> s_DestroyQueue = new List<KeyValuePair<Object, float>>();
-		static readonly Dictionary<int, KeyValuePair<string, int>> s_Scenes = new Dictionary<int, KeyValuePair<string, int>>();
-		static readonly Dictionary<string, MethodInfo> s_MethodCache = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> s_MethodCache = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 		static int s_NextSceneHandle = 1;
-		internal static int s_ActiveSceneHandle;
+		static int s_ActiveSceneHandle = s_NextSceneHandle++;
+		internal static string s_ActiveSceneName = "";
 		static PendingScene s_PendingScene;
 
 		class InvokeEntry
@@ -39,24 +38,10 @@ namespace UnityEngine
 		class PendingScene
 		{
 			public string name;
-			public int buildIndex;
-			public LoadSceneMode mode;
 			public AsyncOperation operation;
 		}
 
 		enum Phase { Fixed, Update, EndOfFrame }
-
-		static Engine()
-		{
-			s_Scenes[DontDestroyOnLoadHandle] = new KeyValuePair<string, int>("DontDestroyOnLoad", -1);
-			NewActiveScene("", -1);
-		}
-
-		static void NewActiveScene(string name, int buildIndex)
-		{
-			s_ActiveSceneHandle = s_NextSceneHandle++;
-			s_Scenes[s_ActiveSceneHandle] = new KeyValuePair<string, int>(name, buildIndex);
-		}
 
 		// ---- registry ----
 
@@ -72,16 +57,6 @@ namespace UnityEngine
 			s_Objects.RemoveAll(g => g.m_Destroyed);
 			return new List<GameObject>(s_Objects);
 		}
-
-		internal static Scene SceneOf(GameObject go)
-		{
-			if (go.m_IsAsset || go.m_Destroyed) return new Scene(0);
-			return new Scene(go.m_Transform.root.m_GameObject.m_SceneHandle);
-		}
-
-		internal static string SceneName(int handle) { KeyValuePair<string, int> s; return s_Scenes.TryGetValue(handle, out s) ? s.Key : null; }
-		internal static int SceneBuildIndex(int handle) { KeyValuePair<string, int> s; return s_Scenes.TryGetValue(handle, out s) ? s.Value : -1; }
-		internal static bool SceneLoaded(int handle) { return s_Scenes.ContainsKey(handle) && handle != 0; }
 
 		internal static List<GameObject> Roots(int sceneHandle)
 		{
@@ -204,7 +179,7 @@ namespace UnityEngine
 		// Finds a parameterless instance method by name, private ones and those of base classes too.
 		internal static MethodInfo FindMethod(Type type, string name)
 		{
-			string key = type.AssemblyQualifiedName + ":" + name;
+			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
 			MethodInfo found;
 			if (s_MethodCache.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
@@ -257,6 +232,7 @@ namespace UnityEngine
 		internal static void RunFixedUpdate()
 		{
 			CallAll("FixedUpdate");
+			Physics2D.Simulate();
 		}
 
 		internal static void RunUpdate()
@@ -631,26 +607,21 @@ namespace UnityEngine
 
 		// ---- scenes ----
 
-		internal static void LoadScene(string name, int buildIndex, LoadSceneMode mode, AsyncOperation operation)
+		internal static void LoadScene(string name, AsyncOperation operation)
 		{
 			if (s_PendingScene != null && s_PendingScene.operation != null) s_PendingScene.operation.m_IsDone = true;
-			s_PendingScene = new PendingScene { name = name, buildIndex = buildIndex, mode = mode, operation = operation };
+			s_PendingScene = new PendingScene { name = name, operation = operation };
 		}
 
-		static void ProcessSceneLoad()
+		internal static void ProcessSceneLoad()
 		{
 			PendingScene p = s_PendingScene;
 			if (p == null) return;
-			if (p.operation != null && !p.operation.allowSceneActivation) { p.operation.m_Progress = 0.9f; return; }
 			s_PendingScene = null;
-			if (p.mode == LoadSceneMode.Single)
-			{
-				foreach (GameObject go in SceneObjects())
-					if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_SceneHandle != DontDestroyOnLoadHandle) DestroyGameObject(go);
-				foreach (int handle in new List<int>(s_Scenes.Keys))
-					if (handle != DontDestroyOnLoadHandle) s_Scenes.Remove(handle);
-			}
-			NewActiveScene(p.name, p.buildIndex);
+			foreach (GameObject go in SceneObjects())
+				if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_SceneHandle != DontDestroyOnLoadHandle) DestroyGameObject(go);
+			s_ActiveSceneHandle = s_NextSceneHandle++;
+			s_ActiveSceneName = p.name;
 			Time.s_LevelLoadTime = Time.time;
 			Action build;
 			if (EngineHost.s_SceneBuilders.TryGetValue(p.name, out build))
@@ -658,8 +629,8 @@ namespace UnityEngine
 				try { build(); }
 				catch (Exception e) { HandleException(e); }
 			}
-			if (p.operation != null) { p.operation.m_Progress = 1f; p.operation.m_IsDone = true; }
-			SceneManager.RaiseSceneLoaded(new Scene(s_ActiveSceneHandle), p.mode);
+			else Debug.LogError("Scene '" + p.name + "' couldn't be loaded: no builder is registered with EngineHost.RegisterScene.");
+			if (p.operation != null) p.operation.m_IsDone = true;
 		}
 
 		// ---- Instantiate ----
@@ -758,7 +729,7 @@ namespace UnityEngine
 
 		static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsNotSerialized) return false;
+			if (f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
 			if (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) return false;
 			return IsSerializableType(f.FieldType, 0);
 		}
@@ -771,7 +742,7 @@ namespace UnityEngine
 			if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType(), depth + 1);
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0], depth + 1);
 			if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsGenericType) return false;
-			return t.IsSerializable || (t.IsValueType && t.Namespace == "UnityEngine");
+			return t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Namespace == "UnityEngine");
 		}
 
 		static object CopyValue(object v, Dictionary<Object, Object> map, bool all, int depth, out bool skip)
@@ -815,7 +786,7 @@ namespace UnityEngine
 				foreach (DictionaryEntry e in (IDictionary)v) dict[e.Key] = e.Value;
 				return dict;
 			}
-			if (t.IsSerializable && !t.IsGenericType)
+			if (t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType)
 			{
 				object copy;
 				try { copy = Activator.CreateInstance(t, true); }
@@ -845,9 +816,8 @@ namespace UnityEngine
 			s_Invokes.Clear();
 			s_DestroyQueue.Clear();
 			s_PendingScene = null;
-			s_Scenes.Clear();
-			s_Scenes[DontDestroyOnLoadHandle] = new KeyValuePair<string, int>("DontDestroyOnLoad", -1);
-			NewActiveScene("", -1);
+			s_ActiveSceneHandle = s_NextSceneHandle++;
+			s_ActiveSceneName = "";
 		}
 	}
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
 	public static class EngineHost
 	{
 		internal static readonly Dictionary<string, Action> s_SceneBuilders = new Dictionary<string, Action>();
-		internal static readonly List<string> s_SceneNames = new List<string>();
 
 		// Game time that one frame lasts (before Time.timeScale).
 		public static float FrameTime = 1f / 30f;
@@ -36,18 +35,20 @@ namespace UnityEngine
 		public static string PersistentDataPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "persistent");
 
 		// Registers what a scene holds (a scene file can't be had): build() runs when SceneManager loads it,
-		// and creates the scene's objects. Scenes get build indexes in the order they are registered.
+		// and creates the scene's objects.
 		public static void RegisterScene(string name, Action build)
 		{
 			s_SceneBuilders[name] = build;
-			if (!s_SceneNames.Contains(name)) s_SceneNames.Add(name);
 		}
+
+		// The name of the scene loaded last ("" before any).
+		public static string ActiveScene { get { return Engine.s_ActiveSceneName; } }
 
 		// Loads a scene at once, as the player does with the first scene.
 		public static void LoadFirstScene(string name)
 		{
 			SceneManager.LoadScene(name);
-			Engine.RunLateUpdate();
+			Engine.ProcessSceneLoad();
 		}
 
 		// Runs one frame: FixedUpdate steps, Start of new behaviours, Update, Invoke calls, coroutines,
@@ -132,8 +133,8 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			Resources.ClearCache();
+			Physics2D.Reset();
 			PlayerPrefs.Reload();
-			Application.s_Quitting = false;
 		}
 	}
 }

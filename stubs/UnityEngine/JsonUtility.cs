@@ -20,7 +20,7 @@ namespace UnityEngine
 				foreach (Type t in chain)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
-						if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+						if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 						if (f.IsPublic || f.GetCustomAttributes(typeof(SerializeField), true).Length > 0) members.Add(f);
 					}
 				return members;

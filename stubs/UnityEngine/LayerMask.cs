@@ -1,22 +1,12 @@
-// Stands in for the Unity engine: UnityEngine.LayerMask. Layers are named in EngineHost order: Unity's
-// built-in ones, then any the game asks for get the next free number.
-using System;
+// Stands in for the Unity engine: UnityEngine.LayerMask. There is no project settings file: the layers are
+// Unity's built-in ones, and each other name the game asks for gets the next free number.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	[Serializable]
 	public struct LayerMask
 	{
 		static readonly List<string> s_Names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-
-		[SerializeField]
-		int m_Mask;
-
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
 
 		public static int NameToLayer(string layerName)
 		{

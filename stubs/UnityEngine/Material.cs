@@ -13,30 +13,20 @@ namespace UnityEngine
 		{
 			shader = source.shader;
 			m_Values = new Dictionary<string, object>(source.m_Values);
-			renderQueue = source.renderQueue;
 			name = source.name;
 		}
 
 		public Shader shader { get; set; }
-		public int renderQueue { get; set; } = 2000;
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Color color { get { return Get("_Color", Color.white); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		T Get<T>(string name, T fallback) { object v; return m_Values.TryGetValue(name, out v) && v is T ? (T)v : fallback; }
 
-		public bool HasProperty(string name) { return m_Values.ContainsKey(name); }
 		public void SetFloat(string name, float value) { m_Values[name] = value; }
 		public void SetFloat(int nameID, float value) { SetFloat(Shader.PropertyName(nameID), value); }
 		public float GetFloat(string name) { return Get(name, 0f); }
-		public float GetFloat(int nameID) { return GetFloat(Shader.PropertyName(nameID)); }
-		public void SetInt(string name, int value) { m_Values[name] = (float)value; }
-		public int GetInt(string name) { return (int)Get(name, 0f); }
 		public void SetColor(string name, Color value) { m_Values[name] = value; }
 		public void SetColor(int nameID, Color value) { SetColor(Shader.PropertyName(nameID), value); }
-		public Color GetColor(string name) { return Get(name, Color.white); }
-		public Color GetColor(int nameID) { return GetColor(Shader.PropertyName(nameID)); }
-		public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
 		public void SetTexture(string name, Texture value) { m_Values[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 	}

@@ -7,17 +7,13 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 
-		public bool isEmpty { get { return m_Values.Count == 0; } }
 		public void Clear() { m_Values.Clear(); }
 		public void SetFloat(string name, float value) { m_Values[name] = value; }
 		public void SetFloat(int nameID, float value) { SetFloat(Shader.PropertyName(nameID), value); }
-		public float GetFloat(string name) { object v; return m_Values.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
 		public void SetColor(string name, Color value) { m_Values[name] = value; }
 		public void SetColor(int nameID, Color value) { SetColor(Shader.PropertyName(nameID), value); }
-		public Color GetColor(string name) { object v; return m_Values.TryGetValue(name, out v) && v is Color ? (Color)v : Color.clear; }
 		public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
 		public void SetVector(int nameID, Vector4 value) { SetVector(Shader.PropertyName(nameID), value); }
-		public void SetTexture(string name, Texture value) { m_Values[name] = value; }
 
 		internal void CopyFrom(MaterialPropertyBlock other)
 		{

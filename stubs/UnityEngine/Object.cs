@@ -70,24 +70,8 @@ namespace UnityEngine
 		public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
 		[Obsolete("use Object.Destroy instead.")]
 		public static void DestroyObject(Object obj) { Engine.Destroy(obj, 0f); }
-		[Obsolete("use Object.Destroy instead.")]
-		public static void DestroyObject(Object obj, float t) { Engine.Destroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyImmediate(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Engine.DestroyImmediate(obj); }
 		public static void DontDestroyOnLoad(Object target) { Engine.DontDestroyOnLoad(target); }
 
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object FindObjectOfType(Type type)
-		{
-			foreach (Object o in Engine.FindObjects(type, false)) return o;
-			return null;
-		}
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			List<T> list = new List<T>();
-			foreach (Object o in Engine.FindObjects(typeof(T), false)) list.Add((T)o);
-			return list.ToArray();
-		}
-		public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjects(type, false).ToArray(); }
 	}
 }

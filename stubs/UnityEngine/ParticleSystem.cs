@@ -1,6 +1,6 @@
 // Stands in for the Unity engine: UnityEngine.ParticleSystem. Nothing is drawn: it keeps its settings, plays
 // from creation as play-on-awake systems do, and stops after its duration unless it loops. Emitted particles
-// live until their lifetime is over.
+// live five seconds.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,7 +20,6 @@ namespace UnityEngine
 		public uint randomSeed { get; set; }
 		public Color startColor { get; set; } = Color.white;
 		public float startSize { get; set; } = 1f;
-		public float startLifetime { get; set; } = 5f;
 
 		public bool isPlaying { get { return m_Playing; } }
 		public int particleCount { get { return m_Particles.Count; } }
@@ -59,7 +58,7 @@ namespace UnityEngine
 				Particle p = new Particle();
 				p.startColor = startColor;
 				p.startSize = startSize;
-				p.remainingLifetime = startLifetime;
+				p.remainingLifetime = 5f;
 				p.position = transform.position;
 				p.randomSeed = (uint)Random.Range(1, int.MaxValue);
 				m_Particles.Add(p);

@@ -36,36 +36,10 @@ namespace UnityEngine
 			JToken v = Values[key];
 			return v != null && v.Type == JTokenType.Integer ? (int)v : defaultValue;
 		}
-		public static void SetInt(string key, int value) { Set(key, new JValue(value)); }
 
-		public static string GetString(string key) { return GetString(key, ""); }
-		public static string GetString(string key, string defaultValue)
+		public static void SetInt(string key, int value)
 		{
-			JToken v = Values[key];
-			return v != null && v.Type == JTokenType.String ? (string)v : defaultValue;
-		}
-		public static void SetString(string key, string value) { Set(key, new JValue(value)); }
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-			Save();
-		}
-		public static void DeleteAll()
-		{
-			s_Values = new JObject();
-			Save();
-		}
-
-		static void Set(string key, JValue value)
-		{
-			Values[key] = value;
-			Save();
-		}
-
-		public static void Save()
-		{
-			if (s_Values == null) return;
+			Values[key] = new JValue(value);
 			string path = EngineHost.PlayerPrefsPath;
 			string dir = Path.GetDirectoryName(path);
 			if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);

@@ -11,7 +11,6 @@ namespace UnityEngine
 		MaterialPropertyBlock m_PropertyBlock;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public bool isVisible { get { return m_Enabled && m_GameObject.activeInHierarchy; } }
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingLayerID { get; set; }
@@ -23,7 +22,6 @@ namespace UnityEngine
 			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
 			set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
 		}
-		public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; } }
 
 		// As in Unity, reading material gives this renderer its own copy of the shared one.
 		public Material material
@@ -35,16 +33,6 @@ namespace UnityEngine
 				return m_Materials[0];
 			}
 			set { sharedMaterial = value; }
-		}
-		public Material[] materials
-		{
-			get
-			{
-				for (int i = 0; i < m_Materials.Length; i++)
-					if (m_Materials[i] != null && !m_Materials[i].m_Instance) { m_Materials[i] = new Material(m_Materials[i]); m_Materials[i].m_Instance = true; }
-				return (Material[])m_Materials.Clone();
-			}
-			set { sharedMaterials = value; }
 		}
 
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: UnityEngine.RigidbodyConstraints2D; FreezeAll keeps the body still.
+// Stands in for the Unity engine: UnityEngine.RigidbodyConstraints2D.
 using System;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
-// Stands in for the Unity engine: UnityEngine.SpriteRenderer. It keeps its sprite, colour and flips; its
-// bounds come from the sprite. Nothing is drawn.
+// Stands in for the Unity engine: UnityEngine.SpriteRenderer. It keeps its sprite and colour. Nothing is drawn.
 namespace UnityEngine
 {
 	public sealed class SpriteRenderer : Renderer
@@ -9,7 +8,5 @@ namespace UnityEngine
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 	}
 }

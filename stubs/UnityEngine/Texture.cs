@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: UnityEngine.Texture. Nothing is drawn: a texture keeps its size and settings.
+// Stands in for the Unity engine: UnityEngine.Texture. Nothing is drawn: a texture keeps its size.
 namespace UnityEngine
 {
 	public class Texture : Object
@@ -8,7 +8,5 @@ namespace UnityEngine
 
 		public virtual int width { get { return m_Width; } set { m_Width = value; } }
 		public virtual int height { get { return m_Height; } set { m_Height = value; } }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
 	}
 }

@@ -8,9 +8,7 @@ namespace UnityEngine
 		byte[] m_Data;
 
 		public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { this.format = format; }
 
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 
 		public bool LoadImage(byte[] data)
 		{

@@ -22,13 +22,12 @@ namespace UnityEngine
 		Task m_Task;
 		byte[] m_Bytes = new byte[0];
 		string m_Error;
-		Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
 		volatile bool m_Done;
 
-		public WWW(string url) : this(url, (byte[])null, null) { }
+		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+
+		WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			m_Url = url;
 			lock (s_Pending) s_Pending.Add(this);
@@ -60,11 +59,6 @@ namespace UnityEngine
 				using (HttpResponseMessage response = await s_Client.SendAsync(request, m_Cancel.Token))
 				{
 					m_Bytes = await response.Content.ReadAsByteArrayAsync();
-					Dictionary<string, string> h = new Dictionary<string, string>();
-					h["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
-					foreach (KeyValuePair<string, IEnumerable<string>> p in response.Headers) h[p.Key.ToUpperInvariant()] = string.Join(", ", p.Value);
-					foreach (KeyValuePair<string, IEnumerable<string>> p in response.Content.Headers) h[p.Key.ToUpperInvariant()] = string.Join(", ", p.Value);
-					m_ResponseHeaders = h;
 					if ((int)response.StatusCode >= 400) m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
 				}
 			}
@@ -79,7 +73,6 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get { return m_Url; } }
 		public bool isDone { get { return m_Done; } }
 		public float progress { get { return m_Done ? 1f : 0f; } }
 		public string error { get { return m_Done ? m_Error : null; } }
@@ -93,7 +86,6 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(b, start, b.Length - start);
 			}
 		}
-		public Dictionary<string, string> responseHeaders { get { return m_ResponseHeaders; } }
 		public Texture2D textureNonReadable
 		{
 			get

@@ -1,7 +1,5 @@
-// Stands in for the Unity engine: UnityEngine.Events.UnityAction, the engine's callback delegates.
+// Stands in for the Unity engine: UnityEngine.Events.UnityAction, the engine's callback delegate.
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }

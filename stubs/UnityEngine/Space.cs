@@ -1,9 +1,0 @@
-// Stands in for the Unity engine: UnityEngine.Space, the frame Transform moves in.
-namespace UnityEngine
-{
-	public enum Space
-	{
-		World = 0,
-		Self = 1
-	}
-}

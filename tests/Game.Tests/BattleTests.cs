@@ -1,0 +1,211 @@
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Battle: the AI brain driving a scripted part or enemy, the unit state machine, the wave
+	/// targets, the manager caches and the animation events reaching their unit.
+	/// </summary>
+	[Collection("Engine")]
+	public class BattleTests
+	{
+		public BattleTests()
+		{
+			EngineHost.Reset();
+		}
+
+		static AIBrain Brain(AIElement _part, string _script)
+		{
+			AIBrain brain = _part.gameObject.AddComponent<AIBrain>();
+			brain.LoadScript(Encoding.UTF8.GetBytes(_script));
+			brain.Init(_part, "test");
+			return brain;
+		}
+
+		static AIElement Part()
+		{
+			return new GameObject("part").AddComponent<AIElement>();
+		}
+
+		/// <summary>A unit root with the model two levels down, where animation events arrive.</summary>
+		static T Unit<T>(out GameObject _model) where T : Component
+		{
+			GameObject root = new GameObject("unit");
+			GameObject image = new GameObject("UnitImage");
+			image.transform.parent = root.transform;
+			_model = new GameObject("model");
+			_model.transform.parent = image.transform;
+			return root.AddComponent<T>();
+		}
+
+		[Fact]
+		public void BrainTakesActionAndWaitsForTheAnimation()
+		{
+			AIElement part = Part();
+			AIBrain brain = Brain(part, "SetAction 1\nwaitanim\nSetAction 2\n");
+
+			brain.Run();
+			Assert.Equal(1, part.GetAction());
+			brain.Run();
+			Assert.Equal(1, part.GetAction());
+			brain.AnimOver();
+			brain.Run();
+			Assert.Equal(2, part.GetAction());
+		}
+
+		[Fact]
+		public void BrainBranchesOnWhatTheUnitReports()
+		{
+			string script = "if IsLocked == 1 goto hold\nSetAction 1\nend\nhold:\nSetAction 3\n";
+			AIElement free = Part();
+			AIElement locked = Part();
+			locked.SetLock(true);
+
+			Brain(free, script).Run();
+			Brain(locked, script).Run();
+
+			Assert.Equal(1, free.GetAction());
+			Assert.Equal(3, locked.GetAction());
+		}
+
+		[Fact]
+		public void BrainWaitsGameTime()
+		{
+			AIElement part = Part();
+			AIBrain brain = Brain(part, "wait 0.5\nMove 10\n");
+			float x = part.transform.localPosition.x;
+			brain.Run();
+
+			// The unit runs its brain once a frame.
+			for (int i = 0; i < 12; ++i) { EngineHost.Step(); brain.Run(); }
+			Assert.Equal(x, part.transform.localPosition.x);
+
+			for (int i = 0; i < 6; ++i) { EngineHost.Step(); brain.Run(); }
+			Assert.Equal(x + 10f, part.transform.localPosition.x);
+		}
+
+		[Fact]
+		public void CallbackResumesOnlyItsOwnWaitAndOtherwiseRunsItsHandler()
+		{
+			AIElement part = Part();
+			AIBrain brain = Brain(part, "on callback 7 hit\nwaitcb 2\nSetAction 2\nend\nhit:\nSetAction 7\n");
+
+			brain.Run();
+			brain.Callback(5);
+			brain.Run();
+			Assert.Equal(0, part.GetAction());
+
+			brain.Callback(2);
+			brain.Run();
+			Assert.Equal(2, part.GetAction());
+
+			brain.Callback(7);
+			brain.Run();
+			Assert.Equal(7, part.GetAction());
+		}
+
+		[Fact]
+		public void ScriptlessEnemyRunsTheDummyBrainAndDiesWithItsHp()
+		{
+			GameObject model;
+			UnitScriptedBase enemy = Unit<UnitScriptedBase>(out model);
+			model.AddComponent<EventReceiverEnemyBoss>();
+
+			enemy.InitAI("Ai/no_such_script");
+			enemy.brain.Run();
+			Assert.True(enemy.IsStateLiving());
+
+			// No HP set: the hit leaves nothing, so the brain gives up the unit.
+			enemy.brain.Damage(new UnitBase.DamageInfo());
+			enemy.brain.Run();
+			Assert.False(enemy.IsStateLiving());
+			Assert.True(enemy.isDeadEnd);
+		}
+
+		[Fact]
+		public void UnitStateMachineChangesStateOnItsUpdate()
+		{
+			List<string> calls = new List<string>();
+			StateMachine<UnitEnemyBase.eState> fsm = new StateMachine<UnitEnemyBase.eState>(UnitEnemyBase.eState.IDLE);
+			fsm.Add(UnitEnemyBase.eState.IDLE, () => calls.Add("idle"), _exit: () => calls.Add("exit idle"));
+			fsm.Add(UnitEnemyBase.eState.MOVE_EXEC, () => calls.Add("move"), _enter: () => calls.Add("enter move"));
+			IStateMachine unit_fsm = fsm;
+
+			unit_fsm.ExecUpdate();
+			fsm.ChangeState(UnitEnemyBase.eState.MOVE_EXEC);
+			Assert.Equal(UnitEnemyBase.eState.IDLE, fsm.stateCur);
+			unit_fsm.ExecUpdate();
+
+			Assert.Equal(UnitEnemyBase.eState.MOVE_EXEC, fsm.stateCur);
+			Assert.Equal(new[] { "idle", "exit idle", "enter move", "move" }, calls);
+		}
+
+		[Fact]
+		public void StateMachineRejectsAChangeItsTransitionsDoNotAllow()
+		{
+			StateMachine<UnitEnemyBase.eState> fsm = new StateMachine<UnitEnemyBase.eState>(UnitEnemyBase.eState.IDLE);
+			fsm.Add(UnitEnemyBase.eState.IDLE, null);
+			fsm.Add(UnitEnemyBase.eState.MOVE_EXEC, null);
+			fsm.Add(UnitEnemyBase.eState.DAMAGED, null);
+			fsm.AddTransition(UnitEnemyBase.eState.IDLE, UnitEnemyBase.eState.DAMAGED);
+			((IStateMachine)fsm).ExecUpdate();
+
+			fsm.ChangeState(UnitEnemyBase.eState.MOVE_EXEC);
+			((IStateMachine)fsm).ExecUpdate();
+			Assert.Equal(UnitEnemyBase.eState.IDLE, fsm.stateCur);
+
+			fsm.ChangeState(UnitEnemyBase.eState.DAMAGED);
+			((IStateMachine)fsm).ExecUpdate();
+			Assert.Equal(UnitEnemyBase.eState.DAMAGED, fsm.stateCur);
+		}
+
+		[Fact]
+		public void WaveTargetLeavesTheListOnceAndIsTheLastTarget()
+		{
+			UnitManager manager = new GameObject("UnitManager").AddComponent<UnitManager>();
+			UnitEnemyBase boss = new GameObject("boss").AddComponent<UnitEnemyZako>();
+			UnitEnemyBase guard = new GameObject("guard").AddComponent<UnitEnemyZako>();
+			UnitEnemyBase minion = new GameObject("minion").AddComponent<UnitEnemyZako>();
+			manager.StandbyNextWave(new List<UnitEnemyBase> { boss, guard });
+
+			Assert.Null(manager.RemoveFromTargetList(minion));
+			Assert.Same(guard, manager.RemoveFromTargetList(guard));
+			Assert.Null(manager.RemoveFromTargetList(guard));
+			Assert.Same(guard, manager.lastTargetEnemy);
+			Assert.Single(manager.waveTargetEnemies);
+		}
+
+		[Fact]
+		public void BattleBehaviourFindsTheUnitManagerByTagAgainAfterItIsGone()
+		{
+			GameObject first = new GameObject("UnitManager");
+			first.tag = "UnitManager";
+			UnitManager first_manager = first.AddComponent<UnitManager>();
+			AIElement part = Part();
+			Assert.Same(first_manager, part.GetUnitManager());
+
+			Object.DestroyImmediate(first);
+			GameObject second = new GameObject("UnitManager");
+			second.tag = "UnitManager";
+			UnitManager second_manager = second.AddComponent<UnitManager>();
+			Assert.Same(second_manager, part.GetUnitManager());
+		}
+
+		[Fact]
+		public void CannonAnimationEventReachesTheCannonAndNoOtherUnit()
+		{
+			GameObject cannon_model;
+			Cannon cannon = Unit<Cannon>(out cannon_model);
+			GameObject enemy_model;
+			Unit<UnitEnemyZako>(out enemy_model);
+
+			cannon_model.AddComponent<EventReceiverCannon>().OnStandbySetUnit();
+			enemy_model.AddComponent<EventReceiverCannon>().OnStandbySetUnit();
+
+			Assert.True(cannon.isCanSetUnit);
+		}
+	}
+}

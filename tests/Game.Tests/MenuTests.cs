@@ -1,0 +1,221 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The menu, scenario and boot helpers: the texts and sound lists read from the shipped data
+	/// files, the scenario queue of the scene changes, the tutorial flags, the server-time timers,
+	/// the world map state order and the local save file.
+	/// </summary>
+	[Collection("Engine")]
+	public class MenuTests
+	{
+		public MenuTests()
+		{
+			EngineHost.Reset();
+		}
+
+		[Fact]
+		public void Texts_are_read_by_key_from_the_data_files()
+		{
+			Assert.Equal("Ver. {0}", StaticTextLoader.GetCommonTextByKey("VersionText"));
+			Assert.Equal("Connection error", StaticTextLoader.GetLocalTextByKey("ConnectFailure_Title"));
+			Assert.Equal("Terms of use", StaticTextLoader.GetSystemTextByKey("TermsTitle"));
+			// An unknown key gives an empty text, which LabelTextSetter takes as "keep the label".
+			Assert.Equal(string.Empty, StaticTextLoader.GetCommonTextByKey("NoSuchKey"));
+			Assert.Equal(3600, StaticTextLoader.GetReloadTime("CheckVersion"));
+			Assert.Equal(0, StaticTextLoader.GetReloadTime("NoSuchKey"));
+		}
+
+		[Fact]
+		public void Window_text_has_all_parts_and_a_missing_key_gives_null()
+		{
+			s_window_text.Record record = StaticTextLoader.GetWindowText("ScenarioSkip");
+			Assert.NotNull(record);
+			Assert.Equal("Skip", record.title);
+			Assert.Equal("Skip the story?", record.contents);
+			Assert.Equal("Cancel", record.cancel);
+			// PopupItemSellConfirmation falls back to its own text on null.
+			Assert.Null(StaticTextLoader.GetWindowText("NoSuchKey"));
+		}
+
+		[Fact]
+		public void Tips_are_all_tips_or_only_those_of_the_scenes_asked_for()
+		{
+			s_tips_text.Record[] all = StaticTextLoader.GetTipsTexts(null);
+			s_tips_text.Record[] map = StaticTextLoader.GetTipsTexts(new string[] { "WorldMap", "Town" });
+			Assert.True(all.Length > map.Length);
+			Assert.Equal(3, map.Length);
+			Assert.All(map, r => Assert.Contains(r.scene, new[] { "WorldMap", "Town" }));
+			Assert.Empty(StaticTextLoader.GetTipsTexts(new string[] { "NoSuchScene" }));
+		}
+
+		[Fact]
+		public void Name_check_refuses_a_name_holding_a_shipped_ng_word()
+		{
+			Assert.Equal(NameValidate.Result.Invalid, NameValidate.IsValid("myadminname"));
+			Assert.Equal(NameValidate.Result.Empty, NameValidate.IsValid("   "));
+			Assert.Equal(NameValidate.Result.Valid, NameValidate.IsValid("Alisia"));
+		}
+
+		[Fact]
+		public void Sound_lists_give_the_clip_of_an_id_and_the_effects_of_a_category()
+		{
+			s_bgm_data_list.Record town = SoundUtil.GetBgmDataById((int)SoundInfo.eBGMId.BGM_ID_TOWN);
+			Assert.NotNull(town);
+			Assert.Equal("BGM_009", town.name);
+			Assert.Null(SoundUtil.GetBgmDataById(0));
+
+			List<s_se_data_list.Record> town_se = SoundUtil.GetSeDataListByCategory((int)SoundInfo.eSeCategoryId.SE_CATEGORY_TOWN);
+			Assert.NotEmpty(town_se);
+			Assert.All(town_se, r => Assert.Equal((int)SoundInfo.eSeCategoryId.SE_CATEGORY_TOWN, r.category));
+			Assert.Contains(town_se, r => r.id == (int)SoundInfo.eSeId.TOWN_FIREWORKS);
+			Assert.DoesNotContain(town_se, r => r.id == (int)SoundInfo.eSeId.UI_DECIDE);
+		}
+
+		[Fact]
+		public void Sound_manager_plays_a_track_once_and_fades_it_out()
+		{
+			GameObject go = new GameObject("SoundManager");
+			SoundManager manager = go.AddComponent<SoundManager>();
+			manager.PlayBGM((int)SoundInfo.eBGMId.BGM_ID_TITLE, 1f, 0f);
+			Assert.True(manager.IsBGMPlaying((int)SoundInfo.eBGMId.BGM_ID_TITLE));
+			Assert.False(manager.IsBGMPlaying((int)SoundInfo.eBGMId.BGM_ID_TOWN));
+			// A fading track no longer counts as playing, so the same id can start again.
+			manager.StopBGM(0.5f);
+			Assert.False(manager.IsBGMPlaying((int)SoundInfo.eBGMId.BGM_ID_TITLE));
+			// An id with no clip in the list leaves the music as it is.
+			manager.PlayBGM(999, 1f, 0f);
+			Assert.False(manager.IsBGMPlaying(999));
+		}
+
+		[Fact]
+		public void Tutorial_flags_are_bits_of_the_server_value()
+		{
+			Tutorial tutorial = new Tutorial();
+			tutorial.flag = (1L << (int)Tutorial.eFlags.OPENING) | (1L << (int)Tutorial.eFlags.QUEST_COUNTER_DESC);
+			Assert.True(tutorial.IsOnFlag(Tutorial.eFlags.OPENING));
+			Assert.True(tutorial.IsOnFlag(Tutorial.eFlags.QUEST_COUNTER_DESC));
+			Assert.False(tutorial.IsOnFlag(Tutorial.eFlags.GACHA));
+			// NONE is never a finished tutorial, even with every bit set.
+			tutorial.flag = -1L;
+			Assert.False(tutorial.IsOnFlag(Tutorial.eFlags.NONE));
+		}
+
+		[Fact]
+		public void Scenario_plays_once_at_the_scene_change_of_its_timing()
+		{
+			ScenarioEventManager manager = new ScenarioEventManager();
+			GameClass.ScenarioEvent before = new GameClass.ScenarioEvent();
+			before.file_path = "World0001Normal/Quest_01";
+			before.timing = GameClass.ScenarioEvent.eTiming.BATTLE_BEGIN;
+			before.next_scene = "Battle";
+			GameClass.ScenarioEvent empty = new GameClass.ScenarioEvent();
+			empty.timing = GameClass.ScenarioEvent.eTiming.GO_WORLDMAP;
+			manager.Set(before);
+			manager.Set(empty);
+
+			// The empty scenario was not queued, so going to the map plays nothing.
+			Assert.False(manager.Play("Title", "WorldMap"));
+			Assert.True(manager.Play("WorldMap", "Battle"));
+			Assert.Same(before, manager.GetActiveScenario());
+			Assert.Equal("Scenario/World0001Normal/Quest_01", manager.GetScenarioPath());
+			// It left the queue: the next change to the battle plays nothing.
+			Assert.False(manager.Play("WorldMap", "Battle"));
+
+			manager.SkipOn();
+			manager.EndOn();
+			Assert.True(manager.IsSkip() && manager.IsEnd());
+			manager.ResetEndFlag();
+			Assert.False(manager.IsSkip() || manager.IsEnd());
+			manager.ClearActiveScenario();
+			Assert.Null(manager.GetScenarioPath());
+		}
+
+		[Fact]
+		public void Timers_fire_when_due_and_a_watched_key_counts_its_running_timers()
+		{
+			TimerManager timers = TimerManager.instance;
+			int fired = 0;
+			timers.setWatchKey("INQUIRY");
+			timers.registerEvent("INQUIRY", DateTime.Now.AddMinutes(10), null);
+			timers.registerEvent("INQUIRY", DateTime.Now.AddSeconds(-1), new EventDelegate(() => fired++));
+			timers.registerEvent("OTHER", DateTime.Now.AddMinutes(10), null);
+			Assert.Equal(2, timers.getWatchKey("INQUIRY"));
+			// Keys not watched report nothing.
+			Assert.Equal(0, timers.getWatchKey("OTHER"));
+
+			timers.Update();
+			Assert.Equal(1, fired);
+			Assert.Equal(1, timers.getWatchKey("INQUIRY"));
+			timers.Update();
+			Assert.Equal(1, fired);
+			timers.clearWatchKey("INQUIRY");
+			Assert.Equal(0, timers.getWatchKey("INQUIRY"));
+		}
+
+		private class FirstState : WorldMapState
+		{
+			public static int entered;
+			public override void Enter() { entered++; }
+			public override void Update() { }
+		}
+
+		private class SecondState : WorldMapState
+		{
+			public static int entered, updated;
+			public override void Enter() { entered++; }
+			public override void Update() { updated++; }
+		}
+
+		[Fact]
+		public void World_map_states_follow_the_order_they_were_added_in()
+		{
+			FirstState.entered = SecondState.entered = SecondState.updated = 0;
+			WorldMapState.Initialize<FirstState>(null, WorldMapState.eState.GET_STAGE_DATA);
+			WorldMapState.AddState<SecondState>(WorldMapState.eState.GET_TOWN_DATA);
+			WorldMapState.UpdateState();
+			Assert.Equal(WorldMapState.eState.GET_STAGE_DATA, WorldMapState.stateCur);
+
+			WorldMapState.SetNextState();
+			Assert.Equal(WorldMapState.eState.GET_TOWN_DATA, WorldMapState.stateCur);
+			Assert.Equal(1, SecondState.entered);
+			WorldMapState.UpdateState();
+			Assert.Equal(1, SecondState.updated);
+
+			// WAIT_COROUTINE is a state of the machine but not of the order: the next state after it
+			// is the one after the last state of the order that ran.
+			WorldMapState.ChangeStateImmediate(WorldMapState.eState.WAIT_COROUTINE);
+			WorldMapState.UpdateState();
+			Assert.Equal(1, SecondState.updated);
+		}
+
+		[Fact]
+		public void Local_save_file_reads_back_what_was_written()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-save");
+			if (Directory.Exists(dir)) Directory.Delete(dir, true);
+			Directory.CreateDirectory(dir);
+			Assert.True(LocalSaveData.WriteFile("cache_stage_1", "{\"version\":3}", dir));
+			// The file is not stored as plain text.
+			Assert.DoesNotContain("version", File.ReadAllText(Path.Combine(dir, "cache_stage_1")));
+			Assert.Equal("{\"version\":3}", LocalSaveData.ReadFile("cache_stage_1", dir));
+			Assert.Null(LocalSaveData.ReadFile("missing", dir));
+		}
+
+		[Fact]
+		public void Mission_icon_and_counter_helpers_without_data()
+		{
+			Assert.Equal("Icon_Item07", IconList.FindPath(IconList.eIconType.ITEM, 7));
+			Assert.Equal("Icon_Orb", IconList.FindPath(IconList.eIconType.ORB, 25));
+			// No mission table is shipped: every mission row is hidden.
+			Assert.Equal(string.Empty, MissionTextLoader.GetMissionTextByMissionType(3, 5));
+			Assert.False(WorldMapQuestCounterDataGetter.IsEnableQuest(null, 1));
+			Assert.Empty(WorldMapQuestCounterDataGetter.GetEnableQuestByRank(1, null));
+		}
+	}
+}
