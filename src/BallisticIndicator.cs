@@ -255,7 +255,7 @@ public class BallisticIndicator : GMonoBehaviour
 	public bool HitTarget(UnitBase _unit)
 	{
 		//透過コライダーを除く
-		int unitColliderIndex = (int)UnitBase.eCheckedColIndex.BODY;
+		int unitColliderIndex = (int)UnitBase.eCollider.RIGHT;
 
 		//衝突判定を行うユニットの座標
 		Vector3 unit_pos_min = _unit.transformex.transform.parent.InverseTransformPoint(_unit.checkedColliders[unitColliderIndex].bounds.min);

@@ -140,7 +140,7 @@ public class DropItem : BattleBehaviour
                 break;
         }
 
-        Vector3 attackPos = _unit.transformex.transform.InverseTransformVector(_unit.checkedColliders[(int)eColliderType.ATTACKED].bounds.center);
+        Vector3 attackPos = _unit.transformex.transform.InverseTransformVector(_unit.checkedColliders[(int)UnitBase.eCollider.CENTER].bounds.center);
         transformex.localPositionX = attackPos.x;
         transformex.localPositionY = attackPos.y;
 
@@ -283,9 +283,8 @@ public class DropItem : BattleBehaviour
                     m_anim.speed = 0;
                 }
             }
-            // Waiting time only accumulates during live battle states from INGAME to LEADER_SKILL
-            // and outside cut scenes.
-            if(battleManager.state >= BattleManager.eState.INGAME && battleManager.state <= BattleManager.eState.LEADER_SKILL && !battleCamera.IsCutScene())
+            // Waiting time only accumulates in the BATTLE state and outside cut scenes.
+            if(battleManager.state == BattleManager.eState.BATTLE && !battleCamera.IsCutScene())
             {
                 m_effect_time += Time.deltaTime;
             }

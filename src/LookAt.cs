@@ -25,7 +25,7 @@ public class LookAt : MonoBehaviour
 				float current = transform.localEulerAngles.z;
 
 				// Direction to the target's TARGET collider centre, flattened to the XY plane.
-				Vector3 diff = ((Vector3)m_target.checkedColliders[(int)UnitBase.eBodyAreaType.TARGET].bounds.center - transform.position).normalized;
+				Vector3 diff = ((Vector3)m_target.checkedColliders[(int)UnitBase.eCollider.CENTER].bounds.center - transform.position).normalized;
 				diff.z = 0;
 
 				float angle = Vector3.Angle(m_parent.moveDirection == UnitBase.eMoveDirection.LEFT ? Vector3.left : Vector3.right, diff);

@@ -95,7 +95,7 @@ public class Shadow : GMonoBehaviour {
         if(settings == null) {
 	        // Without ShadowSettings, width comes from the TARGET collider in this object's local
 	        // space divided by 128, and height matches width.
-	        m_scale_base_x = transformex.transform.InverseTransformVector( m_parent.checkedColliders[(int)UnitBase.eBodyAreaType.TARGET].bounds.max - m_parent.checkedColliders[(int)UnitBase.eBodyAreaType.TARGET].bounds.min ).x / 128;
+	        m_scale_base_x = transformex.transform.InverseTransformVector( m_parent.checkedColliders[(int)UnitBase.eCollider.CENTER].bounds.max - m_parent.checkedColliders[(int)UnitBase.eCollider.CENTER].bounds.min ).x / 128;
 			m_scale_base_y = m_scale_base_x;
 		} else {
 	        m_scale_base_x		= settings.GetXScale();

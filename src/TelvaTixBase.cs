@@ -1011,7 +1011,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
             float knockback = 1.0f;
             if (flinchInfo != null && flinchInfo.attacker != null) {
                 if (flinchInfo.attacker.isBoss) {
-                    knockback = (flinchInfo.attacker.checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.x < transformex.position.x ? 1.0f: -1.0f);
+                    knockback = (flinchInfo.attacker.checkedColliders[(int)eCollider.CENTER].bounds.center.x < transformex.position.x ? 1.0f: -1.0f);
                 } else {
                     knockback = (flinchInfo.attacker.moveDirection == eMoveDirection.RIGHT ? 1.0f : -1.0f);
 
@@ -1182,14 +1182,14 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
                         if (!(unitManager.playerUnits[i] as TelvaTixBase).isGuarding) {
                             continue;
                         }
-                        float x = unitManager.playerUnits[i].checkedColliders[(int)HIT_COLLIDER.BODY].bounds.max.x / transformex.lossyScale.x;
+                        float x = unitManager.playerUnits[i].checkedColliders[(int)eCollider.RIGHT].bounds.max.x / transformex.lossyScale.x;
 
                         if (x > left) {
                             left = (int)x;
                         }
                     }
                 }
-                float body_right = checkedColliders[(int)HIT_COLLIDER.BODY].bounds.max.x / transformex.lossyScale.x;
+                float body_right = checkedColliders[(int)eCollider.RIGHT].bounds.max.x / transformex.lossyScale.x;
                 if (body_right < left) {
                     m_is_guarding = true;
                     CreateGuardEffect(2.0f);
@@ -1502,7 +1502,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
                 vector.x -= position.x;
                 vector.y -= position.y;
             } else {
-                vector = unitManager.forefrontEnemy.checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center;
+                vector = unitManager.forefrontEnemy.checkedColliders[(int)eCollider.CENTER].bounds.center;
                 vector.x -= position.x;
                 vector.y -= position.y;
             }
@@ -1628,7 +1628,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
             if (unitManager.forefrontEnemy == null) {
                 return; //攻撃する敵がいない
             }
-            vector = unitManager.forefrontEnemy.checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center;
+            vector = unitManager.forefrontEnemy.checkedColliders[(int)eCollider.CENTER].bounds.center;
             vector.x -= position.x;
             vector.y -= position.y;
         }
@@ -1766,7 +1766,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
         var target = m_attack_target.IsValid() ? m_attack_target.unit : null;
         var offset = unit_bang.GetLeftOffset();
         if (target == null) {
-            graph_pos = new Vector3(moveDirection == eMoveDirection.LEFT ? transformex.localPositionX - magic_attack_range - Mathf.Abs(offset) : transformex.localPositionX + magic_attack_range + Mathf.Abs(offset), transformex.transform.InverseTransformPoint(checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center).y, transformex.localPosition.z);
+            graph_pos = new Vector3(moveDirection == eMoveDirection.LEFT ? transformex.localPositionX - magic_attack_range - Mathf.Abs(offset) : transformex.localPositionX + magic_attack_range + Mathf.Abs(offset), transformex.transform.InverseTransformPoint(checkedColliders[(int)eCollider.CENTER].bounds.center).y, transformex.localPosition.z);
         } else {
             var local_pos = target.transformex.transform.parent.InverseTransformPoint(target.unitImage.position);
             var distance = Mathf.Abs(local_pos.x - transformex.localPositionX);
@@ -1775,9 +1775,9 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
             // the object's offset. Otherwise it lands at the maximum range in front of the unit,
             // at body height.
             if (distance > magic_attack_range + Mathf.Abs(offset)) {
-                graph_pos = new Vector3(moveDirection == eMoveDirection.LEFT ? transformex.localPositionX - magic_attack_range - Mathf.Abs(offset) : transformex.localPositionX + magic_attack_range + Mathf.Abs(offset), transformex.transform.InverseTransformPoint(checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center).y, transformex.localPosition.z);
+                graph_pos = new Vector3(moveDirection == eMoveDirection.LEFT ? transformex.localPositionX - magic_attack_range - Mathf.Abs(offset) : transformex.localPositionX + magic_attack_range + Mathf.Abs(offset), transformex.transform.InverseTransformPoint(checkedColliders[(int)eCollider.CENTER].bounds.center).y, transformex.localPosition.z);
             } else {
-                graph_pos = new Vector3( local_pos.x, transformex.transform.InverseTransformPoint(checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center).y, transformex.localPosition.z );
+                graph_pos = new Vector3( local_pos.x, transformex.transform.InverseTransformPoint(checkedColliders[(int)eCollider.CENTER].bounds.center).y, transformex.localPosition.z );
             }
         }
 
@@ -1839,7 +1839,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
                 vector.x -= position.x;
                 vector.y -= position.y;
             } else {
-                vector = unitManager.forefrontEnemy.checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center;
+                vector = unitManager.forefrontEnemy.checkedColliders[(int)eCollider.CENTER].bounds.center;
                 vector.x -= position.x;
                 vector.y -= position.y;
             }
@@ -2407,7 +2407,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
             if (m_turn_wait <= 0) {
     			// 自分の向きを判定して回転
     			eMoveDirection move_dir = eMoveDirection.RIGHT;
-    			if( _target.checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.x < checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.x ) {
+    			if( _target.checkedColliders[(int)eCollider.CENTER].bounds.center.x < checkedColliders[(int)eCollider.CENTER].bounds.center.x ) {
     				move_dir = eMoveDirection.LEFT;
     			}
     			if( moveDirection != move_dir ) {
@@ -2429,7 +2429,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
             eMoveDirection move_dir = eMoveDirection.RIGHT;
             // The world x is divided by lossyScale so it compares in the same local units as
             // targetX.
-            if (targetX < checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.x / transformex.lossyScale.x) {
+            if (targetX < checkedColliders[(int)eCollider.CENTER].bounds.center.x / transformex.lossyScale.x) {
                 move_dir = eMoveDirection.LEFT;
             }
             if (moveDirection != move_dir) {
@@ -2522,8 +2522,8 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
         // The resting x sits just past the cannon body. DEFENDER jobs sit 300 beyond it, others
         // 220, and each formation line adds UNIT_Y_DISTANCE. For example, line 3 adds 2 *
         // UNIT_Y_DISTANCE.
-        m_best_position = unitManager.cannonUnit.checkedColliders[(int)HIT_COLLIDER.BODY].bounds.max.x / unitManager.cannonUnit.transformex.lossyScale.x + (jobType == WeaponParams.eJobType.DEFENDER ? 300 : 220) + OKUtility.UNIT_Y_DISTANCE * (m_line_index - 1);
-        float self_x = checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.x / transformex.lossyScale.x;
+        m_best_position = unitManager.cannonUnit.checkedColliders[(int)eCollider.RIGHT].bounds.max.x / unitManager.cannonUnit.transformex.lossyScale.x + (jobType == WeaponParams.eJobType.DEFENDER ? 300 : 220) + OKUtility.UNIT_Y_DISTANCE * (m_line_index - 1);
+        float self_x = checkedColliders[(int)eCollider.CENTER].bounds.center.x / transformex.lossyScale.x;
         return System.Math.Abs(m_best_position - self_x) > tolerance;
     }
 
@@ -2658,8 +2658,8 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
         if (IsAngleEnabled() == true) {
             if (m_attack_target.IsValid()) {
                 float upside_angle = 0.0f;
-                if (m_attack_target.collider.bounds.center.y > checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.y) {
-                    upside_angle = Vector2.Angle((moveDirection == eMoveDirection.RIGHT ? Vector2.right : Vector2.left), m_attack_target.collider.bounds.center - checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center);
+                if (m_attack_target.collider.bounds.center.y > checkedColliders[(int)eCollider.CENTER].bounds.center.y) {
+                    upside_angle = Vector2.Angle((moveDirection == eMoveDirection.RIGHT ? Vector2.right : Vector2.left), m_attack_target.collider.bounds.center - checkedColliders[(int)eCollider.CENTER].bounds.center);
                 }
                 m_anim.SetLayerWeight(1, Mathf.Lerp(0.0f, 1.0f, upside_angle / 90.0f));
             } else {
@@ -2669,7 +2669,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
 		
         if( m_atk_controller.IsNeedChangeAnimation() ) {
             if( m_atk_controller.IsNeedCheckTargetExist() ) {
-                float distance = m_attack_range + checkedColliders[(int)HIT_COLLIDER.CENTER].radius;
+                float distance = m_attack_range + checkedColliders[(int)eCollider.CENTER].radius;
                 m_attack_target = SearchAttackTargetByRange(distance);
                 if( !IsTargetValid(m_attack_target)) {
                     stateMachine.ChangeState( eState.MOVE_WAIT, false );
@@ -2814,7 +2814,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
 
         if(m_unit_killed_me != null) {
             eMoveDirection move_dir;
-            if(m_unit_killed_me.checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.x >= checkedColliders[(int)HIT_COLLIDER.CENTER].bounds.center.x){
+            if(m_unit_killed_me.checkedColliders[(int)eCollider.CENTER].bounds.center.x >= checkedColliders[(int)eCollider.CENTER].bounds.center.x){
                 move_dir = eMoveDirection.RIGHT;
             }else{
                 move_dir = eMoveDirection.LEFT;
@@ -4050,7 +4050,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
                         continue;
                     }
                     if (unitManager.enemyUnits[i].isBoss) {
-                        if (unitManager.enemyUnits[i].checkedColliders[(int)HIT_COLLIDER.HEAD].bounds.min.y / unitManager.enemyUnits[i].transformex.lossyScale.y > head_top) {
+                        if (unitManager.enemyUnits[i].checkedColliders[(int)eCollider.CENTER].bounds.min.y / unitManager.enemyUnits[i].transformex.lossyScale.y > head_top) {
                             continue;
                         }
                     }
@@ -4069,7 +4069,7 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
                         continue;
                     }
                     if (unitManager.enemyUnits[i].isBoss) {
-                        if (unitManager.enemyUnits[i].checkedColliders[(int)HIT_COLLIDER.HEAD].bounds.min.y / unitManager.enemyUnits[i].transformex.lossyScale.y > head_top) {
+                        if (unitManager.enemyUnits[i].checkedColliders[(int)eCollider.CENTER].bounds.min.y / unitManager.enemyUnits[i].transformex.lossyScale.y > head_top) {
                             continue;
                         }
                     }
@@ -4631,14 +4631,6 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
         NORMAL,
         ONLY_PLAYER,
         ONLY_ENEMY,
-    }
-
-    /// checkedColliders の添字: the guard checks read the right edge of BODY as Cannon does, and
-    /// an enemy's head collider takes the centre slot (UnitEnemyBase.ColliderCheck).
-    private enum HIT_COLLIDER {
-        BODY = eCollider.RIGHT,
-        CENTER = eCollider.CENTER,
-        HEAD = eCollider.CENTER,
     }
 
     /// 表情

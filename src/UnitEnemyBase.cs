@@ -136,7 +136,7 @@ public class UnitEnemyBase : UnitBase {
 		foreach (CircleCollider2D col in m_sphere_colliders) {
 			if (col.name.StartsWith("Head")) {
 				cc2d_head = col;
-				m_checked_colliders[(int)eCheckColliderType.HEAD] = cc2d_head;
+				m_checked_colliders[(int)eCollider.CENTER] = cc2d_head;
 				break;
 			}
 		}
@@ -743,8 +743,8 @@ public class UnitEnemyBase : UnitBase {
 				);
 
 				//エフェクトの表示位置も 中央値を中心に頭上と左右に。
-				Vector3		c = transformex.transform.InverseTransformVector(checkedColliders[(int)eCheckColliderType.HEAD].bounds.center);
-				Vector3		m = transformex.transform.InverseTransformVector(checkedColliders[(int)eCheckColliderType.HEAD].bounds.max);
+				Vector3		c = transformex.transform.InverseTransformVector(checkedColliders[(int)eCollider.CENTER].bounds.center);
+				Vector3		m = transformex.transform.InverseTransformVector(checkedColliders[(int)eCollider.CENTER].bounds.max);
 				effectObj.transform.localPosition = new Vector3(c.x * 1.0f, m.y + (m.y - c.y)*0.8f, OKUtility.BATTLE_EFFECT_Z);
 
 				BattleEffectCombo effect = effectObj.GetComponent<BattleEffectCombo>();
@@ -1514,13 +1514,6 @@ public class UnitEnemyBase : UnitBase {
 			ret[4] = cc2d_head;
 		}
 		return ret;
-	}
-
-	/// <summary>
-	/// checkedColliders の添字: the head collider replaces the centre slot.
-	/// </summary>
-	protected enum eCheckColliderType {
-		HEAD = eCollider.CENTER,
 	}
 
 	public enum eTarget	{

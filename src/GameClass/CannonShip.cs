@@ -8,8 +8,6 @@ namespace GameClass
 	[Serializable]
 	public class CannonShip
 	{
-		public int id;
-		public string name = string.Empty;
 		public string data_name = string.Empty;
 	}
 }

@@ -23,10 +23,5 @@ namespace GameClass
 		public int alteration_value;
 		public int alteration_rate;
 		public int alteration_duration;
-
-		public UnitAttackCollision Clone()
-		{
-			return (UnitAttackCollision)MemberwiseClone();
-		}
 	}
 }

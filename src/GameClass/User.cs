@@ -12,7 +12,6 @@ namespace GameClass
 		public int user_code;
 		public string nickname = string.Empty;
 		public int level;
-		public int exp;
 		public int money;
 		public int present_jewel;
 		public int purchase_jewel;
