@@ -111,14 +111,14 @@ public class AIBrain : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Readers of little-endian binary data (also used for the asset bundle packs). A string is a
-	/// 2-byte length followed by that many UTF-8 bytes.
+	/// Readers of little-endian binary data (also used for the asset bundle packs). A short is
+	/// unsigned; a string is a 2-byte length followed by that many UTF-8 bytes.
 	/// </summary>
 	public static class Utils
 	{
 		public static int ReadShort(byte[] _bytes, int _ptr)
 		{
-			return (short)(_bytes[_ptr] | (_bytes[_ptr + 1] << 8));
+			return _bytes[_ptr] | (_bytes[_ptr + 1] << 8);
 		}
 
 		public static int ReadInt(byte[] _bytes, int _ptr)

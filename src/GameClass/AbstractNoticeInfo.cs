@@ -32,9 +32,10 @@ namespace GameClass
 		}
 
 		/// <summary>
-		/// Sprite shown beside a notice of each category, indexed by eInformationCategory.
+		/// Sprite shown beside a notice: one a category, named like the other game-information icons
+		/// ( Icon_GameInfo01 for a plain notice ).
 		/// </summary>
-		private static readonly string[] CATEGORY_SPRITE_NAMES = { "Info_Icon_Notice", "Info_Icon_Notice", "Info_Icon_Event", "Info_Icon_Gacha", "Info_Icon_Update", "Info_Icon_Problem" };
+		private const string CATEGORY_SPRITE_NAME_FORMAT = "Icon_GameInfo{0:D2}";
 
 		/// <summary>
 		/// One notice as the list and the detail view show it.
@@ -58,11 +59,7 @@ namespace GameClass
 
 			public string categorySpriteName
 			{
-				get
-				{
-					int index = (int)category;
-					return ( 0 <= index && index < CATEGORY_SPRITE_NAMES.Length ) ? CATEGORY_SPRITE_NAMES[ index ] : CATEGORY_SPRITE_NAMES[ 0 ];
-				}
+				get { return string.Format( CATEGORY_SPRITE_NAME_FORMAT, Math.Max( (int)eInformationCategory.NOTICE, (int)category ) ); }
 			}
 		}
 	}

@@ -15,7 +15,7 @@ namespace GameClass
 			ENEMY,
 		}
 
-		private const string ICON_AB_PATH_FORMAT = "UnitIcon/Icon_{0:D4}";
+		private const string ICON_AB_PATH_FORMAT = "IconUnit/Hero/NAtlas/Icon_{0:D4}";
 		private const string ICON_AB_NAME_FORMAT = "Icon_{0:D4}";
 
 		public int unit_id;

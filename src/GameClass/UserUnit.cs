@@ -9,7 +9,7 @@ namespace GameClass
 	[Serializable]
 	public class UserUnit
 	{
-		private const string ICON_AB_PATH_FORMAT = "IconUnit/Hero/{0}";
+		private const string ICON_AB_PATH_FORMAT = "IconUnit/Hero/NAtlas/{0}";
 
 		public int id;
 		public int unit_id;

@@ -32,7 +32,7 @@ namespace GameClass
 			FEMALE,
 		}
 
-		private const string ICON_AB_PATH_FORMAT = "IconUnit/Weapon/{0}";
+		private const string ICON_AB_PATH_FORMAT = "IconUnit/Weapon/NAtlas/{0}";
 		private const string ILLUST_AB_PATH_FORMAT = "Illust/{0}";
 		private const string PREFAB_AB_PATH_FORMAT = "Units/{0}";
 		private const string RED_STAR_SUFFIX = "_R";
@@ -128,9 +128,12 @@ namespace GameClass
 			}
 		}
 
+		/// <summary>
+		/// 砲撃ヒーロー ( 空中職 ) か: the cannon slots take the aerial role, the ground slots the others.
+		/// </summary>
 		public bool isCannon
 		{
-			get { return (eJobType)job_type == eJobType.SUPPORTER; }
+			get { return (eJobType)job_type == eJobType.ARIAL; }
 		}
 
 		public bool isGround

@@ -79,7 +79,7 @@ public class UILabel : UIWidget
 		set { mAlignment = value; }
 	}
 
-	/// <summary>The text as it is laid out, rebuilt after each change.</summary>
+	/// <summary>The text as it is laid out (no wrapping without a font), rebuilt after each change.</summary>
 	public string processedText
 	{
 		get
@@ -96,7 +96,7 @@ public class UILabel : UIWidget
 
 	public void ProcessText()
 	{
-		m_processed_text = mText.Replace("\\n", "\n");
+		m_processed_text = mText;
 	}
 
 	/// <summary>The url of the [url=...] link under the given world position, or null when none is there.</summary>

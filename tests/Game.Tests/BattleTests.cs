@@ -80,10 +80,10 @@ namespace Game.Tests
 			brain.Run();
 
 			// The unit runs its brain once a frame.
-			for (int i = 0; i < 12; ++i) { EngineHost.Step(); brain.Run(); }
+			while (Time.time < 0.4f) { EngineHost.Step(); brain.Run(); }
 			Assert.Equal(x, part.transform.localPosition.x);
 
-			for (int i = 0; i < 6; ++i) { EngineHost.Step(); brain.Run(); }
+			while (Time.time < 0.6f) { EngineHost.Step(); brain.Run(); }
 			Assert.Equal(x + 10f, part.transform.localPosition.x);
 		}
 
@@ -123,6 +123,30 @@ namespace Game.Tests
 			enemy.brain.Run();
 			Assert.False(enemy.IsStateLiving());
 			Assert.True(enemy.isDeadEnd);
+		}
+
+		[Fact]
+		public void AnimationEventsReachTheScriptedEnemysBrain()
+		{
+			GameObject model;
+			UnitScriptedBase enemy = Unit<UnitScriptedBase>(out model);
+			EventReceiverEnemyBoss receiver = model.AddComponent<EventReceiverEnemyBoss>();
+			enemy.InitAI("Ai/no_such_script");
+			enemy.brain.LoadScript(Encoding.UTF8.GetBytes("waitanim\nSetLineIndex 1\nwaitcb 4\nSetLineIndex 2\n"));
+			enemy.brain.Init(enemy, "test");
+			enemy.brain.Run();
+
+			// The animation stores the part index plus one; 1 names no part, so the unit's brain
+			// gets it.
+			receiver.OnAnimOver(1);
+			enemy.brain.Run();
+			Assert.Equal(1, enemy.GetLineIndex());
+
+			AnimationEvent callback = new AnimationEvent();
+			callback.intParameter = 4;
+			receiver.OnCallback(callback);
+			enemy.brain.Run();
+			Assert.Equal(2, enemy.GetLineIndex());
 		}
 
 		[Fact]

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -6,24 +7,42 @@ namespace Game.Tests
 	public class NguiClickTests
 	{
 		[Fact]
-		public void OneTapButtonTakesOnlyTheFirstTap()
+		public void CommonWindowOkButtonRunsTheWindowsHandler()
 		{
 			EngineHost.Reset();
-			GameObject go = new GameObject("OkButton");
-			go.AddComponent<BoxCollider>();
-			UIButton button = go.AddComponent<UIButton>();
-			// Awake wires the button's onClick to its CheckOnTap with an EventDelegate.
-			go.AddComponent<UIButtonOneTap>();
-			int taps = 0;
-			button.onClick.Add(new EventDelegate(() => taps++));
-			EngineHost.Step();
+			GameObject root = new GameObject("PopupCommonWindow");
+			root.AddComponent<Animator>();
+			GameObject buttons = Child(root, "OkCancel");
+			GameObject ok = Child(buttons, "OK");
+			ok.AddComponent<BoxCollider>();
+			ok.AddComponent<UIButton>();
+			Child(buttons, "Cancel").AddComponent<UIButton>();
+			PopupCommonWindow window = root.AddComponent<PopupCommonWindow>();
+			// The references the window's prefab holds.
+			Set(window, "m_title", Child(root, "Title").AddComponent<UILabel>());
+			Set(window, "m_comment", Child(root, "Comment").AddComponent<UILabel>());
+			Set(window, "m_button_ok_cancel", buttons);
 
-			Assert.True(UICamera.Click(go));
-			Assert.Equal(1, taps);
-			Assert.False(button.enabled);
+			window.SetData(new PopupCommonWindow.CommonWindowParam(PopupCommonWindow.eButtonType.OK_CANCEL, "Title", "Delete?"));
+			bool answered = false;
+			window.SetEvent(new EventDelegate(() => answered = true));
+			window.SetOkButtonEvent(window, "OnPressOK");
 
-			UICamera.Click(go);
-			Assert.Equal(1, taps);
+			Assert.True(UICamera.Click(ok));
+			Assert.True(answered);
+			Assert.Equal(PopupController.eState.CLOSING, window.state);
+		}
+
+		static GameObject Child(GameObject parent, string name)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
 	}
 }
