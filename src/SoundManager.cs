@@ -412,21 +412,17 @@ public class SoundManager : MonoBehaviour
 	//----------------------------------------
 
 	/// <summary>
-	/// Plays the voice clip _name of the folder _path. With _is_stop_other the other voices stop
-	/// first.
+	/// Plays the voice clip _name of the folder _path (looped with _loop). Other voices go on; the
+	/// callers stop them first when a voice must play alone.
 	/// </summary>
-	public void PlayVoice( string _path, string _name, bool _is_stop_other = true )
+	public void PlayVoice( string _path, string _name, bool _loop = false )
 	{
 		AudioClip clip = LoadClip( _path, _name, true );
 		if( clip == null )
 		{
 			return;
 		}
-		if( _is_stop_other )
-		{
-			StopAllVoice( 0.0f );
-		}
-		Play( m_voice_list, clip, _path, _name, false, 1.0f, m_voice_volume, 0.0f, null );
+		Play( m_voice_list, clip, _path, _name, _loop, 1.0f, m_voice_volume, 0.0f, null );
 	}
 
 	public bool IsVoicePlaying()

@@ -194,7 +194,8 @@ public class SoundUtil
 		SoundManager manager = soundManager;
 		if( manager != null )
 		{
-			manager.PlayVoice( UnitVoicePath( _unit_id ), UnitVoiceName( _voice_id ), _is_stop_other );
+			if( _is_stop_other ) manager.StopAllVoice( 0.0f );
+			manager.PlayVoice( UnitVoicePath( _unit_id ), UnitVoiceName( _voice_id ) );
 		}
 	}
 
@@ -204,7 +205,8 @@ public class SoundUtil
 		SoundManager manager = soundManager;
 		if( manager != null )
 		{
-			manager.PlayVoice( NpcVoicePath( _npc_id ), NpcVoiceName( _voice_id ), _is_stop_other );
+			if( _is_stop_other ) manager.StopAllVoice( 0.0f );
+			manager.PlayVoice( NpcVoicePath( _npc_id ), NpcVoiceName( _voice_id ) );
 		}
 	}
 

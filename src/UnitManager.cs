@@ -635,12 +635,12 @@ public class UnitManager : BattleBehaviour
 	}
 
 	/// <summary>
-	/// Units further back (larger depth) are drawn first.
+	/// Units higher on the field stand further back, so they are drawn first.
 	/// </summary>
 	public void SortDepth()
 	{
 		List<UnitBase> units = GetAllUnits();
-		units.Sort((UnitBase a, UnitBase b) => b.depth.CompareTo(a.depth));
+		units.Sort((UnitBase a, UnitBase b) => b.unitImage.position.y.CompareTo(a.unitImage.position.y));
 		for (int i = 0; i < units.Count; i++) {
 			units[i].SetDefaultOrderInLayer(i);
 			units[i].ResetOrderInLayer();

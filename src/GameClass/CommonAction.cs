@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace GameClass
 {
@@ -45,14 +46,14 @@ namespace GameClass
 		{
 		}
 
-		public CommonAction( eTrigger _trigger_type, float _trigger_value, string _name, eComponentId _component_id, int _anime_index, System.Collections.Generic.IEnumerable<UnitAttackCollision> _collisions, string _serif = "" )
+		public CommonAction( eTrigger _trigger_type, float _trigger_value, string _name, eComponentId _component_id, int _anime_index, IEnumerable<UnitAttackCollision> _collisions, string _serif = "" )
 		{
 			trigger_type = _trigger_type;
 			trigger_value = _trigger_value;
 			name = _name;
 			component_id = _component_id;
 			anime_index = _anime_index;
-			collisions = ( _collisions != null ) ? new System.Collections.Generic.List<UnitAttackCollision>( _collisions ).ToArray() : null;
+			collisions = ( _collisions != null ) ? new List<UnitAttackCollision>( _collisions ).ToArray() : null;
 			serif = _serif;
 		}
 	}

@@ -66,20 +66,26 @@ public class EventDelegate
 		}
 	}
 
-	/// <summary>Calls the target's method of that name (public or not); parameters gets one entry for each of its arguments.</summary>
+	/// <summary>Calls the target's method of that name, public or not.</summary>
 	public EventDelegate(MonoBehaviour target, string methodName)
 	{
 		m_target = target;
 		m_method_name = methodName;
-		m_method = FindMethod(target, methodName);
-		if (m_method == null) return;
-		m_parameters = new Parameter[m_method.GetParameters().Length];
-		for (int i = 0; i < m_parameters.Length; ++i) m_parameters[i] = new Parameter();
 	}
 
+	/// <summary>One entry for each argument of the method called (none for a callback, or when no method is found).</summary>
 	public Parameter[] parameters
 	{
-		get { return m_parameters; }
+		get
+		{
+			if (m_parameters == null)
+			{
+				MethodInfo mi = method;
+				m_parameters = new Parameter[mi != null ? mi.GetParameters().Length : 0];
+				for (int i = 0; i < m_parameters.Length; ++i) m_parameters[i] = new Parameter();
+			}
+			return m_parameters;
+		}
 	}
 
 	public bool isValid

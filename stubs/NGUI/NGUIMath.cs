@@ -24,14 +24,4 @@ public static class NGUIMath
 		if (!found) return new Bounds(Vector3.zero, Vector3.zero);
 		return new Bounds((min + max) * 0.5f, max - min);
 	}
-
-	/// <summary>The pivot as a fraction of the size: (0,0) bottom-left, (1,1) top-right.</summary>
-	static internal Vector2 GetPivotOffset(UIWidget.Pivot pv)
-	{
-		float x = (pv == UIWidget.Pivot.TopLeft || pv == UIWidget.Pivot.Left || pv == UIWidget.Pivot.BottomLeft) ? 0f
-			: (pv == UIWidget.Pivot.TopRight || pv == UIWidget.Pivot.Right || pv == UIWidget.Pivot.BottomRight) ? 1f : 0.5f;
-		float y = (pv == UIWidget.Pivot.BottomLeft || pv == UIWidget.Pivot.Bottom || pv == UIWidget.Pivot.BottomRight) ? 0f
-			: (pv == UIWidget.Pivot.TopLeft || pv == UIWidget.Pivot.Top || pv == UIWidget.Pivot.TopRight) ? 1f : 0.5f;
-		return new Vector2(x, y);
-	}
 }

@@ -15,20 +15,10 @@ public class UILabel : UIWidget
 	[SerializeField] int mSpacingX = 0;
 	[SerializeField] int mSpacingY = 0;
 
-	string m_processed_text;
-
 	public string text
 	{
 		get { return mText; }
-		set
-		{
-			string v = value ?? "";
-			if (mText != v)
-			{
-				mText = v;
-				MarkAsChanged();
-			}
-		}
+		set { mText = value ?? ""; }
 	}
 
 	public int fontSize
@@ -79,24 +69,15 @@ public class UILabel : UIWidget
 		set { mAlignment = value; }
 	}
 
-	/// <summary>The text as it is laid out (no wrapping without a font), rebuilt after each change.</summary>
+	/// <summary>The text as it is laid out; with no font to wrap it by, the text itself.</summary>
 	public string processedText
 	{
-		get
-		{
-			if (m_processed_text == null) ProcessText();
-			return m_processed_text;
-		}
+		get { return mText; }
 	}
 
-	public override void MarkAsChanged()
-	{
-		m_processed_text = null;
-	}
-
+	/// <summary>Lays the text out now; there is no font here, so nothing changes.</summary>
 	public void ProcessText()
 	{
-		m_processed_text = mText;
 	}
 
 	/// <summary>The url of the [url=...] link under the given world position, or null when none is there.</summary>

@@ -1,24 +1,10 @@
-// Stands in for NGUI's UIWidget: a rectangle on the screen that keeps its colour, alpha, depth,
-// size, pivot and material. Nothing is drawn.
+// Stands in for NGUI's UIWidget: a rectangle on the screen, centred on its object, that keeps
+// its colour, alpha, depth, size and material. Nothing is drawn.
 using UnityEngine;
 
 public class UIWidget : UIRect
 {
-	public enum Pivot
-	{
-		TopLeft,
-		Top,
-		TopRight,
-		Left,
-		Center,
-		Right,
-		BottomLeft,
-		Bottom,
-		BottomRight,
-	}
-
 	[SerializeField] protected Color mColor = Color.white;
-	[SerializeField] protected Pivot mPivot = Pivot.Center;
 	[SerializeField] protected int mWidth = 100;
 	[SerializeField] protected int mHeight = 100;
 	[SerializeField] protected int mDepth = 0;
@@ -27,14 +13,7 @@ public class UIWidget : UIRect
 	public Color color
 	{
 		get { return mColor; }
-		set
-		{
-			if (mColor != value)
-			{
-				mColor = value;
-				MarkAsChanged();
-			}
-		}
+		set { mColor = value; }
 	}
 
 	public override float alpha
@@ -57,13 +36,13 @@ public class UIWidget : UIRect
 	public int width
 	{
 		get { return mWidth; }
-		set { mWidth = Mathf.Max(value, 2); MarkAsChanged(); }
+		set { mWidth = Mathf.Max(value, 2); }
 	}
 
 	public int height
 	{
 		get { return mHeight; }
-		set { mHeight = Mathf.Max(value, 2); MarkAsChanged(); }
+		set { mHeight = Mathf.Max(value, 2); }
 	}
 
 	public Vector2 localSize
@@ -74,7 +53,7 @@ public class UIWidget : UIRect
 	public Material material
 	{
 		get { return mMat; }
-		set { mMat = value; MarkAsChanged(); }
+		set { mMat = value; }
 	}
 
 	/// <summary>Bottom-left, top-left, top-right, bottom-right in the widget's own space.</summary>
@@ -82,9 +61,8 @@ public class UIWidget : UIRect
 	{
 		get
 		{
-			Vector2 po = NGUIMath.GetPivotOffset(mPivot);
-			float x0 = -po.x * mWidth;
-			float y0 = -po.y * mHeight;
+			float x0 = -mWidth * 0.5f;
+			float y0 = -mHeight * 0.5f;
 			float x1 = x0 + mWidth;
 			float y1 = y0 + mHeight;
 			return new Vector3[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) };
@@ -102,7 +80,7 @@ public class UIWidget : UIRect
 	}
 
 	/// <summary>Asks for the widget to be rebuilt; there is no mesh to rebuild here.</summary>
-	public virtual void MarkAsChanged()
+	public void MarkAsChanged()
 	{
 	}
 
@@ -111,10 +89,7 @@ public class UIWidget : UIRect
 	{
 		BoxCollider box = GetComponent<BoxCollider>();
 		if (box == null) return;
-		Vector3[] c = localCorners;
-		Vector3 center = (c[0] + c[2]) * 0.5f;
-		center.z = box.center.z;
-		box.center = center;
+		box.center = new Vector3(0f, 0f, box.center.z);
 		box.size = new Vector3(mWidth, mHeight, box.size.z);
 	}
 
@@ -131,10 +106,9 @@ public class UIWidget : UIRect
 	{
 		if (leftAnchor.target == null && rightAnchor.target == null && bottomAnchor.target == null && topAnchor.target == null) return;
 		Transform space = transform.parent;
-		Vector2 po = NGUIMath.GetPivotOffset(mPivot);
 		Vector3 pos = transform.localPosition;
-		float left = pos.x - po.x * mWidth;
-		float bottom = pos.y - po.y * mHeight;
+		float left = pos.x - mWidth * 0.5f;
+		float bottom = pos.y - mHeight * 0.5f;
 		float right = left + mWidth;
 		float top = bottom + mHeight;
 
@@ -161,8 +135,8 @@ public class UIWidget : UIRect
 
 		mWidth = Mathf.Max(Mathf.RoundToInt(right - left), 2);
 		mHeight = Mathf.Max(Mathf.RoundToInt(top - bottom), 2);
-		pos.x = left + po.x * mWidth;
-		pos.y = bottom + po.y * mHeight;
+		pos.x = (left + right) * 0.5f;
+		pos.y = (bottom + top) * 0.5f;
 		transform.localPosition = pos;
 	}
 }

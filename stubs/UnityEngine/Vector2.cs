@@ -11,6 +11,12 @@ namespace UnityEngine
 
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 
+		public float this[int index]
+		{
+			get { return index == 0 ? x : y; }
+			set { if (index == 0) x = value; else y = value; }
+		}
+
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
 		public static Vector2 one { get { return new Vector2(1f, 1f); } }

@@ -27,8 +27,9 @@ namespace Game.Tests
 		{
 			ServerCache cache = ScriptableObject.CreateInstance<ServerCache>();
 			cache.m_game_data = new GameDatas();
-			ServerCache.SetGameData(MiniJsonWrapper.ToObject<GameDatas>(_json));
+			// The user comes first, as get_user_data comes before get_game_datas.
 			ServerCache.WriteServerCache(MiniJsonWrapper.ToObject<GameClass.User>(_user_json));
+			ServerCache.SetGameData(MiniJsonWrapper.ToObject<GameDatas>(_json));
 			return ServerCache.cacheGameData;
 		}
 
