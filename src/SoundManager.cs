@@ -394,7 +394,8 @@ public class SoundManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets the volume of the playing effects of the id.
+	/// Sets the volume the playing effects of the id are heard at (the effect volume included), so
+	/// ChangeSEVolume(id, GetSeVolume()) gives them back their normal volume.
 	/// </summary>
 	public void ChangeSEVolume( SoundInfo.eSeId _se_id, float _volume )
 	{
@@ -402,7 +403,7 @@ public class SoundManager : MonoBehaviour
 		{
 			if( p.se_id == (int)_se_id )
 			{
-				p.volume = _volume;
+				p.volume = m_se_volume > 0.0f ? _volume / m_se_volume : 0.0f;
 			}
 		}
 	}

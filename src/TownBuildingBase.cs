@@ -142,14 +142,18 @@ public class TownBuildingBase : TownObjectBase
 	}
 
 	/// <summary>
-	/// Shows the model of the building's current grade (the grade of its area). With _is_effect
-	/// a changed grade plays the construction effect.
+	/// Shows the model of the building's current grade (I, II, III...), which its level gives.
+	/// With _is_effect a changed grade plays the construction effect.
 	/// </summary>
 	public void Setup( bool _is_effect )
 	{
 		if( m_static_building == null ) return;
 
-		int grade = Mathf.Clamp( TownUtility.GetAreaGrade( m_static_building.area_id ), 1, GRADE_MAX );
+		int grade = 1;
+		if( m_user_building != null ) {
+			grade = TownUtility.GetBuildingGrade( m_static_building.id, m_user_building.level, TownUtility.eLevelupType.SPEED );
+		}
+		grade = Mathf.Clamp( grade, 1, GRADE_MAX );
 		bool changed = grade != m_grade;
 		m_grade = grade;
 

@@ -54,12 +54,19 @@ namespace Game.Tests
 			Assert.Empty(StaticTextLoader.GetTipsTexts(new string[] { "NoSuchScene" }));
 		}
 
+		// NameValidate is internal to the game, so it is called by name.
+		private static string CheckName(string _name)
+		{
+			Type name_validate = Type.GetType("NameValidate, Assembly-CSharp", true);
+			return name_validate.GetMethod("IsValid").Invoke(null, new object[] { _name }).ToString();
+		}
+
 		[Fact]
 		public void Name_check_refuses_a_name_holding_a_shipped_ng_word()
 		{
-			Assert.Equal(NameValidate.Result.Invalid, NameValidate.IsValid("myadminname"));
-			Assert.Equal(NameValidate.Result.Empty, NameValidate.IsValid("   "));
-			Assert.Equal(NameValidate.Result.Valid, NameValidate.IsValid("Alisia"));
+			Assert.Equal("Invalid", CheckName("myadminname"));
+			Assert.Equal("Empty", CheckName("   "));
+			Assert.Equal("Valid", CheckName("Alisia"));
 		}
 
 		[Fact]
@@ -91,6 +98,25 @@ namespace Game.Tests
 			// An id with no clip in the list leaves the music as it is.
 			manager.PlayBGM(999, 1f, 0f);
 			Assert.False(manager.IsBGMPlaying(999));
+		}
+
+		[Fact]
+		public void Lowered_effect_gets_its_normal_volume_back()
+		{
+			SoundManager manager = new GameObject("SoundManager").AddComponent<SoundManager>();
+			manager.SetSeVolume(0.5f);
+			manager.PlaySEById((int)SoundInfo.eSeId.GACHA_GET_SSR, true);
+			EngineHost.Step();
+			AudioSource se = manager.GetComponents<AudioSource>()[1];
+			Assert.Equal(0.5f, se.volume, 3);
+
+			// As ClassLegendRareEffectManager does: down to 30 percent under a voice, then back.
+			manager.ChangeSEVolume(SoundInfo.eSeId.GACHA_GET_SSR, manager.GetSeVolume() * 0.3f);
+			EngineHost.Step();
+			Assert.Equal(0.15f, se.volume, 3);
+			manager.ChangeSEVolume(SoundInfo.eSeId.GACHA_GET_SSR, manager.GetSeVolume());
+			EngineHost.Step();
+			Assert.Equal(0.5f, se.volume, 3);
 		}
 
 		[Fact]
@@ -181,17 +207,55 @@ namespace Game.Tests
 			WorldMapState.UpdateState();
 			Assert.Equal(WorldMapState.eState.GET_STAGE_DATA, WorldMapState.stateCur);
 
+			// The change is immediate: the new state enters and runs its first update at once.
 			WorldMapState.SetNextState();
 			Assert.Equal(WorldMapState.eState.GET_TOWN_DATA, WorldMapState.stateCur);
 			Assert.Equal(1, SecondState.entered);
-			WorldMapState.UpdateState();
 			Assert.Equal(1, SecondState.updated);
+			WorldMapState.UpdateState();
+			Assert.Equal(2, SecondState.updated);
 
-			// WAIT_COROUTINE is a state of the machine but not of the order: the next state after it
-			// is the one after the last state of the order that ran.
+			// WAIT_COROUTINE has no handler, so waiting runs no state's update.
 			WorldMapState.ChangeStateImmediate(WorldMapState.eState.WAIT_COROUTINE);
 			WorldMapState.UpdateState();
-			Assert.Equal(1, SecondState.updated);
+			Assert.Equal(2, SecondState.updated);
+			Assert.Equal(1, FirstState.entered);
+		}
+
+		[Fact]
+		public void Town_building_shows_the_model_of_the_grade_its_level_reaches()
+		{
+			GameObject global = new GameObject("Global");
+			global.AddComponent<ServerTime>();
+			GlobalObject global_object = global.AddComponent<GlobalObject>();
+			global_object.serverTownStaticChache = new GameClass.TownStaticDatas();
+			global_object.serverTownStaticChache.town_buildings_level_params = new List<GameClass.TownBuildingLevelParam>() {
+				new GameClass.TownBuildingLevelParam() { building_id = 7, level = 1, grade = 1 },
+				new GameClass.TownBuildingLevelParam() { building_id = 7, level = 2, grade = 2 },
+			};
+
+			GameObject go = new GameObject("MBuild007");
+			GameObject body = new GameObject("Body");
+			body.transform.SetParent(go.transform);
+			GameObject grade1 = new GameObject("Grade1");
+			GameObject grade2 = new GameObject("Grade2");
+			grade1.transform.SetParent(body.transform);
+			grade2.transform.SetParent(body.transform);
+			TownBuildingDivination building = go.AddComponent<TownBuildingDivination>();
+
+			GameClass.UserTownBuilding user_building = new GameClass.UserTownBuilding() { building_id = 7, level = 1 };
+			GameClass.TownBuilding static_building = new GameClass.TownBuilding() { id = 7 };
+			building.Init(user_building, static_building);
+			Assert.Equal(7, building.buildingId);
+			Assert.True(grade1.activeSelf);
+			Assert.False(grade2.activeSelf);
+
+			// A levelup to level 2 reaches grade II: the grade II model replaces the grade I one.
+			building.UpdateParam(new GameClass.UserTownBuilding() { building_id = 7, level = 2 }, static_building);
+			building.SendEventLevelup();
+			Assert.Equal(2, building.buildingGrade);
+			Assert.False(grade1.activeSelf);
+			Assert.True(grade2.activeSelf);
 		}
 
 		[Fact]
