@@ -32,8 +32,8 @@ public static class Program
 		for (int i = 0; i < frames; i++)
 		{
 			EngineHost.Step();
-			SceneRoot root = UnityEngine.Object.FindObjectOfType<SceneRoot>();
-			string name = root != null ? root.name : EngineHost.ActiveScene;
+			SceneManager sceneManager = SceneManager.Search();
+			string name = sceneManager != null && sceneManager.sceneRootObject != null ? sceneManager.sceneRootObject.name : EngineHost.ActiveScene;
 			if (name != scene)
 			{
 				scene = name;
@@ -44,13 +44,22 @@ public static class Program
 		return 0;
 	}
 
-	// SplashScene's objects: GlobalObject (with the analytics SDK's MobileInsight) on "Global", SoundManager on "SoundManager", the game's
-	// SceneManager (tag "SceneManager", a UIRoot below it), BlinderPanel (tag "BlinderPanel") and
-	// SplashRootManager.
+	// SplashScene's objects: GlobalObject on "Global" (with CWww, ServerTime, ServerDataReloadManager,
+	// the analytics SDK's MobileInsight and a child "User"), SoundManager on "SoundManager", the game's
+	// SceneManager (tag "SceneManager", a UIRoot with the header menu below it), BlinderPanel (tag
+	// "BlinderPanel", with its Animator) and SplashRootManager.
 	private static void BuildSplashScene()
 	{
+		// The ServerCache asset the scene refers to: loading it wakes it, and it becomes the shared cache.
+		ScriptableObject.CreateInstance<ServerCache>();
 		GameObject global = new GameObject("Global");
-		global.AddComponent<MobileInsight>();
+		global.AddComponent<Jiggle.MobileInsight>();
+		global.AddComponent<CWww>();
+		global.AddComponent<ServerTime>();
+		global.AddComponent<ServerDataReloadManager>();
+		GameObject user = new GameObject("User");
+		user.transform.parent = global.transform;
+		user.AddComponent<User>();
 		global.AddComponent<GlobalObject>();
 		new GameObject("SoundManager").AddComponent<SoundManager>();
 
@@ -60,9 +69,13 @@ public static class Program
 		GameObject uiRoot = new GameObject("UI Root");
 		uiRoot.transform.parent = sceneManager.transform;
 		uiRoot.AddComponent<UIRoot>();
+		GameObject header = new GameObject("HeaderMenu");
+		header.transform.parent = uiRoot.transform;
+		header.AddComponent<HeaderMenuController>();
 
 		GameObject blinder = new GameObject("BlinderPanel");
 		blinder.tag = "BlinderPanel";
+		blinder.AddComponent<Animator>();
 		blinder.AddComponent<BlinderPanel>();
 
 		new GameObject("SplashRoot").AddComponent<SplashRootManager>();

@@ -1,4 +1,3 @@
-
 public class ButtonPause : GMonoBehaviour
 {
     /// <summary>

@@ -1,4 +1,3 @@
-
 /// <summary>
 /// Device screen rotation settings. The game runs in landscape only; this platform's window does
 /// not rotate, so there is nothing to set.

@@ -1,4 +1,3 @@
-
 /// <summary>
 /// Sprite names of the small icons listed on the quest popup: an item icon by its id, or the
 /// currency (orb) icon.

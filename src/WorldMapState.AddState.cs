@@ -1,4 +1,3 @@
-
 public abstract partial class WorldMapState
 {
 	/// <summary>

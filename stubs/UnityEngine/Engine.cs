@@ -120,6 +120,7 @@ namespace UnityEngine
 				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (t != null && go.GetComponent(t) == null && !t.IsAbstract) AttachRaw(go, t);
 			Component c = (Component)Activator.CreateInstance(type, true);
+			FillSerializedFields(c, 0);
 			c.m_GameObject = go;
 			go.m_Components.Add(c);
 			if (c.EngineTicks) s_Tickers.Add(c);
@@ -725,6 +726,22 @@ namespace UnityEngine
 					if (!skip) f.SetValue(dst, v);
 				}
 			}
+		}
+
+		// As the engine's serializer does, a serialised field of an array, List or [Serializable] class type
+		// is never null on a new component or ScriptableObject: it gets an empty value.
+		internal static void FillSerializedFields(object o, int depth)
+		{
+			if (depth > 3) return;
+			for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (f.GetValue(o) != null || ft == typeof(string) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft) || !IsSerialized(f)) continue;
+					object v = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft, true);
+					if (!ft.IsArray && !(v is IList)) FillSerializedFields(v, depth + 1);
+					f.SetValue(o, v);
+				}
 		}
 
 		static bool IsSerialized(FieldInfo f)

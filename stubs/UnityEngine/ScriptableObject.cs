@@ -9,6 +9,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			Engine.FillSerializedFields(so, 0);
 			Engine.CallAwake(so);
 			return so;
 		}

@@ -259,6 +259,90 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void World_stage_icons_and_roads_are_read_from_the_world_file()
+		{
+			StageIconDataManager manager = new StageIconDataManager();
+			StageIconDatas datas = manager.GetData(1);
+			Assert.NotNull(datas);
+			Assert.Equal(1, datas.WorldId);
+			StageIconData icon = datas.GetIconData(102);
+			Assert.Equal("1-2", icon.LabelText);
+			Assert.Equal(new Vector3(100f, 50f, 0f), icon.IconPosition);
+			Assert.Equal(new Vector3(0f, 80f, 0f), icon.ShipPositionOffset);
+
+			List<StageRoadRootData> roads = datas.GetRoadRootDataByStart(101);
+			Assert.Single(roads);
+			Assert.Equal(102, roads[0].EndStageId);
+			Assert.Equal(new List<Vector3>() { new Vector3(-200f, -60f, 0f), new Vector3(-100f, -20f, 0f), new Vector3(0f, 20f, 0f) },
+				new List<Vector3>(roads[0].GetRoadIconPositions()));
+
+			// Read once: the same data until LoadData forgets it. A world with no file has none.
+			Assert.Same(datas, manager.GetData(1));
+			manager.LoadData();
+			Assert.NotSame(datas, manager.GetData(1));
+			Assert.Null(manager.GetData(2));
+		}
+
+		[Fact]
+		public void Stage_opening_reveals_the_road_dots_before_the_opened_stage()
+		{
+			StageIcon prev = new GameObject("101").AddComponent<StageIcon>();
+			StageIcon opened = new GameObject("102").AddComponent<StageIcon>();
+			StageIcon other = new GameObject("201").AddComponent<StageIcon>();
+			StageIcon dot1 = new GameObject("1").AddComponent<StageIcon>();
+			StageIcon dot2 = new GameObject("2").AddComponent<StageIcon>();
+			StageIconManager icons = new StageIconManager();
+			// The road's dots may be listed out of order; the effect goes by their index.
+			WorldMapEffect.RoadRootData road = new WorldMapEffect.RoadRootData() { startStage = prev, endStage = opened,
+				roadDatas = new List<WorldMapEffect.RoadData>() {
+					new WorldMapEffect.RoadData() { index = 2, icon = dot2 },
+					new WorldMapEffect.RoadData() { index = 1, icon = dot1 } } };
+			typeof(StageIconManager).GetProperty("allRoadDatas").SetValue(icons, new List<WorldMapEffect.RoadRootData>() { road });
+
+			WorldMapOpenEffect effect = new WorldMapOpenEffect();
+			effect.Init(icons, 1, null, null, GameClass.Quest.eBattleDifficultyMode.NORMAL, false);
+			effect.SetupOpenStages(prev, new List<StageIcon>() { opened }, new List<StageIcon>() { opened, other });
+			effect.SetAllObjectGraphicsBeforeStage();
+			Assert.False(opened.gameObject.activeSelf);
+			Assert.False(dot1.gameObject.activeSelf);
+			// A stage opening leaves the rest of the area as it is.
+			Assert.True(other.gameObject.activeSelf);
+
+			effect.StartStageOpenEffect();
+			Assert.False(effect.IsEnd());
+			List<string> revealed = new List<string>();
+			for (int i = 0; i < 100 && !effect.IsEnd(); i++)
+			{
+				EngineHost.Step();
+				effect.Update();
+				foreach (StageIcon icon in new[] { dot1, dot2, opened })
+				{
+					if (icon.gameObject.activeSelf && !revealed.Contains(icon.name)) revealed.Add(icon.name);
+				}
+			}
+			Assert.True(effect.IsEnd());
+			Assert.Equal(new List<string>() { "1", "2", "102" }, revealed);
+		}
+
+		[Fact]
+		public void Skipped_opening_shows_everything_at_once()
+		{
+			StageIcon prev = new GameObject("101").AddComponent<StageIcon>();
+			StageIcon opened = new GameObject("102").AddComponent<StageIcon>();
+			StageIcon area = new GameObject("201").AddComponent<StageIcon>();
+			WorldMapOpenEffect effect = new WorldMapOpenEffect();
+			effect.Init(new StageIconManager(), 1, null, null, GameClass.Quest.eBattleDifficultyMode.NORMAL, false);
+			effect.SetupOpenStages(prev, new List<StageIcon>() { opened }, new List<StageIcon>() { area });
+			effect.SetAllObjectGraphicsBeforeArea();
+			Assert.False(area.gameObject.activeSelf);
+			effect.StartAreaOpenEffect();
+			effect.SkipEffect();
+			Assert.True(effect.IsEnd());
+			Assert.True(opened.gameObject.activeSelf);
+			Assert.True(area.gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void Local_save_file_reads_back_what_was_written()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-save");

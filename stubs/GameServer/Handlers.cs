@@ -1,0 +1,1308 @@
+// Stands in for the game's server: the answer to each path the client posts to. Plain answers
+// computed from the request's fields, the user's state and the master data; not the game's rules.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public class Handlers
+	{
+		private const string SUCCESS = "SUCCESS";
+		private const string DATE_FORMAT = "yyyy-MM-dd HH:mm:ss";
+
+		/// <summary>
+		/// One request: its form fields and, when the uid names a user made here, that user's state.
+		/// </summary>
+		private class Call
+		{
+			public string Path;
+			public Dictionary<string, string> Form;
+			public string Guid;
+			public JsonObject State;
+
+			public string Str( string key )
+			{
+				return Form.TryGetValue( key, out string value ) ? value : string.Empty;
+			}
+
+			public int Int( string key )
+			{
+				int.TryParse( Str( key ), out int value );
+				return value;
+			}
+
+			public bool Flag( string key )
+			{
+				string value = Str( key );
+				return value == "1" || string.Equals( value, "true", StringComparison.OrdinalIgnoreCase );
+			}
+
+			public JsonObject User { get { return (JsonObject)State[ "user" ]; } }
+		}
+
+		private readonly MasterData m_master;
+		private readonly UserStore m_store;
+		private readonly Dictionary<string, Func<Call, JsonObject>> m_routes;
+		/// <summary>
+		/// Paths that need no user (the first login).
+		/// </summary>
+		private readonly HashSet<string> m_no_user = new HashSet<string> { "user/initialize" };
+
+		public Handlers( MasterData master, UserStore store )
+		{
+			m_master = master;
+			m_store = store;
+			m_routes = new Dictionary<string, Func<Call, JsonObject>>
+			{
+				// boot
+				{ "user/initialize", CreateUser },
+				{ "user/get_user_data", GetUser },
+				{ "user/get_game_datas", GetGameDatas },
+				{ "game_time/get_game_time", c => Ok( "server_time", Now() ) },
+				{ "user/get_stamina_elapsed_time", GetStaminaElapsedTime },
+				{ "user/get_game_version_data", c => Ok( "server_app_version", (int)m_master.Get( "game" )[ "server_app_ver" ], "ab_versions", new JsonArray(), "event_times", new JsonArray() ) },
+				{ "town/town_parameters", c => Merge( Ok(), (JsonObject)m_master.Get( "town" )[ "static" ] ) },
+				{ "town/town_user", TownUser },
+				{ "town/worldmap_town_user", TownWorldMapUser },
+				{ "login_bonus/get_login_bonus", c => Ok( "loginBonusDatas", new JsonArray() ) },
+				// world map
+				{ "worldmap/get_stage_datas", GetStageDatas },
+				{ "worldmap/get_quest_datas", GetQuestDatas },
+				{ "worldmap/find_quest_data", FindQuestData },
+				{ "worldmap/get_quest_counter_data", c => Ok( "quests", new JsonArray(), "stage_ids", new JsonArray() ) },
+				{ "worldmap/open_lock_stage", c => Error( "CAN_NOT_PLAY_QUEST", "Locked", "This stage can't be opened." ) },
+				{ "friend/get_battle_user_info", c => Ok( "battle_help_users", Array( m_store.All.Where( _s => _s != c.State ).Take( 10 ).Select( _s => FriendData( c, _s ) ) ) ) },
+				// battle
+				{ "battle_worldmap/start_worldmap_battle", StartWorldMapBattle },
+				{ "battle_worldmap/result_worldmap_battle", WorldMapBattleResult },
+				{ "battle_resume/get_battle", ResumeBattle },
+				{ "battle_scenario/worldmap_scenario_result", WorldMapScenarioResult },
+				{ "battle_weapon_quest/start_weapon_quest_battle", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
+				{ "battle_weapon_quest/result_weapon_quest_battle", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
+				{ "battle_scenario/weapon_quest_scenario_result", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
+				{ "battle_flashback/get_battle_data", c => Error( "FAILED", "Battle", "No battle to replay." ) },
+				{ "user/battle_continue", BattleContinue },
+				// user
+				{ "user/recovery_stamina_max", RecoveryStaminaMax },
+				{ "user/set_nickname", c => { c.User[ "nickname" ] = c.Str( "nickname" ); return Ok( "nickname", c.Str( "nickname" ) ); } },
+				{ "user/set_profile_info", SetProfileInfo },
+				{ "user/set_tutorial_flag", SetTutorialFlag },
+				{ "user/set_user_pass", c => { c.User[ "export_user_pass" ] = c.Str( "set_user_password" ); return Ok( "export_user_pass", c.Str( "set_user_password" ) ); } },
+				{ "user/get_user_pass", GetUserPass },
+				{ "user/export_user_check", ExportUserCheck },
+				{ "user/export_excute", ExportExecute },
+				{ "user/sns_share", c => Ok( "reward_data", new JsonObject() ) },
+				{ "user/open_sale", c => Ok() },
+				{ "user_deck/set_decks", SetDecks },
+				// units and weapons
+				{ "unit/get_weapon_levelup_material_datas", c => Ok( "weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", new JsonArray() ) },
+				{ "weapon_reinforce/level_up", WeaponLevelUp },
+				{ "weapon_reinforce/tutorial_level_up", WeaponLevelUp },
+				{ "weapon/check_newmark", c => { JsonObject w = FindUserWeaponByMaster( c, c.Int( "weapon_id" ) ); if( w != null ) w[ "is_checked" ] = true; return Ok(); } },
+				{ "weapon/get_weapon_quests", c => Ok( "weaponQuestInfo", m_master.Get( "game" )[ "weaponQuestInfo" ] ) },
+				{ "unit/set_unit_option", c => Ok( "user_unit_id", c.Int( "user_unit_id" ), "option_ids", new JsonArray(), "ring", I( c.User[ "ring" ] ) ) },
+				// items, shop, payment
+				{ "item/sale_item", SaleItem },
+				{ "payment/buy_jewel_before", c => Ok() },
+				{ "payment/buy_jewel", BuyJewel },
+				{ "gacha/get_gacha_info", c => Ok( "once_gacha_price", I( Gacha()[ "once_gacha_price" ] ), "main_gacha", Gacha()[ "main_gacha" ], "event_gacha", null ) },
+				{ "gacha/draw", DrawGacha },
+				{ "gacha/tutorial_draw", DrawGacha },
+				{ "gacha_exchange_shop/get_main_shop_info", c => Ok( "exchange_item_list", new JsonArray() ) },
+				// home
+				{ "home_present/get_present_info", c => Ok( "present_info", new JsonObject { [ "presentData" ] = new JsonArray() } ) },
+				{ "home_present/received_present_delete", c => Ok( "present_info", new JsonObject { [ "presentData" ] = new JsonArray() } ) },
+				{ "home_present/reward_recieved_confirm", c => Ok() },
+				{ "home_notice/get_notice_info", c => Ok( "notice_info_simple", new JsonArray() ) },
+				{ "home_achievement/get_achievement_info", c => Ok( "achievement_info", new JsonObject(), "weekly_limit_date", DateTime.Now.Date.AddDays( 7 ).ToString( DATE_FORMAT ) ) },
+				// friends
+				{ "friend/get_follower", c => FriendLists( c, Ok() ) },
+				{ "friend/search_user", SearchUser },
+				{ "friend/apply", FriendApply },
+				{ "friend/refuse", c => FriendRemove( c, FindUserById( c.Int( "target_user_id" ) ), c.State ) },
+				{ "friend/dissolve", c => FriendRemove( c, c.State, FindUserById( c.Int( "target_user_id" ) ) ) },
+				// cannon ship
+				{ "cannon_ship/update_cannon_ship_view", CannonViewUpdate },
+				// town
+				{ "town/set_town_area_add_check", c => Ok() },
+				{ "town/set_town_medal_object", c => Ok( "user_town_medal_objects", Town( c )[ "user_town_medal_objects" ].DeepClone() ) },
+				{ "town_shop/update_list", c => Ok( "user_town", Town( c )[ "user_town" ].DeepClone(), "user_town_import_items", Town( c )[ "user_town_import_items" ].DeepClone() ) },
+			};
+		}
+
+		/// <summary>
+		/// The answer to one request: the path's handler, or the client's error format for a path
+		/// not answered here (logged).
+		/// </summary>
+		public JsonObject Handle( string path, Dictionary<string, string> form )
+		{
+			if( !m_routes.TryGetValue( path, out Func<Call, JsonObject> handler ) )
+			{
+				Server.Log.WriteLine( "[GameServer] not answered: " + path + " (" + string.Join( ", ", form.Keys ) + ")" );
+				return Error( "FAILED", "Not available", "This request isn't answered by the stand-in server: " + path );
+			}
+			Call call = new Call { Path = path, Form = form, Guid = form.TryGetValue( "uid", out string uid ) ? uid : null };
+			call.State = m_store.Find( call.Guid );
+			if( call.State == null && !m_no_user.Contains( path ) )
+			{
+				return Error( "FAILED", "Unknown user", "No user has this id. Start again from the title." );
+			}
+			JsonObject answer = handler( call );
+			if( call.State != null && call.Guid != null && (string)answer[ "result" ] == SUCCESS )
+			{
+				m_store.Save( call.Guid );
+			}
+			return answer;
+		}
+
+		#region answers
+
+		private static JsonObject Ok( params object[] pairs )
+		{
+			JsonObject answer = new JsonObject { [ "result" ] = SUCCESS };
+			for( int i = 0; i + 1 < pairs.Length; i += 2 )
+			{
+				answer[ (string)pairs[ i ] ] = ToNode( pairs[ i + 1 ] );
+			}
+			return answer;
+		}
+
+		private static JsonNode ToNode( object value )
+		{
+			switch( value )
+			{
+				case null: return null;
+				case JsonNode node: return node.Parent != null ? node.DeepClone() : node;
+				case int i: return JsonValue.Create( i );
+				case long l: return JsonValue.Create( l );
+				case bool b: return JsonValue.Create( b );
+				case float f: return JsonValue.Create( f );
+				case double d: return JsonValue.Create( d );
+				default: return JsonValue.Create( value.ToString() );
+			}
+		}
+
+		/// <summary>
+		/// The client's error format: result = the error code (ServerResult's constants), title and
+		/// message URL-escaped.
+		/// </summary>
+		public static JsonObject Error( string code, string title, string message )
+		{
+			return new JsonObject
+			{
+				[ "result" ] = code,
+				[ "error_title" ] = Uri.EscapeDataString( title ),
+				[ "error_message" ] = Uri.EscapeDataString( message ),
+			};
+		}
+
+		private static JsonObject Merge( JsonObject into, JsonObject from )
+		{
+			foreach( KeyValuePair<string, JsonNode> pair in from.ToList() )
+			{
+				from.Remove( pair.Key );
+				into[ pair.Key ] = pair.Value;
+			}
+			return into;
+		}
+
+		private static string Now()
+		{
+			return DateTime.Now.ToString( DATE_FORMAT );
+		}
+
+		private static long UnixNow()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		}
+
+		/// <summary>
+		/// A number of a node whatever its JSON kind (absent = 0).
+		/// </summary>
+		private static int I( JsonNode node )
+		{
+			if( node == null ) return 0;
+			JsonValue value = node.AsValue();
+			if( value.TryGetValue( out int i ) ) return i;
+			if( value.TryGetValue( out long l ) ) return (int)l;
+			if( value.TryGetValue( out double d ) ) return (int)d;
+			if( value.TryGetValue( out bool b ) ) return b ? 1 : 0;
+			if( value.TryGetValue( out string s ) && int.TryParse( s, out i ) ) return i;
+			return 0;
+		}
+
+		private static int[] IntList( string json )
+		{
+			try
+			{
+				JsonArray list = JsonNode.Parse( json ) as JsonArray;
+				return list != null ? list.Select( I ).ToArray() : new int[ 0 ];
+			}
+			catch( Exception )
+			{
+				return new int[ 0 ];
+			}
+		}
+
+		private static JsonArray Array( IEnumerable<JsonNode> nodes )
+		{
+			return new JsonArray( nodes.Select( _node => _node != null && _node.Parent != null ? _node.DeepClone() : _node ).ToArray() );
+		}
+
+		#endregion
+
+		#region the user's state
+
+		private int NextId( JsonObject state, string kind )
+		{
+			JsonObject ids = (JsonObject)state[ "next_ids" ];
+			int id = I( ids[ kind ] ) + 1;
+			ids[ kind ] = id;
+			return id;
+		}
+
+		/// <summary>
+		/// user/initialize: a new user with the new user's belongings (Data/new_user.json).
+		/// </summary>
+		private JsonObject NewUserState( string guid )
+		{
+			JsonObject start = (JsonObject)m_master.Get( "new_user" );
+			int number = m_store.Count + 1;
+			JsonObject state = new JsonObject
+			{
+				[ "guid" ] = guid,
+				[ "next_ids" ] = new JsonObject(),
+				[ "genki_time" ] = UnixNow(),
+				[ "tutorial" ] = new JsonObject { [ "flag" ] = (long)I( start[ "tutorial_flag" ] ) },
+				[ "quests" ] = new JsonObject(),
+				[ "battle" ] = null,
+			};
+			JsonObject user = (JsonObject)start[ "user" ].DeepClone();
+			user[ "id" ] = number;
+			user[ "user_code" ] = 100000000 + number * 7919 % 900000000;
+			if( string.IsNullOrEmpty( (string)user[ "nickname" ] ) ) user[ "nickname" ] = "Player" + number;
+			state[ "user" ] = user;
+
+			JsonArray units = new JsonArray();
+			foreach( int unit_id in ( (JsonArray)start[ "units" ] ).Select( I ) )
+			{
+				JsonObject unit = m_master.Unit( unit_id );
+				unit[ "id" ] = NextId( state, "unit" );
+				unit[ "level" ] = 1;
+				unit[ "exp" ] = 0;
+				unit[ "unit_option" ] = new JsonArray();
+				units.Add( unit );
+			}
+			state[ "units" ] = units;
+
+			JsonArray weapons = new JsonArray();
+			foreach( int weapon_id in ( (JsonArray)start[ "weapons" ] ).Select( I ) )
+			{
+				weapons.Add( NewWeapon( state, weapon_id ) );
+			}
+			state[ "weapons" ] = weapons;
+
+			JsonArray decks = new JsonArray();
+			for( int i = 1; i <= I( start[ "deck_count" ] ); i++ )
+			{
+				JsonObject deck = new JsonObject { [ "id" ] = NextId( state, "deck" ), [ "deck_id" ] = i };
+				JsonObject layout = i == 1 ? (JsonObject)start[ "deck" ] : null;
+				deck[ "cannon_user_weapon_ids" ] = DeckSlots( weapons, layout != null ? (JsonArray)layout[ "cannon" ] : null, 2 );
+				deck[ "ground_user_weapon_ids" ] = DeckSlots( weapons, layout != null ? (JsonArray)layout[ "ground" ] : null, 5 );
+				decks.Add( deck );
+			}
+			state[ "decks" ] = decks;
+			user[ "active_deck_id" ] = I( decks[ 0 ][ "id" ] );
+			user[ "favorite_unit_id" ] = I( units[ 0 ][ "id" ] );
+			user[ "favorite_weapon_id" ] = I( weapons[ 0 ][ "id" ] );
+
+			state[ "items" ] = new JsonArray();
+			foreach( JsonNode item in (JsonArray)start[ "items" ] )
+			{
+				AddItem( state, I( item[ "item_id" ] ), I( item[ "count" ] ) );
+			}
+			JsonObject cannon = (JsonObject)start[ "cannon" ];
+			state[ "cannons" ] = new JsonObject { [ "select_cannon_id" ] = I( cannon[ "cannon_id" ] ), [ "user_cannons" ] = new JsonArray( cannon.DeepClone() ) };
+			state[ "town" ] = m_master.Get( "town" )[ "new_user" ].DeepClone();
+			( (JsonObject)state[ "town" ][ "user_town" ] )[ "shop_register_time" ] = DateTime.Now.AddHours( 6 ).ToString( DATE_FORMAT );
+			return state;
+		}
+
+		private JsonObject NewWeapon( JsonObject state, int weapon_id )
+		{
+			JsonObject weapon = m_master.Weapon( weapon_id );
+			weapon.Remove( "battle" );
+			weapon[ "id" ] = NextId( state, "weapon" );
+			weapon[ "level" ] = 1;
+			return weapon;
+		}
+
+		/// <summary>
+		/// Deck slots from master weapon ids (0 = empty) to the user's weapon ids.
+		/// </summary>
+		private static JsonArray DeckSlots( JsonArray weapons, JsonArray master_ids, int count )
+		{
+			JsonArray slots = new JsonArray();
+			for( int i = 0; i < count; i++ )
+			{
+				int weapon_id = master_ids != null && i < master_ids.Count ? I( master_ids[ i ] ) : 0;
+				JsonNode weapon = weapons.FirstOrDefault( _w => weapon_id != 0 && I( _w[ "weapon_id" ] ) == weapon_id );
+				slots.Add( weapon != null ? I( weapon[ "id" ] ) : 0 );
+			}
+			return slots;
+		}
+
+		private JsonObject AddItem( JsonObject state, int item_id, int count )
+		{
+			JsonArray items = (JsonArray)state[ "items" ];
+			JsonObject item = (JsonObject)items.FirstOrDefault( _i => I( _i[ "item_id" ] ) == item_id );
+			if( item == null )
+			{
+				item = m_master.Item( item_id );
+				if( item == null ) return null;
+				item[ "id" ] = NextId( state, "item" );
+				item[ "count" ] = 0;
+				items.Add( item );
+			}
+			item[ "count" ] = Math.Max( 0, I( item[ "count" ] ) + count );
+			return item;
+		}
+
+		private static JsonObject Town( Call c )
+		{
+			return (JsonObject)c.State[ "town" ];
+		}
+
+		private static JsonObject FindUserWeapon( Call c, int user_weapon_id )
+		{
+			return (JsonObject)( (JsonArray)c.State[ "weapons" ] ).FirstOrDefault( _w => I( _w[ "id" ] ) == user_weapon_id );
+		}
+
+		private static JsonObject FindUserWeaponByMaster( Call c, int weapon_id )
+		{
+			return (JsonObject)( (JsonArray)c.State[ "weapons" ] ).FirstOrDefault( _w => I( _w[ "weapon_id" ] ) == weapon_id );
+		}
+
+		private static JsonObject FindUserUnit( Call c, int unit_id )
+		{
+			return (JsonObject)( (JsonArray)c.State[ "units" ] ).FirstOrDefault( _u => I( _u[ "unit_id" ] ) == unit_id );
+		}
+
+		/// <summary>
+		/// Stamina recovers one point each genki_interval seconds up to the maximum; genki_time is
+		/// when the count last changed.
+		/// </summary>
+		private void UpdateGenki( Call c )
+		{
+			int interval = Math.Max( 1, I( m_master.Get( "game" )[ "serverParam" ][ "genki_interval" ] ) );
+			JsonObject user = c.User;
+			long now = UnixNow();
+			long since = now - (long)c.State[ "genki_time" ];
+			int genki = I( user[ "genki_point" ] );
+			int max = I( user[ "genki_point_max" ] );
+			if( genki >= max )
+			{
+				c.State[ "genki_time" ] = now;
+				user[ "genki_elapsed_time" ] = 0;
+				return;
+			}
+			int gained = (int)( since / interval );
+			if( gained > 0 )
+			{
+				user[ "genki_point" ] = Math.Min( max, genki + gained );
+				c.State[ "genki_time" ] = (long)c.State[ "genki_time" ] + (long)gained * interval;
+				since = now - (long)c.State[ "genki_time" ];
+			}
+			user[ "genki_elapsed_time" ] = (int)since;
+		}
+
+		private static JsonObject VariableUser( Call c )
+		{
+			JsonObject user = c.User;
+			return new JsonObject
+			{
+				[ "present_orb" ] = I( user[ "present_jewel" ] ),
+				[ "purchase_orb" ] = I( user[ "purchase_jewel" ] ),
+				[ "coin" ] = I( user[ "money" ] ),
+				[ "ring" ] = I( user[ "ring" ] ),
+				[ "active_deck_id" ] = I( user[ "active_deck_id" ] ),
+				[ "favorite_weapon_id" ] = I( user[ "favorite_weapon_id" ] ),
+				[ "favorite_unit_id" ] = I( user[ "favorite_unit_id" ] ),
+			};
+		}
+
+		/// <summary>
+		/// Jewels are spent free ones first; false (nothing spent) when there are too few.
+		/// </summary>
+		private static bool SpendJewel( Call c, int cost )
+		{
+			JsonObject user = c.User;
+			int present = I( user[ "present_jewel" ] ), purchase = I( user[ "purchase_jewel" ] );
+			if( present + purchase < cost ) return false;
+			int from_present = Math.Min( present, cost );
+			user[ "present_jewel" ] = present - from_present;
+			user[ "purchase_jewel" ] = purchase - ( cost - from_present );
+			return true;
+		}
+
+		#endregion
+
+		#region boot
+
+		private JsonObject UserAnswer( Call c )
+		{
+			JsonObject game = (JsonObject)m_master.Get( "game" );
+			UpdateGenki( c );
+			return Ok( "user", c.User, "user_guid", c.Guid, "server_app_ver", I( game[ "server_app_ver" ] ),
+				"app_store_url", string.Empty, "dev_ab_dl_url", string.Empty, "dev_banner_url", string.Empty, "ab_dl_url", string.Empty, "banner_url", string.Empty );
+		}
+
+		private JsonObject CreateUser( Call c )
+		{
+			c.Guid = System.Guid.NewGuid().ToString( "N" );
+			c.State = NewUserState( c.Guid );
+			m_store.Add( c.Guid, c.State );
+			Server.Log.WriteLine( "[GameServer] new user " + c.Guid );
+			return UserAnswer( c );
+		}
+
+		private JsonObject GetUser( Call c )
+		{
+			return UserAnswer( c );
+		}
+
+		private JsonObject GetGameDatas( Call c )
+		{
+			JsonObject game = (JsonObject)m_master.Get( "game" );
+			JsonObject answer = Ok(
+				"tutorial", c.State[ "tutorial" ],
+				"userUnits", Catalogue( c, m_master.Units, "units", "unit_id" ),
+				"userWeapons", Catalogue( c, m_master.Weapons, "weapons", "weapon_id" ),
+				"decks", c.State[ "decks" ],
+				"userCannonList", c.State[ "cannons" ],
+				"itemInfo", new JsonObject { [ "userItems" ] = c.State[ "items" ].DeepClone() },
+				"worldMapQuestInfo", new JsonObject { [ "stages" ] = new JsonArray(), [ "quests" ] = new JsonArray(), [ "bannerInfo" ] = new JsonArray(), [ "stage_datas_version" ] = -1 },
+				"loginBonus", new JsonObject { [ "loginBonusGetTime" ] = Now(), [ "loginBonusIntervalSec" ] = I( game[ "loginBonusIntervalSec" ] ) } );
+			foreach( string key in new[] { "server_app_ver", "loginBonusIntervalSec", "stage_datas_version", "banner_info", "gacha" } )
+			{
+				game.Remove( key );
+			}
+			return Merge( answer, game );
+		}
+
+		/// <summary>
+		/// Every unit (weapon) of the master: the user's own with their state, the others with id 0
+		/// (the client keeps the whole list and marks what is owned by id).
+		/// </summary>
+		private static JsonArray Catalogue( Call c, JsonArray master, string owned_key, string id_key )
+		{
+			JsonArray owned = (JsonArray)c.State[ owned_key ];
+			return Array( master.Cast<JsonObject>().Select( _m =>
+			{
+				JsonNode mine = owned.FirstOrDefault( _o => I( _o[ id_key ] ) == I( _m[ id_key ] ) );
+				if( mine != null ) return mine.DeepClone();
+				JsonObject other = (JsonObject)_m.DeepClone();
+				other.Remove( "battle" );
+				other[ "id" ] = 0;
+				other[ "level" ] = 1;
+				return other;
+			} ) );
+		}
+
+		private JsonObject GetStaminaElapsedTime( Call c )
+		{
+			UpdateGenki( c );
+			return Ok( "elapsed_time", I( c.User[ "genki_elapsed_time" ] ), "genki", I( c.User[ "genki_point" ] ) );
+		}
+
+		private JsonObject TownUser( Call c )
+		{
+			return Ok( "town_dynamic_datas", Town( c ), "town_params", m_master.Get( "town" )[ "static" ][ "town_params" ] );
+		}
+
+		private JsonObject TownWorldMapUser( Call c )
+		{
+			JsonObject town = Town( c );
+			return Ok( "user_town", town[ "user_town" ], "user_town_create_materials", town[ "user_town_create_materials" ],
+				"user_town_proc_items", town[ "user_town_proc_items" ], "user_town_exchange_items", town[ "user_town_exchange_items" ] );
+		}
+
+		#endregion
+
+		#region world map
+
+		private JsonObject Progress( Call c, int quest_ui_id )
+		{
+			return (JsonObject)c.State[ "quests" ][ quest_ui_id.ToString() ];
+		}
+
+		private bool IsQuestCleared( Call c, int quest_ui_id )
+		{
+			JsonObject progress = Progress( c, quest_ui_id );
+			return progress != null && I( progress[ "is_cleared" ] ) > 0;
+		}
+
+		private IEnumerable<JsonObject> StageQuests( int stage_id, int mode )
+		{
+			return m_master.Quests.Cast<JsonObject>()
+				.Where( _q => I( _q[ "stage_id" ] ) == stage_id && I( _q[ "mode" ] ) == mode )
+				.OrderBy( _q => I( _q[ "priority" ] ) );
+		}
+
+		/// <summary>
+		/// A stage is NEW when it opens at the start or a cleared stage releases it, CLEAR once all
+		/// its quests of the difficulty are cleared, COMPLETE when all their missions are too.
+		/// </summary>
+		private int StageClearFlag( Call c, JsonObject stage, int mode )
+		{
+			int stage_id = I( stage[ "id" ] );
+			List<JsonObject> quests = StageQuests( stage_id, mode ).ToList();
+			if( quests.Count == 0 ) return 0;
+			bool open = (bool?)stage[ "open" ] == true;
+			if( !open )
+			{
+				open = m_master.Stages.Cast<JsonObject>()
+					.Where( _s => ( (JsonArray)_s[ "release_stage_ids" ] ).Select( I ).Contains( stage_id ) )
+					.Any( _s => StageClearFlag( c, _s, mode ) >= 2 );
+			}
+			if( !open ) return 0;
+			if( !quests.All( _q => IsQuestCleared( c, I( _q[ "quest_ui_id" ] ) ) ) ) return 1;
+			bool complete = quests.All( _q =>
+			{
+				JsonObject p = Progress( c, I( _q[ "quest_ui_id" ] ) );
+				return (bool)p[ "is_cleared_mission1" ] && (bool)p[ "is_cleared_mission2" ] && (bool)p[ "is_cleared_mission3" ];
+			} );
+			return complete ? 3 : 2;
+		}
+
+		private JsonObject StageAnswer( Call c, JsonObject stage )
+		{
+			JsonObject answer = (JsonObject)stage.DeepClone();
+			answer.Remove( "open" );
+			answer[ "clear_flag" ] = new JsonArray( StageClearFlag( c, stage, 0 ), StageClearFlag( c, stage, 1 ), StageClearFlag( c, stage, 2 ) );
+			return answer;
+		}
+
+		private JsonObject GetStageDatas( Call c )
+		{
+			JsonObject game = (JsonObject)m_master.Get( "game" );
+			int world_id = c.Int( "world_id" );
+			JsonArray stages = Array( m_master.Stages.Cast<JsonObject>().Where( _s => I( _s[ "world_id" ] ) == world_id ).Select( _s => StageAnswer( c, _s ) ) );
+			int cleared = ( (JsonObject)c.State[ "quests" ] ).Count( _p => I( _p.Value[ "is_cleared" ] ) > 0 );
+			return Ok( "version", I( game[ "stage_datas_version" ] ), "stages", stages, "achievementClearCount", 0, "banner_info", game[ "banner_info" ],
+				"guardrank_clear_count", cleared, "is_update_end_point", false, "is_update_end_point_hard", false );
+		}
+
+		/// <summary>
+		/// A quest is playable when its stage is open and the quest before it in the stage is cleared.
+		/// </summary>
+		private JsonObject QuestAnswer( Call c, JsonObject quest )
+		{
+			int quest_ui_id = I( quest[ "quest_ui_id" ] );
+			int stage_id = I( quest[ "stage_id" ] );
+			int mode = I( quest[ "mode" ] );
+			JsonObject stage = m_master.Stage( stage_id );
+			List<JsonObject> siblings = StageQuests( stage_id, mode ).ToList();
+			int index = siblings.FindIndex( _q => I( _q[ "quest_ui_id" ] ) == quest_ui_id );
+			bool playable = stage != null && StageClearFlag( c, stage, mode ) > 0
+				&& ( index <= 0 || IsQuestCleared( c, I( siblings[ index - 1 ][ "quest_ui_id" ] ) ) );
+			JsonObject answer = (JsonObject)quest.DeepClone();
+			foreach( string key in new[] { "mode", "reward_money", "drop_item_id" } ) answer.Remove( key );
+			JsonObject progress = Progress( c, quest_ui_id );
+			answer[ "is_playable" ] = playable;
+			answer[ "is_cleared" ] = progress != null ? I( progress[ "is_cleared" ] ) : 0;
+			answer[ "win_play_count" ] = progress != null ? I( progress[ "win_play_count" ] ) : 0;
+			for( int m = 1; m <= 3; m++ )
+			{
+				answer[ "is_cleared_mission" + m ] = progress != null && (bool)progress[ "is_cleared_mission" + m ];
+			}
+			return answer;
+		}
+
+		private JsonObject GetQuestDatas( Call c )
+		{
+			int[] stage_ids = IntList( c.Str( "stage_ids" ) );
+			int mode = c.Int( "battle_difficulty_mode" );
+			JsonArray quests = Array( stage_ids.SelectMany( _id => StageQuests( _id, mode ) ).Select( _q => QuestAnswer( c, _q ) ) );
+			JsonArray common = mode == 0 ? new JsonArray() : Array( stage_ids.SelectMany( _id => StageQuests( _id, 0 ) ).Select( _q => QuestAnswer( c, _q ) ) );
+			return Ok( "quests", quests, "common_quests", common );
+		}
+
+		private JsonObject FindQuestData( Call c )
+		{
+			List<JsonObject> found = IntList( c.Str( "quest_ui_ids" ) ).Select( m_master.Quest ).Where( _q => _q != null ).ToList();
+			return Ok( "quests", Array( found.Select( _q => QuestAnswer( c, _q ) ) ),
+				"stage_ids", new JsonArray( found.Select( _q => (JsonNode)I( _q[ "stage_id" ] ) ).ToArray() ),
+				"difficulties", new JsonArray( found.Select( _q => (JsonNode)I( _q[ "mode" ] ) ).ToArray() ) );
+		}
+
+		#endregion
+
+		#region battle
+
+		/// <summary>
+		/// The player's side of a battle: one BattlePlayerUnit for each weapon in the deck.
+		/// </summary>
+		private JsonArray PlayerUnits( Call c, JsonObject deck )
+		{
+			JsonArray units = new JsonArray();
+			IEnumerable<int> ids = ( (JsonArray)deck[ "cannon_user_weapon_ids" ] ).Concat( (JsonArray)deck[ "ground_user_weapon_ids" ] ).Select( I );
+			foreach( int user_weapon_id in ids.Where( _id => _id != 0 ) )
+			{
+				JsonObject weapon = FindUserWeapon( c, user_weapon_id );
+				if( weapon == null ) continue;
+				JsonObject unit = FindUserUnit( c, I( weapon[ "unit_id" ] ) );
+				JsonObject master = m_master.Weapon( I( weapon[ "weapon_id" ] ) );
+				JsonObject player = new JsonObject
+				{
+					[ "id" ] = unit != null ? I( unit[ "id" ] ) : 0,
+					[ "unit_id" ] = I( weapon[ "unit_id" ] ),
+					[ "user_weapon_id" ] = user_weapon_id,
+					[ "weapon_id" ] = I( weapon[ "weapon_id" ] ),
+					[ "weapon_level" ] = I( weapon[ "level" ] ),
+					[ "weapon_type" ] = I( weapon[ "weapon_type" ] ),
+					[ "level" ] = unit != null ? I( unit[ "level" ] ) : 1,
+					[ "rarity" ] = I( weapon[ "rarity" ] ),
+					[ "data_name" ] = (string)weapon[ "data_name" ],
+					[ "job_type" ] = I( weapon[ "job_type" ] ),
+					[ "category" ] = I( weapon[ "category" ] ),
+					[ "gender" ] = I( weapon[ "gender" ] ),
+					[ "arcana_type" ] = I( weapon[ "arcana_type" ] ),
+					[ "hp" ] = I( weapon[ "hp_max" ] ),
+					[ "attack" ] = I( weapon[ "atk_max" ] ),
+					[ "defence" ] = I( weapon[ "def_max" ] ),
+					[ "anima_cost" ] = I( weapon[ "anima_cost" ] ),
+					[ "search_target_type" ] = I( weapon[ "search_target_type" ] ),
+					[ "atk_element_type" ] = I( weapon[ "atk_element_type" ] ),
+					[ "atk_element_rate" ] = weapon[ "atk_element_rate" ]?.DeepClone(),
+					[ "weaponPrefabABPath" ] = "Units/" + (string)weapon[ "data_name" ],
+					[ "weaponPrefabABName" ] = (string)weapon[ "data_name" ],
+					[ "weaponIconABPath" ] = "IconUnit/Weapon/NAtlas/" + (string)weapon[ "data_name" ],
+					[ "weaponIconABName" ] = (string)weapon[ "data_name" ],
+					[ "unitIconABPath" ] = unit != null ? "IconUnit/Hero/NAtlas/" + (string)unit[ "data_name" ] : string.Empty,
+					[ "unitIconABName" ] = unit != null ? (string)unit[ "data_name" ] : string.Empty,
+				};
+				if( master != null && master[ "battle" ] is JsonObject battle )
+				{
+					Merge( player, (JsonObject)battle.DeepClone() );
+				}
+				units.Add( player );
+			}
+			return units;
+		}
+
+		private JsonObject FindDeck( Call c, int deck_id )
+		{
+			JsonArray decks = (JsonArray)c.State[ "decks" ];
+			return (JsonObject)( decks.FirstOrDefault( _d => I( _d[ "id" ] ) == deck_id )
+				?? decks.FirstOrDefault( _d => I( _d[ "deck_id" ] ) == deck_id )
+				?? decks.FirstOrDefault( _d => I( _d[ "id" ] ) == I( c.User[ "active_deck_id" ] ) ) );
+		}
+
+		private JsonObject StartWorldMapBattle( Call c )
+		{
+			int quest_ui_id = c.Int( "quest_ui_id" );
+			JsonObject quest = m_master.Quest( quest_ui_id );
+			if( quest == null || !(bool)QuestAnswer( c, quest )[ "is_playable" ] )
+			{
+				return Error( "CAN_NOT_PLAY_QUEST", "Quest", "This quest can't be played yet." );
+			}
+			UpdateGenki( c );
+			int need = I( quest[ "need_stamina" ] );
+			int genki = I( c.User[ "genki_point" ] );
+			if( genki < need )
+			{
+				return Error( "STAMINA_SHORTAGE", "Stamina", "Not enough stamina." );
+			}
+			if( genki >= I( c.User[ "genki_point_max" ] ) )
+			{
+				c.State[ "genki_time" ] = UnixNow();
+			}
+			c.User[ "genki_point" ] = genki - need;
+			UpdateGenki( c );
+
+			int quest_battle_id = I( quest[ "quest_battle_id" ] );
+			JsonObject deck = FindDeck( c, c.Int( "deck_id" ) );
+			JsonObject battle = m_master.Battle( quest_battle_id ) ?? new JsonObject();
+			JsonObject cannon = (JsonObject)( (JsonArray)c.State[ "cannons" ][ "user_cannons" ] )[ 0 ];
+			battle[ "is_cleared" ] = IsQuestCleared( c, quest_ui_id ) ? 1 : 0;
+			battle[ "cannonShip" ] = cannon[ "cannonShip" ]?.DeepClone();
+			battle[ "cannonShipParam" ] = cannon[ "cannonShipLevel" ]?.DeepClone();
+			battle[ "playerUnits" ] = deck != null ? PlayerUnits( c, deck ) : new JsonArray();
+			battle[ "helperUnit" ] = null;
+
+			c.State[ "battle" ] = new JsonObject
+			{
+				[ "quest_type" ] = c.Int( "quest_type" ),
+				[ "quest_ui_id" ] = quest_ui_id,
+				[ "quest_battle_id" ] = quest_battle_id,
+				[ "deck_id" ] = deck != null ? I( deck[ "id" ] ) : 0,
+				[ "helper_user_id" ] = c.Int( "helper_user_id" ),
+				[ "battle_data" ] = battle,
+			};
+			return Ok( "deck_id", c.State[ "battle" ][ "deck_id" ], "helper_user_id", c.Int( "helper_user_id" ), "quest_battle_id", quest_battle_id,
+				"quest_ui_id", quest_ui_id, "genki", I( c.User[ "genki_point" ] ), "genki_time", I( c.User[ "genki_elapsed_time" ] ),
+				"lockStageState", null, "battle_data", battle, "continue_cost", ContinueCost() );
+		}
+
+		private int ContinueCost()
+		{
+			return Math.Max( 1, I( m_master.Get( "game" )[ "serverParam" ][ "genki_cost" ] ) );
+		}
+
+		private JsonObject ResumeBattle( Call c )
+		{
+			JsonObject battle = c.State[ "battle" ] as JsonObject;
+			if( battle == null )
+			{
+				return Error( "FAILED", "Battle", "No battle to resume." );
+			}
+			return Ok( "quest_type", battle[ "quest_type" ], "deck_id", battle[ "deck_id" ], "helper_user_id", battle[ "helper_user_id" ],
+				"quest_battle_id", battle[ "quest_battle_id" ], "quest_ui_id", battle[ "quest_ui_id" ], "weapon_quest_id", 0,
+				"battle_data", battle[ "battle_data" ], "continue_cost", ContinueCost() );
+		}
+
+		private JsonObject BattleContinue( Call c )
+		{
+			if( c.State[ "battle" ] == null )
+			{
+				return Error( "FAILED", "Battle", "No battle to continue." );
+			}
+			if( !SpendJewel( c, ContinueCost() ) )
+			{
+				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+			}
+			return Ok( "present_jewel", I( c.User[ "present_jewel" ] ), "purchase_jewel", I( c.User[ "purchase_jewel" ] ) );
+		}
+
+		/// <summary>
+		/// Marks the quest cleared (missions as reported) and returns the VariableWorldMapQuest and
+		/// the stages whose flags changed.
+		/// </summary>
+		private JsonObject ClearQuest( Call c, int quest_ui_id, bool[] missions, out JsonArray changed_stages, out bool first_clear )
+		{
+			JsonObject quest = m_master.Quest( quest_ui_id );
+			int mode = I( quest[ "mode" ] );
+			Dictionary<int, int> before = m_master.Stages.Cast<JsonObject>().ToDictionary( _s => I( _s[ "id" ] ), _s => StageClearFlag( c, _s, mode ) );
+			JsonObject progress = Progress( c, quest_ui_id );
+			first_clear = progress == null || I( progress[ "is_cleared" ] ) == 0;
+			if( progress == null )
+			{
+				progress = new JsonObject { [ "is_cleared" ] = 0, [ "win_play_count" ] = 0, [ "is_cleared_mission1" ] = false, [ "is_cleared_mission2" ] = false, [ "is_cleared_mission3" ] = false };
+				c.State[ "quests" ][ quest_ui_id.ToString() ] = progress;
+			}
+			JsonObject variable = new JsonObject
+			{
+				[ "quest_ui_id" ] = quest_ui_id,
+				[ "is_cleared_before" ] = I( progress[ "is_cleared" ] ),
+				[ "is_cleared_mission1_before" ] = (bool)progress[ "is_cleared_mission1" ],
+				[ "is_cleared_mission2_before" ] = (bool)progress[ "is_cleared_mission2" ],
+				[ "is_cleared_mission3_before" ] = (bool)progress[ "is_cleared_mission3" ],
+				[ "is_first_clear" ] = first_clear,
+			};
+			bool all = true;
+			for( int m = 1; m <= 3; m++ )
+			{
+				bool done = (bool)progress[ "is_cleared_mission" + m ] || ( missions != null && missions[ m - 1 ] );
+				progress[ "is_cleared_mission" + m ] = done;
+				variable[ "is_cleared_mission" + m ] = done;
+				all &= done;
+			}
+			progress[ "is_cleared" ] = all ? 2 : 1;
+			progress[ "win_play_count" ] = I( progress[ "win_play_count" ] ) + 1;
+			variable[ "is_cleared" ] = I( progress[ "is_cleared" ] );
+			variable[ "win_play_count" ] = I( progress[ "win_play_count" ] );
+
+			changed_stages = new JsonArray();
+			foreach( JsonObject stage in m_master.Stages.Cast<JsonObject>() )
+			{
+				int flag = StageClearFlag( c, stage, mode );
+				if( flag != before[ I( stage[ "id" ] ) ] )
+				{
+					changed_stages.Add( new JsonObject { [ "stage_id" ] = I( stage[ "id" ] ), [ "clear_flag" ] = flag, [ "diffuculuty" ] = mode } );
+				}
+			}
+			return variable;
+		}
+
+		/// <summary>
+		/// The next quest of the same difficulty that is playable and not cleared (0 = none).
+		/// </summary>
+		private int NextPlayableQuest( Call c, int mode )
+		{
+			JsonObject next = m_master.Quests.Cast<JsonObject>()
+				.Where( _q => I( _q[ "mode" ] ) == mode && !IsQuestCleared( c, I( _q[ "quest_ui_id" ] ) ) )
+				.FirstOrDefault( _q => (bool)QuestAnswer( c, _q )[ "is_playable" ] );
+			return next != null ? I( next[ "quest_ui_id" ] ) : 0;
+		}
+
+		private JsonObject WorldMapBattleResult( Call c )
+		{
+			JsonObject battle = c.State[ "battle" ] as JsonObject;
+			int quest_ui_id = c.Int( "quest_ui_id" );
+			if( battle == null || I( battle[ "quest_ui_id" ] ) != quest_ui_id )
+			{
+				return Error( "FAILED", "Battle", "This battle was not started." );
+			}
+			c.State[ "battle" ] = null;
+			JsonObject quest = m_master.Quest( quest_ui_id );
+			bool win = c.Flag( "is_win" );
+			int[] unit_ids = IntList( c.Str( "user_unit_ids" ) );
+			int unit_exp = win ? I( quest[ "add_unit_exp" ] ) : 0;
+			int gold = win ? I( quest[ "reward_money" ] ) : 0;
+
+			JsonArray result_units = new JsonArray();
+			JsonArray units = (JsonArray)c.State[ "units" ];
+			foreach( JsonObject unit in units.Cast<JsonObject>().Where( _u => unit_ids.Contains( I( _u[ "id" ] ) ) ) )
+			{
+				JsonObject before = (JsonObject)unit.DeepClone();
+				unit[ "exp" ] = I( unit[ "exp" ] ) + unit_exp;
+				unit[ "level" ] = Math.Min( Math.Max( 1, I( unit[ "level_max" ] ) ), UnitLevel( I( unit[ "exp" ] ) ) );
+				result_units.Add( new JsonObject { [ "before" ] = before, [ "after" ] = unit.DeepClone(), [ "before_exp_bar_rate" ] = 0 } );
+			}
+			c.User[ "money" ] = I( c.User[ "money" ] ) + gold;
+
+			JsonArray drops = new JsonArray();
+			JsonArray new_items = new JsonArray();
+			JsonObject variable = null;
+			JsonArray stages = new JsonArray();
+			bool first_clear = false;
+			int mode = I( quest[ "mode" ] );
+			if( win )
+			{
+				int drop_id = I( quest[ "drop_item_id" ] );
+				if( drop_id != 0 )
+				{
+					bool first_get = ( (JsonArray)c.State[ "items" ] ).All( _i => I( _i[ "item_id" ] ) != drop_id );
+					JsonObject item = AddItem( c.State, drop_id, 1 );
+					if( item != null )
+					{
+						drops.Add( new JsonObject { [ "item_id" ] = drop_id, [ "get_count" ] = 1, [ "treasure_box" ] = 1, [ "enemy_id" ] = 0, [ "drop_index" ] = 0, [ "is_first_get" ] = first_get } );
+						new_items.Add( item.DeepClone() );
+					}
+				}
+				bool[] missions = { c.Flag( "is_clear_mission1" ), c.Flag( "is_clear_mission2" ), c.Flag( "is_clear_mission3" ) };
+				variable = ClearQuest( c, quest_ui_id, missions, out stages, out first_clear );
+			}
+			UpdateGenki( c );
+			return Ok( "battleResultUser", c.User, "battleResultUnits", result_units, "dropItemInfo", drops, "unitExp", unit_exp,
+				"difficultyBonusPer", 0, "userGold", gold, "new_item_list", new JsonObject { [ "userItems" ] = new_items }, "selled_money", 0,
+				"new_quest_data", variable, "new_stage_data", stages, "cannon_data", new JsonArray(),
+				"next_playable_quest_ui_id", win ? NextPlayableQuest( c, mode ) : quest_ui_id,
+				"join_unit", new JsonArray(), "join_weapon", new JsonArray(), "scenario", null, "review_display_count", 0,
+				"weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", new JsonArray() );
+		}
+
+		/// <summary>
+		/// The level reached with a total exp, from the unit level table of Data/game.json.
+		/// </summary>
+		private int UnitLevel( int exp )
+		{
+			JsonArray rates = (JsonArray)m_master.Get( "game" )[ "unitParamRateTabel" ][ "param_rates" ];
+			return rates.Where( _r => I( _r[ "need_total_exp" ] ) <= exp ).Select( _r => I( _r[ "level" ] ) ).DefaultIfEmpty( 1 ).Max();
+		}
+
+		private JsonObject WorldMapScenarioResult( Call c )
+		{
+			int quest_ui_id = c.Int( "quest_ui_id" );
+			JsonObject quest = m_master.Quest( quest_ui_id );
+			if( quest == null || !(bool)QuestAnswer( c, quest )[ "is_playable" ] )
+			{
+				return Error( "CAN_NOT_PLAY_QUEST", "Quest", "This quest can't be played yet." );
+			}
+			JsonObject variable = ClearQuest( c, quest_ui_id, new[] { true, true, true }, out JsonArray stages, out bool first_clear );
+			return Ok( "user_belongings", VariableUser( c ), "new_quest_data", variable, "firstClearRewardFlag", first_clear,
+				"next_playable_quest_ui_id", NextPlayableQuest( c, I( quest[ "mode" ] ) ), "new_stage_data", stages,
+				"join_unit", new JsonArray(), "join_weapon", new JsonArray() );
+		}
+
+		#endregion
+
+		#region user
+
+		private JsonObject RecoveryStaminaMax( Call c )
+		{
+			UpdateGenki( c );
+			if( I( c.User[ "genki_point" ] ) >= I( c.User[ "genki_point_max" ] ) )
+			{
+				return Error( "LIMIT_OVER", "Stamina", "Stamina is already full." );
+			}
+			if( !SpendJewel( c, ContinueCost() ) )
+			{
+				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+			}
+			c.User[ "genki_point" ] = I( c.User[ "genki_point_max" ] );
+			UpdateGenki( c );
+			return Ok( "stamina", I( c.User[ "genki_point" ] ), "purchase_jewel", I( c.User[ "purchase_jewel" ] ), "present_jewel", I( c.User[ "present_jewel" ] ) );
+		}
+
+		private JsonObject SetProfileInfo( Call c )
+		{
+			c.User[ "favorite_unit_id" ] = c.Int( "unit_user_id" );
+			c.User[ "favorite_weapon_id" ] = c.Int( "weapon_user_id" );
+			c.User[ "nickname" ] = c.Str( "nickname" );
+			return Ok( "unit_user_id", c.Int( "unit_user_id" ), "weapon_user_id", c.Int( "weapon_user_id" ), "nickname", c.Str( "nickname" ) );
+		}
+
+		private JsonObject SetTutorialFlag( Call c )
+		{
+			int id = c.Int( "tutorial_id" );
+			if( id <= 0 || id >= 63 )
+			{
+				return Error( "TUTORIAL_ERROR", "Tutorial", "Unknown tutorial." );
+			}
+			JsonObject tutorial = (JsonObject)c.State[ "tutorial" ];
+			tutorial[ "flag" ] = (long)tutorial[ "flag" ] | ( 1L << id );
+			return Ok( "tutorial_flag", tutorial );
+		}
+
+		private JsonObject GetUserPass( Call c )
+		{
+			string pass = Convert.ToHexString( System.Security.Cryptography.RandomNumberGenerator.GetBytes( 4 ) );
+			c.User[ "export_pass" ] = pass;
+			return Ok( "export_pass", pass );
+		}
+
+		/// <summary>
+		/// The user a hand-over (export pass + user pass) names, other than the asking one.
+		/// </summary>
+		private JsonObject ExportTarget( Call c )
+		{
+			string export_pass = c.Str( "export_pass" ), user_pass = c.Str( "user_pass" );
+			if( export_pass.Length == 0 ) return null;
+			return m_store.All.FirstOrDefault( _s => _s != c.State && (string)_s[ "user" ][ "export_pass" ] == export_pass
+				&& (string)_s[ "user" ][ "export_user_pass" ] == user_pass && I( _s[ "user" ][ "is_export" ] ) == 0 );
+		}
+
+		private JsonObject ExportUserCheck( Call c )
+		{
+			JsonObject target = ExportTarget( c );
+			return target == null ? Error( "FAILED", "Hand-over", "The passwords don't match a user." ) : Ok( "export_user", target[ "user" ] );
+		}
+
+		private JsonObject ExportExecute( Call c )
+		{
+			JsonObject target = ExportTarget( c );
+			if( target == null )
+			{
+				return Error( "FAILED", "Hand-over", "The passwords don't match a user." );
+			}
+			target[ "user" ][ "is_export" ] = 1;
+			m_store.Save( (string)target[ "guid" ] );
+			return Ok( "user", target[ "user" ], "user_guid", (string)target[ "guid" ], "server_app_ver", I( m_master.Get( "game" )[ "server_app_ver" ] ) );
+		}
+
+		private JsonObject SetDecks( Call c )
+		{
+			JsonArray sent;
+			try
+			{
+				sent = JsonNode.Parse( c.Str( "decks" ) ) as JsonArray;
+			}
+			catch( Exception )
+			{
+				sent = null;
+			}
+			if( sent == null )
+			{
+				return Error( "FAILED", "Deck", "The decks could not be read." );
+			}
+			JsonArray decks = (JsonArray)c.State[ "decks" ];
+			foreach( JsonObject deck in sent.OfType<JsonObject>() )
+			{
+				JsonObject mine = (JsonObject)decks.FirstOrDefault( _d => I( _d[ "id" ] ) == I( deck[ "id" ] ) );
+				if( mine == null ) continue;
+				foreach( string key in new[] { "cannon_user_weapon_ids", "ground_user_weapon_ids" } )
+				{
+					JsonArray ids = deck[ key ] as JsonArray;
+					if( ids != null && ids.Select( I ).All( _id => _id == 0 || FindUserWeapon( c, _id ) != null ) )
+					{
+						mine[ key ] = new JsonArray( ids.Select( _id => (JsonNode)I( _id ) ).ToArray() );
+					}
+				}
+			}
+			int selected = c.Int( "selected_user_deck_id" );
+			if( decks.Any( _d => I( _d[ "id" ] ) == selected ) )
+			{
+				c.User[ "active_deck_id" ] = selected;
+			}
+			return Ok( "active_deck_id", I( c.User[ "active_deck_id" ] ), "decks", decks );
+		}
+
+		#endregion
+
+		#region weapons, items, shop
+
+		private JsonObject WeaponLevelUp( Call c )
+		{
+			JsonObject weapon = FindUserWeapon( c, c.Int( "id" ) );
+			if( weapon == null || I( weapon[ "level" ] ) != c.Int( "now_level" ) )
+			{
+				return Error( "FAILED", "Weapon", "The weapon is not as the client thinks." );
+			}
+			if( I( weapon[ "level" ] ) >= I( weapon[ "level_max" ] ) )
+			{
+				return Error( "LIMIT_OVER", "Weapon", "The weapon is at its highest level." );
+			}
+			int next = I( weapon[ "level" ] ) + 1;
+			JsonObject table = (JsonObject)m_master.Get( "game" )[ "weaponLevelTable" ];
+			JsonNode level = ( (JsonArray)table[ "levels" ][ "level_datas" ] ).FirstOrDefault( _l => I( _l[ "level" ] ) == next );
+			int coin = level != null ? I( level[ "need_coin" ] ) : 0;
+			JsonArray need = level != null ? (JsonArray)level[ "items" ] : new JsonArray();
+			if( I( c.User[ "money" ] ) < coin )
+			{
+				return Error( "MONEY_SHORTAGE", "Coins", "Not enough coins." );
+			}
+			JsonArray items = (JsonArray)c.State[ "items" ];
+			if( need.Any( _n => I( items.FirstOrDefault( _i => I( _i[ "item_id" ] ) == I( _n[ "item_id" ] ) )?[ "count" ] ) < I( _n[ "count" ] ) ) )
+			{
+				return Error( "FAILED", "Materials", "Not enough materials." );
+			}
+			c.User[ "money" ] = I( c.User[ "money" ] ) - coin;
+			JsonArray used = new JsonArray();
+			foreach( JsonNode n in need )
+			{
+				JsonObject item = AddItem( c.State, I( n[ "item_id" ] ), -I( n[ "count" ] ) );
+				used.Add( new JsonObject { [ "id" ] = I( n[ "item_id" ] ), [ "count" ] = I( item[ "count" ] ) } );
+			}
+			weapon[ "level" ] = next;
+			JsonObject answer = Ok( "user_belongings", VariableUser( c ), "use_item", used, "weapon", new JsonObject
+			{
+				[ "user_weapon_id" ] = I( weapon[ "id" ] ), [ "weapon_id" ] = I( weapon[ "weapon_id" ] ), [ "level" ] = next,
+				[ "kizuna_skill_level" ] = I( weapon[ "kizuna_skill_level" ] ), [ "red_star" ] = (bool?)weapon[ "red_star" ] == true, [ "red_star_use_flag" ] = (bool?)weapon[ "red_star_use_flag" ] == true,
+			} );
+			if( c.Path == "weapon_reinforce/tutorial_level_up" )
+			{
+				answer[ "tutorial_flag" ] = c.State[ "tutorial" ].DeepClone();
+			}
+			return answer;
+		}
+
+		private JsonObject SaleItem( Call c )
+		{
+			int item_id = c.Int( "item_id" ), count = c.Int( "sale_coutn" );
+			JsonArray items = (JsonArray)c.State[ "items" ];
+			JsonNode item = items.FirstOrDefault( _i => I( _i[ "item_id" ] ) == item_id );
+			if( item == null || count <= 0 || I( item[ "count" ] ) < count )
+			{
+				return Error( "FAILED", "Sale", "You don't have that many." );
+			}
+			AddItem( c.State, item_id, -count );
+			c.User[ "money" ] = I( c.User[ "money" ] ) + I( item[ "sale_price" ] ) * count;
+			return Ok( "money", I( c.User[ "money" ] ), "user_items", new JsonArray( new JsonObject { [ "id" ] = item_id, [ "count" ] = I( item[ "count" ] ) } ),
+				"user_town_storage_items", Town( c )[ "user_town_storage_items" ] );
+		}
+
+		/// <summary>
+		/// No store can vouch for a receipt here, so no purchase is granted.
+		/// </summary>
+		private JsonObject BuyJewel( Call c )
+		{
+			Server.Log.WriteLine( "[GameServer] purchase refused (no store to check the receipt): " + c.Str( "product_id" ) );
+			return Error( "FAILED", "Purchase", "The purchase could not be confirmed." );
+		}
+
+		#endregion
+
+		#region gacha
+
+		private JsonObject Gacha()
+		{
+			return (JsonObject)m_master.Get( "game" )[ "gacha" ];
+		}
+
+		/// <summary>
+		/// One weapon from the gacha's list: the tutorial's draw is free and gives the first weapon
+		/// not owned yet; a draw costs once_gacha_price jewels and gives one at random. A weapon
+		/// already owned adds a capsule (ring) instead.
+		/// </summary>
+		private JsonObject DrawGacha( Call c )
+		{
+			JsonObject gacha = Gacha();
+			int[] pool = ( (JsonArray)gacha[ "weapon_ids" ] ).Select( I ).Where( _id => m_master.Weapon( _id ) != null ).ToArray();
+			if( pool.Length == 0 )
+			{
+				return Error( "FAILED", "Gacha", "Nothing to draw." );
+			}
+			int weapon_id;
+			if( c.Path == "gacha/tutorial_draw" )
+			{
+				JsonObject tutorial = (JsonObject)c.State[ "tutorial" ];
+				if( ( (long)tutorial[ "flag" ] & ( 1L << 3 ) ) != 0 ) // Tutorial.eFlags.GACHA
+				{
+					return Error( "TUTORIAL_ERROR", "Gacha", "The tutorial's draw was already made." );
+				}
+				weapon_id = pool.Where( _id => FindUserWeaponByMaster( c, _id ) == null ).DefaultIfEmpty( pool[ 0 ] ).First();
+			}
+			else
+			{
+				if( !SpendJewel( c, I( gacha[ "once_gacha_price" ] ) ) )
+				{
+					return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+				}
+				weapon_id = pool[ Random.Shared.Next( pool.Length ) ];
+			}
+			JsonObject weapon = FindUserWeaponByMaster( c, weapon_id );
+			bool overlap = weapon != null;
+			JsonArray units = new JsonArray();
+			if( overlap )
+			{
+				c.User[ "ring" ] = I( c.User[ "ring" ] ) + 1;
+			}
+			else
+			{
+				weapon = NewWeapon( c.State, weapon_id );
+				( (JsonArray)c.State[ "weapons" ] ).Add( weapon );
+				JsonObject unit = FindUserUnit( c, I( weapon[ "unit_id" ] ) );
+				if( unit == null && m_master.Unit( I( weapon[ "unit_id" ] ) ) != null )
+				{
+					unit = m_master.Unit( I( weapon[ "unit_id" ] ) );
+					unit[ "id" ] = NextId( c.State, "unit" );
+					unit[ "level" ] = 1;
+					unit[ "exp" ] = 0;
+					unit[ "unit_option" ] = new JsonArray();
+					( (JsonArray)c.State[ "units" ] ).Add( unit );
+					units.Add( new JsonObject { [ "user_unit_id" ] = I( unit[ "id" ] ), [ "unit_id" ] = I( unit[ "unit_id" ] ), [ "level" ] = 1, [ "level_max" ] = I( unit[ "level_max" ] ), [ "exp" ] = 0 } );
+				}
+			}
+			return Ok( "draw_weapons", new JsonArray( new JsonObject
+				{
+					[ "weapon_id" ] = weapon_id, [ "red_star" ] = false, [ "overlap" ] = overlap, [ "kizuna_level_up_count" ] = 0,
+					[ "unit_level_limit_up_count" ] = 0, [ "add_capsule_count" ] = overlap ? 1 : 0,
+				} ),
+				"units", units,
+				"weapons", new JsonArray( new JsonObject
+				{
+					[ "user_weapon_id" ] = I( weapon[ "id" ] ), [ "weapon_id" ] = weapon_id, [ "level" ] = I( weapon[ "level" ] ),
+					[ "kizuna_skill_level" ] = I( weapon[ "kizuna_skill_level" ] ), [ "red_star" ] = false, [ "red_star_use_flag" ] = false,
+				} ),
+				"user_belongings", VariableUser( c ), "decks", c.State[ "decks" ], "bookmark_types", new JsonArray( I( m_master.Weapon( weapon_id )[ "rarity" ] ) >= 4 ? 1 : 0 ) );
+		}
+
+		#endregion
+
+		#region friends, cannon ship
+
+		private JsonObject FindUserById( int user_id )
+		{
+			return m_store.All.FirstOrDefault( _s => I( _s[ "user" ][ "id" ] ) == user_id );
+		}
+
+		private static JsonArray Follows( JsonObject state )
+		{
+			if( state[ "follow" ] == null ) state[ "follow" ] = new JsonArray();
+			return (JsonArray)state[ "follow" ];
+		}
+
+		private static bool IsFollowing( JsonObject state, JsonObject target )
+		{
+			return Follows( state ).Any( _id => I( _id ) == I( target[ "user" ][ "id" ] ) );
+		}
+
+		/// <summary>
+		/// GameClass.FriendData of another user, as the asking user sees them.
+		/// </summary>
+		private JsonObject FriendData( Call c, JsonObject target )
+		{
+			JsonArray units = (JsonArray)target[ "units" ], weapons = (JsonArray)target[ "weapons" ];
+			JsonObject user = (JsonObject)target[ "user" ];
+			JsonNode leader_unit = units.FirstOrDefault( _u => I( _u[ "id" ] ) == I( user[ "favorite_unit_id" ] ) ) ?? units.FirstOrDefault();
+			JsonNode leader_weapon = weapons.FirstOrDefault( _w => I( _w[ "id" ] ) == I( user[ "favorite_weapon_id" ] ) ) ?? weapons.FirstOrDefault();
+			int state = ( IsFollowing( c.State, target ) ? 1 : 0 ) + ( IsFollowing( target, c.State ) ? 2 : 0 );
+			return new JsonObject
+			{
+				[ "user" ] = user.DeepClone(), [ "leader_unit" ] = leader_unit?.DeepClone(), [ "leader_weapon" ] = leader_weapon?.DeepClone(),
+				[ "friend_state" ] = state, [ "user_friend_flag" ] = state == 3, [ "user_login_time" ] = Now(), [ "server_time" ] = Now(),
+			};
+		}
+
+		private JsonObject FriendLists( Call c, JsonObject answer )
+		{
+			List<JsonObject> follow = m_store.All.Where( _s => IsFollowing( c.State, _s ) ).ToList();
+			List<JsonObject> follower = m_store.All.Where( _s => IsFollowing( _s, c.State ) ).ToList();
+			answer[ "follow_count" ] = follow.Count;
+			answer[ "follower_count" ] = follower.Count;
+			answer[ "follow_list" ] = Array( follow.Select( _s => FriendData( c, _s ) ) );
+			answer[ "follower_list" ] = Array( follower.Select( _s => FriendData( c, _s ) ) );
+			return answer;
+		}
+
+		private JsonObject FriendApply( Call c )
+		{
+			JsonObject target = FindUserById( c.Int( "target_user_id" ) );
+			if( target == c.State )
+			{
+				return Error( "FRIEND_APPLY_SELF", "Friends", "You can't follow yourself." );
+			}
+			if( target == null )
+			{
+				return Error( "FAILED", "Friends", "No such user." );
+			}
+			if( !IsFollowing( c.State, target ) )
+			{
+				if( Follows( c.State ).Count >= I( m_master.Get( "game" )[ "userFriends" ][ "follow_max" ] ) )
+				{
+					return Error( "ERROR_FOLLOW_MAX", "Friends", "You follow as many users as you can." );
+				}
+				Follows( c.State ).Add( I( target[ "user" ][ "id" ] ) );
+				m_store.Save( (string)target[ "guid" ] );
+			}
+			JsonObject answer = FriendLists( c, Ok() );
+			if( !c.Flag( "is_need_data" ) )
+			{
+				answer.Remove( "follow_list" );
+				answer.Remove( "follower_list" );
+			}
+			return answer;
+		}
+
+		/// <summary>
+		/// Ends follower's following of followed (refuse: a follower of mine; dissolve: one I follow).
+		/// </summary>
+		private JsonObject FriendRemove( Call c, JsonObject follower, JsonObject followed )
+		{
+			if( follower == null || followed == null )
+			{
+				return Error( "FAILED", "Friends", "No such user." );
+			}
+			JsonArray follows = Follows( follower );
+			JsonNode entry = follows.FirstOrDefault( _id => I( _id ) == I( followed[ "user" ][ "id" ] ) );
+			if( entry != null )
+			{
+				follows.Remove( entry );
+			}
+			m_store.Save( (string)follower[ "guid" ] );
+			JsonObject answer = FriendLists( c, Ok() );
+			answer.Remove( "follow_count" );
+			answer.Remove( "follower_count" );
+			return answer;
+		}
+
+		private JsonObject SearchUser( Call c )
+		{
+			int code = c.Int( "user_code" );
+			JsonObject target = m_store.All.FirstOrDefault( _s => I( _s[ "user" ][ "user_code" ] ) == code );
+			return Ok( "target_user", target == null ? new JsonArray() : new JsonArray( FriendData( c, target ) ) );
+		}
+
+		private JsonObject CannonViewUpdate( Call c )
+		{
+			JsonObject cannons = (JsonObject)c.State[ "cannons" ];
+			JsonObject cannon = (JsonObject)( (JsonArray)cannons[ "user_cannons" ] ).FirstOrDefault( _s => I( _s[ "cannon_id" ] ) == c.Int( "cannon_ship_id" ) );
+			if( cannon == null )
+			{
+				return Error( "FAILED", "Ship", "No such ship." );
+			}
+			cannon[ "view_level_body" ] = c.Int( "lv_body" );
+			cannon[ "view_level_air_tank" ] = c.Int( "lv_air_tank" );
+			cannon[ "view_level_air_generator" ] = c.Int( "lv_air_generator" );
+			cannon[ "view_level_cannon" ] = c.Int( "lv_cannon" );
+			return Ok( "userCannonList", cannons );
+		}
+
+		#endregion
+	}
+}
