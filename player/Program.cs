@@ -48,7 +48,7 @@ public static class Program
 	// the analytics SDK's MobileInsight and a child "User"), SoundManager on "SoundManager", the game's
 	// SceneManager (tag "SceneManager", a UIRoot with the header menu below it), BlinderPanel (tag
 	// "BlinderPanel", with its Animator) and SplashRootManager.
-	private static void BuildSplashScene()
+	public static void BuildSplashScene()
 	{
 		// The ServerCache asset the scene refers to: loading it wakes it, and it becomes the shared cache.
 		ScriptableObject.CreateInstance<ServerCache>();

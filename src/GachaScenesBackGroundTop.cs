@@ -1,11 +1,8 @@
 using UnityEngine;
-using System.Collections;
 
 /// <summary>
 /// Background of the gacha top with the mascot and the login bonus board. The mascot shows the
-/// login bonus when one waits; the board lets the user pick one of the rewards, which is received
-/// from the server (REQ_RECEIVE while the request runs) and shown in the reward popup, after which
-/// the gacha top comes back.
+/// login bonus when one waits, then the board of rewards opens.
 /// </summary>
 public class GachaScenesBackGroundTop : MonoBehaviour
 {
@@ -47,45 +44,5 @@ public class GachaScenesBackGroundTop : MonoBehaviour
 	{
 		m_state = eState.SELECT;
 		Common.GoSetActive( m_login_bonus_board, true );
-	}
-
-	/// <summary>
-	/// Board button: receives the reward of the index (a second tap while receiving is ignored).
-	/// </summary>
-	public void OnSelectReward( int _select_index )
-	{
-		if( m_state != eState.SELECT ) return;
-		StartCoroutine( ReceiveReward( _select_index ) );
-	}
-
-	private IEnumerator ReceiveReward( int _select_index )
-	{
-		m_state = eState.REQ_RECEIVE;
-		ServerManager.SelectLoginBonusReward.instance.Request( GlobalObject.Instance.user_guid, _select_index );
-		while( !ServerManager.SelectLoginBonusReward.instance.IsFinished() ) {
-			yield return null;
-		}
-
-		if( !ServerManager.SelectLoginBonusReward.instance.isSuccess ) {
-			// The board stays open so the user can pick again after the error.
-			m_state = eState.SELECT;
-			ServerErrorManager.Setup( ServerManager.SelectLoginBonusReward.instance.GetErrorData(), ServerErrorManager.eButtonType.YES, null, null );
-			yield break;
-		}
-
-		ServerManager.SelectLoginBonusReward.instance.Reflection();
-		Common.GoSetActive( m_login_bonus_board, false );
-
-		PopupCommonRewardRecieve.ReceiveRewardForLoginBonus reward = new PopupCommonRewardRecieve.ReceiveRewardForLoginBonus();
-		reward.receiveReward = ServerManager.SelectLoginBonusReward.instance.getLoginBonusPresent();
-		PopupCommonRewardRecieve popup = PopupListManager.instance.Open<PopupCommonRewardRecieve>( reward );
-		popup.SetCloseEvent( new EventDelegate( OnCloseRewardPopup ) );
-	}
-
-	// 報酬ポップアップを閉じたらガチャTOPに戻る
-	private void OnCloseRewardPopup()
-	{
-		m_state = eState.IDLE;
-		GachaScenesManager.instance.LoginBonusObjManager( true );
 	}
 }

@@ -330,10 +330,6 @@
 		}
 
         /// <summary>
-        /// Hides every cached picture and model in both the normal and red-star caches, so only
-        /// what the next Draw call shows is visible.
-        /// </summary>
-        /// <summary>
         /// Shows the unit's status-up options on the option icons named "...1", "...2", ... in
         /// order; icons beyond the unit's option count stay hidden.
         /// </summary>
@@ -361,6 +357,10 @@
             }
         }
 
+        /// <summary>
+        /// Hides every cached picture and model in both the normal and red-star caches, so only
+        /// what the next Draw call shows is visible.
+        /// </summary>
         private void HideHeros()
         {
             foreach (UIHeroIllust item in m_hero_illust_list.Values)

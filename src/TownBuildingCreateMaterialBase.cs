@@ -261,6 +261,13 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 		get { return GameClass.eProductionItemType.NONE; }
 	}
 
+	/// <summary>
+	/// メニューのPrefabPath、生産物のオブジェクトのパス（末尾に1からATTACH_NUM）、タップ時のSE
+	/// </summary>
+	protected virtual string menuPrefabPath { get { return null; } }
+	protected virtual string createObjectPath { get { return null; } }
+	protected virtual SoundInfo.eSeId tapSeId { get { return SoundInfo.eSeId.NONE; } }
+
 	protected override bool isSwitchAttach
 	{
 		get { return false; }
@@ -409,7 +416,14 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 	/// </summary>
 	protected virtual MenuMaterialBase CreateMenu()
 	{
-		return null;
+		GameObject prefab = ResourceManager.LoadToLocal<GameObject>( menuPrefabPath );
+		if( prefab == null ) return null;
+		GameObject go = OKUtility.SetupGameObject( Instantiate( prefab ), TownManager.instance.facilityUI );
+		MenuMaterialBase menu = go.GetComponent<MenuMaterialBase>();
+		if( menu != null ) {
+			menu.SetBuilding( this );
+		}
+		return menu;
 	}
 
 	/// <summary>
@@ -418,6 +432,9 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 	protected virtual void UpdateDisplayByCreateNum()
 	{
 		m_request_update_disp = false;
+		for( int i = 0; i < m_create_object_list.Count; i++ ) {
+			m_create_object_list[i].SetActivate( i < m_create_ether_num );
+		}
 	}
 
 	/// <summary>
@@ -433,7 +450,21 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 	/// <summary>
 	/// 表示資産の作成
 	/// </summary>
-	protected virtual void CreateAssetMaterial() {}
+	protected virtual void CreateAssetMaterial()
+	{
+		if( m_create_object_list.Count == 0 ) {
+			for( int i = 1; i <= ATTACH_NUM; i++ ) {
+				Transform trans = transform.Find( createObjectPath + i );
+				if( trans != null ) {
+					m_create_object_list.Add( new ObjectController( trans.gameObject ) );
+				}
+			}
+		}
+		m_material_grade = Mathf.Max( buildingGrade, 1 );
+		foreach( ObjectController obj in m_create_object_list ) {
+			obj.SetGrade( m_material_grade );
+		}
+	}
 
 	/// <summary>
 	/// 最大数に達している
@@ -455,7 +486,28 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 	/// 終了しているとき true 終了判定は各建物の実装にまかせているで
 	/// 総合的な演出として呼んでいるので、演出アニメが無くても終了させるように実装してください
 	/// </summary>
-	protected virtual bool UpdateGetDirection() { return true; }
+	protected virtual bool UpdateGetDirection()
+	{
+		if( m_tap_material_anime_flag == false ) return true;
+
+		m_tap_anime_wait -= Time.deltaTime;
+		if( m_tap_anime_wait > 0.0f ) return false;
+		m_tap_anime_wait = TAP_ANIME_WAIT;
+
+		// The shown objects play their get animation one after another, TAP_ANIME_WAIT apart.
+		while( m_tap_anime_id < m_create_object_list.Count ) {
+			ObjectController obj = m_create_object_list[m_tap_anime_id++];
+			if( obj.IsActive() ) {
+				obj.PlayAnim( "Get" );
+				SoundUtil.PlaySE( tapSeId );
+				m_tap_anime_end++;
+				return false;
+			}
+		}
+
+		m_tap_material_anime_flag = false;
+		return true;
+	}
 
 	/// <summary>
 	/// メニューのラベルを設定
@@ -597,7 +649,13 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 	/// </summary>
 	protected virtual IEnumerator TimeCrunchDirection()
 	{
-		yield return null;
+		m_is_time_crunch_dirc = false;
+		for( int i = 0; i < m_create_object_list.Count && i < m_create_ether_num; i++ ) {
+			if( m_create_object_list[i].SetActiveWithEffect() ) {
+				yield return new WaitForSeconds( TAP_ANIME_WAIT );
+			}
+		}
+		m_is_time_crunch_dirc = true;
 	}
 
 	/// <summary>

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -83,7 +82,7 @@ namespace GameServer
 				{ "battle_weapon_quest/start_weapon_quest_battle", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
 				{ "battle_weapon_quest/result_weapon_quest_battle", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
 				{ "battle_scenario/weapon_quest_scenario_result", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
-				{ "battle_flashback/get_battle_data", c => Error( "FAILED", "Battle", "No battle to replay." ) },
+				{ "battle_flashback/get_battle_data", FlashbackBattle },
 				{ "user/battle_continue", BattleContinue },
 				// user
 				{ "user/recovery_stamina_max", RecoveryStaminaMax },
@@ -101,7 +100,7 @@ namespace GameServer
 				{ "unit/get_weapon_levelup_material_datas", c => Ok( "weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", new JsonArray() ) },
 				{ "weapon_reinforce/level_up", WeaponLevelUp },
 				{ "weapon_reinforce/tutorial_level_up", WeaponLevelUp },
-				{ "weapon/check_newmark", c => { JsonObject w = FindUserWeaponByMaster( c, c.Int( "weapon_id" ) ); if( w != null ) w[ "is_checked" ] = true; return Ok(); } },
+				{ "weapon/check_newmark", c => { JsonObject w = FindUserWeaponByMaster( c, c.Int( "weapon_id" ) ); if( w != null ) w[ c.Str( "target" ) == "town" ? "is_checked_town" : "is_checked" ] = true; return Ok(); } },
 				{ "weapon/get_weapon_quests", c => Ok( "weaponQuestInfo", m_master.Get( "game" )[ "weaponQuestInfo" ] ) },
 				{ "unit/set_unit_option", c => Ok( "user_unit_id", c.Int( "user_unit_id" ), "option_ids", new JsonArray(), "ring", I( c.User[ "ring" ] ) ) },
 				// items, shop, payment
@@ -117,7 +116,7 @@ namespace GameServer
 				{ "home_present/received_present_delete", c => Ok( "present_info", new JsonObject { [ "presentData" ] = new JsonArray() } ) },
 				{ "home_present/reward_recieved_confirm", c => Ok() },
 				{ "home_notice/get_notice_info", c => Ok( "notice_info_simple", new JsonArray() ) },
-				{ "home_achievement/get_achievement_info", c => Ok( "achievement_info", new JsonObject(), "weekly_limit_date", DateTime.Now.Date.AddDays( 7 ).ToString( DATE_FORMAT ) ) },
+				{ "home_achievement/get_achievement_info", c => Ok( "achievement_info", new JsonObject { [ "achievements" ] = new JsonArray(), [ "weekly_achievements" ] = new JsonArray() }, "weekly_limit_date", DateTime.Now.Date.AddDays( 7 ).ToString( DATE_FORMAT ) ) },
 				// friends
 				{ "friend/get_follower", c => FriendLists( c, Ok() ) },
 				{ "friend/search_user", SearchUser },
@@ -127,6 +126,8 @@ namespace GameServer
 				// cannon ship
 				{ "cannon_ship/update_cannon_ship_view", CannonViewUpdate },
 				// town
+				{ "town/collect_created_material", TownCollectCreatedMaterial },
+				{ "town/levelup_building", TownLevelupBuilding },
 				{ "town/set_town_area_add_check", c => Ok() },
 				{ "town/set_town_medal_object", c => Ok( "user_town_medal_objects", Town( c )[ "user_town_medal_objects" ].DeepClone() ) },
 				{ "town_shop/update_list", c => Ok( "user_town", Town( c )[ "user_town" ].DeepClone(), "user_town_import_items", Town( c )[ "user_town_import_items" ].DeepClone() ) },
@@ -450,7 +451,7 @@ namespace GameServer
 
 		#endregion
 
-		#region boot
+		#region boot and town
 
 		private JsonObject UserAnswer( Call c )
 		{
@@ -518,13 +519,111 @@ namespace GameServer
 			return Ok( "elapsed_time", I( c.User[ "genki_elapsed_time" ] ), "genki", I( c.User[ "genki_point" ] ) );
 		}
 
+		private JsonObject TownStatic()
+		{
+			return (JsonObject)m_master.Get( "town" )[ "static" ];
+		}
+
+		/// <summary>
+		/// Each material building (type 1) the town has makes its material of the master, one at a
+		/// time: an entry of user_town_create_materials that finishes create_time seconds after it
+		/// starts.
+		/// </summary>
+		private void StartProduction( Call c )
+		{
+			JsonObject town = Town( c ), statics = TownStatic();
+			JsonArray producing = (JsonArray)town[ "user_town_create_materials" ];
+			int town_level = I( town[ "user_town" ][ "level" ] );
+			foreach( JsonNode building in (JsonArray)town[ "user_town_buildings" ] )
+			{
+				int building_id = I( building[ "building_id" ] );
+				JsonNode master = ( (JsonArray)statics[ "town_buildings" ] ).FirstOrDefault( _b => I( _b[ "id" ] ) == building_id );
+				JsonNode material = ( (JsonArray)statics[ "town_create_materials" ] ).FirstOrDefault( _m => I( _m[ "building_id" ] ) == building_id && I( _m[ "release_town_level" ] ) <= town_level );
+				if( master == null || I( master[ "type" ] ) != 1 || material == null || producing.Any( _p => I( _p[ "building_id" ] ) == building_id ) )
+				{
+					continue;
+				}
+				producing.Add( new JsonObject { [ "building_id" ] = building_id, [ "finish_date" ] = DateTime.Now.AddSeconds( I( material[ "create_time" ] ) ).ToString( DATE_FORMAT ) } );
+			}
+		}
+
+		private JsonObject TownCollectCreatedMaterial( Call c )
+		{
+			JsonObject town = Town( c ), statics = TownStatic();
+			int building_id = c.Int( "building_id" );
+			JsonArray producing = (JsonArray)town[ "user_town_create_materials" ];
+			List<JsonNode> done = producing.Where( _p => I( _p[ "building_id" ] ) == building_id
+				&& DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) <= DateTime.Now ).ToList();
+			JsonNode material = ( (JsonArray)statics[ "town_create_materials" ] ).FirstOrDefault( _m => I( _m[ "building_id" ] ) == building_id );
+			if( done.Count == 0 || material == null )
+			{
+				return Error( "FAILED", "Town", "Nothing is ready yet." );
+			}
+			int item_id = I( material[ "item_id" ] );
+			JsonArray storage = (JsonArray)town[ "user_town_storage_items" ];
+			JsonObject stored = (JsonObject)storage.FirstOrDefault( _s => I( _s[ "item_id" ] ) == item_id );
+			if( stored == null )
+			{
+				JsonObject item = m_master.Item( item_id );
+				stored = new JsonObject { [ "item_id" ] = item_id, [ "item_type" ] = item != null ? I( item[ "item_type" ] ) : 0, [ "item_production_type" ] = 2, [ "item_count" ] = 0 };
+				storage.Add( stored );
+			}
+			stored[ "item_count" ] = I( stored[ "item_count" ] ) + done.Count;
+			foreach( JsonNode entry in done )
+			{
+				producing.Remove( entry );
+			}
+			AddTownExp( c, done.Count );
+			StartProduction( c );
+			return Ok( "user_town", town[ "user_town" ], "user_town_storage_items", storage, "user_town_create_materials", producing,
+				"user_town_resident_count", I( town[ "user_town_resident_count" ] ), "levelup_info", null );
+		}
+
+		/// <summary>
+		/// The port's exp; its level is the highest of town_params whose total_exp is reached.
+		/// </summary>
+		private void AddTownExp( Call c, int exp )
+		{
+			JsonObject user_town = (JsonObject)Town( c )[ "user_town" ];
+			user_town[ "exp" ] = I( user_town[ "exp" ] ) + exp;
+			user_town[ "level" ] = ( (JsonArray)TownStatic()[ "town_params" ] ).Where( _p => I( _p[ "total_exp" ] ) <= I( user_town[ "exp" ] ) )
+				.Select( _p => I( _p[ "level" ] ) ).DefaultIfEmpty( 1 ).Max();
+		}
+
+		private JsonObject TownLevelupBuilding( Call c )
+		{
+			JsonObject town = Town( c );
+			int building_id = c.Int( "building_id" );
+			JsonObject building = (JsonObject)( (JsonArray)town[ "user_town_buildings" ] ).FirstOrDefault( _b => I( _b[ "building_id" ] ) == building_id );
+			if( building == null || I( building[ "level" ] ) != c.Int( "building_level" ) )
+			{
+				return Error( "FAILED", "Town", "The building is not as the client thinks." );
+			}
+			bool is_sub = c.Flag( "is_sub" );
+			int level = I( building[ "level" ] ), level_sub = I( building[ "level_sub" ] );
+			int town_level = I( town[ "user_town" ][ "level" ] );
+			JsonNode next = ( (JsonArray)TownStatic()[ "town_buildings_level_params" ] ).FirstOrDefault( _p => I( _p[ "building_id" ] ) == building_id
+				&& I( _p[ "level" ] ) == ( is_sub ? level : level + 1 ) && I( _p[ "level_sub" ] ) == ( is_sub ? level_sub + 1 : 0 ) );
+			if( next == null || I( next[ is_sub ? "sub_release_town_level" : "release_town_level" ] ) > town_level )
+			{
+				return Error( "LIMIT_OVER", "Town", "The building can't be raised further yet." );
+			}
+			building[ "level" ] = I( next[ "level" ] );
+			building[ "level_sub" ] = I( next[ "level_sub" ] );
+			return Ok( "user", c.User, "user_town", town[ "user_town" ], "user_town_buildings", town[ "user_town_buildings" ],
+				"user_town_create_materials", town[ "user_town_create_materials" ], "user_town_proc_items", town[ "user_town_proc_items" ],
+				"user_town_storage_items", town[ "user_town_storage_items" ], "user_town_resident_count", I( town[ "user_town_resident_count" ] ) );
+		}
+
 		private JsonObject TownUser( Call c )
 		{
-			return Ok( "town_dynamic_datas", Town( c ), "town_params", m_master.Get( "town" )[ "static" ][ "town_params" ] );
+			StartProduction( c );
+			return Ok( "town_dynamic_datas", Town( c ), "town_params", TownStatic()[ "town_params" ] );
 		}
 
 		private JsonObject TownWorldMapUser( Call c )
 		{
+			StartProduction( c );
 			JsonObject town = Town( c );
 			return Ok( "user_town", town[ "user_town" ], "user_town_create_materials", town[ "user_town_create_materials" ],
 				"user_town_proc_items", town[ "user_town_proc_items" ], "user_town_exchange_items", town[ "user_town_exchange_items" ] );
@@ -654,44 +753,53 @@ namespace GameServer
 			{
 				JsonObject weapon = FindUserWeapon( c, user_weapon_id );
 				if( weapon == null ) continue;
-				JsonObject unit = FindUserUnit( c, I( weapon[ "unit_id" ] ) );
-				JsonObject master = m_master.Weapon( I( weapon[ "weapon_id" ] ) );
-				JsonObject player = new JsonObject
-				{
-					[ "id" ] = unit != null ? I( unit[ "id" ] ) : 0,
-					[ "unit_id" ] = I( weapon[ "unit_id" ] ),
-					[ "user_weapon_id" ] = user_weapon_id,
-					[ "weapon_id" ] = I( weapon[ "weapon_id" ] ),
-					[ "weapon_level" ] = I( weapon[ "level" ] ),
-					[ "weapon_type" ] = I( weapon[ "weapon_type" ] ),
-					[ "level" ] = unit != null ? I( unit[ "level" ] ) : 1,
-					[ "rarity" ] = I( weapon[ "rarity" ] ),
-					[ "data_name" ] = (string)weapon[ "data_name" ],
-					[ "job_type" ] = I( weapon[ "job_type" ] ),
-					[ "category" ] = I( weapon[ "category" ] ),
-					[ "gender" ] = I( weapon[ "gender" ] ),
-					[ "arcana_type" ] = I( weapon[ "arcana_type" ] ),
-					[ "hp" ] = I( weapon[ "hp_max" ] ),
-					[ "attack" ] = I( weapon[ "atk_max" ] ),
-					[ "defence" ] = I( weapon[ "def_max" ] ),
-					[ "anima_cost" ] = I( weapon[ "anima_cost" ] ),
-					[ "search_target_type" ] = I( weapon[ "search_target_type" ] ),
-					[ "atk_element_type" ] = I( weapon[ "atk_element_type" ] ),
-					[ "atk_element_rate" ] = weapon[ "atk_element_rate" ]?.DeepClone(),
-					[ "weaponPrefabABPath" ] = "Units/" + (string)weapon[ "data_name" ],
-					[ "weaponPrefabABName" ] = (string)weapon[ "data_name" ],
-					[ "weaponIconABPath" ] = "IconUnit/Weapon/NAtlas/" + (string)weapon[ "data_name" ],
-					[ "weaponIconABName" ] = (string)weapon[ "data_name" ],
-					[ "unitIconABPath" ] = unit != null ? "IconUnit/Hero/NAtlas/" + (string)unit[ "data_name" ] : string.Empty,
-					[ "unitIconABName" ] = unit != null ? (string)unit[ "data_name" ] : string.Empty,
-				};
-				if( master != null && master[ "battle" ] is JsonObject battle )
-				{
-					Merge( player, (JsonObject)battle.DeepClone() );
-				}
-				units.Add( player );
+				units.Add( PlayerUnit( weapon, FindUserUnit( c, I( weapon[ "unit_id" ] ) ) ) );
 			}
 			return units;
+		}
+
+		/// <summary>
+		/// GameClass.BattlePlayerUnit of a weapon and its unit; the master weapon's "battle" part adds
+		/// the moves (speed, range, special motion).
+		/// </summary>
+		private JsonObject PlayerUnit( JsonObject weapon, JsonObject unit )
+		{
+			int user_weapon_id = I( weapon[ "id" ] );
+			JsonObject master = m_master.Weapon( I( weapon[ "weapon_id" ] ) );
+			JsonObject player = new JsonObject
+			{
+				[ "id" ] = unit != null ? I( unit[ "id" ] ) : 0,
+				[ "unit_id" ] = I( weapon[ "unit_id" ] ),
+				[ "user_weapon_id" ] = user_weapon_id,
+				[ "weapon_id" ] = I( weapon[ "weapon_id" ] ),
+				[ "weapon_level" ] = I( weapon[ "level" ] ),
+				[ "weapon_type" ] = I( weapon[ "weapon_type" ] ),
+				[ "level" ] = unit != null ? I( unit[ "level" ] ) : 1,
+				[ "rarity" ] = I( weapon[ "rarity" ] ),
+				[ "data_name" ] = (string)weapon[ "data_name" ],
+				[ "job_type" ] = I( weapon[ "job_type" ] ),
+				[ "category" ] = I( weapon[ "category" ] ),
+				[ "gender" ] = I( weapon[ "gender" ] ),
+				[ "arcana_type" ] = I( weapon[ "arcana_type" ] ),
+				[ "hp" ] = I( weapon[ "hp_max" ] ),
+				[ "attack" ] = I( weapon[ "atk_max" ] ),
+				[ "defence" ] = I( weapon[ "def_max" ] ),
+				[ "anima_cost" ] = I( weapon[ "anima_cost" ] ),
+				[ "search_target_type" ] = I( weapon[ "search_target_type" ] ),
+				[ "atk_element_type" ] = I( weapon[ "atk_element_type" ] ),
+				[ "atk_element_rate" ] = weapon[ "atk_element_rate" ]?.DeepClone(),
+				[ "weaponPrefabABPath" ] = "Units/" + (string)weapon[ "data_name" ],
+				[ "weaponPrefabABName" ] = (string)weapon[ "data_name" ],
+				[ "weaponIconABPath" ] = "IconUnit/Weapon/NAtlas/" + (string)weapon[ "data_name" ],
+				[ "weaponIconABName" ] = (string)weapon[ "data_name" ],
+				[ "unitIconABPath" ] = unit != null ? "IconUnit/Hero/NAtlas/" + (string)unit[ "data_name" ] : string.Empty,
+				[ "unitIconABName" ] = unit != null ? (string)unit[ "data_name" ] : string.Empty,
+			};
+			if( master != null && master[ "battle" ] is JsonObject battle )
+			{
+				Merge( player, (JsonObject)battle.DeepClone() );
+			}
+			return player;
 		}
 
 		private JsonObject FindDeck( Call c, int deck_id )
@@ -726,7 +834,7 @@ namespace GameServer
 
 			int quest_battle_id = I( quest[ "quest_battle_id" ] );
 			JsonObject deck = FindDeck( c, c.Int( "deck_id" ) );
-			JsonObject battle = m_master.Battle( quest_battle_id ) ?? new JsonObject();
+			JsonObject battle = m_master.Battle( quest_battle_id.ToString() ) ?? new JsonObject();
 			JsonObject cannon = (JsonObject)( (JsonArray)c.State[ "cannons" ][ "user_cannons" ] )[ 0 ];
 			battle[ "is_cleared" ] = IsQuestCleared( c, quest_ui_id ) ? 1 : 0;
 			battle[ "cannonShip" ] = cannon[ "cannonShip" ]?.DeepClone();
@@ -746,6 +854,32 @@ namespace GameServer
 			return Ok( "deck_id", c.State[ "battle" ][ "deck_id" ], "helper_user_id", c.Int( "helper_user_id" ), "quest_battle_id", quest_battle_id,
 				"quest_ui_id", quest_ui_id, "genki", I( c.User[ "genki_point" ] ), "genki_time", I( c.User[ "genki_elapsed_time" ] ),
 				"lockStageState", null, "battle_data", battle, "continue_cost", ContinueCost() );
+		}
+
+		/// <summary>
+		/// The opening's battle: the flashback battle of Data/battles.json with player_unit_count
+		/// units made from the master weapons in turn (the opening plays them whoever owns them).
+		/// </summary>
+		private JsonObject FlashbackBattle( Call c )
+		{
+			JsonObject battle = m_master.Battle( "flashback" );
+			if( battle == null )
+			{
+				return Error( "FAILED", "Battle", "No battle to replay." );
+			}
+			int count = I( battle[ "player_unit_count" ] );
+			battle.Remove( "player_unit_count" );
+			JsonArray units = new JsonArray();
+			JsonArray weapons = m_master.Weapons;
+			for( int i = 0; i < count; i++ )
+			{
+				JsonObject weapon = (JsonObject)weapons[ i % weapons.Count ].DeepClone();
+				weapon[ "id" ] = 0;
+				weapon[ "level" ] = I( weapon[ "level_max" ] );
+				units.Add( PlayerUnit( weapon, m_master.Unit( I( weapon[ "unit_id" ] ) ) ) );
+			}
+			battle[ "playerUnits" ] = units;
+			return Ok( "battle_data", battle );
 		}
 
 		private int ContinueCost()
@@ -909,7 +1043,7 @@ namespace GameServer
 		{
 			int quest_ui_id = c.Int( "quest_ui_id" );
 			JsonObject quest = m_master.Quest( quest_ui_id );
-			if( quest == null || !(bool)QuestAnswer( c, quest )[ "is_playable" ] )
+			if( quest == null || I( quest[ "quest_battle_id" ] ) > 0 || !(bool)QuestAnswer( c, quest )[ "is_playable" ] )
 			{
 				return Error( "CAN_NOT_PLAY_QUEST", "Quest", "This quest can't be played yet." );
 			}

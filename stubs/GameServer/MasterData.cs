@@ -3,12 +3,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace GameServer
 {
 	/// <summary>
-	/// Data/<name>.json, each read once. The keys are the client's field names.
+	/// Data/<name>.json, each read once (a // line at the top says what the file holds). The keys
+	/// are the client's field names.
 	/// </summary>
 	public class MasterData
 	{
@@ -19,7 +21,7 @@ namespace GameServer
 			MasterData data = new MasterData();
 			foreach( string file in Directory.GetFiles( dir, "*.json" ) )
 			{
-				data.m_files[ Path.GetFileNameWithoutExtension( file ) ] = JsonNode.Parse( File.ReadAllText( file ) );
+				data.m_files[ Path.GetFileNameWithoutExtension( file ) ] = JsonNode.Parse( File.ReadAllText( file ), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip } );
 			}
 			return data;
 		}
@@ -45,12 +47,13 @@ namespace GameServer
 		public JsonObject Quest( int quest_ui_id ) { return Find( Quests, "quest_ui_id", quest_ui_id ); }
 
 		/// <summary>
-		/// The battle (GameClass.BattleData without the player's side) of a quest_battle_id.
+		/// The battle (GameClass.BattleData without the player's side) of a quest_battle_id (or
+		/// "flashback").
 		/// </summary>
-		public JsonObject Battle( int quest_battle_id )
+		public JsonObject Battle( string key )
 		{
 			JsonObject battles = (JsonObject)m_files[ "battles" ];
-			JsonNode battle = battles[ quest_battle_id.ToString() ];
+			JsonNode battle = battles[ key ];
 			return battle != null ? (JsonObject)battle.DeepClone() : null;
 		}
 

@@ -1,7 +1,7 @@
 // Stands in for the game's server: the console start of the loopback listener (Server).
 // dotnet run --project stubs/GameServer [-- --port N] [--data DIR]
 // Port: --port, else $GAME_SERVER_PORT, else 0 (a free one). Data: --data, else $GAME_SERVER_DATA,
-// else ./GameServerData. The first line printed is "listening <url>".
+// else GameServerData/ beside the program. The first line printed is "listening <url>".
 using System;
 using System.IO;
 using System.Threading;
@@ -27,7 +27,7 @@ namespace GameServer
 			}
 			if( string.IsNullOrEmpty( data_dir ) )
 			{
-				data_dir = Path.Combine( Directory.GetCurrentDirectory(), "GameServerData" );
+				data_dir = Path.Combine( AppContext.BaseDirectory, "GameServerData" );
 			}
 			string url = Server.Start( port, data_dir );
 			Console.WriteLine( "listening " + url );

@@ -231,5 +231,32 @@ namespace Game.Tests
 
 			Assert.True(cannon.isCanSetUnit);
 		}
+
+		static GameClass.BattlePlayerUnit Player(int _weapon_level)
+		{
+			return new GameClass.BattlePlayerUnit() { weapon_id = 1, weapon_level = _weapon_level };
+		}
+
+		[Fact]
+		public void ResultMissionsJudgeTheSortiedUnitsAndRefuseAnUnknownMission()
+		{
+			BattleManager.m_battle_data = new GameClass.BattleData() {
+				playerUnits = new[] { Player(5), Player(3) },
+				helperUnit = new GameClass.BattleHelperUnit() { weapon_id = 9, weapon_level = 1 } };
+			int rank = (int)BattleMissionJudgement.eMissionType.CLASS_RANK;
+			int limit = (int)BattleMissionJudgement.eMissionType.CHARACTER_LIMIT;
+
+			// Every player unit must reach the class rank; the helper's rank does not count.
+			Assert.True(new BattleMissionJudgement(rank, 3, null).Judge());
+			Assert.False(new BattleMissionJudgement(rank, 4, null).Judge());
+			// The sortie limit counts the helper too.
+			Assert.True(new BattleMissionJudgement(limit, 3, null).Judge());
+			Assert.False(new BattleMissionJudgement(limit, 2, null).Judge());
+			BattleManager.m_battle_data.helperUnit.weapon_id = 0;
+			Assert.True(new BattleMissionJudgement(limit, 2, null).Judge());
+
+			Assert.False(new BattleMissionJudgement(0, 0, null).Judge());
+			Assert.False(new BattleMissionJudgement((int)BattleMissionJudgement.eMissionType.MAX, 0, null).Judge());
+		}
 	}
 }

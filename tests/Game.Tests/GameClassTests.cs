@@ -23,7 +23,7 @@ namespace Game.Tests
 		}
 
 		// What the game holds after user/get_game_datas: a ServerCache with the reply as its game data.
-		private static GameDatas SetGameData(string _json, string _user_json = "{}")
+		internal static GameDatas SetGameData(string _json, string _user_json = "{}")
 		{
 			ServerCache cache = ScriptableObject.CreateInstance<ServerCache>();
 			cache.m_game_data = new GameDatas();
@@ -35,7 +35,7 @@ namespace Game.Tests
 
 		// Stages of world 1: 101 cleared in NORMAL opens 102, the end point of this version in NORMAL;
 		// 103 lies past it; 201 is a day stage open through its COMMON state.
-		private const string STAGES = "["
+		internal const string STAGES = "["
 			+ "{\"id\":101,\"world_id\":1,\"chapter_id\":1,\"category\":1,\"clear_flag\":[0,2,0],\"release_stage_ids\":[102]},"
 			+ "{\"id\":102,\"world_id\":1,\"chapter_id\":1,\"category\":1,\"clear_flag\":[0,1,0],\"end_point_flag\":[0,1,0],\"release_stage_ids\":[103]},"
 			+ "{\"id\":103,\"world_id\":1,\"chapter_id\":2,\"category\":1,\"clear_flag\":[0,1,0]},"
@@ -190,6 +190,29 @@ namespace Game.Tests
 			Assert.Equal(new[] { 13, 0, 14, 0, 0 }, deck.ground_user_weapon_ids);
 			Assert.True(deck.isExistsUnit(2));
 			Assert.False(deck.Compare(ServerCache.cacheGameData.decks[0]));
+		}
+
+		[Fact]
+		public void Cost_liberation_preview_needs_the_next_step_and_its_coins_and_raises_the_cost_by_all_liberations()
+		{
+			SetGameData("{\"userUnits\":[],"
+				+ "\"userWeapons\":[{\"id\":1,\"weapon_id\":70,\"base_id\":7,\"rarity\":3,\"level\":1,\"hp_max\":1001,\"anima_cost\":32,\"cost_attack\":1}],"
+				+ "\"weaponParamRateTabel\":{\"param_rates\":[{\"level\":1,\"param_rate\":1.0}]},\"unitParamRateTabel\":{},"
+				+ "\"weaponCostLiberationTable\":{\"rarities\":[{\"rarity\":3,\"cost_up_rate\":0.1,"
+				+ "\"hp\":[{\"count\":1,\"need_coin\":1000,\"parameter_up\":0.05}],"
+				+ "\"atk\":[{\"count\":1,\"need_coin\":500},{\"count\":2,\"need_coin\":5000,\"parameter_up\":0.1}]}]}}",
+				"{\"money\":2000}");
+
+			CostLiberationSimulator simulator = new CostLiberationSimulator(ServerCache.GetHasWeapon(1));
+
+			Assert.True(simulator.hasCoinHp);
+			// The attack's next step ( its second ) costs more than is held; defence has no step at all.
+			Assert.False(simulator.hasCoinAtk);
+			Assert.False(simulator.hasCoinDef);
+			// 1001 raised by 5 percent is 1051.05, shown rounded up.
+			Assert.Equal(1052, simulator.paramHp);
+			// Each liberation made so far and the next one raise the anima cost by 10 percent: 32 * 1.2.
+			Assert.Equal(39, simulator.costHp);
 		}
 	}
 }

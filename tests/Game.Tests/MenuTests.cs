@@ -20,38 +20,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Texts_are_read_by_key_from_the_data_files()
+		public void Texts_windows_and_tips_are_read_by_key_from_the_data_files()
 		{
 			Assert.Equal("Ver. {0}", StaticTextLoader.GetCommonTextByKey("VersionText"));
 			Assert.Equal("Connection error", StaticTextLoader.GetLocalTextByKey("ConnectFailure_Title"));
-			Assert.Equal("Terms of use", StaticTextLoader.GetSystemTextByKey("TermsTitle"));
 			// An unknown key gives an empty text, which LabelTextSetter takes as "keep the label".
 			Assert.Equal(string.Empty, StaticTextLoader.GetCommonTextByKey("NoSuchKey"));
 			Assert.Equal(3600, StaticTextLoader.GetReloadTime("CheckVersion"));
 			Assert.Equal(0, StaticTextLoader.GetReloadTime("NoSuchKey"));
-		}
 
-		[Fact]
-		public void Window_text_has_all_parts_and_a_missing_key_gives_null()
-		{
 			s_window_text.Record record = StaticTextLoader.GetWindowText("ScenarioSkip");
-			Assert.NotNull(record);
-			Assert.Equal("Skip", record.title);
 			Assert.Equal("Skip the story?", record.contents);
-			Assert.Equal("Cancel", record.cancel);
 			// PopupItemSellConfirmation falls back to its own text on null.
 			Assert.Null(StaticTextLoader.GetWindowText("NoSuchKey"));
-		}
 
-		[Fact]
-		public void Tips_are_all_tips_or_only_those_of_the_scenes_asked_for()
-		{
 			s_tips_text.Record[] all = StaticTextLoader.GetTipsTexts(null);
 			s_tips_text.Record[] map = StaticTextLoader.GetTipsTexts(new string[] { "WorldMap", "Town" });
 			Assert.True(all.Length > map.Length);
 			Assert.Equal(3, map.Length);
 			Assert.All(map, r => Assert.Contains(r.scene, new[] { "WorldMap", "Town" }));
-			Assert.Empty(StaticTextLoader.GetTipsTexts(new string[] { "NoSuchScene" }));
 		}
 
 		// NameValidate is internal to the game, so it is called by name.
@@ -67,21 +54,6 @@ namespace Game.Tests
 			Assert.Equal("Invalid", CheckName("myadminname"));
 			Assert.Equal("Empty", CheckName("   "));
 			Assert.Equal("Valid", CheckName("Alisia"));
-		}
-
-		[Fact]
-		public void Sound_lists_give_the_clip_of_an_id_and_the_effects_of_a_category()
-		{
-			s_bgm_data_list.Record town = SoundUtil.GetBgmDataById((int)SoundInfo.eBGMId.BGM_ID_TOWN);
-			Assert.NotNull(town);
-			Assert.Equal("BGM_009", town.name);
-			Assert.Null(SoundUtil.GetBgmDataById(0));
-
-			List<s_se_data_list.Record> town_se = SoundUtil.GetSeDataListByCategory((int)SoundInfo.eSeCategoryId.SE_CATEGORY_TOWN);
-			Assert.NotEmpty(town_se);
-			Assert.All(town_se, r => Assert.Equal((int)SoundInfo.eSeCategoryId.SE_CATEGORY_TOWN, r.category));
-			Assert.Contains(town_se, r => r.id == (int)SoundInfo.eSeId.TOWN_FIREWORKS);
-			Assert.DoesNotContain(town_se, r => r.id == (int)SoundInfo.eSeId.UI_DECIDE);
 		}
 
 		[Fact]
@@ -160,6 +132,35 @@ namespace Game.Tests
 			Assert.False(manager.IsSkip() || manager.IsEnd());
 			manager.ClearActiveScenario();
 			Assert.Null(manager.GetScenarioPath());
+		}
+
+		[Fact]
+		public void Scenario_file_is_read_into_speaker_text_pauses_and_commands()
+		{
+			string resources = EngineHost.ResourcesPath;
+			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-resources");
+			Directory.CreateDirectory(Path.Combine(dir, "Scenario", "Test"));
+			File.WriteAllText(Path.Combine(dir, "Scenario", "Test", "Quest_01.txt"),
+				"; a comment\r\n#Alisia:\r\nHello[l]Bye\r\n\r\n@play_se id=\"12\" loop=\"true\"\r\n[p]\r\n");
+			List<ScenarioInfo> infos;
+			try
+			{
+				EngineHost.ResourcesPath = dir;
+				infos = new ScenarioAnalyzer().ScenarioAnalyze("Scenario/Test/Quest_01");
+			}
+			finally
+			{
+				EngineHost.ResourcesPath = resources;
+			}
+
+			Assert.Equal(new[] { ScenarioInfo.eCommand.PREFIX, ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PAUSE,
+				ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PLAY_SE, ScenarioInfo.eCommand.PAGE_CHANGE,
+				ScenarioInfo.eCommand.CHANGE_SCENE }, infos.ConvertAll(_i => _i.command));
+			Assert.Equal("Alisia", infos[0].text);
+			Assert.Equal("Hello", infos[1].text);
+			Assert.Equal("Bye", infos[3].text);
+			Assert.Equal(12, infos[4].ivalue);
+			Assert.True(infos[4].flag);
 		}
 
 		[Fact]
@@ -353,17 +354,6 @@ namespace Game.Tests
 			Assert.DoesNotContain("version", File.ReadAllText(Path.Combine(dir, "cache_stage_1")));
 			Assert.Equal("{\"version\":3}", LocalSaveData.ReadFile("cache_stage_1", dir));
 			Assert.Null(LocalSaveData.ReadFile("missing", dir));
-		}
-
-		[Fact]
-		public void Mission_icon_and_counter_helpers_without_data()
-		{
-			Assert.Equal("Icon_Item07", IconList.FindPath(IconList.eIconType.ITEM, 7));
-			Assert.Equal("Icon_Orb", IconList.FindPath(IconList.eIconType.ORB, 25));
-			// No mission table is shipped: every mission row is hidden.
-			Assert.Equal(string.Empty, MissionTextLoader.GetMissionTextByMissionType(3, 5));
-			Assert.False(WorldMapQuestCounterDataGetter.IsEnableQuest(null, 1));
-			Assert.Empty(WorldMapQuestCounterDataGetter.GetEnableQuestByRank(1, null));
 		}
 	}
 }

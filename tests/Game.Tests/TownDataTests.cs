@@ -21,7 +21,7 @@ namespace Game.Tests
 		}
 
 		// A server date text (local time, no zone) the given seconds away from now.
-		private static string Date(int _seconds_from_now)
+		internal static string Date(int _seconds_from_now)
 		{
 			return DateTime.Now.AddSeconds(_seconds_from_now).ToString("yyyy-MM-dd HH:mm:ss");
 		}
