@@ -40,6 +40,7 @@ public static class Program
 				Debug.Log("frame " + Time.frameCount + ": screen " + scene);
 			}
 		}
+		Debug.Log("after " + frames + " frames: screen " + scene + ", GlobalObject " + GlobalObject.Instance.State);
 		GameServer.Server.Stop();
 		return 0;
 	}

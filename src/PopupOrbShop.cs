@@ -111,7 +111,7 @@ public class PopupOrbShop : PopupPurchaseBase
 	/// <param name="_select_obj"></param>
 	public void OnPressContent( GameObject _select_obj )
 	{
-		// Presses are ignored unless the shop is in STANDBY, so a second purchase cannot start
+		// Presses are ignored unless the shop is idle (IDEL), so a second purchase cannot start
 		// while one is already in progress.
 		if( m_eSatte != e_State.IDEL )
 		{

@@ -140,7 +140,7 @@ public class UIParameterSimulator
 	public int weaponAtkElem
 	{
 		// Based on totalAtk, which already includes the unit part and the upgrade bonus.
-		get { return (int)m_weapon.atk_element_type > (int)UnitBase.eUnitElementType.NONE ? (int)(Mathf.Ceil(totalAtk * m_weapon.atk_element_rate)) : 0; }
+		get { return m_weapon.atk_element_type > (int)UnitBase.eUnitElementType.NONE ? (int)(Mathf.Ceil(totalAtk * m_weapon.atk_element_rate)) : 0; }
 	}
 	/// <summary>武器Atk属性値（割合）</summary>
 	public string weaponAtkElemViewParcent

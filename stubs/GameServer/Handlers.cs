@@ -67,6 +67,7 @@ namespace GameServer
 				{ "town/town_user", TownUser },
 				{ "town/worldmap_town_user", TownWorldMapUser },
 				{ "login_bonus/get_login_bonus", c => Ok( "loginBonusDatas", new JsonArray() ) },
+				{ "login_bonus/receive_login_bonus", ReceiveLoginBonus },
 				// world map
 				{ "worldmap/get_stage_datas", GetStageDatas },
 				{ "worldmap/get_quest_datas", GetQuestDatas },
@@ -83,6 +84,8 @@ namespace GameServer
 				{ "battle_weapon_quest/result_weapon_quest_battle", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
 				{ "battle_scenario/weapon_quest_scenario_result", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
 				{ "battle_flashback/get_battle_data", FlashbackBattle },
+				{ "battle_debug/debug_quest_battle", DebugQuestBattle },
+				{ "battle_debug/result_debug_battle", DebugBattleResult },
 				{ "user/battle_continue", BattleContinue },
 				// user
 				{ "user/recovery_stamina_max", RecoveryStaminaMax },
@@ -102,6 +105,12 @@ namespace GameServer
 				{ "weapon_reinforce/tutorial_level_up", WeaponLevelUp },
 				{ "weapon/check_newmark", c => { JsonObject w = FindUserWeaponByMaster( c, c.Int( "weapon_id" ) ); if( w != null ) w[ c.Str( "target" ) == "town" ? "is_checked_town" : "is_checked" ] = true; return Ok(); } },
 				{ "weapon/get_weapon_quests", c => Ok( "weaponQuestInfo", m_master.Get( "game" )[ "weaponQuestInfo" ] ) },
+				{ "weapon_reinforce/evolution", WeaponEvolution },
+				{ "weapon_reinforce/style_change", WeaponStyleChange },
+				{ "weapon_reinforce/request_red_star", WeaponRequestRedStar },
+				{ "weapon_reinforce/cost_liberation", CostLiberation },
+				{ "weapon_reinforce/kizuna_level_up", KizunaLevelUp },
+				{ "unit/hero_level_limit_break", HeroLevelLimitBreak },
 				{ "unit/set_unit_option", c => Ok( "user_unit_id", c.Int( "user_unit_id" ), "option_ids", new JsonArray(), "ring", I( c.User[ "ring" ] ) ) },
 				// items, shop, payment
 				{ "item/sale_item", SaleItem },
@@ -110,13 +119,18 @@ namespace GameServer
 				{ "gacha/get_gacha_info", c => Ok( "once_gacha_price", I( Gacha()[ "once_gacha_price" ] ), "main_gacha", Gacha()[ "main_gacha" ], "event_gacha", null ) },
 				{ "gacha/draw", DrawGacha },
 				{ "gacha/tutorial_draw", DrawGacha },
-				{ "gacha_exchange_shop/get_main_shop_info", c => Ok( "exchange_item_list", new JsonArray() ) },
+				{ "gacha_exchange_shop/get_main_shop_info", c => Ok( "exchange_item_list", CapsulePrizes( c ) ) },
+				{ "gacha_exchange_shop/exchange_prize", ExchangePrize },
 				// home
-				{ "home_present/get_present_info", c => Ok( "present_info", new JsonObject { [ "presentData" ] = new JsonArray() } ) },
-				{ "home_present/received_present_delete", c => Ok( "present_info", new JsonObject { [ "presentData" ] = new JsonArray() } ) },
+				{ "home_present/get_present_info", c => Ok( "present_info", new JsonObject { [ "presentData" ] = Presents( c ).DeepClone() } ) },
+				{ "home_present/receive_present", ReceivePresent },
+				{ "home_present/received_present_delete", ReceivedPresentDelete },
 				{ "home_present/reward_recieved_confirm", c => Ok() },
-				{ "home_notice/get_notice_info", c => Ok( "notice_info_simple", new JsonArray() ) },
-				{ "home_achievement/get_achievement_info", c => Ok( "achievement_info", new JsonObject { [ "achievements" ] = new JsonArray(), [ "weekly_achievements" ] = new JsonArray() }, "weekly_limit_date", DateTime.Now.Date.AddDays( 7 ).ToString( DATE_FORMAT ) ) },
+				{ "home_present/receive_follow_present", c => Ok( "user_data", c.User, "item", new JsonArray(), "overflow_sale_value", 0 ) },
+				{ "home_notice/get_notice_info", c => Ok( "notice_info_simple", Array( Home()[ "notices" ].AsArray().Select( _n => { _n.AsObject().Remove( "description" ); return _n; } ) ) ) },
+				{ "home_notice/get_notice", GetNotice },
+				{ "home_achievement/get_achievement_info", c => Ok( "achievement_info", AchievementInfo( c ), "weekly_limit_date", DateTime.Now.Date.AddDays( 7 ).ToString( DATE_FORMAT ) ) },
+				{ "home_achievement/receive_achievement_reward", ReceiveAchievementReward },
 				// friends
 				{ "friend/get_follower", c => FriendLists( c, Ok() ) },
 				{ "friend/search_user", SearchUser },
@@ -125,12 +139,26 @@ namespace GameServer
 				{ "friend/dissolve", c => FriendRemove( c, c.State, FindUserById( c.Int( "target_user_id" ) ) ) },
 				// cannon ship
 				{ "cannon_ship/update_cannon_ship_view", CannonViewUpdate },
+				{ "cannon_ship/unlock_ship_slot", UnlockShipSlot },
 				// town
 				{ "town/collect_created_material", TownCollectCreatedMaterial },
 				{ "town/levelup_building", TownLevelupBuilding },
 				{ "town/set_town_area_add_check", c => Ok() },
 				{ "town/set_town_medal_object", c => Ok( "user_town_medal_objects", Town( c )[ "user_town_medal_objects" ].DeepClone() ) },
-				{ "town_shop/update_list", c => Ok( "user_town", Town( c )[ "user_town" ].DeepClone(), "user_town_import_items", Town( c )[ "user_town_import_items" ].DeepClone() ) },
+				{ "town_shop/update_list", c => { FillOrders( c ); return Ok( "user_town", Town( c )[ "user_town" ].DeepClone(), "user_town_import_items", Town( c )[ "user_town_import_items" ].DeepClone() ); } },
+				{ "town_shop/buy_item", BuyTownImportItem },
+				{ "town_shop/change_item", ChangeTownImportItem },
+				{ "town/add_tutorial_building", AddTutorialBuilding },
+				{ "town/check_quest", TownCheckQuest },
+				{ "town/start_proc_item", TownStartProcItem },
+				{ "town/collect_proc_item", TownCollectProcItem },
+				{ "town/town_time_cut", TownTimeCut },
+				{ "town/collect_unit_medal", TownCollectUnitMedal },
+				{ "town_exchange/trade_exchange_item_reserved", TradeExchangeItemReserved },
+				{ "town_exchange/trade_exchange_item", TradeExchangeItem },
+				{ "town_exchange/set_exchange_item_flag", c => ReplaceExchangeOrder( c, 0 ) },
+				{ "town_exchange/get_exchange_item_use_funditem", c => ReplaceExchangeOrder( c, I( Town( c )[ "user_town" ][ "exchange_update_item_count" ] ) ) },
+				{ "town_exchange/execute_exchange_arcana", ExchangeArcana },
 			};
 		}
 
@@ -484,7 +512,8 @@ namespace GameServer
 				"userWeapons", Catalogue( c, m_master.Weapons, "weapons", "weapon_id" ),
 				"decks", c.State[ "decks" ],
 				"userCannonList", c.State[ "cannons" ],
-				"itemInfo", new JsonObject { [ "userItems" ] = c.State[ "items" ].DeepClone() },
+				"itemInfo", new JsonObject { [ "userItems" ] = Catalogue( c, m_master.Items, "items", "item_id" ) },
+				"userPresents", new JsonObject { [ "presentData" ] = Presents( c ).DeepClone() },
 				"worldMapQuestInfo", new JsonObject { [ "stages" ] = new JsonArray(), [ "quests" ] = new JsonArray(), [ "bannerInfo" ] = new JsonArray(), [ "stage_datas_version" ] = -1 },
 				"loginBonus", new JsonObject { [ "loginBonusGetTime" ] = Now(), [ "loginBonusIntervalSec" ] = I( game[ "loginBonusIntervalSec" ] ) } );
 			foreach( string key in new[] { "server_app_ver", "loginBonusIntervalSec", "stage_datas_version", "banner_info", "gacha" } )
@@ -559,16 +588,8 @@ namespace GameServer
 			{
 				return Error( "FAILED", "Town", "Nothing is ready yet." );
 			}
-			int item_id = I( material[ "item_id" ] );
+			AddStorage( c, I( material[ "item_id" ] ), done.Count, 2 );
 			JsonArray storage = (JsonArray)town[ "user_town_storage_items" ];
-			JsonObject stored = (JsonObject)storage.FirstOrDefault( _s => I( _s[ "item_id" ] ) == item_id );
-			if( stored == null )
-			{
-				JsonObject item = m_master.Item( item_id );
-				stored = new JsonObject { [ "item_id" ] = item_id, [ "item_type" ] = item != null ? I( item[ "item_type" ] ) : 0, [ "item_production_type" ] = 2, [ "item_count" ] = 0 };
-				storage.Add( stored );
-			}
-			stored[ "item_count" ] = I( stored[ "item_count" ] ) + done.Count;
 			foreach( JsonNode entry in done )
 			{
 				producing.Remove( entry );
@@ -618,12 +639,14 @@ namespace GameServer
 		private JsonObject TownUser( Call c )
 		{
 			StartProduction( c );
+			FillOrders( c );
 			return Ok( "town_dynamic_datas", Town( c ), "town_params", TownStatic()[ "town_params" ] );
 		}
 
 		private JsonObject TownWorldMapUser( Call c )
 		{
 			StartProduction( c );
+			FillOrders( c );
 			JsonObject town = Town( c );
 			return Ok( "user_town", town[ "user_town" ], "user_town_create_materials", town[ "user_town_create_materials" ],
 				"user_town_proc_items", town[ "user_town_proc_items" ], "user_town_exchange_items", town[ "user_town_exchange_items" ] );
@@ -833,15 +856,25 @@ namespace GameServer
 			UpdateGenki( c );
 
 			int quest_battle_id = I( quest[ "quest_battle_id" ] );
-			JsonObject deck = FindDeck( c, c.Int( "deck_id" ) );
-			JsonObject battle = m_master.Battle( quest_battle_id.ToString() ) ?? new JsonObject();
-			JsonObject cannon = (JsonObject)( (JsonArray)c.State[ "cannons" ][ "user_cannons" ] )[ 0 ];
+			JsonObject battle = NewBattle( c, quest_ui_id, quest_battle_id, m_master.Battle( quest_battle_id.ToString() ) ?? new JsonObject() );
 			battle[ "is_cleared" ] = IsQuestCleared( c, quest_ui_id ) ? 1 : 0;
+			return Ok( "deck_id", c.State[ "battle" ][ "deck_id" ], "helper_user_id", c.Int( "helper_user_id" ), "quest_battle_id", quest_battle_id,
+				"quest_ui_id", quest_ui_id, "genki", I( c.User[ "genki_point" ] ), "genki_time", I( c.User[ "genki_elapsed_time" ] ),
+				"lockStageState", null, "battle_data", battle, "continue_cost", ContinueCost() );
+		}
+
+		/// <summary>
+		/// Completes a battle of the master with the deck's units and the user's ship, and keeps it
+		/// as the user's battle under way (state "battle").
+		/// </summary>
+		private JsonObject NewBattle( Call c, int quest_ui_id, int quest_battle_id, JsonObject battle )
+		{
+			JsonObject deck = FindDeck( c, c.Int( "deck_id" ) );
+			JsonObject cannon = (JsonObject)( (JsonArray)c.State[ "cannons" ][ "user_cannons" ] )[ 0 ];
 			battle[ "cannonShip" ] = cannon[ "cannonShip" ]?.DeepClone();
 			battle[ "cannonShipParam" ] = cannon[ "cannonShipLevel" ]?.DeepClone();
 			battle[ "playerUnits" ] = deck != null ? PlayerUnits( c, deck ) : new JsonArray();
 			battle[ "helperUnit" ] = null;
-
 			c.State[ "battle" ] = new JsonObject
 			{
 				[ "quest_type" ] = c.Int( "quest_type" ),
@@ -851,9 +884,7 @@ namespace GameServer
 				[ "helper_user_id" ] = c.Int( "helper_user_id" ),
 				[ "battle_data" ] = battle,
 			};
-			return Ok( "deck_id", c.State[ "battle" ][ "deck_id" ], "helper_user_id", c.Int( "helper_user_id" ), "quest_battle_id", quest_battle_id,
-				"quest_ui_id", quest_ui_id, "genki", I( c.User[ "genki_point" ] ), "genki_time", I( c.User[ "genki_elapsed_time" ] ),
-				"lockStageState", null, "battle_data", battle, "continue_cost", ContinueCost() );
+			return battle;
 		}
 
 		/// <summary>
@@ -1182,32 +1213,13 @@ namespace GameServer
 				return Error( "LIMIT_OVER", "Weapon", "The weapon is at its highest level." );
 			}
 			int next = I( weapon[ "level" ] ) + 1;
-			JsonObject table = (JsonObject)m_master.Get( "game" )[ "weaponLevelTable" ];
-			JsonNode level = ( (JsonArray)table[ "levels" ][ "level_datas" ] ).FirstOrDefault( _l => I( _l[ "level" ] ) == next );
-			int coin = level != null ? I( level[ "need_coin" ] ) : 0;
-			JsonArray need = level != null ? (JsonArray)level[ "items" ] : new JsonArray();
-			if( I( c.User[ "money" ] ) < coin )
+			JsonObject refused = SpendLevelCost( c, weapon, next, out JsonArray used );
+			if( refused != null )
 			{
-				return Error( "MONEY_SHORTAGE", "Coins", "Not enough coins." );
-			}
-			JsonArray items = (JsonArray)c.State[ "items" ];
-			if( need.Any( _n => I( items.FirstOrDefault( _i => I( _i[ "item_id" ] ) == I( _n[ "item_id" ] ) )?[ "count" ] ) < I( _n[ "count" ] ) ) )
-			{
-				return Error( "FAILED", "Materials", "Not enough materials." );
-			}
-			c.User[ "money" ] = I( c.User[ "money" ] ) - coin;
-			JsonArray used = new JsonArray();
-			foreach( JsonNode n in need )
-			{
-				JsonObject item = AddItem( c.State, I( n[ "item_id" ] ), -I( n[ "count" ] ) );
-				used.Add( new JsonObject { [ "id" ] = I( n[ "item_id" ] ), [ "count" ] = I( item[ "count" ] ) } );
+				return refused;
 			}
 			weapon[ "level" ] = next;
-			JsonObject answer = Ok( "user_belongings", VariableUser( c ), "use_item", used, "weapon", new JsonObject
-			{
-				[ "user_weapon_id" ] = I( weapon[ "id" ] ), [ "weapon_id" ] = I( weapon[ "weapon_id" ] ), [ "level" ] = next,
-				[ "kizuna_skill_level" ] = I( weapon[ "kizuna_skill_level" ] ), [ "red_star" ] = (bool?)weapon[ "red_star" ] == true, [ "red_star_use_flag" ] = (bool?)weapon[ "red_star_use_flag" ] == true,
-			} );
+			JsonObject answer = Ok( "user_belongings", VariableUser( c ), "use_item", used, "weapon", VariableWeapon( weapon ) );
 			if( c.Path == "weapon_reinforce/tutorial_level_up" )
 			{
 				answer[ "tutorial_flag" ] = c.State[ "tutorial" ].DeepClone();
@@ -1288,18 +1300,10 @@ namespace GameServer
 			}
 			else
 			{
-				weapon = NewWeapon( c.State, weapon_id );
-				( (JsonArray)c.State[ "weapons" ] ).Add( weapon );
-				JsonObject unit = FindUserUnit( c, I( weapon[ "unit_id" ] ) );
-				if( unit == null && m_master.Unit( I( weapon[ "unit_id" ] ) ) != null )
+				weapon = GiveWeapon( c, weapon_id, out JsonObject unit );
+				if( unit != null )
 				{
-					unit = m_master.Unit( I( weapon[ "unit_id" ] ) );
-					unit[ "id" ] = NextId( c.State, "unit" );
-					unit[ "level" ] = 1;
-					unit[ "exp" ] = 0;
-					unit[ "unit_option" ] = new JsonArray();
-					( (JsonArray)c.State[ "units" ] ).Add( unit );
-					units.Add( new JsonObject { [ "user_unit_id" ] = I( unit[ "id" ] ), [ "unit_id" ] = I( unit[ "unit_id" ] ), [ "level" ] = 1, [ "level_max" ] = I( unit[ "level_max" ] ), [ "exp" ] = 0 } );
+					units.Add( VariableUnit( unit ) );
 				}
 			}
 			return Ok( "draw_weapons", new JsonArray( new JsonObject
@@ -1308,11 +1312,7 @@ namespace GameServer
 					[ "unit_level_limit_up_count" ] = 0, [ "add_capsule_count" ] = overlap ? 1 : 0,
 				} ),
 				"units", units,
-				"weapons", new JsonArray( new JsonObject
-				{
-					[ "user_weapon_id" ] = I( weapon[ "id" ] ), [ "weapon_id" ] = weapon_id, [ "level" ] = I( weapon[ "level" ] ),
-					[ "kizuna_skill_level" ] = I( weapon[ "kizuna_skill_level" ] ), [ "red_star" ] = false, [ "red_star_use_flag" ] = false,
-				} ),
+				"weapons", new JsonArray( VariableWeapon( weapon ) ),
 				"user_belongings", VariableUser( c ), "decks", c.State[ "decks" ], "bookmark_types", new JsonArray( I( m_master.Weapon( weapon_id )[ "rarity" ] ) >= 4 ? 1 : 0 ) );
 		}
 
@@ -1435,6 +1435,916 @@ namespace GameServer
 			cannon[ "view_level_air_generator" ] = c.Int( "lv_air_generator" );
 			cannon[ "view_level_cannon" ] = c.Int( "lv_cannon" );
 			return Ok( "userCannonList", cannons );
+		}
+
+		#endregion
+
+		#region rewards
+
+		private JsonObject Home()
+		{
+			return (JsonObject)m_master.Get( "home" );
+		}
+
+		private static JsonObject VariableWeapon( JsonObject weapon )
+		{
+			return new JsonObject
+			{
+				[ "user_weapon_id" ] = I( weapon[ "id" ] ), [ "weapon_id" ] = I( weapon[ "weapon_id" ] ), [ "level" ] = I( weapon[ "level" ] ),
+				[ "kizuna_skill_level" ] = I( weapon[ "kizuna_skill_level" ] ), [ "red_star" ] = (bool?)weapon[ "red_star" ] == true, [ "red_star_use_flag" ] = (bool?)weapon[ "red_star_use_flag" ] == true,
+			};
+		}
+
+		private static JsonObject VariableUnit( JsonObject unit )
+		{
+			return new JsonObject { [ "user_unit_id" ] = I( unit[ "id" ] ), [ "unit_id" ] = I( unit[ "unit_id" ] ), [ "level" ] = I( unit[ "level" ] ), [ "level_max" ] = I( unit[ "level_max" ] ), [ "exp" ] = I( unit[ "exp" ] ) };
+		}
+
+		/// <summary>
+		/// A weapon not held yet joins the user, and its hero with it when the hero is new (unit,
+		/// else null).
+		/// </summary>
+		private JsonObject GiveWeapon( Call c, int weapon_id, out JsonObject unit )
+		{
+			JsonObject weapon = NewWeapon( c.State, weapon_id );
+			( (JsonArray)c.State[ "weapons" ] ).Add( weapon );
+			unit = null;
+			if( FindUserUnit( c, I( weapon[ "unit_id" ] ) ) == null && m_master.Unit( I( weapon[ "unit_id" ] ) ) != null )
+			{
+				unit = m_master.Unit( I( weapon[ "unit_id" ] ) );
+				unit[ "id" ] = NextId( c.State, "unit" );
+				unit[ "level" ] = 1;
+				unit[ "exp" ] = 0;
+				unit[ "unit_option" ] = new JsonArray();
+				( (JsonArray)c.State[ "units" ] ).Add( unit );
+			}
+			return weapon;
+		}
+
+		/// <summary>
+		/// Town storage (user_town_storage_items) gains count of an item; production_type as the
+		/// client's eProductionItemType.
+		/// </summary>
+		private JsonObject AddStorage( Call c, int item_id, int count, int production_type )
+		{
+			JsonArray storage = (JsonArray)Town( c )[ "user_town_storage_items" ];
+			JsonObject stored = (JsonObject)storage.FirstOrDefault( _s => I( _s[ "item_id" ] ) == item_id );
+			if( stored == null )
+			{
+				JsonObject item = m_master.Item( item_id );
+				stored = new JsonObject { [ "item_id" ] = item_id, [ "item_type" ] = item != null ? I( item[ "item_type" ] ) : 0, [ "item_production_type" ] = production_type, [ "item_count" ] = 0 };
+				storage.Add( stored );
+			}
+			stored[ "item_count" ] = Math.Max( 0, I( stored[ "item_count" ] ) + count );
+			return stored;
+		}
+
+		private static int StorageCount( Call c, int item_id )
+		{
+			return I( ( (JsonArray)Town( c )[ "user_town_storage_items" ] ).FirstOrDefault( _s => I( _s[ "item_id" ] ) == item_id )?[ "item_count" ] );
+		}
+
+		private static int ItemCount( Call c, int item_id )
+		{
+			return I( ( (JsonArray)c.State[ "items" ] ).FirstOrDefault( _i => I( _i[ "item_id" ] ) == item_id )?[ "count" ] );
+		}
+
+		/// <summary>
+		/// An empty GameClass.ReceiveReward of a kind (eAssetType) for Grant to fill.
+		/// </summary>
+		private static JsonObject NewReward( int type )
+		{
+			return new JsonObject
+			{
+				[ "origine_content_type" ] = type, [ "present_data" ] = new JsonArray(), [ "overlap_weapons" ] = new JsonArray(), [ "overflow_value" ] = 0,
+				[ "user_data" ] = null, [ "items" ] = new JsonArray(), [ "unit" ] = new JsonArray(), [ "weapon" ] = new JsonArray(),
+			};
+		}
+
+		/// <summary>
+		/// Gives one reward (type = eAssetType: 1 item, 2 weapon, 3 coins, 4 jewels, 6 capsules, 7 town
+		/// item) and notes it in the ReceiveReward; a weapon already held turns into a capsule.
+		/// </summary>
+		private void Grant( Call c, JsonObject reward, int type, int id, int value )
+		{
+			JsonObject user = c.User;
+			switch( type )
+			{
+				case 1:
+					JsonObject item = AddItem( c.State, id, value );
+					if( item != null ) ( (JsonArray)reward[ "items" ] ).Add( new JsonObject { [ "id" ] = id, [ "count" ] = I( item[ "count" ] ) } );
+					break;
+				case 2:
+					if( m_master.Weapon( id ) == null ) break;
+					JsonObject held = FindUserWeaponByMaster( c, id );
+					if( held != null )
+					{
+						user[ "ring" ] = I( user[ "ring" ] ) + 1;
+						( (JsonArray)reward[ "overlap_weapons" ] ).Add( new JsonObject { [ "weapon_id" ] = id, [ "weaponData" ] = held.DeepClone(), [ "overlap" ] = true, [ "add_capsule_count" ] = 1 } );
+						break;
+					}
+					JsonObject weapon = GiveWeapon( c, id, out JsonObject unit );
+					( (JsonArray)reward[ "weapon" ] ).Add( weapon.DeepClone() );
+					if( unit != null ) ( (JsonArray)reward[ "unit" ] ).Add( unit.DeepClone() );
+					break;
+				case 3: user[ "money" ] = I( user[ "money" ] ) + value; break;
+				case 4: user[ "present_jewel" ] = I( user[ "present_jewel" ] ) + value; break;
+				case 6: user[ "ring" ] = I( user[ "ring" ] ) + value; break;
+				case 7: AddStorage( c, id, value, 0 ); break;
+			}
+			reward[ "user_data" ] = user.DeepClone();
+		}
+
+		#endregion
+
+		#region home: presents, notices, achievements, login bonus, capsule shop
+
+		/// <summary>
+		/// The user's presents (GameClass.PresentData); a user starts with the welcome presents of
+		/// Data/home.json.
+		/// </summary>
+		private JsonArray Presents( Call c )
+		{
+			if( c.State[ "presents" ] == null )
+			{
+				JsonArray presents = new JsonArray();
+				foreach( JsonObject present in Home()[ "welcome_presents" ].AsArray().Select( _p => (JsonObject)_p.DeepClone() ) )
+				{
+					present[ "id" ] = NextId( c.State, "present" );
+					present[ "create_date" ] = Now();
+					present[ "received" ] = false;
+					present[ "is_reparation" ] = false;
+					presents.Add( present );
+				}
+				c.State[ "presents" ] = presents;
+			}
+			return (JsonArray)c.State[ "presents" ];
+		}
+
+		private JsonObject ReceivePresent( Call c )
+		{
+			int present_id = c.Int( "present_id" );
+			JsonObject present = (JsonObject)Presents( c ).FirstOrDefault( _p => I( _p[ "id" ] ) == present_id );
+			if( present == null || (bool)present[ "received" ] )
+			{
+				return Error( "PRESENT_FAILURE_RECEIVE", "Presents", "This present can't be received." );
+			}
+			JsonObject reward = NewReward( I( present[ "content_type" ] ) );
+			Grant( c, reward, I( present[ "content_type" ] ), I( present[ "content_id" ] ), I( present[ "content_value" ] ) );
+			present[ "received" ] = true;
+			( (JsonArray)reward[ "present_data" ] ).Add( present.DeepClone() );
+			return Ok( "receive_present_id", present_id, "receive_data", reward );
+		}
+
+		private JsonObject ReceivedPresentDelete( Call c )
+		{
+			JsonArray presents = Presents( c );
+			foreach( JsonNode received in presents.Where( _p => (bool)_p[ "received" ] ).ToList() )
+			{
+				presents.Remove( received );
+			}
+			return Ok( "present_info", new JsonObject { [ "presentData" ] = presents.DeepClone() } );
+		}
+
+		private JsonObject GetNotice( Call c )
+		{
+			JsonNode notice = Home()[ "notices" ].AsArray().FirstOrDefault( _n => I( _n[ "information_id" ] ) == c.Int( "notice_id" ) );
+			return notice == null ? Error( "FAILED", "Notice", "This notice is no longer shown." ) : Ok( "notice", notice );
+		}
+
+		/// <summary>
+		/// GameClass.AchievementInfo: each achievement of Data/home.json with progress = quests
+		/// cleared; CLEAR (1) once the goal is reached, REWARD_RECEIVED (2) once taken.
+		/// </summary>
+		private JsonObject AchievementInfo( Call c )
+		{
+			int cleared = ( (JsonObject)c.State[ "quests" ] ).Count( _p => I( _p.Value[ "is_cleared" ] ) > 0 );
+			JsonArray received = c.State[ "achievements_received" ] as JsonArray ?? new JsonArray();
+			JsonArray list = new JsonArray();
+			foreach( JsonObject achievement in Home()[ "achievements" ].AsArray().Select( _a => (JsonObject)_a.DeepClone() ) )
+			{
+				int goal = I( achievement[ "goal_value" ] );
+				achievement[ "progress_value" ] = Math.Min( goal, cleared );
+				achievement[ "clear_flag" ] = received.Any( _id => I( _id ) == I( achievement[ "achievement_id" ] ) ) ? 2 : cleared >= goal ? 1 : 0;
+				list.Add( achievement );
+			}
+			return new JsonObject
+			{
+				[ "achievements" ] = Array( list.Where( _a => I( _a[ "achievement_type" ] ) == 0 ) ),
+				[ "weekly_achievements" ] = Array( list.Where( _a => I( _a[ "achievement_type" ] ) == 1 ) ),
+			};
+		}
+
+		private JsonObject ReceiveAchievementReward( Call c )
+		{
+			string list = c.Str( "achievement_type" ) == "weekly" ? "weekly_achievements" : "achievements";
+			JsonNode achievement = AchievementInfo( c )[ list ].AsArray().FirstOrDefault( _a => I( _a[ "achievement_id" ] ) == c.Int( "achievement_id" ) );
+			if( achievement == null || I( achievement[ "clear_flag" ] ) != 1 )
+			{
+				return Error( "NOT_CLEAR_ACHIEVEMENT", "Achievements", "This achievement's reward can't be received." );
+			}
+			JsonObject reward = NewReward( I( achievement[ "reward_type" ] ) );
+			Grant( c, reward, I( achievement[ "reward_type" ] ), I( achievement[ "reward_id" ] ), I( achievement[ "reward_value" ] ) );
+			if( c.State[ "achievements_received" ] == null ) c.State[ "achievements_received" ] = new JsonArray();
+			( (JsonArray)c.State[ "achievements_received" ] ).Add( c.Int( "achievement_id" ) );
+			return Ok( "achievement_info", AchievementInfo( c ), "reward_data", reward );
+		}
+
+		/// <summary>
+		/// One reward of Data/home.json's login_bonus_rewards (by select_index) once each
+		/// loginBonusIntervalSec.
+		/// </summary>
+		private JsonObject ReceiveLoginBonus( Call c )
+		{
+			JsonArray rewards = Home()[ "login_bonus_rewards" ].AsArray();
+			int index = c.Int( "select_index" );
+			int interval = I( m_master.Get( "game" )[ "loginBonusIntervalSec" ] );
+			if( index < 0 || index >= rewards.Count )
+			{
+				return Error( "FAILED", "Login bonus", "No such reward." );
+			}
+			if( UnixNow() - (long?)c.State[ "login_bonus_time" ] < interval )
+			{
+				return Error( "TODAY_LIMIT_OVER", "Login bonus", "Today's login bonus was already received." );
+			}
+			c.State[ "login_bonus_time" ] = UnixNow();
+			JsonNode chosen = rewards[ index ];
+			JsonObject reward = NewReward( I( chosen[ "type" ] ) );
+			Grant( c, reward, I( chosen[ "type" ] ), I( chosen[ "id" ] ), I( chosen[ "value" ] ) );
+			return Ok( "present_result", reward, "loginBonus", new JsonObject { [ "loginBonusGetTime" ] = Now(), [ "loginBonusIntervalSec" ] = interval } );
+		}
+
+		/// <summary>
+		/// CapsuleShopManager.ExchangePrize of Data/home.json with what is left for this user.
+		/// </summary>
+		private JsonArray CapsulePrizes( Call c )
+		{
+			JsonObject taken = c.State[ "capsule_taken" ] as JsonObject ?? new JsonObject();
+			return Array( Home()[ "capsule_shop" ].AsArray().Select( _p =>
+			{
+				JsonObject prize = (JsonObject)_p.DeepClone();
+				int left = Math.Max( 0, I( prize[ "exchange_max" ] ) - I( taken[ I( prize[ "id" ] ).ToString() ] ) );
+				prize.Remove( "exchange_max" );
+				prize[ "exchange_count" ] = left;
+				prize[ "complete" ] = left == 0;
+				return (JsonNode)prize;
+			} ) );
+		}
+
+		/// <summary>
+		/// Pays a prize with capsules (payment_type 2), jewels (3) or an item (4).
+		/// </summary>
+		private JsonObject ExchangePrize( Call c )
+		{
+			JsonNode prize = CapsulePrizes( c ).FirstOrDefault( _p => I( _p[ "id" ] ) == c.Int( "exchange_id" ) );
+			if( prize == null || (bool)prize[ "complete" ] )
+			{
+				return Error( "NOT_FOUND_EXCHANGE_DATA", "Capsule shop", "This prize can't be exchanged." );
+			}
+			int price = I( prize[ "price" ] ), payment = I( prize[ "payment_type" ] ), pay_item = I( prize[ "payment_item_id" ] );
+			if( payment == 3 ? !SpendJewel( c, price ) : payment == 2 ? I( c.User[ "ring" ] ) < price : ItemCount( c, pay_item ) < price )
+			{
+				return Error( payment == 3 ? "JEWEL_SHORTAGE" : "FAILED", "Capsule shop", "Not enough to pay for this prize." );
+			}
+			if( payment == 2 ) c.User[ "ring" ] = I( c.User[ "ring" ] ) - price;
+			if( payment == 4 ) AddItem( c.State, pay_item, -price );
+			JsonObject reward = NewReward( I( prize[ "product_type" ] ) );
+			Grant( c, reward, I( prize[ "product_type" ] ), I( prize[ "target_id" ] ), I( prize[ "value" ] ) );
+			if( payment == 4 ) ( (JsonArray)reward[ "items" ] ).Add( new JsonObject { [ "id" ] = pay_item, [ "count" ] = ItemCount( c, pay_item ) } );
+			if( c.State[ "capsule_taken" ] == null ) c.State[ "capsule_taken" ] = new JsonObject();
+			string key = I( prize[ "id" ] ).ToString();
+			c.State[ "capsule_taken" ][ key ] = I( c.State[ "capsule_taken" ][ key ] ) + 1;
+			return Ok( "reward_datas", reward, "exchange_item_list", CapsulePrizes( c ) );
+		}
+
+		/// <summary>
+		/// Opens one more slot of the ship for its price in jewels: slot_type 1 an aerial slot (at
+		/// most 2), 2 a ground slot (at most 5).
+		/// </summary>
+		private JsonObject UnlockShipSlot( Call c )
+		{
+			JsonObject cannons = (JsonObject)c.State[ "cannons" ];
+			JsonObject cannon = (JsonObject)( (JsonArray)cannons[ "user_cannons" ] ).FirstOrDefault( _s => I( _s[ "cannon_id" ] ) == c.Int( "cannon_ship_id" ) );
+			string kind = c.Int( "slot_type" ) == 1 ? "aerial" : c.Int( "slot_type" ) == 2 ? "ground" : null;
+			if( cannon == null || kind == null )
+			{
+				return Error( "FAILED", "Ship", "No such ship or slot." );
+			}
+			if( I( cannon[ "unlock_" + kind + "_slot" ] ) >= ( kind == "aerial" ? 2 : 5 ) )
+			{
+				return Error( "LIMIT_OVER", "Ship", "Every slot is already open." );
+			}
+			if( !SpendJewel( c, I( cannon[ "unlock_" + kind + "_slot_price" ] ) ) )
+			{
+				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+			}
+			cannon[ "unlock_" + kind + "_slot" ] = I( cannon[ "unlock_" + kind + "_slot" ] ) + 1;
+			return Ok( "user_data", c.User, "userCannonList", cannons );
+		}
+
+		#endregion
+
+		#region weapons and heroes: evolution, red star, cost liberation, bond, level cap
+
+		/// <summary>
+		/// Spends a level's coins and materials (the level's own and the weapon series' soul
+		/// materials of weaponLevelTable); the error answer, nothing spent, when short.
+		/// </summary>
+		private JsonObject SpendLevelCost( Call c, JsonObject weapon, int next, out JsonArray used )
+		{
+			used = new JsonArray();
+			JsonObject table = (JsonObject)m_master.Get( "game" )[ "weaponLevelTable" ];
+			JsonNode level = ( (JsonArray)table[ "levels" ][ "level_datas" ] ).FirstOrDefault( _l => I( _l[ "level" ] ) == next );
+			int coin = level != null ? I( level[ "need_coin" ] ) : 0;
+			List<JsonNode> need = level != null ? ( (JsonArray)level[ "items" ] ).ToList() : new List<JsonNode>();
+			need.AddRange( ( (JsonArray)table[ "levels" ][ "weapon_materials" ] ).Where( _m => I( _m[ "base_weapon_id" ] ) == I( weapon[ "base_id" ] ) && I( _m[ "level" ] ) == next )
+				.SelectMany( _m => (JsonArray)_m[ "items" ] ) );
+			if( I( c.User[ "money" ] ) < coin )
+			{
+				return Error( "MONEY_SHORTAGE", "Coins", "Not enough coins." );
+			}
+			if( need.GroupBy( _n => I( _n[ "item_id" ] ) ).Any( _g => ItemCount( c, _g.Key ) < _g.Sum( _n => I( _n[ "count" ] ) ) ) )
+			{
+				return Error( "FAILED", "Materials", "Not enough materials." );
+			}
+			c.User[ "money" ] = I( c.User[ "money" ] ) - coin;
+			foreach( JsonNode n in need )
+			{
+				AddItem( c.State, I( n[ "item_id" ] ), -I( n[ "count" ] ) );
+			}
+			foreach( int item_id in need.Select( _n => I( _n[ "item_id" ] ) ).Distinct() )
+			{
+				used.Add( new JsonObject { [ "id" ] = item_id, [ "count" ] = ItemCount( c, item_id ) } );
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The next level's cost buys the next weapon of the series (same base_id, the next rarity):
+		/// it joins the user at that level with the old one's bonds, and takes its place in the decks.
+		/// </summary>
+		private JsonObject WeaponEvolution( Call c )
+		{
+			JsonObject weapon = FindUserWeapon( c, c.Int( "id" ) );
+			if( weapon == null || I( weapon[ "level" ] ) != c.Int( "now_level" ) )
+			{
+				return Error( "FAILED", "Weapon", "The weapon is not as the client thinks." );
+			}
+			JsonObject next = m_master.Weapons.Cast<JsonObject>().Where( _w => I( _w[ "base_id" ] ) == I( weapon[ "base_id" ] ) && I( _w[ "rarity" ] ) > I( weapon[ "rarity" ] ) )
+				.OrderBy( _w => I( _w[ "rarity" ] ) ).FirstOrDefault();
+			if( next == null || FindUserWeaponByMaster( c, I( next[ "weapon_id" ] ) ) != null )
+			{
+				return Error( "LIMIT_OVER", "Weapon", "This weapon can't evolve further." );
+			}
+			JsonObject refused = SpendLevelCost( c, weapon, I( weapon[ "level" ] ) + 1, out JsonArray used );
+			if( refused != null )
+			{
+				return refused;
+			}
+			JsonObject evolved = GiveWeapon( c, I( next[ "weapon_id" ] ), out JsonObject unit );
+			evolved[ "level" ] = Math.Min( I( evolved[ "level_max" ] ), I( weapon[ "level" ] ) + 1 );
+			foreach( string key in new[] { "kizuna_skill_level", "cost_hp", "cost_attack", "cost_defense", "red_star", "red_star_use_flag" }.Where( _k => weapon[ _k ] != null ) )
+			{
+				evolved[ key ] = weapon[ key ].DeepClone();
+			}
+			foreach( JsonNode deck in (JsonArray)c.State[ "decks" ] )
+			{
+				foreach( string key in new[] { "cannon_user_weapon_ids", "ground_user_weapon_ids" } )
+				{
+					deck[ key ] = new JsonArray( ( (JsonArray)deck[ key ] ).Select( I ).Select( _id => (JsonNode)( _id == I( weapon[ "id" ] ) ? I( evolved[ "id" ] ) : _id ) ).ToArray() );
+				}
+			}
+			return Ok( "weapon", evolved, "decks", c.State[ "decks" ], "user_belongings", VariableUser( c ), "use_item", used );
+		}
+
+		/// <summary>
+		/// Uses one item of a kind (ItemInfo.eItemType); the item's VariableItem after, or null
+		/// when the user has none.
+		/// </summary>
+		private JsonObject UseItemOfType( Call c, int item_type )
+		{
+			JsonNode item = ( (JsonArray)c.State[ "items" ] ).FirstOrDefault( _i => I( _i[ "item_type" ] ) == item_type && I( _i[ "count" ] ) > 0 );
+			if( item == null )
+			{
+				return null;
+			}
+			AddItem( c.State, I( item[ "item_id" ] ), -1 );
+			return new JsonObject { [ "id" ] = I( item[ "item_id" ] ), [ "count" ] = I( item[ "count" ] ) };
+		}
+
+		/// <summary>
+		/// A Legend Gear (LEGEND_GEAR, 10) gives the weapon its red star, shown at once.
+		/// </summary>
+		private JsonObject WeaponRequestRedStar( Call c )
+		{
+			JsonObject weapon = FindUserWeapon( c, c.Int( "id" ) );
+			if( weapon == null || (bool?)weapon[ "red_star" ] == true )
+			{
+				return Error( "FAILED", "Weapon", "This weapon can't take a red star." );
+			}
+			JsonObject used = UseItemOfType( c, 10 );
+			if( used == null )
+			{
+				return Error( "FAILED", "Materials", "Not enough materials." );
+			}
+			weapon[ "red_star" ] = true;
+			weapon[ "red_star_use_flag" ] = true;
+			return Ok( "weapon", VariableWeapon( weapon ), "use_item", used );
+		}
+
+		/// <summary>
+		/// A red-star weapon switches between its two looks.
+		/// </summary>
+		private JsonObject WeaponStyleChange( Call c )
+		{
+			JsonObject weapon = FindUserWeapon( c, c.Int( "id" ) );
+			if( weapon == null || (bool?)weapon[ "red_star" ] != true )
+			{
+				return Error( "FAILED", "Weapon", "This weapon has no other look." );
+			}
+			weapon[ "red_star_use_flag" ] = (bool?)weapon[ "red_star_use_flag" ] != true;
+			return Ok( "weapon", VariableWeapon( weapon ) );
+		}
+
+		/// <summary>
+		/// One more liberation of a parameter (type 1 hp, 2 attack, 3 defense) for the coins of
+		/// weaponCostLiberationTable, while the weapon's rarity allows more.
+		/// </summary>
+		private JsonObject CostLiberation( Call c )
+		{
+			JsonObject weapon = FindUserWeapon( c, c.Int( "id" ) );
+			string[] keys = { "cost_hp", "cost_attack", "cost_defense" }, lists = { "hp", "atk", "def" };
+			int type = c.Int( "type" ) - 1;
+			JsonNode rarity = weapon == null ? null : m_master.Get( "game" )[ "weaponCostLiberationTable" ][ "rarities" ].AsArray().FirstOrDefault( _r => I( _r[ "rarity" ] ) == I( weapon[ "rarity" ] ) );
+			if( rarity == null || type < 0 || type > 2 )
+			{
+				return Error( "FAILED", "Weapon", "This weapon can't be liberated." );
+			}
+			JsonNode step = rarity[ lists[ type ] ].AsArray().FirstOrDefault( _s => I( _s[ "count" ] ) == I( weapon[ keys[ type ] ] ) + 1 );
+			if( step == null || keys.Sum( _k => I( weapon[ _k ] ) ) >= I( rarity[ "liberation_max" ] ) )
+			{
+				return Error( "LIMIT_OVER", "Weapon", "No more liberation for this parameter." );
+			}
+			if( I( c.User[ "money" ] ) < I( step[ "need_coin" ] ) )
+			{
+				return Error( "MONEY_SHORTAGE", "Coins", "Not enough coins." );
+			}
+			c.User[ "money" ] = I( c.User[ "money" ] ) - I( step[ "need_coin" ] );
+			weapon[ keys[ type ] ] = I( weapon[ keys[ type ] ] ) + 1;
+			return Ok( "user_weapon_id", I( weapon[ "id" ] ), "cost_hp", I( weapon[ "cost_hp" ] ), "cost_attack", I( weapon[ "cost_attack" ] ),
+				"cost_defense", I( weapon[ "cost_defense" ] ), "possession_money", I( c.User[ "money" ] ) );
+		}
+
+		/// <summary>
+		/// A Bond Crystal (KIZUNA_GROWTH, 8) raises the weapon's bond skill one level, up to
+		/// unitKizunaLevelMax.
+		/// </summary>
+		private JsonObject KizunaLevelUp( Call c )
+		{
+			JsonObject weapon = FindUserWeapon( c, c.Int( "id" ) );
+			if( weapon == null || I( weapon[ "kizuna_skill_level" ] ) != c.Int( "kizuna_skill_lv" ) )
+			{
+				return Error( "FAILED", "Weapon", "The weapon is not as the client thinks." );
+			}
+			if( I( weapon[ "kizuna_skill_level" ] ) >= I( m_master.Get( "game" )[ "unitKizunaLevelMax" ] ) )
+			{
+				return Error( "LIMIT_OVER", "Weapon", "The bond is at its highest level." );
+			}
+			JsonObject used = UseItemOfType( c, 8 );
+			if( used == null )
+			{
+				return Error( "FAILED", "Materials", "Not enough materials." );
+			}
+			weapon[ "kizuna_skill_level" ] = I( weapon[ "kizuna_skill_level" ] ) + 1;
+			return Ok( "weapon", VariableWeapon( weapon ), "use_item", used );
+		}
+
+		/// <summary>
+		/// A Limit Seal (RENDO_GROWTH, 9) raises the hero's level cap by its item_value.
+		/// </summary>
+		private JsonObject HeroLevelLimitBreak( Call c )
+		{
+			JsonObject unit = (JsonObject)( (JsonArray)c.State[ "units" ] ).FirstOrDefault( _u => I( _u[ "id" ] ) == c.Int( "id" ) );
+			if( unit == null )
+			{
+				return Error( "FAILED", "Hero", "No such hero." );
+			}
+			JsonObject used = UseItemOfType( c, 9 );
+			if( used == null )
+			{
+				return Error( "FAILED", "Materials", "Not enough materials." );
+			}
+			unit[ "level_max" ] = I( unit[ "level_max" ] ) + Math.Max( 1, I( m_master.Item( I( used[ "id" ] ) )[ "item_value" ] ) );
+			return Ok( "unit", VariableUnit( unit ), "use_item", used );
+		}
+
+		#endregion
+
+		#region debug battles
+
+		/// <summary>
+		/// Any battle of Data/battles.json by quest_battle_id, with no quest and no stamina.
+		/// </summary>
+		private JsonObject DebugQuestBattle( Call c )
+		{
+			int quest_battle_id = c.Int( "quest_battle_id" );
+			JsonObject battle = m_master.Battle( quest_battle_id.ToString() );
+			if( battle == null )
+			{
+				return Error( "FAILED", "Battle", "No such battle." );
+			}
+			battle = NewBattle( c, 0, quest_battle_id, battle );
+			return Ok( "deck_id", c.State[ "battle" ][ "deck_id" ], "helper_user_id", c.Int( "helper_user_id" ), "quest_battle_id", quest_battle_id, "battle_data", battle );
+		}
+
+		/// <summary>
+		/// Ends the debug battle; it gives nothing.
+		/// </summary>
+		private JsonObject DebugBattleResult( Call c )
+		{
+			JsonObject battle = c.State[ "battle" ] as JsonObject;
+			if( battle == null || I( battle[ "quest_battle_id" ] ) != c.Int( "quest_battle_id" ) || I( battle[ "quest_ui_id" ] ) != 0 )
+			{
+				return Error( "FAILED", "Battle", "This battle was not started." );
+			}
+			c.State[ "battle" ] = null;
+			return Ok( "battleResultUser", c.User, "battleResultUnits", new JsonArray(), "dropItemInfo", new JsonArray(), "unitExp", 0, "userGold", 0,
+				"scenario", null, "firstClearRewardFlag", false, "new_item_list", new JsonObject { [ "userItems" ] = new JsonArray() }, "selled_money", 0, "fraud", string.Empty );
+		}
+
+		#endregion
+
+		#region town: workshop, quests, medals, trading board, import shop
+
+		private JsonObject TownMaster()
+		{
+			return (JsonObject)m_master.Get( "town" );
+		}
+
+		/// <summary>
+		/// A trading-board order (UserTownExchangeItem) for slot order_num, the next of Data/town.json's
+		/// exchange_orders in turn.
+		/// </summary>
+		private JsonObject NewExchangeOrder( Call c, int order_num )
+		{
+			JsonArray orders = TownMaster()[ "exchange_orders" ].AsArray();
+			JsonObject order = (JsonObject)orders[ NextId( c.State, "exchange_order" ) % orders.Count ].DeepClone();
+			order[ "order_num" ] = order_num;
+			order[ "reserved_state" ] = 0;
+			order[ "exchange_time" ] = Now();
+			return order;
+		}
+
+		/// <summary>
+		/// The trading board holds exchange_box_count orders of the town's level (slots 1..n); the
+		/// import shop, when empty, Data/town.json's import_items.
+		/// </summary>
+		private void FillOrders( Call c )
+		{
+			JsonObject town = Town( c );
+			JsonArray exchange = (JsonArray)town[ "user_town_exchange_items" ];
+			int boxes = I( TownStatic()[ "town_params" ].AsArray().FirstOrDefault( _p => I( _p[ "level" ] ) == I( town[ "user_town" ][ "level" ] ) )?[ "exchange_box_count" ] );
+			for( int order_num = 1; order_num <= boxes; order_num++ )
+			{
+				if( !exchange.Any( _e => I( _e[ "order_num" ] ) == order_num ) ) exchange.Add( NewExchangeOrder( c, order_num ) );
+			}
+			JsonArray imports = (JsonArray)town[ "user_town_import_items" ];
+			if( imports.Count == 0 )
+			{
+				int order = 0;
+				foreach( JsonObject item in TownMaster()[ "import_items" ].AsArray().Select( _i => (JsonObject)_i.DeepClone() ) )
+				{
+					item[ "order_num" ] = ++order;
+					item[ "buy_count" ] = 0;
+					imports.Add( item );
+				}
+			}
+		}
+
+		private JsonObject ExchangeOrder( Call c )
+		{
+			return (JsonObject)( (JsonArray)Town( c )[ "user_town_exchange_items" ] ).FirstOrDefault( _e => I( _e[ "order_num" ] ) == c.Int( "exchange_id" ) );
+		}
+
+		/// <summary>
+		/// The order's goods leave the storage and the ship sails: the trade is ready after its
+		/// ship_seconds.
+		/// </summary>
+		private JsonObject TradeExchangeItemReserved( Call c )
+		{
+			JsonObject order = ExchangeOrder( c );
+			if( order == null || I( order[ "reserved_state" ] ) != 0 )
+			{
+				return Error( "NOT_FOUND_EXCHANGE_DATA", "Trading", "This order can't be taken." );
+			}
+			if( StorageCount( c, I( order[ "need_item_id" ] ) ) < I( order[ "need_item_count" ] ) )
+			{
+				return Error( "FAILED", "Trading", "Not enough goods in the warehouse." );
+			}
+			AddStorage( c, I( order[ "need_item_id" ] ), -I( order[ "need_item_count" ] ), 0 );
+			order[ "reserved_state" ] = 1;
+			order[ "exchange_time" ] = DateTime.Now.AddSeconds( I( order[ "ship_seconds" ] ) ).ToString( DATE_FORMAT );
+			return Ok( "user_town_exchange_items", Town( c )[ "user_town_exchange_items" ], "user_town_storage_items", Town( c )[ "user_town_storage_items" ] );
+		}
+
+		/// <summary>
+		/// A reserved order whose ship is back gives its item and town exp; a new order takes its slot.
+		/// </summary>
+		private JsonObject TradeExchangeItem( Call c )
+		{
+			JsonObject order = ExchangeOrder( c );
+			if( order == null || I( order[ "reserved_state" ] ) != 1 )
+			{
+				return Error( "NOT_FOUND_EXCHANGE_DATA", "Trading", "This order was not reserved." );
+			}
+			if( DateTime.ParseExact( (string)order[ "exchange_time" ], DATE_FORMAT, null ) > DateTime.Now )
+			{
+				return Error( "NOT_ELAPSED_TIME", "Trading", "The ship is not back yet." );
+			}
+			JsonObject reward = NewReward( 1 );
+			Grant( c, reward, 1, I( order[ "item_id" ] ), I( order[ "item_count" ] ) );
+			AddTownExp( c, I( order[ "add_town_exp" ] ) );
+			JsonArray exchange = (JsonArray)Town( c )[ "user_town_exchange_items" ];
+			exchange[ exchange.IndexOf( order ) ] = NewExchangeOrder( c, I( order[ "order_num" ] ) );
+			FillOrders( c );
+			JsonObject town = Town( c );
+			return Ok( "reward_data", reward, "user_town", town[ "user_town" ], "user_town_create_materials", town[ "user_town_create_materials" ],
+				"user_town_storage_items", town[ "user_town_storage_items" ], "user_town_exchange_items", exchange,
+				"user_town_resident_count", I( town[ "user_town_resident_count" ] ), "levelup_info", null );
+		}
+
+		/// <summary>
+		/// An order not under way is thrown away for a new one, paying cost jewels (0 = free).
+		/// </summary>
+		private JsonObject ReplaceExchangeOrder( Call c, int cost )
+		{
+			JsonObject order = ExchangeOrder( c );
+			if( order == null || I( order[ "reserved_state" ] ) != 0 )
+			{
+				return Error( "NOT_FOUND_EXCHANGE_DATA", "Trading", "This order can't be replaced." );
+			}
+			if( !SpendJewel( c, cost ) )
+			{
+				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+			}
+			JsonArray exchange = (JsonArray)Town( c )[ "user_town_exchange_items" ];
+			exchange[ exchange.IndexOf( order ) ] = NewExchangeOrder( c, I( order[ "order_num" ] ) );
+			JsonObject answer = Ok( "user_town_exchange_items", exchange );
+			if( c.Path.EndsWith( "use_funditem" ) ) answer[ "user" ] = c.User.DeepClone();
+			return answer;
+		}
+
+		/// <summary>
+		/// The divination: each source item gives up its count, the target item gains one.
+		/// </summary>
+		private JsonObject ExchangeArcana( Call c )
+		{
+			JsonObject param;
+			try
+			{
+				param = JsonNode.Parse( c.Str( "param_json" ) ) as JsonObject;
+			}
+			catch( Exception )
+			{
+				param = null;
+			}
+			JsonArray sources = param?[ "src_items" ] as JsonArray;
+			int target = param != null ? I( param[ "target_item_id" ] ) : 0;
+			if( sources == null || m_master.Item( target ) == null || sources.GroupBy( _s => I( _s[ "item_id" ] ) ).Any( _g => ItemCount( c, _g.Key ) < _g.Sum( _s => I( _s[ "item_cnt" ] ) ) ) )
+			{
+				return Error( "FAILED", "Divination", "The items to give are not held." );
+			}
+			foreach( JsonNode source in sources )
+			{
+				AddItem( c.State, I( source[ "item_id" ] ), -I( source[ "item_cnt" ] ) );
+			}
+			AddItem( c.State, target, 1 );
+			return Ok( "item_datas", Array( sources.Select( _s => I( _s[ "item_id" ] ) ).Append( target ).Distinct()
+				.Select( _id => (JsonNode)new JsonObject { [ "id" ] = _id, [ "count" ] = ItemCount( c, _id ) } ) ) );
+		}
+
+		/// <summary>
+		/// The import shop sells an item into the warehouse for user items, import_buy_count_max
+		/// times each.
+		/// </summary>
+		private JsonObject BuyTownImportItem( Call c )
+		{
+			JsonObject town = Town( c );
+			JsonObject import = (JsonObject)( (JsonArray)town[ "user_town_import_items" ] ).FirstOrDefault( _i => I( _i[ "order_num" ] ) == c.Int( "import_id" ) );
+			if( import == null )
+			{
+				return Error( "NOT_FOUND_EXCHANGE_DATA", "Shop", "This item is not for sale." );
+			}
+			if( I( import[ "buy_count" ] ) >= I( town[ "user_town" ][ "import_buy_count_max" ] ) )
+			{
+				return Error( "LIMIT_OVER", "Shop", "This item is sold out." );
+			}
+			int need_id = I( import[ "need_item_id" ] );
+			if( ItemCount( c, need_id ) < I( import[ "need_item_count" ] ) )
+			{
+				return Error( "FAILED", "Shop", "Not enough items to pay." );
+			}
+			AddItem( c.State, need_id, -I( import[ "need_item_count" ] ) );
+			AddStorage( c, I( import[ "item_id" ] ), 1, 0 );
+			import[ "buy_count" ] = I( import[ "buy_count" ] ) + 1;
+			return Ok( "user_items", Array( ( (JsonArray)c.State[ "items" ] ).Where( _i => I( _i[ "item_id" ] ) == need_id ) ),
+				"user_town_storage_items", town[ "user_town_storage_items" ], "user_town_import_items", town[ "user_town_import_items" ], "tutorial_flag", c.State[ "tutorial" ] );
+		}
+
+		/// <summary>
+		/// A new import list for exchange_update_item_count jewels.
+		/// </summary>
+		private JsonObject ChangeTownImportItem( Call c )
+		{
+			JsonObject town = Town( c );
+			if( !SpendJewel( c, I( town[ "user_town" ][ "exchange_update_item_count" ] ) ) )
+			{
+				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+			}
+			( (JsonArray)town[ "user_town_import_items" ] ).Clear();
+			FillOrders( c );
+			town[ "user_town" ][ "shop_register_time" ] = DateTime.Now.AddHours( 6 ).ToString( DATE_FORMAT );
+			return Ok( "user", c.User, "user_town", town[ "user_town" ], "user_town_import_items", town[ "user_town_import_items" ] );
+		}
+
+		/// <summary>
+		/// The tutorial's building (one of town_buildings) joins the town at level 1.
+		/// </summary>
+		private JsonObject AddTutorialBuilding( Call c )
+		{
+			JsonObject town = Town( c );
+			int building_id = c.Int( "building_id" );
+			if( !TownStatic()[ "town_buildings" ].AsArray().Any( _b => I( _b[ "id" ] ) == building_id ) )
+			{
+				return Error( "FAILED", "Town", "No such building." );
+			}
+			JsonArray buildings = (JsonArray)town[ "user_town_buildings" ];
+			JsonNode building = buildings.FirstOrDefault( _b => I( _b[ "building_id" ] ) == building_id );
+			if( building == null )
+			{
+				building = new JsonObject { [ "building_id" ] = building_id, [ "level" ] = 1, [ "level_sub" ] = 0 };
+				buildings.Add( building );
+			}
+			return Ok( "user_town_building", building, "user_town_unit_actions", town[ "user_town_unit_actions" ], "user_town_quests", town[ "user_town_quests" ] );
+		}
+
+		/// <summary>
+		/// A town quest is done when the warehouse holds its goods: they are handed over and its
+		/// rewards given (TOWN_BUILDING 1 adds the building).
+		/// </summary>
+		private JsonObject TownCheckQuest( Call c )
+		{
+			JsonObject town = Town( c );
+			JsonObject quest = (JsonObject)( (JsonArray)town[ "user_town_quests" ] ).FirstOrDefault( _q => I( _q[ "quest_id" ] ) == c.Int( "quest_id" ) );
+			if( quest == null || (bool?)quest[ "quest_clear_flag" ] == true )
+			{
+				return Error( "FAILED", "Town", "No such quest is open." );
+			}
+			JsonArray need = quest[ "need_items" ] as JsonArray ?? new JsonArray();
+			if( need.Any( _n => StorageCount( c, I( _n[ "need_item_id" ] ) ) < I( _n[ "need_item_count" ] ) ) )
+			{
+				return Error( "FAILED", "Town", "The warehouse doesn't hold what the quest asks for." );
+			}
+			foreach( JsonNode n in need )
+			{
+				AddStorage( c, I( n[ "need_item_id" ] ), -I( n[ "need_item_count" ] ), 0 );
+			}
+			quest[ "quest_clear_flag" ] = true;
+			JsonArray buildings = (JsonArray)town[ "user_town_buildings" ];
+			foreach( JsonNode reward in ( quest[ "rewards" ] as JsonArray ?? new JsonArray() ).Where( _r => I( _r[ "quest_reward_type" ] ) == 1 ) )
+			{
+				if( !buildings.Any( _b => I( _b[ "building_id" ] ) == I( reward[ "quest_reward_id" ] ) ) )
+				{
+					buildings.Add( new JsonObject { [ "building_id" ] = I( reward[ "quest_reward_id" ] ), [ "level" ] = 1, [ "level_sub" ] = 0 } );
+				}
+			}
+			return Ok( "user_items", new JsonArray(), "user_town_areas", town[ "user_town_areas" ], "user_town_buildings", buildings,
+				"user_town_storage_items", town[ "user_town_storage_items" ], "user_town_unit_actions", town[ "user_town_unit_actions" ],
+				"user_town_quests", town[ "user_town_quests" ], "user_presents", new JsonObject { [ "presentData" ] = Presents( c ).DeepClone() } );
+		}
+
+		/// <summary>
+		/// The workshop (a building of type 2) starts one of its town_processed_items: its goods
+		/// leave the warehouse (a shortfall paid with funditem_cost jewels each when
+		/// is_use_special_item), and it finishes create_time seconds after the one before it.
+		/// </summary>
+		private JsonObject TownStartProcItem( Call c )
+		{
+			JsonObject town = Town( c );
+			int building_id = c.Int( "building_id" ), item_id = c.Int( "item_id" );
+			JsonObject building = (JsonObject)( (JsonArray)town[ "user_town_buildings" ] ).FirstOrDefault( _b => I( _b[ "building_id" ] ) == building_id );
+			JsonNode recipe = TownStatic()[ "town_processed_items" ].AsArray().FirstOrDefault( _p => I( _p[ "building_id" ] ) == building_id && I( _p[ "item_id" ] ) == item_id );
+			if( building == null || recipe == null || I( recipe[ "release_town_level" ] ) > I( town[ "user_town" ][ "level" ] ) )
+			{
+				return Error( "FAILED", "Town", "This building can't make that." );
+			}
+			JsonArray making = (JsonArray)town[ "user_town_proc_items" ];
+			List<JsonNode> queue = making.Where( _p => I( _p[ "building_id" ] ) == building_id ).ToList();
+			JsonNode level = TownStatic()[ "town_buildings_level_params" ].AsArray().FirstOrDefault( _p => I( _p[ "building_id" ] ) == building_id && I( _p[ "level" ] ) == I( building[ "level" ] ) );
+			if( queue.Count >= Math.Max( 1, I( level?[ "production_max" ] ) ) )
+			{
+				return Error( "LIMIT_OVER", "Town", "The workshop is full." );
+			}
+			JsonArray need = recipe[ "need_items" ].AsArray();
+			int jewels = need.Sum( _n => Math.Max( 0, I( _n[ "item_num" ] ) - StorageCount( c, I( _n[ "item_id" ] ) ) ) * I( _n[ "funditem_cost" ] ) );
+			if( jewels > 0 && !c.Flag( "is_use_special_item" ) )
+			{
+				return Error( "FAILED", "Town", "Not enough goods in the warehouse." );
+			}
+			if( !SpendJewel( c, jewels ) )
+			{
+				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+			}
+			foreach( JsonNode n in need )
+			{
+				AddStorage( c, I( n[ "item_id" ] ), -I( n[ "item_num" ] ), 0 );
+			}
+			DateTime start = queue.Select( _p => DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) ).Append( DateTime.Now ).Max();
+			JsonObject item = m_master.Item( item_id );
+			making.Add( new JsonObject
+			{
+				[ "building_id" ] = building_id, [ "item_id" ] = item_id, [ "sprite_name" ] = item != null ? (string)item[ "sprite_name" ] : string.Empty,
+				[ "finish_date" ] = start.AddSeconds( I( recipe[ "create_time" ] ) ).ToString( DATE_FORMAT ),
+			} );
+			return Ok( "user", c.User, "user_town_proc_items", making, "user_town_storage_items", town[ "user_town_storage_items" ] );
+		}
+
+		/// <summary>
+		/// The building's finished goods go to the warehouse, one town exp each.
+		/// </summary>
+		private JsonObject TownCollectProcItem( Call c )
+		{
+			JsonObject town = Town( c );
+			JsonArray making = (JsonArray)town[ "user_town_proc_items" ];
+			List<JsonNode> done = making.Where( _p => I( _p[ "building_id" ] ) == c.Int( "building_id" )
+				&& DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) <= DateTime.Now ).ToList();
+			if( done.Count == 0 )
+			{
+				return Error( "FAILED", "Town", "Nothing is ready yet." );
+			}
+			foreach( JsonNode entry in done )
+			{
+				AddStorage( c, I( entry[ "item_id" ] ), 1, 0 );
+				making.Remove( entry );
+			}
+			AddTownExp( c, done.Count );
+			return Ok( "add_town_exp", done.Count, "user_town", town[ "user_town" ], "user_town_storage_items", town[ "user_town_storage_items" ],
+				"user_town_proc_items", making, "user_town_resident_count", I( town[ "user_town_resident_count" ] ), "levelup_info", null );
+		}
+
+		/// <summary>
+		/// The building's goods in the making finish now, one jewel for each town_time_crunch_seconds
+		/// (begun) still to wait.
+		/// </summary>
+		private JsonObject TownTimeCut( Call c )
+		{
+			JsonArray making = (JsonArray)Town( c )[ "user_town_proc_items" ];
+			List<JsonNode> waiting = making.Where( _p => I( _p[ "building_id" ] ) == c.Int( "building_id" )
+				&& DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) > DateTime.Now ).ToList();
+			if( waiting.Count == 0 )
+			{
+				return Error( "FAILED", "Town", "Nothing is being made." );
+			}
+			double seconds = waiting.Max( _p => ( DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) - DateTime.Now ).TotalSeconds );
+			if( !SpendJewel( c, (int)Math.Ceiling( seconds / Math.Max( 1, I( TownStatic()[ "town_time_crunch_seconds" ] ) ) ) ) )
+			{
+				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
+			}
+			foreach( JsonNode entry in waiting )
+			{
+				entry[ "finish_date" ] = Now();
+			}
+			return Ok( "user", c.User, "user_town_proc_items", making );
+		}
+
+		/// <summary>
+		/// A town unit's action that carries a medal (medal_type 1..3) gives it to the unit, with one
+		/// town exp; a unit holding all three gets its medal object.
+		/// </summary>
+		private JsonObject TownCollectUnitMedal( Call c )
+		{
+			JsonObject town = Town( c );
+			int unit_id = c.Int( "unit_id" );
+			JsonObject action = (JsonObject)( (JsonArray)town[ "user_town_unit_actions" ] ).FirstOrDefault( _a => I( _a[ "id" ] ) == c.Int( "action_id" ) && I( _a[ "unit_id" ] ) == unit_id );
+			if( action == null || I( action[ "medal_type" ] ) == 0 )
+			{
+				return Error( "FAILED", "Town", "No medal to collect here." );
+			}
+			JsonArray medals = (JsonArray)town[ "user_unit_medal_datas" ];
+			if( !medals.Any( _m => I( _m[ "unit_id" ] ) == unit_id && I( _m[ "medal_type" ] ) == I( action[ "medal_type" ] ) ) )
+			{
+				medals.Add( new JsonObject { [ "unit_id" ] = unit_id, [ "medal_type" ] = I( action[ "medal_type" ] ) } );
+			}
+			action[ "medal_type" ] = 0;
+			AddTownExp( c, 1 );
+			bool complete = medals.Count( _m => I( _m[ "unit_id" ] ) == unit_id ) >= 3;
+			JsonArray objects = (JsonArray)town[ "user_town_medal_objects" ];
+			if( complete && !objects.Any( _o => I( _o[ "unit_id" ] ) == unit_id ) )
+			{
+				objects.Add( new JsonObject { [ "unit_id" ] = unit_id, [ "object_id" ] = unit_id, [ "object_name" ] = (string)action[ "name" ] ?? string.Empty, [ "object_set_flag" ] = false } );
+			}
+			return Ok( "user_town", town[ "user_town" ], "get_exp", 1, "is_comp_flag", complete, "new_user_data", c.User, "user_town_medal_objects", objects,
+				"user_unit_medal_datas", medals, "user_town_resident_count", I( town[ "user_town_resident_count" ] ), "levelup_info", null );
 		}
 
 		#endregion

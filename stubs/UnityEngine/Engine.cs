@@ -31,14 +31,12 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string method;
 			public float time;
-			public float repeatRate;
 			public bool done;
 		}
 
 		class PendingScene
 		{
 			public string name;
-			public AsyncOperation operation;
 		}
 
 		enum Phase { Fixed, Update, EndOfFrame }
@@ -406,13 +404,12 @@ namespace UnityEngine
 
 		// ---- Invoke ----
 
-		internal static void Invoke(MonoBehaviour mb, string methodName, float time, float repeatRate)
+		internal static void Invoke(MonoBehaviour mb, string methodName, float time)
 		{
 			InvokeEntry e = new InvokeEntry();
 			e.owner = mb;
 			e.method = methodName;
 			e.time = Time.time + time;
-			e.repeatRate = repeatRate;
 			s_Invokes.Add(e);
 		}
 
@@ -423,13 +420,6 @@ namespace UnityEngine
 			s_Invokes.RemoveAll(e => e.done);
 		}
 
-		internal static bool IsInvoking(MonoBehaviour mb, string methodName)
-		{
-			foreach (InvokeEntry e in s_Invokes)
-				if (!e.done && e.owner == (object)mb && (methodName == null || e.method == methodName)) return true;
-			return false;
-		}
-
 		static void RunInvokes()
 		{
 			List<InvokeEntry> due = s_Invokes.FindAll(e => !e.done && e.time <= Time.time);
@@ -438,8 +428,7 @@ namespace UnityEngine
 			{
 				if (e.done) continue;
 				if (e.owner.m_Destroyed) { e.done = true; continue; }
-				if (e.repeatRate > 0f) e.time += e.repeatRate;
-				else e.done = true;
+				e.done = true;
 				MethodInfo m = FindMethod(e.owner.GetType(), e.method);
 				if (m == null) { Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called."); continue; }
 				Invoke(m, e.owner, null);
@@ -505,15 +494,6 @@ namespace UnityEngine
 			foreach (Transform child in go.m_Transform.m_Children.ToArray())
 				found |= Broadcast(child.m_GameObject, methodName, value, hasValue);
 			return found;
-		}
-
-		internal static void SendMessageUpwards(GameObject go, string methodName, object value, bool hasValue, SendMessageOptions options)
-		{
-			bool found = false;
-			for (Transform t = go.m_Transform; t != null; t = t.m_Parent)
-				found |= SendMessageTo(t.m_GameObject, methodName, value, hasValue);
-			if (!found && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
 		// ---- Destroy ----
@@ -608,10 +588,9 @@ namespace UnityEngine
 
 		// ---- scenes ----
 
-		internal static void LoadScene(string name, AsyncOperation operation)
+		internal static void LoadScene(string name)
 		{
-			if (s_PendingScene != null && s_PendingScene.operation != null) s_PendingScene.operation.m_IsDone = true;
-			s_PendingScene = new PendingScene { name = name, operation = operation };
+			s_PendingScene = new PendingScene { name = name };
 		}
 
 		internal static void ProcessSceneLoad()
@@ -631,7 +610,6 @@ namespace UnityEngine
 				catch (Exception e) { HandleException(e); }
 			}
 			else Debug.LogError("Scene '" + p.name + "' couldn't be loaded: no builder is registered with EngineHost.RegisterScene.");
-			if (p.operation != null) p.operation.m_IsDone = true;
 		}
 
 		// ---- Instantiate ----

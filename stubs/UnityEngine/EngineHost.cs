@@ -113,12 +113,6 @@ namespace UnityEngine
 			Step();
 		}
 
-		public static void SetScreenSize(int width, int height)
-		{
-			Screen.width = width;
-			Screen.height = height;
-		}
-
 		public static void SetKey(KeyCode key, bool down)
 		{
 			if (down) Input.s_Keys.Add(key);

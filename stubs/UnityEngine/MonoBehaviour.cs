@@ -20,8 +20,7 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) { Engine.StopCoroutine(this, methodName); }
 		public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
 
-		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.Invoke(this, methodName, time, repeatRate); }
+		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
 		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
 

@@ -105,6 +105,35 @@ namespace Game.Tests
 			Assert.Equal(1002, stage.GetMyStageQuests(Quest.eBattleDifficultyMode.NORMAL, true, true).First(_q => !_q.isCleared).quest_ui_id);
 		}
 
+		[Fact]
+		public void World_cache_written_after_a_battle_is_read_back_and_a_lone_file_is_thrown_away()
+		{
+			SetGameData("{}");
+			LocalSaveData.SetUp();
+			// The stages that the shipped world 1 icon file places.
+			ServerCache.WriteServerCache(MiniJsonWrapper.ToObject<Stage[]>("["
+				+ "{\"id\":101,\"world_id\":1,\"chapter_id\":1,\"clear_flag\":[0,2,0],\"release_stage_ids\":[102]},"
+				+ "{\"id\":102,\"world_id\":1,\"chapter_id\":1,\"clear_flag\":[0,1,0]}]"), 5, 1, null);
+			ServerCache.WriteServerCache(MiniJsonWrapper.ToObject<Quest[]>("[{\"quest_ui_id\":1001,\"stage_id\":102,\"is_playable\":true}]"),
+				102, Quest.eBattleDifficultyMode.NORMAL);
+			StageDataCache.WrightCurrentCacheData(1);
+			QuestDataCache.WrightCurrentCacheData(1);
+			WorldMapCacheDataLoader.ClearCacheData();
+			StageIconDatas icons = new StageIconDataManager().GetData(1);
+
+			WorldMapCacheDataLoader.Load(1, icons);
+			Assert.Equal(5, ServerCache.cacheGameData.worldMapQuestInfo.stage_datas_version);
+			Assert.True(WorldMapQuestInfo.FindStage(101).IsCleared(Quest.eBattleDifficultyMode.NORMAL));
+			Assert.True(WorldMapQuestInfo.FindQuest(1001).is_playable);
+
+			// A stage file without its quest file is damage: both go, and the stages must be fetched again.
+			LocalSaveData.DeleteFile(OKUtility.QUEST_DATA_CACHE_NAME + "_1", LocalSaveData.CacheDataPath);
+			WorldMapCacheDataLoader.Load(1, icons);
+			Assert.Equal(-1, ServerCache.cacheGameData.worldMapQuestInfo.stage_datas_version);
+			Assert.Null(WorldMapQuestInfo.FindStage(101));
+			Assert.False(LocalSaveData.IsFileExists(OKUtility.STAGE_DATA_CACHE_NAME + "_1", LocalSaveData.CacheDataPath));
+		}
+
 		private const string CLASS_UP_DATA = "{"
 			+ "\"itemInfo\":{\"userItems\":["
 			+ "{\"item_id\":501,\"count\":5,\"item_value\":1,\"completion_value\":10},"

@@ -5,13 +5,6 @@ namespace UnityEngine.SceneManagement
 {
 	public class SceneManager
 	{
-		public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName, null); }
-
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			AsyncOperation op = new AsyncOperation();
-			Engine.LoadScene(sceneName, op);
-			return op;
-		}
+		public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
 	}
 }
