@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using GameClass;
-using static ServerManager;
 using System.Collections.Generic;
 
 /// <summary>

@@ -120,7 +120,7 @@ public class DropItem : BattleBehaviour
 
     /// <summary>
     /// EFFECT items fly to the coin counter's tag. The spawn point is the centre of the unit's
-    /// ATTACKED collider taken into unit-local space.
+    /// CENTER collider taken into unit-local space.
     /// </summary>
     public void Init(UnitBase _unit, DropItem.eItemType _type)
     {

@@ -24,7 +24,7 @@ public class LookAt : MonoBehaviour
 			{
 				float current = transform.localEulerAngles.z;
 
-				// Direction to the target's TARGET collider centre, flattened to the XY plane.
+				// Direction to the target's CENTER collider centre, flattened to the XY plane.
 				Vector3 diff = ((Vector3)m_target.checkedColliders[(int)UnitBase.eCollider.CENTER].bounds.center - transform.position).normalized;
 				diff.z = 0;
 

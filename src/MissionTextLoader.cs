@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Builds the description of a battle mission from its type and parameter, e.g. type 3 with
 /// parameter 5 gives the type's text with 5 in place of {0}. An unknown type gives an empty

@@ -330,31 +330,11 @@
 		}
 
         /// <summary>
-        /// Shows the unit's status-up options on the option icons named "...1", "...2", ... in
-        /// order; icons beyond the unit's option count stay hidden.
+        /// Shows the unit's status-up options on the option icons, as the status-up popup does.
         /// </summary>
         private void SetUnitOption()
         {
-            if (this.m_select_option_trans == null) return;
-            IconUnitOption[] options = this.m_select_option_trans.GetComponentsInChildren<IconUnitOption>(true);
-            foreach (IconUnitOption option in options)
-            {
-                option.gameObject.SetActive(false);
-            }
-
-            UserUnit unit_data = this.GetUnitData();
-            if (unit_data == null || unit_data.unit_option == null) return;
-            for (int i = 0; i < unit_data.unit_option.Length; i++)
-            {
-                IconUnitOption option = Array.Find(options, data => data.gameObject.name.EndsWith((i + 1).ToString()));
-                if (option == null) continue;
-                GameClass.UnitOptionData option_data = Array.Find(ServerCache.cacheGameData.unitOptions, data => data.id == unit_data.unit_option[i]);
-                if (option_data != null)
-                {
-                    option.SetData(option_data);
-                }
-                option.gameObject.SetActive(true);
-            }
+            PopupHeroOption.SetOptionActive(this.m_select_option_trans.gameObject, this.GetUnitData());
         }
 
         /// <summary>

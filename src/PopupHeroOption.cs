@@ -35,7 +35,7 @@ public class PopupHeroOption : PopupController
     /// </summary>
     private void Init()
     {
-        SetOptionActive();
+        SetOptionActive(m_select_option, HeroPowerUpManager.instance.selectUnitData);
         m_button_done.enabled = false;
     }
 
@@ -94,12 +94,10 @@ public class PopupHeroOption : PopupController
     /// <summary>
     /// オプションの表示.
     /// </summary>
-    private void SetOptionActive()
+    public static void SetOptionActive(GameObject _select_option, GameClass.UserUnit unit_data)
     {
-        // ユニットデータを取得.
-        GameClass.UserUnit unit_data = HeroPowerUpManager.instance.selectUnitData;
         // オプションアイコンを全て非表示にして捜索.
-        IconUnitOption[] options = m_select_option.GetComponentsInChildren<IconUnitOption>(true);
+        IconUnitOption[] options = _select_option.GetComponentsInChildren<IconUnitOption>(true);
         foreach (IconUnitOption option in options)
         {
             option.gameObject.SetActive(false);

@@ -93,7 +93,7 @@ public class Shadow : GMonoBehaviour {
 		m_sr = srs[0];
 		ShadowSettings settings = m_parent.unitAnimation.transform.GetComponent( typeof(ShadowSettings) ) as ShadowSettings;
         if(settings == null) {
-	        // Without ShadowSettings, width comes from the TARGET collider in this object's local
+	        // Without ShadowSettings, width comes from the CENTER collider in this object's local
 	        // space divided by 128, and height matches width.
 	        m_scale_base_x = transformex.transform.InverseTransformVector( m_parent.checkedColliders[(int)UnitBase.eCollider.CENTER].bounds.max - m_parent.checkedColliders[(int)UnitBase.eCollider.CENTER].bounds.min ).x / 128;
 			m_scale_base_y = m_scale_base_x;

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// The lines of a tutorial step: the tutorial texts whose key and number match, in table order.
 /// </summary>

@@ -44,7 +44,7 @@ public class WorldMapCacheDataLoader
 					quests.Add(cache.quest);
 				}
 
-
+				ServerCache.cacheGameData.worldMapQuestInfo.SetQuest(quests.ToArray());
 
 
 				foreach (GameClass.Stage stage in ServerCache.cacheGameData.worldMapQuestInfo.stages)

@@ -24,11 +24,8 @@ public class WorldMapOpenEffect
 	}
 
 	private StageIconManager m_stage_icon_manager;
-	private int m_world_id;
 	private WorldMapCameraController m_camera_controller;
 	private WorldMapShip m_ship;
-	private GameClass.Quest.eBattleDifficultyMode m_difficulty;
-	private bool m_is_version_end;
 
 	private StageIcon m_prev_stage_icon;
 	private List<StageIcon> m_open_stage_icons = new List<StageIcon>();
@@ -51,11 +48,8 @@ public class WorldMapOpenEffect
 	public void Init( StageIconManager _stage_icon_manager, int _world_id, WorldMapCameraController _camera_controller, WorldMapShip _ship, GameClass.Quest.eBattleDifficultyMode _difficulty, bool _is_version_end )
 	{
 		m_stage_icon_manager = _stage_icon_manager;
-		m_world_id = _world_id;
 		m_camera_controller = _camera_controller;
 		m_ship = _ship;
-		m_difficulty = _difficulty;
-		m_is_version_end = _is_version_end;
 		m_phase = ePhase.NONE;
 	}
 

@@ -3,13 +3,6 @@ namespace com.adjust.sdk
 {
 	public class AdjustConfig
 	{
-		string m_app_token;
-		AdjustEnvironment m_environment;
-
-		public AdjustConfig(string appToken, AdjustEnvironment environment)
-		{
-			m_app_token = appToken;
-			m_environment = environment;
-		}
+		public AdjustConfig(string appToken, AdjustEnvironment environment) {}
 	}
 }

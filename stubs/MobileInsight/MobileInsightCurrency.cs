@@ -3,11 +3,6 @@ namespace Jiggle
 {
 	public class MobileInsightCurrency
 	{
-		MICurrencyType m_hard_currency;
-
-		public void SetHardCurrency(MICurrencyType currency)
-		{
-			m_hard_currency = currency;
-		}
+		public void SetHardCurrency(MICurrencyType currency) {}
 	}
 }

@@ -1,5 +1,4 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): the products a store was set up with.
-using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {

@@ -29,7 +29,6 @@ namespace UnityEngine.Purchasing
 
 		IStoreListener m_listener;
 		ProductCollection m_products;
-		Action<Product> m_deferred_listener;
 
 		public ProductCollection products
 		{
@@ -89,10 +88,9 @@ namespace UnityEngine.Purchasing
 			throw new ArgumentException("No store extension of type " + typeof(T).Name);
 		}
 
-		// This store never defers a purchase, so the listener is kept and never called.
+		// This store never defers a purchase, so the listener is never called.
 		public void RegisterPurchaseDeferredListener(Action<Product> callback)
 		{
-			m_deferred_listener = callback;
 		}
 	}
 }

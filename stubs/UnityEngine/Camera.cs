@@ -1,6 +1,5 @@
 // Stands in for the Unity engine: UnityEngine.Camera. Nothing is drawn; it keeps its settings and does the
 // projection maths between the world, the viewport and the screen (orthographic or perspective).
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -1,7 +1,6 @@
 // Stands in for the Unity engine: UnityEngine.Object, the base of everything the engine owns.
 // A destroyed object compares equal to null, as in Unity.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

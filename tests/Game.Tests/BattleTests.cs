@@ -7,7 +7,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Battle: the AI brain driving a scripted part or enemy, the unit state machine, the wave
-	/// targets, the manager caches and the animation events reaching their unit.
+	/// targets, the manager caches, the animation events reaching their unit and the result's missions.
 	/// </summary>
 	[Collection("Engine")]
 	public class BattleTests

@@ -11,7 +11,7 @@ namespace Game.Tests
 	/// <summary>
 	/// The game's data model as the game reads it: the server's JSON turned into GameClass objects the
 	/// way GetData does, written into ServerCache by its own writers, and asked the questions the
-	/// world map, the deck editor and the class-up screen ask.
+	/// world map, the deck editor and the class-up and cost liberation screens ask.
 	/// </summary>
 	[Collection("Engine")]
 	public class GameClassTests
@@ -172,6 +172,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Cost_liberation_preview_needs_the_next_step_and_its_coins_and_raises_the_cost_by_all_liberations()
+		{
+			SetGameData("{\"userUnits\":[],"
+				+ "\"userWeapons\":[{\"id\":1,\"weapon_id\":70,\"base_id\":7,\"rarity\":3,\"level\":1,\"hp_max\":1001,\"anima_cost\":32,\"cost_attack\":1}],"
+				+ "\"weaponParamRateTabel\":{\"param_rates\":[{\"level\":1,\"param_rate\":1.0}]},\"unitParamRateTabel\":{},"
+				+ "\"weaponCostLiberationTable\":{\"rarities\":[{\"rarity\":3,\"cost_up_rate\":0.1,"
+				+ "\"hp\":[{\"count\":1,\"need_coin\":1000,\"parameter_up\":0.05}],"
+				+ "\"atk\":[{\"count\":1,\"need_coin\":500},{\"count\":2,\"need_coin\":5000,\"parameter_up\":0.1}]}]}}",
+				"{\"money\":2000}");
+
+			CostLiberationSimulator simulator = new CostLiberationSimulator(ServerCache.GetHasWeapon(1));
+
+			Assert.True(simulator.hasCoinHp);
+			// The attack's next step ( its second ) costs more than is held; defence has no step at all.
+			Assert.False(simulator.hasCoinAtk);
+			Assert.False(simulator.hasCoinDef);
+			// 1001 raised by 5 percent is 1051.05, shown rounded up.
+			Assert.Equal(1052, simulator.paramHp);
+			// Each liberation made so far and the next one raise the anima cost by 10 percent: 32 * 1.2.
+			Assert.Equal(39, simulator.costHp);
+		}
+
+		[Fact]
 		public void Item_overflow_is_measured_against_the_type_maximum()
 		{
 			int rune = (int)ItemInfo.eItemType.RUNE;
@@ -186,6 +209,28 @@ namespace Game.Tests
 			// A type with no maximum never overflows; an unknown item neither.
 			Assert.Equal(0, ServerCache.cacheGameData.itemInfo.RecieveItemOverFlowValue(802, 10000));
 			Assert.Equal(0, ServerCache.cacheGameData.itemInfo.RecieveItemOverFlowValue(999, 1));
+		}
+
+		[Fact]
+		public void A_newly_held_weapon_retires_its_lower_rarity_siblings_and_leaves_another_copy_alone()
+		{
+			SetGameData("{\"userWeapons\":["
+				+ "{\"id\":3,\"weapon_id\":70,\"base_id\":7,\"rarity\":3},"
+				+ "{\"weapon_id\":71,\"base_id\":7,\"rarity\":4},"
+				+ "{\"id\":5,\"weapon_id\":72,\"base_id\":7,\"rarity\":5}]}");
+
+			// 71 comes into the hand: the rarity 3 one of its series is no longer held, the rarer one stays.
+			ServerCache.WriteServerCache(new ServerCache.VariableWeapon() { user_weapon_id = 4, weapon_id = 71, level = 1 });
+			Assert.Equal(0, ServerCache.GetWeapon(70).id);
+			Assert.Equal(4, ServerCache.GetWeapon(71).id);
+			Assert.Equal(5, ServerCache.GetWeapon(72).id);
+
+			// 72 under another held id is another copy: the held one is not overwritten.
+			ServerCache.WriteServerCache(new ServerCache.VariableWeapon() { user_weapon_id = 9, weapon_id = 72, level = 30 });
+			Assert.Equal(5, ServerCache.GetWeapon(72).id);
+			Assert.Equal(0, ServerCache.GetWeapon(72).level);
+			// The hand shows one weapon a series, the rarest.
+			Assert.Equal(72, ServerCache.GetHasWeapons().Single().weapon_id);
 		}
 
 		[Fact]
@@ -222,26 +267,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Cost_liberation_preview_needs_the_next_step_and_its_coins_and_raises_the_cost_by_all_liberations()
+		public void Auto_deck_takes_the_strongest_of_each_role_one_weapon_a_unit_and_no_supporter()
 		{
-			SetGameData("{\"userUnits\":[],"
-				+ "\"userWeapons\":[{\"id\":1,\"weapon_id\":70,\"base_id\":7,\"rarity\":3,\"level\":1,\"hp_max\":1001,\"anima_cost\":32,\"cost_attack\":1}],"
-				+ "\"weaponParamRateTabel\":{\"param_rates\":[{\"level\":1,\"param_rate\":1.0}]},\"unitParamRateTabel\":{},"
-				+ "\"weaponCostLiberationTable\":{\"rarities\":[{\"rarity\":3,\"cost_up_rate\":0.1,"
-				+ "\"hp\":[{\"count\":1,\"need_coin\":1000,\"parameter_up\":0.05}],"
-				+ "\"atk\":[{\"count\":1,\"need_coin\":500},{\"count\":2,\"need_coin\":5000,\"parameter_up\":0.1}]}]}}",
-				"{\"money\":2000}");
+			// job_type: 1 aerial, 2 attacker, 3 defender, 4 caster, 5 shooter, 6 supporter.
+			SetGameData("{\"userCannonList\":{\"user_cannons\":[{\"cannon_id\":1,\"unlock_aerial_slot\":1,\"unlock_ground_slot\":4}]},"
+				+ "\"userUnits\":[{\"id\":1,\"unit_id\":1,\"level\":1},{\"id\":2,\"unit_id\":2,\"level\":1},{\"id\":3,\"unit_id\":3,\"level\":1},"
+				+ "{\"id\":4,\"unit_id\":4,\"level\":1},{\"id\":5,\"unit_id\":5,\"level\":1},{\"id\":6,\"unit_id\":6,\"level\":1}],"
+				+ "\"userWeapons\":["
+				+ "{\"id\":11,\"weapon_id\":11,\"base_id\":11,\"unit_id\":1,\"job_type\":1,\"level\":30},"
+				+ "{\"id\":12,\"weapon_id\":12,\"base_id\":12,\"unit_id\":2,\"job_type\":1,\"level\":20},"
+				+ "{\"id\":13,\"weapon_id\":13,\"base_id\":13,\"unit_id\":3,\"job_type\":2,\"level\":40},"
+				+ "{\"id\":14,\"weapon_id\":14,\"base_id\":14,\"unit_id\":3,\"job_type\":3,\"level\":50},"
+				+ "{\"id\":15,\"weapon_id\":15,\"base_id\":15,\"unit_id\":4,\"job_type\":6,\"level\":60},"
+				+ "{\"id\":16,\"weapon_id\":16,\"base_id\":16,\"unit_id\":5,\"job_type\":4,\"level\":10},"
+				+ "{\"id\":17,\"weapon_id\":17,\"base_id\":17,\"unit_id\":6,\"job_type\":5,\"level\":5}],"
+				+ "\"decks\":[{\"id\":5,\"deck_id\":1,\"cannon_user_weapon_ids\":[0,0],\"ground_user_weapon_ids\":[0,0,0,0,0]}]}",
+				"{\"active_deck_id\":5}");
+			DeckManager manager = ServerCache.deckManager;
+			manager.Refresh();
 
-			CostLiberationSimulator simulator = new CostLiberationSimulator(ServerCache.GetHasWeapon(1));
+			manager.AutoDeckEdit();
 
-			Assert.True(simulator.hasCoinHp);
-			// The attack's next step ( its second ) costs more than is held; defence has no step at all.
-			Assert.False(simulator.hasCoinAtk);
-			Assert.False(simulator.hasCoinDef);
-			// 1001 raised by 5 percent is 1051.05, shown rounded up.
-			Assert.Equal(1052, simulator.paramHp);
-			// Each liberation made so far and the next one raise the anima cost by 10 percent: 32 * 1.2.
-			Assert.Equal(39, simulator.costHp);
+			// The one aerial slot takes the higher level; unit 3 already fights with 13, so its
+			// defender 14 stays out; the last slot goes to any role but the supporter.
+			Assert.Equal(new[] { 11, 0 }, manager.selectDeckData.cannon_user_weapon_ids);
+			Assert.Equal(new[] { 13, 16, 17, 12, 0 }, manager.selectDeckData.ground_user_weapon_ids);
 		}
 	}
 }

@@ -7,9 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The menu, scenario and boot helpers: the texts and sound lists read from the shipped data
-	/// files, the scenario queue of the scene changes, the tutorial flags, the server-time timers,
-	/// the world map state order and the local save file.
+	/// The menu, scenario and boot helpers: the texts and sounds read from the shipped data files, the
+	/// scenario queue of the scene changes and a scenario file read into its commands, the tutorial
+	/// flags, the server-time timers, the world map state order and the local save file.
 	/// </summary>
 	[Collection("Engine")]
 	public class MenuTests
