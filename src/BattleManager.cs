@@ -2443,9 +2443,7 @@ public class BattleManager : BattleBehaviour
 				{
 					if ((this.m_req & keyValuePair.Key) != BattleManager.PauseControl.ePauseFlag.FLAG_NONE)
 					{
-						// m_req is rebuilt from m_cur minus this flag, not from m_req. So any bit
-						// that was requested but not yet applied is dropped here as well.
-						this.m_req = this.m_cur & ~keyValuePair.Key;
+						this.m_req = this.m_req & ~keyValuePair.Key;
 						BattleManager.PauseControl.Context value = keyValuePair.Value;
 						if (value != null)
 						{
@@ -2500,10 +2498,7 @@ public class BattleManager : BattleBehaviour
 							this.m_con.Add(value);
 							break;
 						}
-						// Here the applied bit is removed only when the clear callback succeeds
-						// and at least one deferred callback is waiting. If m_con is empty, m_cur
-						// keeps the bit.
-						if (value.Clr() && this.m_con.Count > 0)
+						if (value.Clr())
 						{
 							this.m_cur &= ~keyValuePair.Key;
 							for (int i = 0; i < this.m_con.Count; i++)

@@ -96,21 +96,7 @@ public class EventManager : GMonoBehaviour
 	/// </summary>
 	public static bool IsEnableEventById( int event_time_id )
 	{
-		if (ServerCache.cacheGameData.event_times == null)
-			return false;
-			
-		// Only the first entry with this id is checked, unlike GetEnableEventById, so a later
-		// running window with the same id is not seen here.
-		GameClass.EventTimes etime = Array.Find<GameClass.EventTimes>(
-			ServerCache.cacheGameData.event_times
-			,a =>
-			{ return a.event_time_id == event_time_id; }
-			);
-		
-		if( etime == null )
-			return false;
-			
-		return CheckEventEnableTime(etime.start_time_dt, etime.end_time_dt);
+		return GetEnableEventById(event_time_id) != null;
 	}
 	
 	public static bool IsEnableEventsByCategory(int event_time_id, EventManager.eCategory category)
@@ -319,9 +305,7 @@ public class EventManager : GMonoBehaviour
 			{ return a.event_time_id == event_id; }
 			);
 
-		// The guard tests end_time, so an entry with an end time but no start time still reaches
-		// Parse with start_time.
-		if( etimes == null || string.IsNullOrEmpty(etimes.end_time) )
+		if( etimes == null || string.IsNullOrEmpty(etimes.start_time) )
 			return DateTime.MinValue;
 		else
 			return DateTime.Parse( etimes.start_time );

@@ -803,12 +803,11 @@ public class OKUtility : MonoBehaviour
     }
 
     /// <summary>
-    /// Converts an internal value to a display value in thousands, offset by ASSAULT_MOVE_SPEED
-    /// (500) before rounding. Example: 1499 gives (1499 + 500) / 1000 = 1.999, which shows "2".
-    /// Changing ASSAULT_MOVE_SPEED also shifts this display.
+    /// Converts an internal value to a display value in thousands, rounded half up. Example: 1499
+    /// gives 1 and 1500 gives 2.
     /// </summary>
     public static string ChangeParamToViewString(int num) {
-        return Mathf.RoundToInt((num + OKUtility.ASSAULT_MOVE_SPEED)/1000f).ToString();
+        return Mathf.FloorToInt((num + 500)/1000f).ToString();
     }
 
     /// <summary>

@@ -152,10 +152,6 @@ public class ScenarioAnalyzer
 
 	private void TextAnalyze(string line)
 	{
-        // Found before the "#name:" prefix is cut, so a "[" inside the speaker part shifts the cut
-        // point taken below.
-        int command_index = line.IndexOf("[");
-
 		// A "#name:" prefix must contain ":"; without it IndexOf gives -1, Substring throws and
 		// the line is dropped by the caller's catch.
 		if (line.StartsWith("#")) 
@@ -167,7 +163,7 @@ public class ScenarioAnalyzer
 			ScenarioInfo info = new ScenarioInfo(0.0f, Vector3.zero, ScenarioInfo.eCommand.PREFIX, m_char_name, false, 0, 0);
 			m_scenario.Add(info);
 		}
-		
+		int command_index = line.IndexOf("[");
 
 		//埋め込みコマンド無し
 		if (command_index < 0)

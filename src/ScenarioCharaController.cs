@@ -999,7 +999,6 @@ public class ScenarioCharaController : MonoBehaviour
             is_finish = true;
         }
 
-        m_curr_face_alpha += alpha;
         // The outgoing face uses the inverse curve of the incoming one, and both are scaled by the
         // body alpha.
         m_curr_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curve.Evaluate(1.0f - m_curr_face_alpha) * m_character_sprite.color.a);

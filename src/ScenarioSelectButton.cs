@@ -65,9 +65,7 @@ public class ScenarioSelectButton : MonoBehaviour
 		case e_State.ACTIVE:
 		{
 			AnimatorStateInfo state_info = select_animator.GetCurrentAnimatorStateInfo( 0 );
-			// Note the OR: being in the create state at all is enough, so this normally leaves
-			// ACTIVE on the first frame after Play.
-			if( state_info.IsName( "UserSelectAnimCreate" ) || state_info.normalizedTime >= 1.0f ){
+			if( state_info.IsName( "UserSelectAnimCreate" ) && state_info.normalizedTime >= 1.0f ){
 				m_e_state = e_State.OTHER_ACTIVE_WAIT;
 			}
 		}

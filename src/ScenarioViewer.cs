@@ -1523,10 +1523,9 @@ public class ScenarioViewer : MonoBehaviour, ScenarioInfo.IScenarioViewer {
 	/// <param name="_info">Info.</param>
 	public int SetFade(ScenarioInfo _info){
 		var split = _info.text.Split (SUB_SPLITTER);
-		// The colour is given as a hex number after ":", for example "FF8000" gives 255, 128 and
-		// 0; the values are passed as they are, not divided by 255.
+		// The colour is given as a hex number after ":", for example "FF8000" gives 1, 0.5 and 0.
 		int color = System.Int32.Parse(split [1],System.Globalization.NumberStyles.HexNumber);
-		this.mask.SetScreenMask (split [0], m_ui_camera, new Color ((float)((color >> 16) & 0xFF),(float)((color >> 8) & 0xFF), (float)(color & 0xFF)), _info.fvalue);
+		this.mask.SetScreenMask (split [0], m_ui_camera, new Color (((color >> 16) & 0xFF) / 255f,((color >> 8) & 0xFF) / 255f, (color & 0xFF) / 255f), _info.fvalue);
 		ClearAllWindows ();
 
 		return 1;

@@ -156,6 +156,7 @@ public class ServerManagerSingleton<T> where T : class, new()
 		if( ServerResult.IsSuccess( json ) )
 		{
 			m_is_success = true;
+			m_server_res_string = json;
 		}
 		else
 		{
@@ -256,8 +257,8 @@ public class ServerManagerSingleton<T> where T : class, new()
 	/// </summary>
 	public DataType GetData<DataType>()
 	{
-		// This parses m_server_res_string, not the trimmed JSON, and then sets it to null, so a
-		// second call parses null.
+		// After a successful reply this parses the JSON cut out by GetJson, and then sets it to
+		// null, so a second call parses null.
 		DataType datatype = MiniJsonWrapper.ToObject<DataType>(m_server_res_string);
 		m_server_res_string = null;
 		return datatype;

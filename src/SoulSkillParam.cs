@@ -96,8 +96,7 @@ public class SoulSkillParam
     }
 
     /// <summary>
-    /// DAMAGE_GIVEN slots also count here, so one DAMAGE_GIVEN rate of 1.5 scales both damage dealt
-    /// and damage received by 1.5.
+    /// DAMAGE_RECEIVED slots and the slots for the enemy's species count here.
     /// </summary>
     public float GetDamageReceivedCoef(UnitEnemyBase _enemy)
     {
@@ -140,7 +139,6 @@ public class SoulSkillParam
 
         switch (_target_param)
         {
-        case SoulSkillManager.eSoulSkillTargetParam.DAMAGE_GIVEN: rslt = true; break;
         case SoulSkillManager.eSoulSkillTargetParam.DAMAGE_RECEIVED: rslt = true; break;
         case SoulSkillManager.eSoulSkillTargetParam.DAMAGE_RECEIVED_BEAST: rslt = _enemy.m_enemy_data.species_1 == GameClass.BattleEnemyUnit.eSpecies.BEAST || _enemy.m_enemy_data.species_2 == GameClass.BattleEnemyUnit.eSpecies.BEAST; break;
         case SoulSkillManager.eSoulSkillTargetParam.DAMAGE_RECEIVED_PLANT: rslt = _enemy.m_enemy_data.species_1 == GameClass.BattleEnemyUnit.eSpecies.PLANT || _enemy.m_enemy_data.species_2 == GameClass.BattleEnemyUnit.eSpecies.PLANT; break;

@@ -661,9 +661,9 @@ public static class TownUtility
 		bool use_material = false;
 
 		// Chooses which stock pays for the levelup and the town level that unlocks it. The flower
-		// building in SPEED_AND_CREATE mode and ITEMBOX pay with material. The other material,
-		// junior-box and speed cases pay with flowers. PROCESSED_ITEM pays with ring and has no
-		// unlock level.
+		// building in SPEED_AND_CREATE mode and both item boxes pay with material, as the levelup
+		// popup shows. The other material and speed cases pay with flowers. PROCESSED_ITEM pays
+		// with ring and has no unlock level.
 		if( building_type == eBuildingType.CREATE_MATERIAL )
 		{
 			if( _levelupType == eLevelupType.SPEED_AND_CREATE )
@@ -687,8 +687,9 @@ public static class TownUtility
 		}
 		else if( building_type == eBuildingType.ITEMBOX_JUNIOR )
 		{
-			have_num = flower_num;
+			have_num = material_num;
 			release_level = GetLevelCapWarehouse( _buildingId, level + 1, _levelupType );
+			use_material = true;
 		}
 		else if( building_type == eBuildingType.ITEMBOX )
 		{

@@ -116,10 +116,9 @@ public class UnitEnemyZakoMagic : UnitEnemyZako
 
                         float check_range_x = m_checked_colliders[4].bounds.extents.x + tgt.bounds.extents.x;
                         float check_range_y = m_checked_colliders[4].bounds.extents.y + tgt.bounds.extents.y;
-                        // The y terms are added rather than squared and the threshold is a plain
-                        // sum, so this is not a true distance test; keep that in mind before
-                        // tuning the ranges.
-                        if ((distance_x * distance_x + distance_y + distance_y) <
+                        // The squared distance is held against the plain sum of the extents, so
+                        // only a target close to the feet counts.
+                        if ((distance_x * distance_x + distance_y * distance_y) <
                             (check_range_x + check_range_y))
                         {
                             rtn = true;

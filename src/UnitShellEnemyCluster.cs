@@ -90,8 +90,7 @@ public class UnitShellEnemyCluster : UnitShellEnemyBase
 
 		if (slowDownDuration > 0) {
 			m_slow_down_timer -= m_dt;
-			// Eases speed to 0 over 1 second of progress, whatever slowDownDuration is.
-			m_move_speed = Easing.Ease(m_speed_at_start, 0, 1f - m_slow_down_timer, Easing.EASING_TYPE.OUT);
+			m_move_speed = Easing.Ease(m_speed_at_start, 0, 1f - m_slow_down_timer / slowDownDuration, Easing.EASING_TYPE.OUT);
 			if (m_slow_down_timer <= 0) {
 				// spawn cluster
 				SpawnCluster();

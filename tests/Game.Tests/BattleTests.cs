@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -257,6 +258,95 @@ namespace Game.Tests
 
 			Assert.False(new BattleMissionJudgement(0, 0, null).Judge());
 			Assert.False(new BattleMissionJudgement((int)BattleMissionJudgement.eMissionType.MAX, 0, null).Judge());
+		}
+
+		[Fact]
+		public void SoulSkillDamageGivenRaisesOnlyTheDamageDealt()
+		{
+			SoulSkillParam param = new SoulSkillParam();
+			param.SetParam(new GameClass.SoulSkillInfo() {
+				target_param1 = SoulSkillManager.eSoulSkillTargetParam.DAMAGE_GIVEN, target_param_rate1 = 1.5f,
+				target_param2 = SoulSkillManager.eSoulSkillTargetParam.DAMAGE_RECEIVED, target_param_rate2 = 0.8f });
+
+			Assert.Equal(1.5f, param.GetDamageGivenCoef(null), 3);
+			Assert.Equal(0.8f, param.GetDamageReceivedCoef(null), 3);
+		}
+
+		[Fact]
+		public void ClusterShellSlowsDownOverItsWholeSlowDownTime()
+		{
+			UnitShellEnemyCluster shell = new GameObject("shell").AddComponent<UnitShellEnemyCluster>();
+			shell.penetrate = true;
+			shell.slowDownDuration = 2f;
+			shell.SetMoveVector(Vector3.right);
+			shell.SetSpeed(1f);
+
+			// Halfway through a two-second slow-down the shell goes at a quarter of its start speed.
+			float first = 0f, last = 0f, x = 0f;
+			while (Time.time < 1f)
+			{
+				EngineHost.Step();
+				shell.Run();
+				last = shell.transform.localPosition.x - x;
+				x += last;
+				if (first == 0f) { first = last; }
+			}
+			Assert.InRange(last / first, 0.2f, 0.3f);
+			Assert.False(shell.isPostDestroyRequest);
+		}
+
+		static CircleCollider2D Body(UnitBase _unit, float _x, float _y)
+		{
+			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
+			body.radius = 50f;
+			body.transform.position = new Vector3(_x, _y, 0f);
+			_unit.sphereColliders.Add(body);
+			return body;
+		}
+
+		[Fact]
+		public void MagicEnemyFindsOnlyATargetNearItsFeet()
+		{
+			GameObject model;
+			UnitEnemyZakoMagic magic = Unit<UnitEnemyZakoMagic>(out model);
+			CircleCollider2D[] checked_colliders = new CircleCollider2D[5];
+			checked_colliders[4] = Body(magic, 0f, 0f);
+			typeof(UnitBase).GetField("m_checked_colliders", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(magic, checked_colliders);
+			MethodInfo near = typeof(UnitEnemyZakoMagic).GetMethod("IsNearByAttackTarget", BindingFlags.NonPublic | BindingFlags.Instance);
+
+			UnitBase close = Unit<UnitEnemyZako>(out model);
+			Body(close, 5f, 5f);
+			UnitBase above = Unit<UnitEnemyZako>(out model);
+			Body(above, 0f, 300f);
+
+			Assert.True((bool)near.Invoke(magic, new object[] { close }));
+			Assert.False((bool)near.Invoke(magic, new object[] { above }));
+		}
+
+		[Fact]
+		public void PauseThatFailedToTakeOrToReleaseIsRetriedOnALaterFrame()
+		{
+			BattleManager.PauseControl pause = new BattleManager.PauseControl();
+			BattleManager.PauseControl.ePauseFlag skill = BattleManager.PauseControl.ePauseFlag.FLAG_ACTV_SKL;
+			BattleManager.PauseControl.ePauseFlag scenario = BattleManager.PauseControl.ePauseFlag.FLAG_SCENARIO;
+			bool can_set = false, can_release = false;
+			pause.Add(skill, () => true, () => true);
+			pause.Add(scenario, () => can_set, () => can_release);
+
+			// The scenario pause waits for its set; releasing the skill pause keeps that request.
+			pause.Pause(scenario);
+			pause.Pause(skill);
+			pause.Clear(skill);
+			can_set = true;
+			pause.ExecUpdate();
+			Assert.True(pause.IsPausing(scenario));
+
+			// A release that fails is tried again and then lifts the pause.
+			pause.Clear(scenario);
+			Assert.True(pause.IsPausing(scenario));
+			can_release = true;
+			pause.ExecUpdate();
+			Assert.False(pause.IsPausing());
 		}
 	}
 }

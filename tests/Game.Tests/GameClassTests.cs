@@ -134,6 +134,26 @@ namespace Game.Tests
 			Assert.False(LocalSaveData.IsFileExists(OKUtility.STAGE_DATA_CACHE_NAME + "_1", LocalSaveData.CacheDataPath));
 		}
 
+		[Fact]
+		public void Event_with_several_windows_under_one_id_runs_while_any_of_them_runs()
+		{
+			GameObject global = new GameObject("Global");
+			global.AddComponent<ServerTime>();
+			global.AddComponent<GlobalObject>();
+			string started = TownDataTests.Date(-60);
+			// A coin stage's event comes back under one id: the first window is over, the second runs now.
+			SetGameData("{\"event_times\":["
+				+ "{\"event_time_id\":7,\"start_time\":\"" + TownDataTests.Date(-7200) + "\",\"end_time\":\"" + TownDataTests.Date(-3600) + "\"},"
+				+ "{\"event_time_id\":7,\"start_time\":\"" + started + "\",\"end_time\":\"" + TownDataTests.Date(3600) + "\"},"
+				+ "{\"event_time_id\":8,\"start_time\":\"" + started + "\"}]}");
+
+			Assert.True(EventManager.IsEnableEventById(7));
+			Assert.True(new Quest() { event_time_id = 7 }.isEnableEvent);
+			Assert.False(EventManager.IsEnableEventById(9));
+			// An event with no end still has its start date.
+			Assert.Equal(started, EventManager.GetEventStartDate(8).ToString("yyyy-MM-dd HH:mm:ss"));
+		}
+
 		private const string CLASS_UP_DATA = "{"
 			+ "\"itemInfo\":{\"userItems\":["
 			+ "{\"item_id\":501,\"count\":5,\"item_value\":1,\"completion_value\":10},"

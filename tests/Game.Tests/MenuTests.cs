@@ -164,6 +164,108 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Named_line_with_an_inline_command_keeps_its_text_around_the_command()
+		{
+			string resources = EngineHost.ResourcesPath;
+			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-resources");
+			Directory.CreateDirectory(Path.Combine(dir, "Scenario", "Test"));
+			File.WriteAllText(Path.Combine(dir, "Scenario", "Test", "Quest_02.txt"), "#Alisia:Hello[l]Bye[p]\r\n");
+			List<ScenarioInfo> infos;
+			try
+			{
+				EngineHost.ResourcesPath = dir;
+				infos = new ScenarioAnalyzer().ScenarioAnalyze("Scenario/Test/Quest_02");
+			}
+			finally
+			{
+				EngineHost.ResourcesPath = resources;
+			}
+
+			Assert.Equal(new[] { ScenarioInfo.eCommand.PREFIX, ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PAUSE,
+				ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PAGE_CHANGE, ScenarioInfo.eCommand.CHANGE_SCENE }, infos.ConvertAll(_i => _i.command));
+			Assert.Equal("Alisia", infos[0].text);
+			Assert.Equal("Hello", infos[1].text);
+			Assert.Equal("Bye", infos[3].text);
+		}
+
+		[Fact]
+		public void Scenario_choice_waits_for_its_appear_animation_to_play_through()
+		{
+			GameObject go = new GameObject("Select");
+			go.AddComponent<Animator>();
+			ScenarioSelectButton button = go.AddComponent<ScenarioSelectButton>();
+			button.Init(0, "Yes", 0.1f, null, "yes");
+
+			// The delay has passed and the appear animation has started, but not played through.
+			EngineHost.Step(10);
+			Assert.False(button.IsOpenAnimationFinished());
+			Assert.True(EngineHost.RunUntil(() => button.IsOpenAnimationFinished(), 60));
+		}
+
+		private static GameObject MakePath(GameObject _root, string _path)
+		{
+			GameObject parent = _root;
+			foreach (string name in _path.Split('/'))
+			{
+				Transform child = parent.transform.Find(name);
+				if (child == null)
+				{
+					child = new GameObject(name).transform;
+					child.SetParent(parent.transform);
+				}
+				parent = child.gameObject;
+			}
+			return parent;
+		}
+
+		[Fact]
+		public void Scenario_fade_colour_is_read_from_hex_into_the_mask()
+		{
+			GameObject root = new GameObject("Scenario");
+			MakePath(root, "Camera(10)UI/Panel(02)UI/BackLog/ScrollView/Lbl1_Title").AddComponent<UILabel>();
+			MakePath(root, "Camera(10)UI/Panel(60)Mask");
+			ScenarioViewer viewer = root.AddComponent<ScenarioViewer>();
+			typeof(ScenarioViewer).GetField("m_character_list", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(viewer, new List<ScenarioCharaController>());
+			typeof(ScenarioViewer).GetField("m_narration_window", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(viewer, new GameObject("Narration").AddComponent<ScenarioNarrationWindow>());
+			// The mask already shows this pattern, so the fade only recolours its tiles.
+			ScreenMask mask = root.GetComponentInChildren<ScreenMask>();
+			GameObject tile = new GameObject("Tile");
+			UISprite sprite = new GameObject("Sprite").AddComponent<UISprite>();
+			sprite.transform.SetParent(tile.transform);
+			typeof(ScreenMask).GetField("mask_pattern", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(mask, "Mask");
+			typeof(ScreenMask).GetField("objs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(mask, new List<GameObject>() { tile });
+
+			viewer.SetFade(new ScenarioInfo(0f, Vector3.zero, ScenarioInfo.eCommand.SET_FADE, "Mask:FF8000", false, 0, 40f));
+			Assert.Equal(1f, sprite.color.r, 3);
+			Assert.Equal(128f / 255f, sprite.color.g, 3);
+			Assert.Equal(0f, sprite.color.b, 3);
+		}
+
+		[Fact]
+		public void Scenario_face_cross_fade_takes_its_whole_fade_time()
+		{
+			ScenarioCharaController chara = new GameObject("Chara").AddComponent<ScenarioCharaController>();
+			SpriteRenderer body = new GameObject("Character").AddComponent<SpriteRenderer>();
+			body.color = Color.white;
+			SpriteRenderer old_face = new GameObject("Normal").AddComponent<SpriteRenderer>();
+			SpriteRenderer new_face = new GameObject("Smile").AddComponent<SpriteRenderer>();
+			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			typeof(ScenarioCharaController).GetField("m_curve", flags).SetValue(chara, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+			typeof(ScenarioCharaController).GetField("m_character_sprite", flags).SetValue(chara, body);
+			typeof(ScenarioCharaController).GetField("m_curr_face_sprite", flags).SetValue(chara, old_face);
+			// As SetFace leaves it: a one second fade to the next face, from its start.
+			typeof(ScenarioCharaController).GetField("m_next_face_sprite", flags).SetValue(chara, new_face);
+			typeof(ScenarioCharaController).GetField("m_face_fade_time", flags).SetValue(chara, 1f);
+			System.Reflection.MethodInfo update = typeof(ScenarioCharaController).GetMethod("UpdateFaceColor", flags);
+
+			Assert.False((bool)update.Invoke(chara, new object[] { 0.25f }));
+			Assert.Equal(0.25f, new_face.color.a, 3);
+			Assert.Equal(0.75f, old_face.color.a, 3);
+		}
+
+		[Fact]
 		public void Timers_fire_when_due_and_a_watched_key_counts_its_running_timers()
 		{
 			TimerManager timers = TimerManager.instance;

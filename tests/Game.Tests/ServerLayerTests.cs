@@ -150,6 +150,20 @@ namespace Game.Tests
 			Assert.Equal("not enough\nrubies", error.error_message);
 		}
 
+		[Fact]
+		public void A_reply_with_text_before_its_json_is_read_from_the_brace_on()
+		{
+			m_answer = "Notice: flushed early\n{\"result\":\"SUCCESS\",\"target_user\":[{\"user_friend_flag\":true}]}";
+
+			ServerManager.SearchUserCode request = Send<ServerManager.SearchUserCode>(_r => _r.Request("guid-10", 77));
+
+			Assert.Equal("/friend/search_user", m_path);
+			Assert.Equal("77", m_form["user_code"]);
+			GameClass.FriendData found = request.GetData();
+			Assert.NotNull(found);
+			Assert.True(found.user_friend_flag);
+		}
+
 		// The login's account file gives GlobalObject the user's id that the requests send; its Start
 		// sets up CWww again, as at the boot.
 		private static void LogIn(string _guid)

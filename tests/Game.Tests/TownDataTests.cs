@@ -96,5 +96,32 @@ namespace Game.Tests
 			Assert.Equal(2, TownUtility.GetBuildingLevelMax(53, TownUtility.eLevelupType.RECEIPT_NUM));
 			Assert.True(TownUtility.IsTownRankMax(3));
 		}
+
+		[Fact]
+		public void The_windmill_levelup_marker_counts_materials_as_the_levelup_popup_does()
+		{
+			GlobalObject.Instance.serverTownStaticChache = MiniJsonWrapper.ToObject<TownStaticDatas>("{\"town_buildings\":["
+				+ "{\"id\":53,\"type\":5,\"area_id\":1,\"name\":\"Windmill\"}],"
+				+ "\"town_buildings_level_params\":["
+				+ "{\"building_id\":53,\"level\":1,\"capacity\":50},"
+				+ "{\"building_id\":53,\"level\":2,\"capacity\":80,\"need_exp\":30,\"release_town_level\":4}],"
+				+ "\"town_params\":[{\"level\":1,\"total_exp\":0}]}");
+			TownUserDatas user = new TownUserDatas();
+			user.user_town = new UserTown();
+			user.user_town.level = 5;
+			user.user_town_buildings = MiniJsonWrapper.ToObject<System.Collections.Generic.List<UserTownBuilding>>(
+				"[{\"building_id\":53,\"level\":1}]");
+			GlobalObject.Instance.serverTownUserChache = user;
+
+			// PopupTownBuildingLevelup asks the windmill (ITEMBOX_JUNIOR) for materials.
+			user.user_town_storage_items = MiniJsonWrapper.ToObject<System.Collections.Generic.List<UserTownStorageItem>>(
+				"[{\"item_id\":2001,\"item_production_type\":2,\"item_count\":40}]");
+			Assert.True(TownUtility.CheckTownBuildingLevelup(53, TownUtility.eLevelupType.RECEIPT_NUM));
+
+			user.user_town_storage_items = MiniJsonWrapper.ToObject<System.Collections.Generic.List<UserTownStorageItem>>(
+				"[{\"item_id\":2001,\"item_production_type\":2,\"item_count\":10},"
+				+ "{\"item_id\":1001,\"item_production_type\":1,\"item_count\":40}]");
+			Assert.False(TownUtility.CheckTownBuildingLevelup(53, TownUtility.eLevelupType.RECEIPT_NUM));
+		}
 	}
 }
