@@ -50,12 +50,15 @@ public class GachaInformationDetailItem : InformationDetailItem
             List<UIContentsMaker.ContentsFactory.IContents> contents = m_contents_factory.GetContentsList();
             UIContentsMaker.ContentsFactory.IContents feature = contents.FirstOrDefault(_content => _content.GetType() == typeof(UIContentsMaker.ContentsFactory.Feature));
             // The pick-up panel is shown only when the description has no Feature content, so
-            // featured characters are not listed twice. When it is not shown, it keeps its
-            // previous active state.
+            // featured characters are not listed twice; the reused item hides it otherwise.
             if (null == feature && null != m_gacha_info_pick_up)
             {
                 m_gacha_info_pick_up.gameObject.SetActive(true);
                 m_gacha_info_pick_up.SetData(_gacha, false);
+            }
+            else if (null != m_gacha_info_pick_up)
+            {
+                m_gacha_info_pick_up.gameObject.SetActive(false);
             }
         }
         else if (null != m_gacha_info_pick_up)

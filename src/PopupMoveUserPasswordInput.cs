@@ -77,15 +77,13 @@ public class PopupMoveUserPasswordInput : PopupController
 		    m_input_confirm_label.value.Length > 0 &&
 		    m_input_label.value != m_input_confirm_label.value)
 		{
-			// The labels are swapped here: a mismatch shows the default label and hides the
-			// mismatch label.
-			m_default_warning_label.SetActive(true);
-			m_mismatch_warning_label.SetActive(false);
+			m_default_warning_label.SetActive(false);
+			m_mismatch_warning_label.SetActive(true);
 		}
 		else
 		{
-			m_default_warning_label.SetActive(false);
-			m_mismatch_warning_label.SetActive(true);
+			m_default_warning_label.SetActive(true);
+			m_mismatch_warning_label.SetActive(false);
 		}
 
 		// The button is enabled only when IsErrorInputText passes, for example two identical 8 to
@@ -117,8 +115,7 @@ public class PopupMoveUserPasswordInput : PopupController
 			return;
 		}
 
-		// The state is not set to REQ here, so repeated taps can start more than one request
-		// chain.
+		m_eState = eState.REQ;
 		StartCoroutine(this.ServerMovingUserPass());
 	}
 

@@ -327,8 +327,7 @@ public class TelvaTixAttackController
         }
 
         // When the step-in never had to move forward, STEP_OUT is skipped by recursing straight to
-        // the next state. m_is_skip_step_out is never cleared, so the skip stays on for all later
-        // cycles.
+        // the next state.
         if(m_active_atk_state_list[m_atk_state_index] == eAttackState.STEP_OUT)
         {
             if (m_is_skip_step_out)
@@ -430,6 +429,7 @@ public class TelvaTixAttackController
         // a null target throws here instead.
         float _enemy_front_world_x = float.NaN;
         float _enemy_back_world_x = float.NaN;
+        m_is_skip_step_out = false;
 
         _enemy_front_world_x = m_unit.attackTarget.collider.bounds.min.x;
         _enemy_back_world_x = m_unit.attackTarget.collider.bounds.max.x;

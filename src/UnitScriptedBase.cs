@@ -550,9 +550,8 @@ public class UnitScriptedBase : UnitEnemyBase, AIBrain.IAIApi {
 				float dist = transformex.localPosition.x > target_units[tc].transformex.localPosition.x ? d1 : d2;
 				target.status[i].needMove = dist > m_attack_filters[i].maxRange;
 				if (dist < m_attack_filters[i].minRange) {
-					// needBackStep is only set when the target is too close, and it is not reset
-					// here. A value left over from an earlier frame survives in a reused status.
-					// Fresh AttackTarget objects start at 0.
+					// needBackStep is only set when the target is too close; fresh AttackTarget
+					// objects start at 0.
 					target.status[i].needBackStep = m_attack_filters[i].minRange - (int)dist;
 				}
 				target.status[i].needFlip = moveDirection == UnitBase.eMoveDirection.LEFT
@@ -659,6 +658,7 @@ public class UnitScriptedBase : UnitEnemyBase, AIBrain.IAIApi {
 			float d2 = (targets[0].target.checkedColliders[0].bounds.min.x - checkedColliders[1].bounds.max.x) / transformex.lossyScale.x;
 			float dist = moveDirection == UnitBase.eMoveDirection.LEFT ? d1 : d2;
 			targets[0].status[i].needMove = dist > m_attack_filters[i].maxRange;
+			targets[0].status[i].needBackStep = 0;
 			if (dist < m_attack_filters[i].minRange) {
 				targets[0].status[i].needBackStep = m_attack_filters[i].minRange - (int)dist;
 			}
