@@ -125,9 +125,9 @@ public class BattleEffectDamage : GMonoBehaviour {
 		if( _damage_info.ability_coef > 1.0f ) {
 			float		killer	= 1.0f + ( _damage_info.ability_coef - 1.0f ) * KILLER_SCALE_RATE;
 			killer		= Mathf.Min( killer, KILLER_SCALE_RATE_MAX );
-			// Because of the Max, the lerp factor is always at least 1, so scale equals killer,
-			// capped at 2. Example: coef 2 gives 1 + 1*0.5 = 1.5.
-			scale	= Mathf.Lerp( 1.0f, killer, Mathf.Max( _damage_info.ability_coef, 3.0f ) / 3.0f );
+			// The lerp factor grows with the coefficient up to 3, where killer reaches its cap of 2.
+			// Example: coef 2 gives killer 1.5 and a scale of 1 + 0.5 * 2/3 = 1.33.
+			scale	= Mathf.Lerp( 1.0f, killer, Mathf.Min( _damage_info.ability_coef, 3.0f ) / 3.0f );
 		}
 
 		// The depth tween target is measured from the negated local y, so lower numbers sort in

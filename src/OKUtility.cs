@@ -634,8 +634,8 @@ public class OKUtility : MonoBehaviour
             return _path1;
         } else {
             // Adds a separator only when _path1 does not already end in '/'. An empty _path1 gets
-            // a leading '/', so "" and "a" give "/a". _path2 is appended as given, so a leading
-            // '/' in it doubles the separator.
+            // none, so "" and "a" give "a". _path2 is appended as given, so a leading '/' in it
+            // doubles the separator.
             if(_path1.LastIndexOf('/') != _path1.Length - 1) {
                 _path1 += '/';
             }

@@ -74,9 +74,7 @@ public class ServerDataReloadManager : GMonoBehaviour
 					return true;
 				}
 			}
-			// When the date matches, reload_sec stays 0, so the check below becomes check_date <
-			// now and is usually true unless check_date equals now.
-			break;
+			return false;
 
 			//ゲームバージョンのチェック取得
 			case ePlace.GAME_VERSION:

@@ -55,9 +55,9 @@ public class SplashSceneController : MonoBehaviour {
 
         // ロゴサウンドをここで鳴らす。
         bool isPlayedBefore = PlayerPrefs.GetInt(HAS_PLAYED_GAME) == 1;                                   // プレイ経験有り判定
-        // Random.Range with ints excludes 100, so 0..3 passes the check: 4 of 100 values, about
-        // 4%, on runs after the first.
-        bool isHammySound   = isPlayedBefore && Random.Range(0, 100) <= HAMMY_PROB;                       // 普通のサウンド or Hammyサウンドの判定
+        // Random.Range with ints excludes 100, so 0..2 pass the check: HAMMY_PROB of 100 values,
+        // on runs after the first.
+        bool isHammySound   = isPlayedBefore && Random.Range(0, 100) < HAMMY_PROB;                       // 普通のサウンド or Hammyサウンドの判定
         AudioClip audioClip = Resources.Load(isHammySound ? SOUND_LOGO_HAMMY_PATH : SOUND_LOGO_PATH, typeof(AudioClip)) as AudioClip;   // ロゴサウンド読み込み
 
         //ロゴSE音を取得してAudioクリップ化する

@@ -132,7 +132,7 @@ public class UnitEnemyZakoFuwa : UnitEnemyZako
         if (transformex.localPosition.y < destpos_y){
 			pos.y += 10f;
 		}
-		if(transformex.localPosition.y > destpos_y){
+		if(pos.y > destpos_y){
 			pos.y = destpos_y;
 		}
 		transformex.localPosition = pos;
