@@ -8,14 +8,28 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Battle: the AI brain driving a scripted part or enemy, the unit state machine, the wave
-	/// targets, the manager caches, the animation events reaching their unit and the result's missions.
+	/// targets, the manager caches, the animation events reaching their unit, the result's missions,
+	/// the damage numbers, the hero's attack steps and the enemies' hover and back step.
 	/// </summary>
 	[Collection("Engine")]
 	public class BattleTests
 	{
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
 		public BattleTests()
 		{
 			EngineHost.Reset();
+		}
+
+		static T Field<T>(object _target, string _name, T _value)
+		{
+			System.Type type = _target.GetType();
+			while (type.GetField(_name, Private) == null)
+			{
+				type = type.BaseType;
+			}
+			type.GetField(_name, Private).SetValue(_target, _value);
+			return _value;
 		}
 
 		static AIBrain Brain(AIElement _part, string _script)
@@ -347,6 +361,128 @@ namespace Game.Tests
 			can_release = true;
 			pause.ExecUpdate();
 			Assert.False(pause.IsPausing());
+		}
+
+		[Fact]
+		public void Killer_damage_number_grows_with_the_coefficient_up_to_three()
+		{
+			// Killer scale is 1 + (coef - 1) * 0.5, capped at 2, eased in by coef / 3 (at most 1).
+			float[] coefs = { 1.5f, 2f, 3f, 5f };
+			float[] scales = { 1.125f, 1f + 0.5f * 2f / 3f, 2f, 2f };
+			for (int i = 0; i < coefs.Length; i++)
+			{
+				GameObject go = new GameObject("damage");
+				BattleEffectDamage effect = go.AddComponent<BattleEffectDamage>();
+				effect.m_lateral = new GameObject("lateral").AddComponent<TweenPosition>();
+				effect.m_depth = new GameObject("depth").AddComponent<TweenPosition>();
+				effect.m_vertical = new GameObject("vertical").AddComponent<TweenPosition>();
+				effect.m_scaler = new GameObject("scaler").AddComponent<TweenScale>();
+
+				UnitBase.DamageInfo info = new UnitBase.DamageInfo();
+				info.ability_coef = coefs[i];
+				info.damage_hp_detail.physics = 120f;
+				effect.SetDamageValue(info, 1000f, UnitBase.eMoveDirection.RIGHT);
+
+				Assert.Equal(scales[i], effect.m_scaler.to.x, 4);
+			}
+		}
+
+		[Fact]
+		public void Floating_enemy_rises_back_to_its_hover_height_without_passing_it()
+		{
+			// Ground at 0 and a hover offset of 25: the unit rises 10 a frame and stops at 25.
+			UnitEnemyZakoFuwa enemy = new GameObject("fuwa").AddComponent<UnitEnemyZakoFuwa>();
+			Field(enemy, "base_pos_y", 0f);
+			Field(enemy, "m_basic_local_position_y", 25f);
+			MethodInfo rise = typeof(UnitEnemyZakoFuwa).GetMethod("StmUpdateDownPost", Private);
+
+			List<float> heights = new List<float>();
+			for (int i = 0; i < 4; i++)
+			{
+				rise.Invoke(enemy, null);
+				heights.Add(enemy.transform.localPosition.y);
+			}
+			Assert.Equal(new List<float> { 10f, 20f, 25f, 25f }, heights);
+		}
+
+		[Fact]
+		public void Hero_steps_back_after_an_attack_it_had_to_step_in_for()
+		{
+			GameObject root = new GameObject("unit");
+			GameObject image = new GameObject("UnitImage");
+			image.transform.parent = root.transform;
+			TelvaTixBase hero = root.AddComponent<TelvaTixBase>();
+			Field(hero, "m_transform_unit_image", image.transform);
+			Animator animator = Field(hero, "m_unit_animation", image.AddComponent<Animator>());
+			hero.m_player_data = new GameClass.BattlePlayerUnit();
+
+			// The enemy's body spans x 400 to 600; the hero stops 75 short of its front, at 325.
+			UnitBase enemy = new GameObject("enemy").AddComponent<UnitEnemyZako>();
+			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
+			body.radius = 100f;
+			body.transform.position = new Vector3(500f, 0f, 0f);
+			hero.attackTarget.SetParam(enemy, body);
+
+			TelvaTixAttackController controller = new TelvaTixAttackController();
+			controller.Init(hero, UnitBase.eStepType.STEP_IN_OUT, 1);
+
+			// Runs the controller until the attack animation has ended, giving the animation that
+			// plays next.
+			System.Func<string> attack = () =>
+			{
+				for (int i = 0; i < 8 && controller.GetAnimationNameByStateCur() != "Btl_Atk01_Loop"; i++)
+				{
+					animator.Play(controller.GetAnimationNameByStateCur(), 0, 1f);
+					controller.Run();
+				}
+				animator.Play("Btl_Atk01_Loop", 0, 1f);
+				controller.Run();
+				return controller.GetAnimationNameByStateCur();
+			};
+
+			// Already closer than the stop point: the step-in goes back, so there is no step-out.
+			image.transform.position = new Vector3(350f, 0f, 0f);
+			Assert.Equal("Btl_Atk01_SetUp", attack());
+			// From further off the step-in goes forward, so the hero steps back out afterwards.
+			image.transform.position = new Vector3(0f, 0f, 0f);
+			Assert.Equal("Btl_Atk01_StepOut", attack());
+		}
+
+		// A unit whose left and right ends are one body of radius 50 at x.
+		static T Unit<T>(float _x) where T : UnitBase
+		{
+			GameObject root = new GameObject("unit");
+			new GameObject("UnitImage").transform.parent = root.transform;
+			T unit = root.AddComponent<T>();
+			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
+			body.radius = 50f;
+			body.transform.position = new Vector3(_x, 0f, 0f);
+			Field(unit, "m_checked_colliders", new CircleCollider2D[] { body, body, body, body, body });
+			return unit;
+		}
+
+		[Fact]
+		public void Scripted_enemy_stops_asking_for_a_back_step_once_its_target_is_far_enough()
+		{
+			// The enemy faces left and wants its target 200 to 500 away.
+			UnitScriptedBase enemy = Unit<UnitScriptedBase>(0f);
+			UnitScriptedBase.AttackTargetFilter filter = new UnitScriptedBase.AttackTargetFilter(500);
+			filter.SetRange(200, 500);
+			Field(enemy, "m_attack_filters", new List<UnitScriptedBase.AttackTargetFilter> { filter });
+			TelvaTixBase hero = Unit<TelvaTixBase>(-150f);
+			Field<IStateMachine>(hero, "m_fsm_unit", new StateMachine<TelvaTixBase.eState>(TelvaTixBase.eState.IDLE));
+			UnitScriptedBase.AttackTarget target = new UnitScriptedBase.AttackTarget(1);
+			target.target = hero;
+			enemy.targets.Add(target);
+
+			// 50 apart: 150 short of the least range.
+			enemy.UpdateAttackTarget();
+			Assert.Equal(150, enemy.NeedBackStep());
+
+			// The hero is pushed back to 300 apart.
+			hero.checkedColliders[0].transform.position = new Vector3(-400f, 0f, 0f);
+			enemy.UpdateAttackTarget();
+			Assert.Equal(0, enemy.NeedBackStep());
 		}
 	}
 }

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,14 +12,28 @@ namespace Game.Tests
 	/// <summary>
 	/// The menu, scenario and boot helpers: the texts and sounds read from the shipped data files, the
 	/// scenario queue of the scene changes and a scenario file read into its commands, the tutorial
-	/// flags, the server-time timers, the world map state order and the local save file.
+	/// flags, the server-time timers, the world map state order, the local save file, the splash
+	/// logo's sound and the move-password popup.
 	/// </summary>
 	[Collection("Engine")]
 	public class MenuTests
 	{
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
 		public MenuTests()
 		{
 			EngineHost.Reset();
+		}
+
+		static T Field<T>(object _target, string _name, T _value)
+		{
+			System.Type type = _target.GetType();
+			while (type.GetField(_name, Private) == null)
+			{
+				type = type.BaseType;
+			}
+			type.GetField(_name, Private).SetValue(_target, _value);
+			return _value;
 		}
 
 		[Fact]
@@ -456,6 +473,80 @@ namespace Game.Tests
 			Assert.DoesNotContain("version", File.ReadAllText(Path.Combine(dir, "cache_stage_1")));
 			Assert.Equal("{\"version\":3}", LocalSaveData.ReadFile("cache_stage_1", dir));
 			Assert.Null(LocalSaveData.ReadFile("missing", dir));
+		}
+
+		// Seeds the engine's random numbers so that the next Random.Range(0, 100) gives _value.
+		static void NextRoll(int _value)
+		{
+			int seed = 0;
+			while (true)
+			{
+				UnityEngine.Random.InitState(seed);
+				if (UnityEngine.Random.Range(0, 100) == _value)
+				{
+					UnityEngine.Random.InitState(seed);
+					return;
+				}
+				seed++;
+			}
+		}
+
+		[Fact]
+		public void Splash_plays_the_rare_logo_sound_at_its_stated_percentage()
+		{
+			// After the first run the rare sound plays for HAMMY_PROB (3) of 100 rolls: 0 to 2.
+			PlayerPrefs.SetInt("HasPlayedGame", 1);
+			System.Func<int, string> splash = (_roll) =>
+			{
+				NextRoll(_roll);
+				GameObject go = new GameObject("Splash");
+				go.AddComponent<SplashSceneController>();
+				EngineHost.Step();
+				return go.GetComponent<AudioSource>().clip.name;
+			};
+			Assert.Equal("SE_SoundLogo_Hammy", splash(2));
+			Assert.Equal("SE_SoundLogo", splash(3));
+		}
+
+		[Fact]
+		public void Move_password_input_warns_of_a_mismatch_and_takes_no_close_while_it_sends()
+		{
+			// The request's user id comes from the account file; the server address is this machine.
+			EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "menu-tests-account");
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			Constants.SERVER_NAME = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			new GameObject("SoundManager", typeof(SoundManager));
+			GameObject global = new GameObject("Global", typeof(ServerTime));
+			new GameObject("User", typeof(User)).transform.SetParent(global.transform);
+			global.AddComponent<GlobalObject>().user.CreateAccountFile("guid-password");
+			EngineHost.Step();
+
+			GameObject go = new GameObject("PopupMoveUserPasswordInput", typeof(Animator));
+			PopupMoveUserPasswordInput popup = go.AddComponent<PopupMoveUserPasswordInput>();
+			UIButton export = Field(popup, "m_btn_export", new GameObject("export").AddComponent<UIButton>());
+			UIInput pass = Field(popup, "m_input_label", new GameObject("pass").AddComponent<UIInput>());
+			UIInput confirm = Field(popup, "m_input_confirm_label", new GameObject("confirm").AddComponent<UIInput>());
+			GameObject default_label = Field(popup, "m_default_warning_label", new GameObject("default"));
+			GameObject mismatch_label = Field(popup, "m_mismatch_warning_label", new GameObject("mismatch"));
+			typeof(PopupMoveUserPasswordInput).GetMethod("Load", Private).Invoke(popup, null);
+
+			pass.value = "password1";
+			confirm.value = "password2";
+			Assert.True(mismatch_label.activeSelf);
+			Assert.False(default_label.activeSelf);
+			Assert.False(export.isEnabled);
+
+			confirm.value = "password1";
+			Assert.False(mismatch_label.activeSelf);
+			Assert.True(default_label.activeSelf);
+			Assert.True(export.isEnabled);
+
+			// While the password is being sent, the back button does not close the popup.
+			popup.OnClickMovingPassInput();
+			popup.OnClickClose();
+			Assert.NotEqual(PopupController.eState.CLOSING, popup.state);
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The client's server layer: requests that ServerManager's own classes send through CWww to a
-	/// loopback listener, and what the client makes of the JSON that comes back.
+	/// loopback listener, what the client makes of the JSON that comes back, and the day-change reload check.
 	/// </summary>
 	[Collection("Engine")]
 	public class ServerLayerTests : IDisposable
@@ -334,6 +334,19 @@ namespace Game.Tests
 			PurchaseData.DeleteReceiptFile();
 			Assert.False(PurchaseData.IsReceiptFile());
 			Assert.False(PurchaseData.ReadReceiptFile());
+		}
+
+		[Fact]
+		public void Day_change_reload_is_needed_only_once_the_date_has_moved_on()
+		{
+			GameObject global = new GameObject("Global", typeof(ServerTime));
+			ServerDataReloadManager reload = global.AddComponent<ServerDataReloadManager>();
+			global.AddComponent<GlobalObject>();
+			DateTime now = GlobalObject.Instance.serverTime.serverDateTime;
+
+			Assert.True(reload.IsNeedReload(ServerDataReloadManager.ePlace.CHANGE_DAY, now.Date.AddSeconds(-1)));
+			// Earlier on the same date: no new day yet.
+			Assert.False(reload.IsNeedReload(ServerDataReloadManager.ePlace.CHANGE_DAY, now.Date));
 		}
 	}
 }
