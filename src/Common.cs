@@ -415,9 +415,7 @@ public class Common
 			EventDelegate.Add( button.onClick, new EventDelegate( target, method_name ) );
 			return true;
 		}
-		// Returns true even when go has no UIButton, so a true result does not prove a callback
-		// was bound.
-		return true;
+		return false;
 	}
 	
 	/** UILabel */

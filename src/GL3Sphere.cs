@@ -124,8 +124,8 @@ public class GL3Sphere : GL3IShape {
 			return false;
 		}
 		
-		//左上
-		if(_rect.left <= _shpere.center.x && _rect.top <= _shpere.center.y)
+		//上方向直接
+		if(_rect.left <= _shpere.center.x && _rect.right >= _shpere.center.x)
 		{
 			return true;
 		}

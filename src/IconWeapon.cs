@@ -323,12 +323,11 @@ public class IconWeapon : IconBase
 	}
 
 	/// <summary>
-	/// The stored flag is the inverse of _enable, so equal values mean the state would change and
-	/// unequal values mean nothing to do.
+	/// The stored flag is the inverse of _enable, so unequal values mean nothing to do.
 	/// </summary>
 	public void SetClassUpIconEnable(bool _enable)
 	{
-		if(m_hide_classup_icon == _enable)
+		if(m_hide_classup_icon != _enable)
 		{
 			return;
 		}

@@ -43,27 +43,26 @@ public class OtherHelpContent : MonoBehaviour
 
             // アップデート処理始動
             OtherHelpContentItem v_item = v_obj.GetComponent<OtherHelpContentItem>();
-            // The first item has no previous item, so it gets no anchor and no type; because of
-            // that, the i <= 0 TOP branch is never reached.
+            // The first item has no previous item, so it gets no anchor.
             if (v_new_before_item != null)
             {
                 // Each item is anchored to the back sprite of the item before it, which chains
                 // them in order.
                 v_item.SetAnchor(v_new_before_item.backSprite.transform);
+            }
 
-                if (i <= 0)
-                {
-                    v_item.SetActive(OtherHelpContentItem.eItemType.TOP);
-                }
-                else if (i >= ITEM_MAX - 1)
-                {
-                    // With ITEM_MAX 4, item 3 is BOTTOM and items 1 and 2 are CENTER.
-                    v_item.SetActive(OtherHelpContentItem.eItemType.BOTTOM);
-                }
-                else
-                {
-                    v_item.SetActive(OtherHelpContentItem.eItemType.CENTER);
-                }
+            if (i <= 0)
+            {
+                v_item.SetActive(OtherHelpContentItem.eItemType.TOP);
+            }
+            else if (i >= ITEM_MAX - 1)
+            {
+                // With ITEM_MAX 4, item 3 is BOTTOM and items 1 and 2 are CENTER.
+                v_item.SetActive(OtherHelpContentItem.eItemType.BOTTOM);
+            }
+            else
+            {
+                v_item.SetActive(OtherHelpContentItem.eItemType.CENTER);
             }
             v_new_before_item = v_item;
         }

@@ -161,8 +161,7 @@ public class OtherHelpContentItem : GMonoBehaviour
 
     public void OnPressButton()
     {
-		// The parent is notified on every press; when the item is closed it is notified a second
-		// time below.
+		// The parent is notified on every press.
 		m_parent.OnChildButton(this.gameObject);
 
         if(m_is_open)
@@ -172,7 +171,6 @@ public class OtherHelpContentItem : GMonoBehaviour
         else
         {
             SoundUtil.PlaySE_PositiveButton();
-			m_parent.OnChildButton(this.gameObject);
         }
     }
 

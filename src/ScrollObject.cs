@@ -472,9 +472,7 @@ public class ScrollObject : GMonoBehaviour
 	// 初期ポジションを設定
 	public void SetDefaultPosition( int _default_id )
 	{
-		// Only ids above childCount are rejected, so passing exactly childCount gets through, and
-		// no child then becomes m_now.
-		if( this.transform.childCount < _default_id )
+		if( this.transform.childCount <= _default_id )
 		{
 			Debug.LogError( "指定された初期IDは存在しない値です" );
 			return;

@@ -211,6 +211,7 @@ public class TownStatus : StatusMenu {
 		if ((int)m_town_exp >= m_next_level_param.total_exp)
 		{
 			m_town_level++;
+			m_next_level_param = TownUtility.GetTownParam(m_town_level + 1) ?? m_next_level_param;
 			int exp = TownUtility.GetNeedTotalExp(m_town_level);
 			if (exp >= 0)
 			{
@@ -247,7 +248,7 @@ public class TownStatus : StatusMenu {
 
 			m_level_up_anm_flag = false;
 
-			// Refreshed only after the level settles, so the gauge and the remaining exp use the
+			// Refreshed once more after the level settles, so the gauge and the remaining exp use the
 			// final level's threshold.
 			m_next_level_param = TownUtility.GetTownParam(m_town_level + 1);
 			if (m_town_level_before < m_town_level)
