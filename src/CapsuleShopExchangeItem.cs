@@ -113,8 +113,8 @@ public class CapsuleShopExchangeItem : MonoBehaviour
 	public void OnClickExchange()
 	{
 		SoundUtil.PlaySE_PositiveButton();
-		// 開始日時が指定されてない場合は無期限.
-		var isStartDate = !string.IsNullOrEmpty(m_exchange_item.start_date);
+		// 終了日時が指定されてない場合は無期限.
+		var isStartDate = !string.IsNullOrEmpty(m_exchange_item.end_date);
 		// 開始日時までの経過時間
 		var startRemainTime = TownUtility.GetRemainTimeSec(m_exchange_item.start_date);
 		// 終了日時までの経過時間
@@ -122,7 +122,7 @@ public class CapsuleShopExchangeItem : MonoBehaviour
 		// This must be set before either popup opens, because the confirmation reads the selection
 		// through CapsuleShopManager.
 		CapsuleShopManager.selectExchangeItem = m_exchange_item;
-		// The period alert shows only when a start date is set and both remaining times are at or
+		// The period alert shows only when an end date is set and both remaining times are at or
 		// below zero. Its open popup then stops the confirmation below from opening.
 		if (isStartDate && startRemainTime <= 0 && myRemainTime <= 0) {
 			// 交換受付期間外のアラートを表示してメニュー画面に遷移

@@ -290,11 +290,11 @@ public class ClassPowerUpManager : AbstractPartyManager {
 	/// </summary>
 	public void OpenClassUpPopup()
 	{
-		// Weapons with no next-level material always get the class-up confirmation and return
-		// before the mask is lowered.
+		// Weapons with no next-level material always get the class-up confirmation.
 		if(! selectWeaponData.IsNextLevelMaterialExist)
 		{
 				PopupListManager.instance.Open<PopupHeroClassUpConfirmation>(selectWeaponData);
+				m_mask.SetActive(false);
 				return;
 		}
 		// With material, the evolution confirmation opens only when canPlayQuest is true.

@@ -34,9 +34,7 @@ public class UnitShellPlayerInstant : UnitShellPlayerBase{
 				OnCustomTriggerEnter2D(hits[i].collider, m_hit);
 				hit_miss = false;
 				if(m_parent_unit.AbilityProc_HitShellIsPenetrate() || m_attack_info.collision.hit_type == UnitBase.eHitType.PENETRATE){
-					// Uses greater-than, so a penetrating ray can hit one more time than the arrow
-					// check would allow.
-					if(m_hit_count > m_attack_info.collision.hit_max + m_parent_unit.AbilityProc_HitCount()){
+					if(m_hit_count >= m_attack_info.collision.hit_max + m_parent_unit.AbilityProc_HitCount()){
 						break;
 					}
 				}else{

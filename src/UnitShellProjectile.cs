@@ -205,17 +205,11 @@ public class UnitShellProjectile : UnitShellBase
 			u = unitManager.cannonUnit;
 		}
 
-		// The offset is negated in place, so each call while flipped toggles its sign again.
-		if( flipped )
-		{
-			targetOffset.x = -targetOffset.x;
-		}
-
 		// Collider index 4 is taken as the aim point; the division matches the scale compensation
 		// done in Launch.
 		m_targetPos = u.checkedColliders[4].bounds.center / u.transformex.lossyScale.x;
 
-		m_targetPos.x += targetOffset.x;
+		m_targetPos.x += flipped ? -targetOffset.x : targetOffset.x;
 		m_targetPos.y += targetOffset.y;
 		if( useGround )
 		{
@@ -257,12 +251,7 @@ public class UnitShellProjectile : UnitShellBase
 
 	public void SetTarget( UnityEngine.Vector3 v )
 	{
-		if( flipped )
-		{
-			targetOffset.x = -targetOffset.x;
-		}
-
-		m_targetPos.x = v.x + targetOffset.x;
+		m_targetPos.x = v.x + ( flipped ? -targetOffset.x : targetOffset.x );
 		m_targetPos.y = v.y + targetOffset.y;
 
 		if( UnityEngine.Mathf.Abs( m_targetPos.x - m_parent.transform.localPosition.x ) < minimumDistance )

@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Battle rules: units, shells, blasts, energy, status changes, enemy entry and the result screen.
+	/// </summary>
+	[Collection("Engine")]
+	public class BattleRulesTests
+	{
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		public BattleRulesTests()
+		{
+			EngineHost.Reset();
+		}
+
+		// A unit whose five checked colliders are one body of radius 50 at x.
+		static T Unit<T>(float _x) where T : UnitBase
+		{
+			GameObject root = new GameObject("unit");
+			new GameObject("UnitImage").transform.parent = root.transform;
+			T unit = root.AddComponent<T>();
+			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
+			body.radius = 50f;
+			body.transform.position = new Vector3(_x, 0f, 0f);
+			typeof(UnitBase).GetField("m_checked_colliders", Private).SetValue(unit, new CircleCollider2D[] { body, body, body, body, body });
+			return unit;
+		}
+
+		[Fact]
+		public void Flipped_projectile_keeps_its_offset_on_the_same_side_for_every_retarget()
+		{
+			// A projectile thrown leftward aims 50 short of its target at x 500. Its clusters retarget
+			// it once each, and every one must aim at the same side.
+			UnitShellProjectile shell = new GameObject("shell").AddComponent<UnitShellProjectile>();
+			shell.SetParent(Unit<UnitEnemyZako>(0f));
+			shell.flipped = true;
+			shell.targetOffset = new Vector3(50f, 0f, 0f);
+			UnitBase target = Unit<UnitEnemyZako>(500f);
+			FieldInfo target_pos = typeof(UnitShellProjectile).GetField("m_targetPos", Private);
+
+			for (int i = 0; i < 3; i++)
+			{
+				shell.SetTarget(target);
+				Assert.Equal(450f, ((Vector2)target_pos.GetValue(shell)).x, 3);
+			}
+			shell.SetTarget(new Vector3(300f, 0f, 0f));
+			Assert.Equal(250f, ((Vector2)target_pos.GetValue(shell)).x, 3);
+		}
+
+		// An enemy that only counts the hits it is dealt.
+		class CountingEnemy : UnitEnemyZako
+		{
+			public int hits;
+
+			public override void Damaged(DamageInfo _damage_info)
+			{
+				hits++;
+			}
+		}
+
+		[Fact]
+		public void Penetrating_instant_shot_hits_no_more_enemies_than_its_hit_max()
+		{
+			GameObject scene_root = new GameObject("root");
+			scene_root.tag = "SceneRoot";
+			scene_root.AddComponent<BattleManager>();
+
+			// Four enemies stand in a row ahead of the shot; the shot may pierce two of them.
+			List<CountingEnemy> enemies = new List<CountingEnemy>();
+			for (int i = 1; i <= 4; i++)
+			{
+				CountingEnemy enemy = Unit<CountingEnemy>(i * 100f);
+				enemy.isCoreUnit = true;
+				typeof(UnitBase).GetField("m_hpcur", Private).SetValue(enemy, 100f);
+				CircleCollider2D hit_area = new GameObject("DmgCannonBullet").AddComponent<CircleCollider2D>();
+				hit_area.radius = 20f;
+				hit_area.transform.parent = enemy.transform;
+				hit_area.transform.position = new Vector3(i * 100f, 0f, 0f);
+				enemies.Add(enemy);
+			}
+
+			UnitShellPlayerInstant shell = new GameObject("shot").AddComponent<UnitShellPlayerInstant>();
+			shell.SetParentUnit(Unit<TelvaTixBase>(-500f));
+			shell.SetMoveVector(Vector3.right);
+			GameClass.UnitAttackCollision collision = new GameClass.UnitAttackCollision();
+			collision.hit_max = 2;
+			collision.hit_type = UnitBase.eHitType.PENETRATE;
+			shell.Init(collision, false);
+			shell.Start();
+
+			Assert.Equal(new[] { 1, 1, 0, 0 }, enemies.ConvertAll(e => e.hits).ToArray());
+		}
+	}
+}
