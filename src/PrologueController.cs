@@ -430,9 +430,7 @@ public class PrologueController
 				{
 					m_animator.Play("Close", 0, 0.9f);
 				}
-				// May raise m_next_step a second time in one frame when the voice check above
-				// already did, which changes which record id is looked up next.
-				m_next_step++;
+				m_next_step = m_curr_step + 1;
 			}
 		}
 		// 全スキップの要求が出ていたら、毎フレームで見えないとこにいるので、処理が重くならないように早めに抜けてあげる。

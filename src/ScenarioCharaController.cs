@@ -947,9 +947,7 @@ public class ScenarioCharaController : MonoBehaviour
         }
         m_curr_color_rate += alpha;
 
-        // The clamp is strict, so a rate that lands exactly on 1.0 reports finished only on the
-        // next call.
-        if (m_curr_color_rate > 1.0f)
+        if (m_curr_color_rate >= 1.0f)
         {
             m_curr_color_rate = 1.0f;
             is_finish = true;

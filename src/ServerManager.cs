@@ -3750,7 +3750,7 @@ public partial class ServerManager
 					if( have_weapon != null )
 					{
 						// For each received weapon, the first owned weapon of the same base id is
-						// recorded. The cached rarity is never set, so it stays 0.
+						// recorded.
 						newWeapon = have_weapon.FirstOrDefault( item => item.base_id == _weapon.base_id );
 					}
 
@@ -3760,6 +3760,7 @@ public partial class ServerManager
 						{
 							base_id = newWeapon.base_id,
 							red_star = newWeapon.red_star,
+							rarity = newWeapon.rarity,
 							weapon_id = newWeapon.weapon_id
 						} );
 					}
@@ -4292,6 +4293,7 @@ public partial class ServerManager
 						{
 							base_id = newWeapon.base_id,
 							red_star = newWeapon.red_star,
+							rarity = newWeapon.rarity,
 							weapon_id = newWeapon.weapon_id
 						} );
 					}
@@ -4376,8 +4378,7 @@ public partial class ServerManager
 				return true;
 			}
 
-			// rarity in the cache is never assigned and stays 0, so this is true for any owned
-			// weapon whose rarity is above 0.
+			// True when an owned weapon of the same base had a lower rarity before the draw.
 			return m_gacha_cache_datas.Exists( x => x.base_id == now_weapon.base_id && x.rarity < now_weapon.rarity );
 		}
 

@@ -82,11 +82,10 @@ public class SoulSkillTextLoader
 			eGroup target_param1_group = GetMatchGroup(skill_info.target_param1);
 			eGroup target_param2_group = GetMatchGroup(skill_info.target_param2);
 			eGroup target_param3_group = GetMatchGroup(skill_info.target_param3);
-			// Only the first slot omits the leading separator, so a general parameter in slot 2 or
-			// 3 with none in slot 1 begins with "、".
+			// Only the first general parameter written omits the leading separator.
 			if(eGroup.GENERAL == target_param1_group)	general_param_texts += GetTextForGroup1(this.target_param_text1, this.skill_info.target_param_rate1, true);
-			if(eGroup.GENERAL == target_param2_group)	general_param_texts += GetTextForGroup1(this.target_param_text2, this.skill_info.target_param_rate2, false);
-			if(eGroup.GENERAL == target_param3_group)	general_param_texts += GetTextForGroup1(this.target_param_text3, this.skill_info.target_param_rate3, false);
+			if(eGroup.GENERAL == target_param2_group)	general_param_texts += GetTextForGroup1(this.target_param_text2, this.skill_info.target_param_rate2, string.IsNullOrEmpty( general_param_texts ));
+			if(eGroup.GENERAL == target_param3_group)	general_param_texts += GetTextForGroup1(this.target_param_text3, this.skill_info.target_param_rate3, string.IsNullOrEmpty( general_param_texts ));
 
 			// １群目の文言があったら、NISURUをつける。
 			if(false == string.IsNullOrEmpty( general_param_texts ))

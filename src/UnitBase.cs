@@ -3372,10 +3372,8 @@ public class UnitBase :
 					counter.damage_hp_detail.element = 0f;
 					counter.damage_hp_detail.coef = 1f;
 					counter.damage_hp = counter.damage_hp_detail.physics + counter.damage_hp_detail.element;
-					// The reflected damage is applied to this unit itself, not to the attacker,
-					// through a DamageInfo whose attacker is _damager.
-					Damaged(counter);
-					PostDamage();
+					_damager.Damaged(counter);
+					_damager.PostDamage();
 				}
 				break;
 			}

@@ -1,0 +1,43 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Skills: the soul skill description built from its text records.
+	/// </summary>
+	[Collection("Engine")]
+	public class SkillRulesTests
+	{
+		public SkillRulesTests()
+		{
+			EngineHost.Reset();
+		}
+
+		[Fact]
+		public void SoulSkillDescriptionStartsGeneralPhraseWithoutSeparatorWhenSlotOneIsAnotherGroup()
+		{
+			FieldInfo cache = typeof(SoulSkillTextLoader).GetField("mSoulSkillText", BindingFlags.NonPublic | BindingFlags.Static);
+			s_soul_skill_text texts = ScriptableObject.CreateInstance<s_soul_skill_text>();
+			texts.records.Add(new s_soul_skill_text.Record() { type = "Target", id = (int)SoulSkillManager.eSoulSkillTarget.ELEMENT_FIRE, text = "fire units" });
+			texts.records.Add(new s_soul_skill_text.Record() { type = "TargetParam", id = (int)SoulSkillManager.eSoulSkillTargetParam.DAMAGE_RECEIVED, text = "damage taken" });
+			texts.records.Add(new s_soul_skill_text.Record() { type = "TargetParam", id = (int)SoulSkillManager.eSoulSkillTargetParam.HP_VALUE, text = "HP" });
+			cache.SetValue(null, texts);
+			try
+			{
+				string text = SoulSkillTextLoader.GetDescription(new GameClass.SoulSkillInfo() {
+					target1 = SoulSkillManager.eSoulSkillTarget.ELEMENT_FIRE,
+					target_param1 = SoulSkillManager.eSoulSkillTargetParam.DAMAGE_RECEIVED, target_param_rate1 = 0.2f,
+					target_param2 = SoulSkillManager.eSoulSkillTargetParam.HP_VALUE, target_param_rate2 = 1.2f });
+
+				Assert.Contains("HP", text);
+				Assert.DoesNotContain("、", text);
+			}
+			finally
+			{
+				cache.SetValue(null, null);
+			}
+		}
+	}
+}
