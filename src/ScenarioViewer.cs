@@ -794,9 +794,7 @@ public class ScenarioViewer : MonoBehaviour, ScenarioInfo.IScenarioViewer {
 
 		//高速にします。
 		if (m_auto_button.gameObject.activeSelf) {
-			// Both branches set normal text speed; skip speed comes from m_skip_time taking over
-			// the frame time in UpdateExec, not from the text timings.
-			SetTextSpeed ();
+			SetTextSpeedFast ();
 			this.m_fast_button.gameObject.SetActive (false);
 			this.m_auto_button.gameObject.SetActive (false);
 			this.m_play_button.gameObject.SetActive (true);

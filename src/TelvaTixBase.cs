@@ -3406,8 +3406,8 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
         float time = OKUtility.AERIAL_BOUND_TIME;       // 放物線がX軸に着弾するのにかかる時間
         float std_v = m_bound_target_pos.y / time;      // x軸から見た速度
         // Launch velocity for a fixed flight time T = AERIAL_BOUND_TIME. vx = target_x / T. vy =
-        // target_y / T + g*T*T/2, using the per-second gravity that _OnShotMoveProc applies.
-        float gravity = m_shot_gravity_value * time * time * 0.5f;
+        // target_y / T + g*T/2, using the per-second gravity that _OnShotMoveProc applies.
+        float gravity = m_shot_gravity_value * time * 0.5f;
         new_move_vector.y =  std_v + gravity;
         new_move_vector.x = target_x / time;
         // The turn itself is deferred. StmHeroUpdateFuckinBounds flips the facing on its next
