@@ -228,9 +228,9 @@ public class TownUnitPosition : GMonoBehaviour
                 
                 if (next_node == null)
                 {
-                    // With nothing left to try from the start node the search gives up; otherwise
-                    // it steps back to the parent node.
-                    if (prev_node == null)
+                    // With nothing left to try from the start node (its own parent) the search gives
+                    // up; otherwise it steps back to the parent node.
+                    if (prev_node == null || GetPrevNode(check_node_cost, now_node) == now_node)
                     {
                         break;
                     }

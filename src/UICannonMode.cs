@@ -212,12 +212,10 @@ public class UICannonMode : GMonoBehaviour
 	/// </summary>
 	private void Move()
 	{
-		// t exceeds 1 on the last frame, for example 0.82 / 0.8 = 1.025; the state still switches
-		// to IDLE that frame.
 		m_elapsed_time += Time.deltaTime;
 
 		// time/total_timeの割合で算出.
-		float t = m_elapsed_time/MOVE_EFFECT_TIME;
+		float t = Mathf.Clamp01(m_elapsed_time/MOVE_EFFECT_TIME);
 
 		// スケール.
 		Vector3 set_scale	= Easing.Ease(m_start_scale, m_target_scale, t, Easing.EASING_TYPE.OUT);

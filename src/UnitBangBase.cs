@@ -57,8 +57,7 @@ public class UnitBangBase : IUnitBase
 	}
 
 	/// <summary>
-	/// Leftmost collider edge relative to the object, never above 0; a circle only takes off half
-	/// its radius.
+	/// Leftmost collider edge relative to the object, never above 0.
 	/// </summary>
 	public float GetLeftOffset()
 	{
@@ -74,7 +73,7 @@ public class UnitBangBase : IUnitBase
 
 			if (m_bangColliders[i] is CircleCollider2D)
 			{
-				offset -= ((CircleCollider2D)m_bangColliders[i]).radius * 0.5f;
+				offset -= ((CircleCollider2D)m_bangColliders[i]).radius;
 			}
 
 			if (leftOffset > offset)
