@@ -128,7 +128,7 @@ public class StageIconDatas
 		
 		foreach(StageRoadRootData data in roadRootDataList)
 		{
-			if(data.EndStageSpecialId == startSpecialStageId)
+			if(data.StartStageSpecialId == startSpecialStageId)
 			{
 				dataList.Add(data);
 			}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class MapDisplayTests
+	{
+		static void Set(object o, string name, object v)
+		{
+			o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, v);
+		}
+
+		[Fact]
+		public void RoadsByStartSpecialMatchTheStartNotTheEnd()
+		{
+			var fromSp = new StageRoadRootData();
+			Set(fromSp, "startStageSpecialId", 7);
+			var toSp = new StageRoadRootData();
+			Set(toSp, "endStageSpecialId", 7);
+			var datas = new StageIconDatas();
+			Set(datas, "roadRootDataList", new List<StageRoadRootData> { fromSp, toSp });
+
+			var found = datas.GetRoadRootDataByStartSpecial(7);
+
+			Assert.Single(found);
+			Assert.Same(fromSp, found[0]);
+		}
+	}
+}
