@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -12,31 +10,16 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class GameServerLoginTests : IDisposable
 	{
-		private readonly string m_data_dir = Path.Combine(Path.GetTempPath(), "game-server-login-tests-" + Guid.NewGuid().ToString("N"));
-
-		public GameServerLoginTests()
-		{
-			EngineHost.Reset();
-			EngineHost.PlayerPrefsPath = Path.Combine(m_data_dir, "PlayerPrefs.json");
-			EngineHost.PersistentDataPath = Path.Combine(m_data_dir, "persistent");
-			Constants.SERVER_NAME = GameServer.Server.Start(0, Path.Combine(m_data_dir, "server"));
-		}
+		private readonly LoggedInGame m_game = new LoggedInGame();
 
 		public void Dispose()
 		{
-			GameServer.Server.Stop();
-			EngineHost.Reset();
-			Directory.Delete(m_data_dir, true);
+			m_game.Dispose();
 		}
 
 		[Fact]
 		public void The_splash_scene_creates_the_user_logs_in_and_loads_the_game_datas()
 		{
-			EngineHost.RegisterScene("SplashScene", Program.BuildSplashScene);
-			EngineHost.LoadFirstScene("SplashScene");
-
-			Assert.True(EngineHost.RunUntil(() => GlobalObject.Instance.isStandby, 600));
-
 			GameClass.User user = ServerCache.cacheUserData;
 			Assert.False(string.IsNullOrEmpty(GlobalObject.Instance.user_guid));
 			Assert.False(string.IsNullOrEmpty(user.nickname));
