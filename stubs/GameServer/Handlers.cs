@@ -179,6 +179,10 @@ namespace GameServer
 			{
 				return Error( "FAILED", "Unknown user", "No user has this id. Start again from the title." );
 			}
+			if( call.State != null && I( call.User[ "is_export" ] ) != 0 )
+			{
+				return Error( "USER_EXPORT_COMPLETE", "Moved", "This user has moved to another device." );
+			}
 			JsonObject answer = handler( call );
 			if( call.State != null && call.Guid != null && (string)answer[ "result" ] == SUCCESS )
 			{
@@ -1099,7 +1103,7 @@ namespace GameServer
 			{
 				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
 			}
-			c.User[ "genki_point" ] = I( c.User[ "genki_point_max" ] );
+			c.User[ "genki_point" ] = I( c.User[ "genki_point" ] ) + I( c.User[ "genki_point_max" ] );
 			UpdateGenki( c );
 			return Ok( "stamina", I( c.User[ "genki_point" ] ), "purchase_jewel", I( c.User[ "purchase_jewel" ] ), "present_jewel", I( c.User[ "present_jewel" ] ) );
 		}
@@ -1126,7 +1130,7 @@ namespace GameServer
 
 		private JsonObject GetUserPass( Call c )
 		{
-			string pass = Convert.ToHexString( System.Security.Cryptography.RandomNumberGenerator.GetBytes( 4 ) );
+			string pass = Convert.ToHexString( System.Security.Cryptography.RandomNumberGenerator.GetBytes( 6 ) );
 			c.User[ "export_pass" ] = pass;
 			return Ok( "export_pass", pass );
 		}
@@ -1148,6 +1152,10 @@ namespace GameServer
 			return target == null ? Error( "FAILED", "Hand-over", "The passwords don't match a user." ) : Ok( "export_user", target[ "user" ] );
 		}
 
+		/// <summary>
+		/// The client keeps its own uid and restarts on it, so the moved user's state is bound to the
+		/// asking uid (its move password used up); the old uid is marked exported.
+		/// </summary>
 		private JsonObject ExportExecute( Call c )
 		{
 			JsonObject target = ExportTarget( c );
@@ -1155,9 +1163,13 @@ namespace GameServer
 			{
 				return Error( "FAILED", "Hand-over", "The passwords don't match a user." );
 			}
+			JsonObject moved = (JsonObject)target.DeepClone();
+			moved[ "guid" ] = c.Guid;
+			moved[ "user" ][ "export_pass" ] = string.Empty;
+			m_store.Add( c.Guid, moved );
 			target[ "user" ][ "is_export" ] = 1;
 			m_store.Save( (string)target[ "guid" ] );
-			return Ok( "user", target[ "user" ], "user_guid", (string)target[ "guid" ], "server_app_ver", I( m_master.Get( "game" )[ "server_app_ver" ] ) );
+			return Ok( "user", moved[ "user" ], "user_guid", c.Guid, "server_app_ver", I( m_master.Get( "game" )[ "server_app_ver" ] ) );
 		}
 
 		private JsonObject SetDecks( Call c )
@@ -1222,7 +1234,9 @@ namespace GameServer
 			JsonObject answer = Ok( "user_belongings", VariableUser( c ), "use_item", used, "weapon", VariableWeapon( weapon ) );
 			if( c.Path == "weapon_reinforce/tutorial_level_up" )
 			{
-				answer[ "tutorial_flag" ] = c.State[ "tutorial" ].DeepClone();
+				JsonObject tutorial = (JsonObject)c.State[ "tutorial" ];
+				tutorial[ "flag" ] = (long)tutorial[ "flag" ] | ( 1L << 7 ); // Tutorial.eFlags.CLASS_POWERUP
+				answer[ "tutorial_flag" ] = tutorial.DeepClone();
 			}
 			return answer;
 		}
@@ -1281,6 +1295,7 @@ namespace GameServer
 				{
 					return Error( "TUTORIAL_ERROR", "Gacha", "The tutorial's draw was already made." );
 				}
+				tutorial[ "flag" ] = (long)tutorial[ "flag" ] | ( 1L << 3 );
 				weapon_id = pool.Where( _id => FindUserWeaponByMaster( c, _id ) == null ).DefaultIfEmpty( pool[ 0 ] ).First();
 			}
 			else

@@ -2,6 +2,7 @@
 // quest progress), kept in memory and saved to <dataDir>/users/<guid>.json.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -34,7 +35,10 @@ namespace GameServer
 			return m_users.TryGetValue( guid, out JsonObject state ) ? state : null;
 		}
 
-		public IEnumerable<JsonObject> All { get { return m_users.Values; } }
+		/// <summary>
+		/// The users not moved to another install.
+		/// </summary>
+		public IEnumerable<JsonObject> All { get { return m_users.Values.Where( _s => (int?)_s[ "user" ][ "is_export" ] != 1 ); } }
 
 		public int Count { get { return m_users.Count; } }
 
