@@ -27,7 +27,7 @@ public class GachaFooterMenuButton : AbstractFooterMenuButton
 		var buttonItem = new ButtonItem<eType>(new Dictionary<string, eType>() {
 				{ "Gacha", eType.GACHA },
 				{ "CapsuleShop", eType.CAPSULE_SHOP },
-				{ "TradeShop", eType.TRADE_SHOP },
+				{ "EventTradeShop", eType.TRADE_SHOP },
 			});
 		buttonItem.AddButton(eType.GACHA, m_gacha);
 		buttonItem.AddButton(eType.CAPSULE_SHOP, m_capsule_shop);

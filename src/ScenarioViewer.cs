@@ -666,9 +666,12 @@ public class ScenarioViewer : MonoBehaviour, ScenarioInfo.IScenarioViewer {
 			m_title = false;
 			CloseTitle();
 		}
-		// A click only clears a pause or split; the engine moves on through the split check in
-		// UpdateExec, not here.
+		// A click clears a pause and moves the engine on; a split moves on through the split check
+		// in UpdateExec.
 		if(this.m_pause || this.m_split_wait){
+			if(this.m_pause){
+				this.m_engine.GoNext();
+			}
 			this.m_pause = false;
 		} else {
 			if(this.m_page_wait && this.m_page_clear) {

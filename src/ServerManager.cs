@@ -1852,6 +1852,11 @@ public partial class ServerManager
 		/// <returns></returns>
 		public void Request( string _guid, string _serial_code )
 		{
+			CWww.Param[] param = new CWww.Param[]{
+				new CWww.Param( "uid", _guid ),
+				new CWww.Param( "serial_code", _serial_code ),
+			};
+			ServerRequest( Constants.SERVER_NAME + "user/check_serial_code", param );
 		}
 	}
 	#endregion

@@ -82,6 +82,37 @@ public class WorldMapManager : AbstractUIManager
 	}
 
 	/// <summary>
+	/// After a quest story watched to its end the server is told first: the map's states read its
+	/// answer. STANDBY has no case in Update, so the map waits there until the answer is reflected.
+	/// </summary>
+	protected override void Load()
+	{
+		base.Load();
+		if( m_state == eState.LOAD_WAIT && endQuestScenario && WorldMapSelectQuest.data != null && WorldMapSelectQuest.data.isScenario ) {
+			m_state = eState.STANDBY;
+			StartCoroutine( ServerRequestScenarioResult() );
+		}
+	}
+
+	private IEnumerator ServerRequestScenarioResult( bool _is_retry_flag = false )
+	{
+		ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.Request( GlobalObject.Instance.user_guid, WorldMapSelectQuest.data.quest_ui_id, false, _is_retry_flag );
+		while( !ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.IsFinished() ) {
+			yield return null;
+		}
+		if( ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.isSuccess ) {
+			ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.Reflection();
+			m_state = eState.LOAD_WAIT;
+		}
+		else {
+			ServerErrorManager.Setup( ServerManagerSingleton<ServerManager.WorldMapScenarioResult>.instance.GetErrorData(),
+				ServerErrorManager.eButtonType.RETRY,
+				delegate { StartCoroutine( ServerRequestScenarioResult( true ) ); },
+				null );
+		}
+	}
+
+	/// <summary>
 	/// Sets the world map up once the global data is ready.
 	/// </summary>
 	protected override void LoadWait()
@@ -204,6 +235,24 @@ public class WorldMapManager : AbstractUIManager
 			PopupListManager.instance.Open<PopupQuestCounter>( counter_stage, null );
 		}
 		m_world_map.UnlockButton();
+	}
+
+	/// <summary>
+	/// プレゼントボックスを開く
+	/// </summary>
+	public void OnPressPresentBox()
+	{
+		if( m_world_map == null || m_world_map.isButtonLocked ) return;
+		StartCoroutine( WorldMapServerControl.ServerAccessGetPresentInfo() );
+	}
+
+	/// <summary>
+	/// 実績一覧を開く
+	/// </summary>
+	public void OnPressAchievement()
+	{
+		if( m_world_map == null || m_world_map.isButtonLocked ) return;
+		StartCoroutine( WorldMapServerControl.ServerAccessGetAchievementInfo() );
 	}
 
 	//----------------------------------------

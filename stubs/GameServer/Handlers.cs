@@ -98,6 +98,7 @@ namespace GameServer
 				{ "user/export_excute", ExportExecute },
 				{ "user/sns_share", c => Ok( "reward_data", new JsonObject() ) },
 				{ "user/open_sale", c => Ok() },
+				{ "user/check_serial_code", CheckSerialCode },
 				{ "user_deck/set_decks", SetDecks },
 				// units and weapons
 				{ "unit/get_weapon_levelup_material_datas", c => Ok( "weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", new JsonArray() ) },
@@ -1579,6 +1580,33 @@ namespace GameServer
 				c.State[ "presents" ] = presents;
 			}
 			return (JsonArray)c.State[ "presents" ];
+		}
+
+		/// <summary>
+		/// A serial code of Data/home.json, taken once a user: its present goes to the present box.
+		/// </summary>
+		private JsonObject CheckSerialCode( Call c )
+		{
+			JsonNode code = Home()[ "serial_codes" ].AsArray().FirstOrDefault( _s => (string)_s[ "code" ] == c.Str( "serial_code" ) );
+			if( code == null )
+			{
+				return Error( "DB_ERROR_NOT_SERIAL_CODE", "Serial code", "This code isn't known." );
+			}
+			if( c.State[ "serial_codes_used" ] == null ) c.State[ "serial_codes_used" ] = new JsonArray();
+			JsonArray used = (JsonArray)c.State[ "serial_codes_used" ];
+			if( used.Any( _u => (string)_u == c.Str( "serial_code" ) ) )
+			{
+				return Error( "DB_ERROR_REGISTERED_SERIAL_CODE", "Serial code", "This code was already used." );
+			}
+			used.Add( c.Str( "serial_code" ) );
+			JsonObject present = (JsonObject)code.DeepClone();
+			present.Remove( "code" );
+			present[ "id" ] = NextId( c.State, "present" );
+			present[ "create_date" ] = Now();
+			present[ "received" ] = false;
+			present[ "is_reparation" ] = false;
+			Presents( c ).Add( present );
+			return Ok();
 		}
 
 		private JsonObject ReceivePresent( Call c )
