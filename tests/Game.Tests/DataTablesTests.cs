@@ -1,0 +1,135 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Jobs that rest on the data tables shipped in Resources: the tutorial's lines and the orb shop's limit.
+	/// </summary>
+	[Collection("Engine")]
+	public class DataTablesTests
+	{
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		static void Set(object _target, string _name, object _value)
+		{
+			System.Type type = _target.GetType();
+			while (type.GetField(_name, Private) == null)
+			{
+				type = type.BaseType;
+			}
+			type.GetField(_name, Private).SetValue(_target, _value);
+		}
+
+		static GameObject Node(GameObject _parent, string _name)
+		{
+			GameObject go = new GameObject(_name);
+			go.transform.parent = _parent.transform;
+			return go;
+		}
+
+		static T Child<T>(GameObject _parent, string _name) where T : Component
+		{
+			return Node(_parent, _name).AddComponent<T>();
+		}
+
+		// A popup's prefab as PopupListManager opens it: its panel, its animator and its controller.
+		static T Popup<T>() where T : PopupController
+		{
+			GameObject prefab = Resources.Load<GameObject>("Popup/" + typeof(T).Name);
+			prefab.AddComponent<UIPanel>();
+			prefab.AddComponent<Animator>();
+			return prefab.AddComponent<T>();
+		}
+
+		[Fact]
+		public void First_battle_tutorial_steps_through_its_lines()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			// The tutorial camera of the scenes, and the world map the first battle's tutorial starts on.
+			GameObject camera = new GameObject("TutorialCamera");
+			camera.tag = "TutorialCamera";
+			camera.AddComponent<Camera>();
+			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			GameObject map = new GameObject("WorldMap");
+			map.tag = "SceneRoot";
+			map.AddComponent<PinchRecognizer>();
+			map.AddComponent<WorldMapManager>();
+			Child<UIScrollView>(map, "ScrollView");
+
+			// The serif and attention prefabs with the widgets their fields hold.
+			GameObject serif_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialSerif");
+			TutorialSerif serif = serif_prefab.AddComponent<TutorialSerif>();
+			Child<UISprite>(Node(serif_prefab, "Transform"), "Character");
+			Set(serif, "m_scenario_label", Child<UILabel>(serif_prefab, "Text"));
+			Set(serif, "m_scenario_label_dummy", Child<UILabel>(serif_prefab, "Dummy"));
+			Set(serif, "m_chara_name_label", Child<UILabel>(serif_prefab, "Name"));
+			Set(serif, "m_next_obj", Node(serif_prefab, "Next"));
+			Set(serif, "m_collider", Child<BoxCollider>(serif_prefab, "Collider"));
+			Set(serif, "m_mask", Node(serif_prefab, "Mask"));
+
+			GameObject attention_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialAttention02");
+			TutorialAttention attention = attention_prefab.AddComponent<TutorialAttention>();
+			Set(attention, "m_frame", Child<UISprite>(attention_prefab, "Frame"));
+			Set(attention, "m_zwrite", Child<UITexture>(attention_prefab, "ZWrite"));
+			Set(attention, "m_attention_tap", Node(attention_prefab, "Tap"));
+			Set(attention, "m_attention_tap_icon", Child<UILabel>(attention_prefab, "TapIcon").gameObject);
+			Set(attention, "m_attention_simple_icon", Node(attention_prefab, "Icon"));
+			GameObject under = Node(attention_prefab, "IconUnder");
+			Child<UISprite>(under, "Sprite01");
+			Set(attention, "m_attention_simple_icon_under", under);
+			Set(attention, "m_mask", Node(attention_prefab, "Mask"));
+
+			game.RunUntil(() => UITutorialManager.Instance != null, 10, "tutorial manager");
+			UITutorialManager.Setup(Tutorial.eFlags.BATTLE_DESC1);
+			TutorialSerif shown = null;
+			game.RunUntil(() => (shown = camera.GetComponentInChildren<TutorialSerif>()) != null, 10, "serif");
+			UILabel line = shown.transform.Find("Text").GetComponent<UILabel>();
+			GameObject next = shown.transform.Find("Next").gameObject;
+			// Each line types out, then waits for a tap; the last tap ends the lines and the tutorial goes on.
+			game.RunUntil(() => next.activeSelf && line.text.Contains("This is the world map."), 300, "first line");
+			shown.Tap();
+			game.RunUntil(() => next.activeSelf && line.text.Contains("Tap a stage to see its quests."), 300, "second line");
+			shown.Tap();
+			game.RunUntil(() => shown.isFinish, 10, "end of the lines");
+			Assert.Equal(Tutorial.eFlags.BATTLE_DESC1, UITutorialManager.currentTutorialFlag);
+		}
+
+		[Fact]
+		public void Orb_shop_tap_reaches_the_billing_stand_in_and_is_answered_unpaid()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			// A screen's scene root and popup list, and the popups' prefabs with the widgets their fields hold.
+			GameObject.FindWithTag("SceneManager").GetComponent<SceneManager>().sceneRoot = new GameObject("WorldMap").AddComponent<SceneRoot>();
+			new GameObject("PopupListManager").AddComponent<PopupListManager>();
+			new GameObject("ResourceABLoadList").AddComponent<ResourceABLoadList>();
+			PopupOrbShop shop = Popup<PopupOrbShop>();
+			Set(shop, "m_now_orb_count", Child<UILabel>(shop.gameObject, "OrbCount"));
+			Set(shop, "m_grid", Child<UIGrid>(shop.gameObject, "Grid"));
+			OrbShopContent content = Child<OrbShopContent>(shop.gameObject, "Content");
+			Set(shop, "m_content_base", content);
+			foreach (string label in new[] { "m_desc", "m_get_orb_count", "m_title", "m_price" })
+			{
+				Set(content, label, Child<UILabel>(content.gameObject, label));
+			}
+			Set(content, "m_parent_item_icon", Node(content.gameObject, "Icon").transform);
+			PopupCommonWindow window = Popup<PopupCommonWindow>();
+			Set(window, "m_title", Child<UILabel>(window.gameObject, "Title"));
+			Set(window, "m_comment", Child<UILabel>(window.gameObject, "Comment"));
+
+			// The header's orb button opens the shop; the player taps its first pack.
+			PopupOrbShop opened = PopupListManager.instance.Open<PopupOrbShop>();
+			Transform pack = null;
+			game.RunUntil(() => (pack = opened.transform.Find("Grid/OrbContent0")) != null, 30, "orb packs");
+			int jewel = ServerCache.cacheUserData.jewel;
+			opened.OnPressContent(pack.gameObject);
+
+			// The store stand-in declines the payment: the failure window opens and nothing is granted.
+			game.RunUntil(() => PopupListManager.instance.hasOpenedPopup<PopupCommonWindow>(), 300, "purchase answer");
+			PopupCommonWindow answer = (PopupCommonWindow)PopupListManager.instance.activePopup;
+			Assert.Contains(StaticTextLoader.GetCommonTextByKey("PurchaseFailure_Desc"), answer.transform.Find("Comment").GetComponent<UILabel>().text);
+			Assert.Equal(jewel, ServerCache.cacheUserData.jewel);
+		}
+	}
+}
