@@ -541,8 +541,8 @@ public class DivinationMenu : BaseTownMenu
 		m_sm.Add(eState.CONFIRMATION, StmConfirmationUpdate);
 		// Enter callbacks run on state change; REQ_CONNECT's retry uses ChangeStateForce so the
 		// enter step runs again for the same state.
-		m_sm.Add(eState.REQ_CONNECT, StmConnectUpdate, StmConnectEnter);
-		m_sm.Add(eState.DIRECTION_CHANGE, StmDirectionUpdate, StmDirectionEnter);
+		m_sm.Add(eState.REQ_CONNECT, StmConnectUpdate, _enter: StmConnectEnter);
+		m_sm.Add(eState.DIRECTION_CHANGE, StmDirectionUpdate, _enter: StmDirectionEnter);
 
 		m_ui_objects.Setup(trans, UI_OBJECT_INFO);
 	}

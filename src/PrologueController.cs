@@ -88,11 +88,11 @@ public class PrologueController
 		m_state = new StateMachine<eState>(eState.IDLE);
 		m_state.Add(eState.IDLE, StmUpdateIdle);
 		m_state.Add(eState.START_WAIT, StmUpdateStartWait);
-		m_state.Add(eState.BGM_STOP_WAIT, StmUpdateBgmStopWait, StmEnterBgmStopWait);
-		m_state.Add(eState.START_DELAY, StmUpdateDelay, StmEnterStartDelay);
-		m_state.Add(eState.PROLOGUE, StmUpdatePrologue, StmEnterPrologue);
-		m_state.Add(eState.WAIT_FINISH, StmUpdateWaitFinish, StmEnterWaitFinish);
-		m_state.Add(eState.FADE_BGM, StmUpdateFadeBgm, StmEnterFadeBgm);
+		m_state.Add(eState.BGM_STOP_WAIT, StmUpdateBgmStopWait, _enter: StmEnterBgmStopWait);
+		m_state.Add(eState.START_DELAY, StmUpdateDelay, _enter: StmEnterStartDelay);
+		m_state.Add(eState.PROLOGUE, StmUpdatePrologue, _enter: StmEnterPrologue);
+		m_state.Add(eState.WAIT_FINISH, StmUpdateWaitFinish, _enter: StmEnterWaitFinish);
+		m_state.Add(eState.FADE_BGM, StmUpdateFadeBgm, _enter: StmEnterFadeBgm);
 		m_state.Add(eState.END, StmUpdateEnd);
 	}
 

@@ -96,7 +96,7 @@ public class ScrollObject : GMonoBehaviour
 	{
 		// 式の追加
 		m_state_machine.Add( eState.STANDBY, Standby );
-		m_state_machine.Add( eState.SCROLL, Scroll, ScrollStart, ScrollEnd );
+		m_state_machine.Add( eState.SCROLL, Scroll, _enter: ScrollStart, _exit: ScrollEnd );
 
 		// 初期化
 		Transform trans_temp = ( 0 < this.transform.childCount ) ? this.transform.GetChild( 0 ) : null;

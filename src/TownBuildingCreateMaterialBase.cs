@@ -235,11 +235,11 @@ public class TownBuildingCreateMaterialBase : TownBuildingBase
 			if( m_state_machine == null ) {
 				m_state_machine = new StateMachine<eState>( eState.INIT );
 				m_state_machine.Add( eState.INIT, StmInit );
-				m_state_machine.Add( eState.CREATING, StmCreating, StmCreatingEnter );
-				m_state_machine.Add( eState.TAP_WAIT, StmTapWait, StmTapWaitEnter );
-				m_state_machine.Add( eState.REQ_SERVER, StmReqServer, StmReqServerEnter, StmReqServerExit );
-				m_state_machine.Add( eState.COLLECT_DIRECTION, StmCollectDirection, StmCollectDirectionEnter );
-				m_state_machine.Add( eState.TIME_CRUNCH_COMPLETE, StmTimeCrunchComplete, StmTimeCrunchCompleteEnter );
+				m_state_machine.Add( eState.CREATING, StmCreating, _enter: StmCreatingEnter );
+				m_state_machine.Add( eState.TAP_WAIT, StmTapWait, _enter: StmTapWaitEnter );
+				m_state_machine.Add( eState.REQ_SERVER, StmReqServer, _enter: StmReqServerEnter, _exit: StmReqServerExit );
+				m_state_machine.Add( eState.COLLECT_DIRECTION, StmCollectDirection, _enter: StmCollectDirectionEnter );
+				m_state_machine.Add( eState.TIME_CRUNCH_COMPLETE, StmTimeCrunchComplete, _enter: StmTimeCrunchCompleteEnter );
 			}
 			return m_state_machine;
 		}

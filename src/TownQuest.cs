@@ -39,13 +39,13 @@ public class TownQuest :BaseTownMenu {
 		m_sm.Add( eState.WAIT, StmWaitUpdate );
 		m_sm.Add( eState.REQUEST_TALK, StmRequestTalkUpdate );
 		m_sm.Add( eState.CHECK_OPEN_MENU, StmCheckOpenMenuUpdate );
-		m_sm.Add( eState.REQ_TOWN_QUEST_CLEAR, StmReqTownQuestClearUpdate, StmReqTownQuestClearEnter );
+		m_sm.Add( eState.REQ_TOWN_QUEST_CLEAR, StmReqTownQuestClearUpdate, _enter: StmReqTownQuestClearEnter );
 		m_sm.Add( eState.CLEAR_QUEST_TALK, StmClearQuestTalkUpdate );
 		m_sm.Add( eState.SETUP_CREATE_BUILDING, StmSetupCreateBuildingUpdate );
 		m_sm.Add( eState.MOVE_CAMERA, StmMoveCameraUpdate );
-		m_sm.Add( eState.RESETUP_UNIT_ACTION_FADE_OUT, StmResetupUnitActionFadeOutUpdate, StmResetupUnitActionFadeOutEnter );
+		m_sm.Add( eState.RESETUP_UNIT_ACTION_FADE_OUT, StmResetupUnitActionFadeOutUpdate, _enter: StmResetupUnitActionFadeOutEnter );
 		m_sm.Add( eState.RESETUP_UNIT_ACTION, StmReSetupUnitActionUpdate );
-		m_sm.Add( eState.DELETE_UNIT_FADE_IN, StmDeleteUnitFadeInUpdate, StmDeleteUnitFadeInEnter );
+		m_sm.Add( eState.DELETE_UNIT_FADE_IN, StmDeleteUnitFadeInUpdate, _enter: StmDeleteUnitFadeInEnter );
 	}
 
 	protected override void Update() {

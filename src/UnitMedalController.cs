@@ -49,8 +49,8 @@ public class UnitMedalController : GMonoBehaviour
                 m_sm = new StateMachine<eState>(eState.STANDBY);
                 m_sm.Add(eState.STANDBY, StmStandBy);
 
-                m_sm.Add(eState.TALK_UNIT, null, StmTalkUnitUpdate, null, StmTalkUnitEnter);
-                m_sm.Add(eState.SET_MEDAL, null, StmSetMedalUpdate, null, StmSetMedalEnter);
+                m_sm.Add(eState.TALK_UNIT, StmTalkUnitUpdate, _enter: StmTalkUnitEnter);
+                m_sm.Add(eState.SET_MEDAL, StmSetMedalUpdate, _enter: StmSetMedalEnter);
                 m_sm.Add(eState.GET_MEDAL_DIRECTION, StmGetMedaldDirection);
                 m_sm.Add(eState.GET_MEDAL_POPUP, StmGetMedalPopup);
 

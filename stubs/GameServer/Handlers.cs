@@ -143,7 +143,7 @@ namespace GameServer
 				// town
 				{ "town/collect_created_material", TownCollectCreatedMaterial },
 				{ "town/levelup_building", TownLevelupBuilding },
-				{ "town/set_town_area_add_check", c => Ok() },
+				{ "town/set_town_area_add_check", SetTownAreaAddCheck },
 				{ "town/set_town_medal_object", c => Ok( "user_town_medal_objects", Town( c )[ "user_town_medal_objects" ].DeepClone() ) },
 				{ "town_shop/update_list", c => { FillOrders( c ); return Ok( "user_town", Town( c )[ "user_town" ].DeepClone(), "user_town_import_items", Town( c )[ "user_town_import_items" ].DeepClone() ); } },
 				{ "town_shop/buy_item", BuyTownImportItem },
@@ -629,11 +629,41 @@ namespace GameServer
 			{
 				return Error( "LIMIT_OVER", "Town", "The building can't be raised further yet." );
 			}
+			// The level's need is paid as the client's levelup popup shows it: rings for a workshop
+			// (type 2), else the warehouse's materials (flowers for a type 1 building other than 1).
+			int need = I( next[ is_sub ? "sub_need_exp" : "need_exp" ] );
+			int type = I( TownStatic()[ "town_buildings" ].AsArray().FirstOrDefault( _b => I( _b[ "id" ] ) == building_id )?[ "type" ] );
+			List<JsonNode> stored = type == 2 ? new List<JsonNode>() : town[ "user_town_storage_items" ].AsArray()
+				.Where( _s => I( _s[ "item_production_type" ] ) == ( type == 1 && building_id != 1 ? 1 : 2 ) ).ToList();
+			if( ( type == 2 ? I( c.User[ "ring" ] ) : stored.Sum( _s => I( _s[ "item_count" ] ) ) ) < need )
+			{
+				return Error( "FAILED", "Town", "Not enough materials for this level." );
+			}
+			if( type == 2 )
+			{
+				c.User[ "ring" ] = I( c.User[ "ring" ] ) - need;
+			}
+			foreach( JsonNode item in stored )
+			{
+				int taken = Math.Min( need, I( item[ "item_count" ] ) );
+				item[ "item_count" ] = I( item[ "item_count" ] ) - taken;
+				need -= taken;
+			}
 			building[ "level" ] = I( next[ "level" ] );
 			building[ "level_sub" ] = I( next[ "level_sub" ] );
 			return Ok( "user", c.User, "user_town", town[ "user_town" ], "user_town_buildings", town[ "user_town_buildings" ],
 				"user_town_create_materials", town[ "user_town_create_materials" ], "user_town_proc_items", town[ "user_town_proc_items" ],
 				"user_town_storage_items", town[ "user_town_storage_items" ], "user_town_resident_count", I( town[ "user_town_resident_count" ] ) );
+		}
+
+		/// <summary>
+		/// The area's reveal has been shown: it is no longer new.
+		/// </summary>
+		private JsonObject SetTownAreaAddCheck( Call c )
+		{
+			JsonNode area = Town( c )[ "user_town_areas" ].AsArray().FirstOrDefault( _a => I( _a[ "area_id" ] ) == c.Int( "area_id" ) );
+			if( area != null ) area[ "is_new" ] = false;
+			return Ok();
 		}
 
 		private JsonObject TownUser( Call c )
@@ -2293,27 +2323,25 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The building's goods in the making finish now, one jewel for each town_time_crunch_seconds
-		/// (begun) still to wait.
+		/// The building's first item still in the making (the one its menu shows; a material
+		/// building makes one at a time) finishes now, at the client's price: one jewel for each whole
+		/// town_time_crunch_seconds still to wait, plus one.
 		/// </summary>
 		private JsonObject TownTimeCut( Call c )
 		{
 			JsonArray making = (JsonArray)Town( c )[ "user_town_proc_items" ];
-			List<JsonNode> waiting = making.Where( _p => I( _p[ "building_id" ] ) == c.Int( "building_id" )
-				&& DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) > DateTime.Now ).ToList();
-			if( waiting.Count == 0 )
+			JsonNode waiting = making.Concat( (JsonArray)Town( c )[ "user_town_create_materials" ] ).FirstOrDefault( _p => I( _p[ "building_id" ] ) == c.Int( "building_id" )
+				&& DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) > DateTime.Now );
+			if( waiting == null )
 			{
 				return Error( "FAILED", "Town", "Nothing is being made." );
 			}
-			double seconds = waiting.Max( _p => ( DateTime.ParseExact( (string)_p[ "finish_date" ], DATE_FORMAT, null ) - DateTime.Now ).TotalSeconds );
-			if( !SpendJewel( c, (int)Math.Ceiling( seconds / Math.Max( 1, I( TownStatic()[ "town_time_crunch_seconds" ] ) ) ) ) )
+			int seconds = (int)Math.Ceiling( ( DateTime.ParseExact( (string)waiting[ "finish_date" ], DATE_FORMAT, null ) - DateTime.Now ).TotalSeconds );
+			if( !SpendJewel( c, seconds / Math.Max( 1, I( TownStatic()[ "town_time_crunch_seconds" ] ) ) + 1 ) )
 			{
 				return Error( "JEWEL_SHORTAGE", "Jewels", "Not enough jewels." );
 			}
-			foreach( JsonNode entry in waiting )
-			{
-				entry[ "finish_date" ] = Now();
-			}
+			waiting[ "finish_date" ] = Now();
 			return Ok( "user", c.User, "user_town_proc_items", making );
 		}
 

@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Town jobs as a new user runs them: the town screen's components on a logged-in game, the player's
+	/// taps, and the server stand-in's answers.
+	/// </summary>
+	[Collection("Engine")]
+	public class TownJobsTests : IDisposable
+	{
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		private readonly LoggedInGame m_game = new LoggedInGame();
+
+		public void Dispose()
+		{
+			m_game.Dispose();
+		}
+
+		/// <summary>The object at a path below the root, made where it is missing (a part of a prefab).</summary>
+		internal static GameObject Child(GameObject _root, string _path)
+		{
+			Transform trans = _root.transform;
+			foreach (string name in _path.Split('/'))
+			{
+				Transform child = trans.Find(name);
+				if (child == null)
+				{
+					child = new GameObject(name).transform;
+					child.parent = trans;
+				}
+				trans = child;
+			}
+			return trans.gameObject;
+		}
+
+		/// <summary>Changes the user's saved state on the server stand-in (as time passing would), which then starts again.</summary>
+		void EditServerUser(Action<JsonObject> _edit)
+		{
+			GameServer.Server.Stop();
+			string file = Directory.GetFiles(Path.Combine(m_game.DataDir, "server", "users"))[0];
+			JsonObject state = (JsonObject)JsonNode.Parse(File.ReadAllText(file));
+			_edit(state);
+			File.WriteAllText(file, state.ToJsonString());
+			GameServer.Server.Start(new Uri(Constants.SERVER_NAME).Port, Path.Combine(m_game.DataDir, "server"));
+		}
+
+		/// <summary>
+		/// The town screen's managers; TownManager loads the user's town from the server (the town's art,
+		/// which it loads next, isn't here and isn't needed).
+		/// </summary>
+		void OpenTown()
+		{
+			new GameObject("Town").AddComponent<TownManager>();
+			new GameObject("Field").AddComponent<TownFieldManager>();
+			new GameObject("TownPopups").AddComponent<TownPopupManager>();
+			m_game.RunUntil(() => GlobalObject.Instance.serverTownUserChache.user_town_buildings?.Count > 0, 60, "town user");
+		}
+
+		[Fact]
+		public void Tapping_the_lumber_mill_collects_its_finished_timber()
+		{
+			EditServerUser(_state => _state["town"]["user_town_create_materials"] = new JsonArray(
+				new JsonObject { ["building_id"] = 1, ["finish_date"] = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") }));
+			OpenTown();
+			// The mill's menu prefab, which it checks on each frame.
+			Resources.Load<GameObject>("Ui/TownUi/Prefab/CreateFlower").AddComponent<MenuMaterialBase>();
+			TownBuildingCreateFlower mill = new GameObject("Build001").AddComponent<TownBuildingCreateFlower>();
+			mill.Init(TownUtility.GetUserBuilding(1), TownUtility.GetStaticBuilding(1));
+			m_game.RunUntil(() => mill.createdNum == 1, 10, "finished timber shown");
+			// The mill counts it while it starts and waits for a tap from the next frame.
+			EngineHost.Step();
+
+			mill.OnTouch(mill, true);
+
+			m_game.RunUntil(() => TownUtility.GetItemNum(3001) == 3, 30, "timber in the warehouse");
+		}
+
+		[Fact]
+		public void A_windmill_levelup_takes_the_materials_its_level_needs()
+		{
+			OpenTown();
+			SceneManager.Search().sceneRoot = new GameObject("TownScene").AddComponent<SceneRoot>();
+			new GameObject("Popups").AddComponent<PopupListManager>();
+			// The levelup popup's prefab: the widgets it fills for a warehouse.
+			GameObject prefab = Resources.Load<GameObject>("Popup/PopupTownBuildingLevelup");
+			prefab.AddComponent<UIPanel>();
+			prefab.AddComponent<Animator>();
+			PopupTownBuildingLevelup part = prefab.AddComponent<PopupTownBuildingLevelup>();
+			foreach (string name in new[] { "m_label_level_prev", "m_label_level_next", "m_label_yes_material_need_count", "m_go_have_material",
+				"m_go_icon_material", "m_have_material_count", "m_go_warehouse_count", "m_button_yes" })
+			{
+				FieldInfo field = typeof(PopupTownBuildingLevelup).GetField(name, Private);
+				GameObject widget = Child(prefab, name);
+				field.SetValue(part, field.FieldType == typeof(GameObject) ? widget : widget.AddComponent(field.FieldType));
+			}
+			Child(prefab, "m_go_warehouse_count/Lbl1_Count").AddComponent<UILabel>();
+			Child(prefab, "m_go_warehouse_count/Lbl1_Next").AddComponent<UILabel>();
+			// As the windmill's menu opens it: level 1 to 2 needs 2 materials, which the new user holds.
+			PopupTownBuildingLevelup popup = PopupListManager.instance.Open<PopupTownBuildingLevelup>();
+			popup.SetBuildingParam(53, 1, TownUtility.eLevelupType.RECEIPT_NUM);
+			m_game.RunUntil(() => popup.state == PopupController.eState.OPEN_DONE, 60, "levelup popup open");
+
+			popup.TapOk();
+
+			m_game.RunUntil(() => TownUtility.GetUserBuilding(53).level == 2, 30, "windmill at level 2");
+			Assert.Equal(0, TownUtility.GetItemNum(3001));
+		}
+	}
+}
