@@ -100,7 +100,7 @@ namespace GameServer
 				{ "user/open_sale", c => Ok() },
 				{ "user_deck/set_decks", SetDecks },
 				// units and weapons
-				{ "unit/get_weapon_levelup_material_datas", c => Ok( "weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", new JsonArray() ) },
+				{ "unit/get_weapon_levelup_material_datas", c => Ok( "weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", m_master.Get( "game" )[ "weaponLevelTable" ][ "levels" ][ "weapon_materials" ] ) },
 				{ "weapon_reinforce/level_up", WeaponLevelUp },
 				{ "weapon_reinforce/tutorial_level_up", WeaponLevelUp },
 				{ "weapon/check_newmark", c => { JsonObject w = FindUserWeaponByMaster( c, c.Int( "weapon_id" ) ); if( w != null ) w[ c.Str( "target" ) == "town" ? "is_checked_town" : "is_checked" ] = true; return Ok(); } },
@@ -111,7 +111,7 @@ namespace GameServer
 				{ "weapon_reinforce/cost_liberation", CostLiberation },
 				{ "weapon_reinforce/kizuna_level_up", KizunaLevelUp },
 				{ "unit/hero_level_limit_break", HeroLevelLimitBreak },
-				{ "unit/set_unit_option", c => Ok( "user_unit_id", c.Int( "user_unit_id" ), "option_ids", new JsonArray(), "ring", I( c.User[ "ring" ] ) ) },
+				{ "unit/set_unit_option", SetUnitOption },
 				// items, shop, payment
 				{ "item/sale_item", SaleItem },
 				{ "payment/buy_jewel_before", c => Ok() },
@@ -322,7 +322,6 @@ namespace GameServer
 				unit[ "id" ] = NextId( state, "unit" );
 				unit[ "level" ] = 1;
 				unit[ "exp" ] = 0;
-				unit[ "unit_option" ] = new JsonArray();
 				units.Add( unit );
 			}
 			state[ "units" ] = units;
@@ -338,7 +337,7 @@ namespace GameServer
 			for( int i = 1; i <= I( start[ "deck_count" ] ); i++ )
 			{
 				JsonObject deck = new JsonObject { [ "id" ] = NextId( state, "deck" ), [ "deck_id" ] = i };
-				JsonObject layout = i == 1 ? (JsonObject)start[ "deck" ] : null;
+				JsonObject layout = (JsonObject)start[ "deck" ];
 				deck[ "cannon_user_weapon_ids" ] = DeckSlots( weapons, layout != null ? (JsonArray)layout[ "cannon" ] : null, 2 );
 				deck[ "ground_user_weapon_ids" ] = DeckSlots( weapons, layout != null ? (JsonArray)layout[ "ground" ] : null, 5 );
 				decks.Add( deck );
@@ -1475,7 +1474,6 @@ namespace GameServer
 				unit[ "id" ] = NextId( c.State, "unit" );
 				unit[ "level" ] = 1;
 				unit[ "exp" ] = 0;
-				unit[ "unit_option" ] = new JsonArray();
 				( (JsonArray)c.State[ "units" ] ).Add( unit );
 			}
 			return weapon;
@@ -1545,6 +1543,7 @@ namespace GameServer
 					}
 					JsonObject weapon = GiveWeapon( c, id, out JsonObject unit );
 					( (JsonArray)reward[ "weapon" ] ).Add( weapon.DeepClone() );
+					( (JsonArray)reward[ "overlap_weapons" ] ).Add( new JsonObject { [ "weapon_id" ] = id, [ "weaponData" ] = weapon.DeepClone(), [ "overlap" ] = false, [ "add_capsule_count" ] = 0 } );
 					if( unit != null ) ( (JsonArray)reward[ "unit" ] ).Add( unit.DeepClone() );
 					break;
 				case 3: user[ "money" ] = I( user[ "money" ] ) + value; break;
@@ -1710,6 +1709,7 @@ namespace GameServer
 			if( payment == 4 ) AddItem( c.State, pay_item, -price );
 			JsonObject reward = NewReward( I( prize[ "product_type" ] ) );
 			Grant( c, reward, I( prize[ "product_type" ] ), I( prize[ "target_id" ] ), I( prize[ "value" ] ) );
+			( (JsonArray)reward[ "present_data" ] ).Add( new JsonObject { [ "title" ] = "Capsule shop", [ "content_type" ] = I( prize[ "product_type" ] ), [ "content_id" ] = I( prize[ "target_id" ] ), [ "content_value" ] = I( prize[ "value" ] ) } );
 			if( payment == 4 ) ( (JsonArray)reward[ "items" ] ).Add( new JsonObject { [ "id" ] = pay_item, [ "count" ] = ItemCount( c, pay_item ) } );
 			if( c.State[ "capsule_taken" ] == null ) c.State[ "capsule_taken" ] = new JsonObject();
 			string key = I( prize[ "id" ] ).ToString();
@@ -1917,6 +1917,29 @@ namespace GameServer
 			}
 			weapon[ "kizuna_skill_level" ] = I( weapon[ "kizuna_skill_level" ] ) + 1;
 			return Ok( "weapon", VariableWeapon( weapon ), "use_item", used );
+		}
+
+		/// <summary>
+		/// A hero's option frame (option_index from 1) takes an option of unitOptions drawn at
+		/// random, for one capsule (ring).
+		/// </summary>
+		private JsonObject SetUnitOption( Call c )
+		{
+			JsonObject unit = (JsonObject)( (JsonArray)c.State[ "units" ] ).FirstOrDefault( _u => I( _u[ "id" ] ) == c.Int( "user_unit_id" ) );
+			JsonArray frames = unit?[ "unit_option" ] as JsonArray;
+			JsonArray options = (JsonArray)m_master.Get( "game" )[ "unitOptions" ];
+			int index = c.Int( "option_index" ) - 1;
+			if( frames == null || index < 0 || index >= frames.Count || options.Count == 0 )
+			{
+				return Error( "FAILED", "Hero", "This hero has no such option frame." );
+			}
+			if( I( c.User[ "ring" ] ) < 1 )
+			{
+				return Error( "FAILED", "Capsules", "Not enough capsules." );
+			}
+			c.User[ "ring" ] = I( c.User[ "ring" ] ) - 1;
+			frames[ index ] = I( options[ Random.Shared.Next( options.Count ) ][ "id" ] );
+			return Ok( "user_unit_id", I( unit[ "id" ] ), "option_ids", frames, "ring", I( c.User[ "ring" ] ) );
 		}
 
 		/// <summary>
