@@ -132,6 +132,8 @@ namespace GameClass
 		public UnitOptionData[] unitOptions;
 		public SkillAbilityInfo[] skill_ability_datas;
 		public SoulSkillList soulSkillList = new SoulSkillList();
+		// Held for the running game only: the world map reads null stages as "none loaded yet".
+		[NonSerialized]
 		public WorldMapQuestInfo worldMapQuestInfo = new WorldMapQuestInfo();
 		public WeaponQuestInfo weaponQuestInfo = new WeaponQuestInfo();
 		public userLockStageStates[] userLockStageStates;

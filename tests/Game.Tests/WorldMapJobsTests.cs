@@ -76,7 +76,7 @@ namespace Game.Tests
 			Set(manager, "m_ui_camera", camera.GetComponent<Camera>());
 
 			game.RunUntil(() => map.stageIconManager != null && map.stageIconManager.activeStage != null, 300, "stage icons");
-			Assert.Equal(new[] { "stage101", "stage102" }, map.stageIconManager.GetAllStages().Select(icon => icon.name));
+			Assert.Equal(new[] { "stage101", "stage102", "stage901" }, map.stageIconManager.GetAllStages().Select(icon => icon.name));
 			Assert.Equal(101, map.activeStageData.id);
 		}
 
