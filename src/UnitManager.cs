@@ -171,26 +171,30 @@ public class UnitManager : BattleBehaviour
 	/// </summary>
 	public void LoadUnitPrefabs(GameClass.BattleData _battle_data)
 	{
-		foreach (string path in GetUnitPrefabABPaths(_battle_data)) {
-			if (!ResourceManager.IsOpenAB(path)) {
-				ResourceManager.OpenAB(path);
+		foreach (OKUtility.PathAndFile path_file in GetUnitPrefabPaths(_battle_data)) {
+			if (!ResourceManager.IsOpenAB(path_file.path)) {
+				ResourceManager.OpenAB(path_file.path);
 			}
 		}
 	}
 
+	/// <summary>
+	/// A unit prefab is ready when its asset bundle is open or, as ABLoader.Load looks there first,
+	/// when Resources holds it.
+	/// </summary>
 	public bool IsFinishLoadUnitPreafabs(GameClass.BattleData _battle_data)
 	{
-		foreach (string path in GetUnitPrefabABPaths(_battle_data)) {
-			if (!ResourceManager.IsOpenAB(path)) {
+		foreach (OKUtility.PathAndFile path_file in GetUnitPrefabPaths(_battle_data)) {
+			if (!ResourceManager.IsOpenAB(path_file.path) && Resources.Load(ABLoader.pathCombine(path_file.path, path_file.file), typeof(GameObject)) == null) {
 				return false;
 			}
 		}
 		return true;
 	}
 
-	private List<string> GetUnitPrefabABPaths(GameClass.BattleData _battle_data)
+	private List<OKUtility.PathAndFile> GetUnitPrefabPaths(GameClass.BattleData _battle_data)
 	{
-		List<string> paths = new List<string>();
+		List<OKUtility.PathAndFile> paths = new List<OKUtility.PathAndFile>();
 		List<string> prefab_paths = new List<string>();
 		foreach (GameClass.BattlePlayerUnit data in _battle_data.playerUnits) {
 			prefab_paths.Add(data.weaponPrefabPath);
@@ -212,8 +216,8 @@ public class UnitManager : BattleBehaviour
 		}
 		foreach (string prefab_path in prefab_paths) {
 			OKUtility.PathAndFile path_file = OKUtility.GetPathAndFile(prefab_path);
-			if (path_file != null && !paths.Contains(path_file.path)) {
-				paths.Add(path_file.path);
+			if (path_file != null) {
+				paths.Add(path_file);
 			}
 		}
 		return paths;
@@ -292,12 +296,16 @@ public class UnitManager : BattleBehaviour
 
 	/// <summary>
 	/// On a revival the units that were on the field stay where they are and the others go back
-	/// into the cannon; otherwise every unit is reset to stand-by with full HP.
+	/// into the cannon; otherwise every unit is reset to stand-by with full HP. The ship, which
+	/// Cannon.Init adds to the player units, is left to the battle manager.
 	/// </summary>
 	public void InitPlayerUnits(bool _is_revival)
 	{
 		foreach (UnitBase unit in m_player_units) {
 			TelvaTixBase player = unit as TelvaTixBase;
+			if (player == null) {
+				continue;
+			}
 			if (_is_revival) {
 				player.OnContinue(player.IsStateLiving() && !player.IsStatePlyStandBy());
 			}
@@ -550,8 +558,9 @@ public class UnitManager : BattleBehaviour
 	{
 		List<TelvaTixBase> units = new List<TelvaTixBase>();
 		foreach (UnitBase unit in m_player_units) {
-			if (unit.IsStateLiving() && !unit.IsStatePlyStandBy()) {
-				units.Add(unit as TelvaTixBase);
+			TelvaTixBase player = unit as TelvaTixBase;
+			if (player != null && player.IsStateLiving() && !player.IsStatePlyStandBy()) {
+				units.Add(player);
 			}
 		}
 		return units;
@@ -667,16 +676,17 @@ public class UnitManager : BattleBehaviour
 	}
 
 	/// <summary>
-	/// A random player unit speaks a line of the group; _voice_id tells which one (NONE when it
+	/// A random hero (not the ship) speaks a line of the group; _voice_id tells which one (NONE when it
 	/// stayed silent).
 	/// </summary>
 	public TelvaTixBase PlayRandomUnitVoice(SoundInfo.eBattleVoiceGroup _group, out VoiceSoundController.VoiceId _voice_id)
 	{
 		_voice_id = VoiceSoundController.VoiceId.NONE;
-		if (m_player_units.Count == 0) {
+		List<UnitBase> heroes = m_player_units.FindAll((UnitBase unit) => unit is TelvaTixBase);
+		if (heroes.Count == 0) {
 			return null;
 		}
-		TelvaTixBase unit = m_player_units[Random.Range(0, m_player_units.Count)] as TelvaTixBase;
+		TelvaTixBase unit = heroes[Random.Range(0, heroes.Count)] as TelvaTixBase;
 		_voice_id = unit.PlayVoice(_group);
 		return unit;
 	}

@@ -259,8 +259,8 @@ public class User : MonoBehaviour {
 	}
 	/// <summary>
 	/// Rewrites the whole file and always sets IsEnable to "true". _drop_item_data must not be
-	/// null, because GetResumeData is called on it. Difficulty, world and stage version come from
-	/// WorldMapManager, WorldMapSelectQuest and ServerCache.
+	/// null, because GetResumeData is called on it. Difficulty, world (0 for a weapon quest) and stage
+	/// version come from WorldMapManager, WorldMapSelectQuest and ServerCache.
 	/// </summary>
 	public void SaveBattleData(float _cannon_hp, int _wave,GameClass.BattleHelperUnit _help_unit, BattleDropItemData _drop_item_data, bool _is_cleared = false) {
 		Dictionary<string, string> saveDataDict = new Dictionary<string, string>();
@@ -270,7 +270,7 @@ public class User : MonoBehaviour {
 		saveDataDict[BATTLE_HELPER_UNIT] = MiniJsonWrapper.ToJson(_help_unit);
 		saveDataDict[BATTLE_DROP_ITEMS] = MiniJsonWrapper.ToJson(_drop_item_data.GetResumeData());
 		saveDataDict[BATTLE_LAST_PLAY_DIFFICULTY] = ((int)WorldMapManager.difficulty).ToString();
-		saveDataDict[BATTLE_LAST_PLAY_WORLD_ID] = WorldMapSelectQuest.data.world_id.ToString();
+		saveDataDict[BATTLE_LAST_PLAY_WORLD_ID] = (WorldMapSelectQuest.data != null ? WorldMapSelectQuest.data.world_id : 0).ToString();
 		saveDataDict[BATTLE_LAST_PLAY_STAGE_DATA_VERSION] = ServerCache.cacheGameData.worldMapQuestInfo.stage_datas_version.ToString();
 		// The cleared flag is stored as 1 or 0, not as a bool string, and the loader reads it with
 		// int.Parse.

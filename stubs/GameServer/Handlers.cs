@@ -80,8 +80,8 @@ namespace GameServer
 				{ "battle_worldmap/result_worldmap_battle", WorldMapBattleResult },
 				{ "battle_resume/get_battle", ResumeBattle },
 				{ "battle_scenario/worldmap_scenario_result", WorldMapScenarioResult },
-				{ "battle_weapon_quest/start_weapon_quest_battle", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
-				{ "battle_weapon_quest/result_weapon_quest_battle", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
+				{ "battle_weapon_quest/start_weapon_quest_battle", StartWeaponQuestBattle },
+				{ "battle_weapon_quest/result_weapon_quest_battle", WeaponQuestBattleResult },
 				{ "battle_scenario/weapon_quest_scenario_result", c => Error( "CAN_NOT_PLAY_QUEST", "Quest", "No weapon quest is open." ) },
 				{ "battle_flashback/get_battle_data", FlashbackBattle },
 				{ "battle_debug/debug_quest_battle", DebugQuestBattle },
@@ -782,8 +782,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// GameClass.BattlePlayerUnit of a weapon and its unit; the master weapon's "battle" part adds
-		/// the moves (speed, range, special motion).
+		/// GameClass.BattlePlayerUnit of a weapon and its unit (hp, attack and defence in thousandths); the
+		/// master weapon's "battle" part adds the moves (speed, range, special motion).
 		/// </summary>
 		private JsonObject PlayerUnit( JsonObject weapon, JsonObject unit )
 		{
@@ -804,13 +804,14 @@ namespace GameServer
 				[ "category" ] = I( weapon[ "category" ] ),
 				[ "gender" ] = I( weapon[ "gender" ] ),
 				[ "arcana_type" ] = I( weapon[ "arcana_type" ] ),
-				[ "hp" ] = I( weapon[ "hp_max" ] ),
-				[ "attack" ] = I( weapon[ "atk_max" ] ),
-				[ "defence" ] = I( weapon[ "def_max" ] ),
+				[ "hp" ] = I( weapon[ "hp_max" ] ) * 1000,
+				[ "attack" ] = I( weapon[ "atk_max" ] ) * 1000,
+				[ "defence" ] = I( weapon[ "def_max" ] ) * 1000,
 				[ "anima_cost" ] = I( weapon[ "anima_cost" ] ),
 				[ "search_target_type" ] = I( weapon[ "search_target_type" ] ),
 				[ "atk_element_type" ] = I( weapon[ "atk_element_type" ] ),
 				[ "atk_element_rate" ] = weapon[ "atk_element_rate" ]?.DeepClone(),
+				[ "weaponPrefabPath" ] = "Units/" + (string)weapon[ "data_name" ] + "/" + (string)weapon[ "data_name" ],
 				[ "weaponPrefabABPath" ] = "Units/" + (string)weapon[ "data_name" ],
 				[ "weaponPrefabABName" ] = (string)weapon[ "data_name" ],
 				[ "weaponIconABPath" ] = "IconUnit/Weapon/NAtlas/" + (string)weapon[ "data_name" ],
@@ -1019,15 +1020,7 @@ namespace GameServer
 			int unit_exp = win ? I( quest[ "add_unit_exp" ] ) : 0;
 			int gold = win ? I( quest[ "reward_money" ] ) : 0;
 
-			JsonArray result_units = new JsonArray();
-			JsonArray units = (JsonArray)c.State[ "units" ];
-			foreach( JsonObject unit in units.Cast<JsonObject>().Where( _u => unit_ids.Contains( I( _u[ "id" ] ) ) ) )
-			{
-				JsonObject before = (JsonObject)unit.DeepClone();
-				unit[ "exp" ] = I( unit[ "exp" ] ) + unit_exp;
-				unit[ "level" ] = Math.Min( Math.Max( 1, I( unit[ "level_max" ] ) ), UnitLevel( I( unit[ "exp" ] ) ) );
-				result_units.Add( new JsonObject { [ "before" ] = before, [ "after" ] = unit.DeepClone(), [ "before_exp_bar_rate" ] = 0 } );
-			}
+			JsonArray result_units = AddUnitExp( c, unit_ids, unit_exp );
 			c.User[ "money" ] = I( c.User[ "money" ] ) + gold;
 
 			JsonArray drops = new JsonArray();
@@ -1062,6 +1055,23 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The sortied units gain the exp: GameClass.BattleResultUnit (before and after) of each.
+		/// </summary>
+		private JsonArray AddUnitExp( Call c, int[] unit_ids, int unit_exp )
+		{
+			JsonArray result_units = new JsonArray();
+			JsonArray units = (JsonArray)c.State[ "units" ];
+			foreach( JsonObject unit in units.Cast<JsonObject>().Where( _u => unit_ids.Contains( I( _u[ "id" ] ) ) ) )
+			{
+				JsonObject before = (JsonObject)unit.DeepClone();
+				unit[ "exp" ] = I( unit[ "exp" ] ) + unit_exp;
+				unit[ "level" ] = Math.Min( Math.Max( 1, I( unit[ "level_max" ] ) ), UnitLevel( I( unit[ "exp" ] ) ) );
+				result_units.Add( new JsonObject { [ "before" ] = before, [ "after" ] = unit.DeepClone(), [ "before_exp_bar_rate" ] = 0 } );
+			}
+			return result_units;
+		}
+
+		/// <summary>
 		/// The level reached with a total exp, from the unit level table of Data/game.json.
 		/// </summary>
 		private int UnitLevel( int exp )
@@ -1082,6 +1092,98 @@ namespace GameServer
 			return Ok( "user_belongings", VariableUser( c ), "new_quest_data", variable, "firstClearRewardFlag", first_clear,
 				"next_playable_quest_ui_id", NextPlayableQuest( c, I( quest[ "mode" ] ) ), "new_stage_data", stages,
 				"join_unit", new JsonArray(), "join_weapon", new JsonArray() );
+		}
+
+		/// <summary>
+		/// A weapon quest of Data/game.json (GameClass.WeaponQuestInfo.WeaponQuest keys); its progress
+		/// is kept with the world map's, by weapon_quest_id.
+		/// </summary>
+		private JsonObject WeaponQuest( int weapon_quest_id )
+		{
+			JsonArray quests = (JsonArray)m_master.Get( "game" )[ "weaponQuestInfo" ][ "weaponQuests" ];
+			return (JsonObject)quests.FirstOrDefault( _q => I( _q[ "weapon_quest_id" ] ) == weapon_quest_id );
+		}
+
+		private JsonObject StartWeaponQuestBattle( Call c )
+		{
+			int weapon_quest_id = c.Int( "weapon_quest_id" );
+			JsonObject quest = WeaponQuest( weapon_quest_id );
+			if( quest == null || I( quest[ "quest_battle_id" ] ) == 0 || !(bool)quest[ "enable_flag" ] )
+			{
+				return Error( "CAN_NOT_PLAY_QUEST", "Quest", "This quest can't be played." );
+			}
+			UpdateGenki( c );
+			int need = I( quest[ "need_stamina" ] );
+			int genki = I( c.User[ "genki_point" ] );
+			if( genki < need )
+			{
+				return Error( "STAMINA_SHORTAGE", "Stamina", "Not enough stamina." );
+			}
+			if( genki >= I( c.User[ "genki_point_max" ] ) )
+			{
+				c.State[ "genki_time" ] = UnixNow();
+			}
+			c.User[ "genki_point" ] = genki - need;
+			UpdateGenki( c );
+
+			int quest_battle_id = I( quest[ "quest_battle_id" ] );
+			JsonObject battle = NewBattle( c, 0, quest_battle_id, m_master.Battle( quest_battle_id.ToString() ) ?? new JsonObject() );
+			c.State[ "battle" ][ "weapon_quest_id" ] = weapon_quest_id;
+			battle[ "is_cleared" ] = IsQuestCleared( c, weapon_quest_id ) ? 1 : 0;
+			return Ok( "deck_id", c.State[ "battle" ][ "deck_id" ], "helper_user_id", c.Int( "helper_user_id" ), "quest_battle_id", quest_battle_id,
+				"weapon_quest_id", weapon_quest_id, "genki", I( c.User[ "genki_point" ] ), "genki_time", I( c.User[ "genki_elapsed_time" ] ),
+				"battle_data", battle, "continue_cost", ContinueCost() );
+		}
+
+		/// <summary>
+		/// Ends the weapon quest's battle: a win gives the units exp, the quest's gold and clears it
+		/// (missions as reported), returned as a ServerCache.VariableWeaponQuest.
+		/// </summary>
+		private JsonObject WeaponQuestBattleResult( Call c )
+		{
+			JsonObject battle = c.State[ "battle" ] as JsonObject;
+			int weapon_quest_id = c.Int( "weapon_quest_id" );
+			JsonObject quest = WeaponQuest( weapon_quest_id );
+			if( battle == null || quest == null || I( battle[ "weapon_quest_id" ] ) != weapon_quest_id )
+			{
+				return Error( "FAILED", "Battle", "This battle was not started." );
+			}
+			c.State[ "battle" ] = null;
+			bool win = c.Flag( "is_win" );
+			int unit_exp = win ? I( quest[ "add_unit_exp" ] ) : 0;
+			int gold = win ? I( quest[ "reward_money" ] ) : 0;
+			JsonArray result_units = AddUnitExp( c, IntList( c.Str( "user_unit_ids" ) ), unit_exp );
+			c.User[ "money" ] = I( c.User[ "money" ] ) + gold;
+
+			JsonObject variable = null;
+			if( win )
+			{
+				JsonObject progress = Progress( c, weapon_quest_id );
+				if( progress == null )
+				{
+					progress = new JsonObject { [ "is_cleared" ] = 0, [ "win_play_count" ] = 0 };
+					c.State[ "quests" ][ weapon_quest_id.ToString() ] = progress;
+				}
+				variable = new JsonObject { [ "weapon_quest_id" ] = weapon_quest_id, [ "is_cleared_before" ] = I( progress[ "is_cleared" ] ), [ "is_first_clear" ] = I( progress[ "is_cleared" ] ) == 0 };
+				bool all = true;
+				for( int m = 1; m <= 3; m++ )
+				{
+					bool before = (bool?)progress[ "is_cleared_mission" + m ] == true;
+					bool done = before || c.Flag( "is_clear_mission" + m );
+					variable[ "is_cleared_mission" + m + "_before" ] = before;
+					variable[ "is_cleared_mission" + m ] = done;
+					progress[ "is_cleared_mission" + m ] = done;
+					all &= done;
+				}
+				progress[ "is_cleared" ] = all ? 2 : 1;
+				progress[ "win_play_count" ] = I( progress[ "win_play_count" ] ) + 1;
+				variable[ "is_cleared" ] = I( progress[ "is_cleared" ] );
+				variable[ "win_play_count" ] = I( progress[ "win_play_count" ] );
+			}
+			UpdateGenki( c );
+			return Ok( "battleResultUser", c.User, "battleResultUnits", result_units, "dropItemInfo", new JsonArray(), "unitExp", unit_exp,
+				"userGold", gold, "new_item_list", new JsonObject { [ "userItems" ] = new JsonArray() }, "selled_money", 0,
+				"new_weapon_quest_data", variable, "scenario", null );
 		}
 
 		#endregion

@@ -707,7 +707,8 @@ namespace UnityEngine
 		}
 
 		// As the engine's serializer does, a serialised field of an array, List or [Serializable] class type
-		// is never null on a new component or ScriptableObject: it gets an empty value.
+		// is never null on a new component or ScriptableObject: it gets an empty value, also inside a
+		// [Serializable] value that is already set.
 		internal static void FillSerializedFields(object o, int depth)
 		{
 			if (depth > 3) return;
@@ -715,10 +716,12 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					Type ft = f.FieldType;
-					if (f.GetValue(o) != null || ft == typeof(string) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft) || !IsSerialized(f)) continue;
-					object v = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft, true);
+					if (ft == typeof(string) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft) || !IsSerialized(f)) continue;
+					object v = f.GetValue(o);
+					bool set = v != null;
+					if (!set) v = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft, true);
 					if (!ft.IsArray && !(v is IList)) FillSerializedFields(v, depth + 1);
-					f.SetValue(o, v);
+					if (!set) f.SetValue(o, v);
 				}
 		}
 

@@ -1,0 +1,418 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Battle jobs on the stand-ins: a world-map battle started from the deck popup, run through the
+	/// battle screen (whose prefab and art the test builds as the host would) up to the fight, a won
+	/// battle's result posted, and a weapon quest started and ended.
+	/// </summary>
+	[Collection("Engine")]
+	public class BattleJobsTests
+	{
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		static T Field<T>(object _target, string _name, T _value)
+		{
+			System.Type type = _target.GetType();
+			while (type.GetField(_name, Private) == null)
+			{
+				type = type.BaseType;
+			}
+			type.GetField(_name, Private).SetValue(_target, _value);
+			return _value;
+		}
+
+		/// <summary>A child at the path below the parent, made with the parts missing.</summary>
+		static GameObject Child(GameObject _parent, string _path)
+		{
+			Transform t = _parent.transform;
+			foreach (string name in _path.Split('/'))
+			{
+				Transform next = t.Find(name);
+				if (next == null)
+				{
+					next = new GameObject(name).transform;
+					next.parent = t;
+				}
+				t = next;
+			}
+			return t.gameObject;
+		}
+
+		static T Add<T>(GameObject _parent, string _path) where T : Component
+		{
+			return Child(_parent, _path).AddComponent<T>();
+		}
+
+		static void Widgets<T>(GameObject _parent, params string[] _paths) where T : Component
+		{
+			foreach (string path in _paths)
+			{
+				Add<T>(_parent, path);
+			}
+		}
+
+		static GameObject Tagged(GameObject _parent, string _path, string _tag)
+		{
+			GameObject go = Child(_parent, _path);
+			go.tag = _tag;
+			return go;
+		}
+
+		/// <summary>A component on the blank placeholder the engine gives for a prefab that is not here, as the prefab holds it.</summary>
+		static T Prefab<T>(string _path, System.Type _loaded_as) where T : Component
+		{
+			GameObject prefab = (GameObject)Resources.Load(_path, _loaded_as);
+			return prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
+		}
+
+		static T Prefab<T>(string _path) where T : Component
+		{
+			return Prefab<T>(_path, typeof(GameObject));
+		}
+
+		/// <summary>A unit's model as its prefab holds it: the animator, the animation events' receiver and a body.</summary>
+		static GameObject UnitModel<T>(string _path, float _radius) where T : EventReceiverUnit
+		{
+			Prefab<Animator>(_path);
+			Prefab<CircleCollider2D>(_path).radius = _radius;
+			return Prefab<T>(_path).gameObject;
+		}
+
+		/// <summary>A gauge's front and trailing bars.</summary>
+		static T Gauge<T>(T _gauge) where T : BattleGauge
+		{
+			Field(_gauge, "m_sprt_gauge_front", Add<UISprite>(_gauge.gameObject, "Front"));
+			Field(_gauge, "m_sprt_gauge_center", Add<UISprite>(_gauge.gameObject, "Center"));
+			return _gauge;
+		}
+
+		static void HpBarPrefab(string _path)
+		{
+			Field(Gauge(Prefab<HpBar>(_path)), "m_gauge_sprite_name_list", new System.Collections.Generic.List<string> { "Gauge" });
+		}
+
+		/// <summary>A hero's button of the battle's footer.</summary>
+		static void UnitButtonPrefab()
+		{
+			BattleUnitButton button = Prefab<BattleUnitButton>("Prefabs/UI/BattleUnitButton");
+			GameObject b = button.gameObject;
+			b.AddComponent<Animator>();
+			button.obj_char = new[] { Child(b, "Pivot/Character_Standby"), Child(b, "Pivot/Character_Battle") };
+			Add<UISprite>(b, "Pivot/Character_Standby/CostGauge/Gauge");
+			button.spr_weapon = new[] { Add<UISprite>(b, "Pivot/Weapon0"), Add<UISprite>(b, "Pivot/Weapon1") };
+			button.spr_weapon_sub = new[] { Add<UISprite>(b, "Pivot/Sub0/Weapon"), Add<UISprite>(b, "Pivot/Sub1/Weapon") };
+			button.spr_weapon_white = Add<UISprite>(b, "Pivot/WeaponWhite");
+			button.artsPointCount = Add<UILabel>(b, "Pivot/ArtsPoint");
+			button.classLevel = Add<UILabel>(b, "Pivot/ClassLevel");
+			button.elementTitle = Add<UILabel>(b, "Pivot/Element/Title");
+			button.elementSprite = Add<UISprite>(b, "Pivot/Element/Icon");
+			button.elementPercent = Add<UILabel>(b, "Pivot/Element/Percent");
+			button.elementUp = Child(b, "Pivot/Element/Up");
+			Widgets<UILabel>(b, "Pivot/Standby/Cost/Lbl1_Cost", "Pivot/Character_Standby/Unit/Lbl1_PenaltyCost");
+			Widgets<UISprite>(b, "Pivot/Character_Standby/Unit/UnitButtonActive", "Pivot/Character_Battle/Unit/UnitButtonActive", "Pivot/Standby/StandbyIcon",
+				"Pivot/Character_Standby/Unit/UnitFrame/Frame", "Pivot/Character_Battle/Unit/UnitFrame/Frame");
+			Add<UIGrid>(b, "Pivot/NeedSkillEnergy");
+			foreach (string part in new[] { "Pivot/Standby/Cost/CostupIcon", "Pivot/Standby/Cost/CostdownIcon", "Pivot/Standby/Cost/Icon", "Pivot/Standby/Friend", "Pivot/Standby/Cannon", "Pivot/Standby/Ground", "Pivot/Background/Cannon", "Pivot/Background/Ground" })
+			{
+				Child(b, part);
+			}
+		}
+
+		/// <summary>The art the battle loads, as its prefabs hold it (the art itself is not here).</summary>
+		static void BuildBattlePrefabs()
+		{
+			UnitButtonPrefab();
+			Prefab<TutorialSerif>("Ui/Tutorial/Prefab/TutorialSerif");
+			Prefab<BattleCannonEntryEffect>(OKUtility.PATH_CANNON_ENTRY_EFFECT_PREFAB);
+			GameObject energy = Prefab<JobEnergy>("Prefabs/Battle/JobEnergy").gameObject;
+			energy.AddComponent<TweenScale>();
+			Widgets<UISprite>(energy, "Sprite", "SpriteBlack", "SpriteWhite");
+			Add<TweenAlpha>(energy, "SpriteWhite");
+			GameObject ship = UnitModel<EventReceiverCannon>("Ship/Ship_0001/Ship_0001", 150f);
+			foreach (string part in new[] { "Center/Body/Damage_Lv1", "Center/Body/Damage_Lv2", "Center/Body/Damage_Lv3", "Center/FirePoint" })
+			{
+				Child(ship, part);
+			}
+			foreach (string hero in new[] { "Weapon_1011", "Weapon_1021", "Weapon_1031" })
+			{
+				UnitModel<EventReceiverPlayer>("Units/" + hero + "/" + hero, 40f);
+			}
+			UnitModel<EventReceiverEnemyZako>("Enemies/Enemy_0501/Enemy_0501", 40f);
+			UnitModel<EventReceiverEnemyZako>("Enemies/Enemy_0601/Enemy_0601", 80f);
+			Child(Prefab<Transform>("BtlBg/Stage_0101/Stage_0101").gameObject, "PanelStageNear");
+			Child(Prefab<Transform>("Eff/Eff_Shadow01").gameObject, "Shadow").AddComponent<SpriteRenderer>();
+			CannonControl control = Prefab<CannonControl>("Prefabs/Battle/CannonControl", typeof(Object));
+			control.activated = Child(control.gameObject, "Activated");
+			control.deactivatedLeft = Child(control.gameObject, "DeactivatedLeft");
+			control.deactivatedRight = Child(control.gameObject, "DeactivatedRight");
+			control.overall = Child(control.gameObject, "Overall");
+			control.m_direction = Child(control.gameObject, "Direction").transform;
+			foreach (string bar in new[] { OKUtility.PATH_HP_BAR_S_PREFAB, OKUtility.PATH_HP_BAR_M_PREFAB, OKUtility.PATH_HP_BAR_BOSS_PREFAB, OKUtility.PATH_HP_BAR_CANNON_PREFAB })
+			{
+				HpBarPrefab(bar);
+			}
+		}
+
+		/// <summary>
+		/// The host's part: the battle screen's objects, as its prefab ("Scenes/Battle", not here) holds
+		/// them, built under the blank root that SceneManager loaded.
+		/// </summary>
+		static void BuildBattleScene(SceneManager _scene_manager)
+		{
+			// Parts of the global scene the battle uses: the tap effect and the cut-in camera.
+			Tagged(_scene_manager.gameObject, "TapEffect", "TapEffect").AddComponent<TapEffect>();
+			Child(Tagged(_scene_manager.gameObject, "CutinCamera", "CutinCamera"), "Effects");
+			_scene_manager.gameObject.AddComponent<ResourceABLoadList>();
+			BuildBattlePrefabs();
+
+			// Built inactive and then woken together, as a prefab's objects are.
+			GameObject root = _scene_manager.sceneRootObject;
+			root.SetActive(false);
+			root.tag = "SceneRoot";
+			_scene_manager.sceneRoot = root.AddComponent<SceneRoot>();
+			root.AddComponent<Preloader>();
+			root.AddComponent<AnimaManager>();
+			root.AddComponent<CutinManager>();
+			root.AddComponent<EntryEnemyManager>();
+			root.AddComponent<BattleLoader>();
+			GameObject camera = Tagged(root, "CameraRoot/MainCamera", "MainCamera");
+			camera.AddComponent<Camera>();
+			camera.AddComponent<Animator>();
+			camera.AddComponent<BattleCamera>();
+			GameObject field = Child(root, "BattleField");
+			Tagged(field, "UnitManager", "UnitManager").AddComponent<UnitManager>();
+			Tagged(field, "StageBackground", "StageBackgroundManager").AddComponent<StageBackgroundManager>();
+			Tagged(field, "BattleEffects", "BattleEffects").AddComponent<BattleEffectGenerator>();
+			Tagged(field, "BattleShells", "BattleShells").AddComponent<UnitShellManager>();
+			Child(field, "CannonMock/UnitImage");
+			Child(field, "CannonMock/Bottom");
+			Add<BallisticIndicator>(field, "CannonMock/BallisticIndicator");
+			Child(field, "CannonMock").AddComponent<Cannon>();
+			Child(root, "SMCutinArea").AddComponent<SMCutinManager>();
+			Add<Camera>(root, "Camera(10)UI");
+			GameObject ui = Tagged(root, "Camera(10)UI/BattleUI", "BattleUI");
+			ui.AddComponent<BattleUI>();
+			ui.AddComponent<BattleUIEffect>();
+			Child(ui, "BattleResult").AddComponent<BattleResultManager>().gameObject.SetActive(false);
+			GameObject talk = Child(ui, "BattleScenario");
+			foreach (string side in new[] { "Right/ScenarioFrame", "Left/ScenarioFrame" })
+			{
+				Add<Animator>(talk, side);
+				Widgets<UILabel>(talk, side + "/Pivot/Lbl1_Name", side + "/Pivot/Lbl1_Text");
+				Add<UISprite>(talk, side + "/Pivot/Attach/Icon/Sprite");
+			}
+			talk.AddComponent<BattleTalkController>();
+			talk.AddComponent<BattleTalkManager>();
+			Child(ui, "BattleCall").AddComponent<Animator>();
+			Child(ui, "HeaderUI");
+			Child(ui, "FooterTopUI");
+			Child(ui, "FooterUI/UnitButtons/Attach");
+			Child(ui, "FooterUI/CannonUnitButtons/Attach");
+			Child(ui, "Induction/InductionPos");
+			Child(ui, "Induction/InductionPos_2");
+			Add<DragNavigation>(ui, "Induction");
+			Child(ui, "ButtonPause");
+			Child(ui, "ButtonSpeedUpVisual");
+			Field(ui.GetComponent<BattleUI>(), "m_mask", Add<SpriteRenderer>(ui, "Mask"));
+			DropItemCounter counter = Add<DropItemCounter>(ui, "HeaderUI/CollectItems/Items");
+			Field(counter, "m_label_gold", Add<UILabel>(counter.gameObject, "Gold"));
+			Field(counter, "m_label_treasure", Add<UILabel>(counter.gameObject, "Treasure"));
+			Field(counter, "m_label_item", Add<UILabel>(counter.gameObject, "Item"));
+			SoulSkillButton soul = Add<SoulSkillButton>(ui, "FooterUI/SoulButton");
+			Field(soul, "m_buttonObj", Child(soul.gameObject, "Button"));
+			Field(soul, "m_attachObj", Child(soul.gameObject, "Attach"));
+			GameObject navi = Child(ui, "UseSkillNavigation");
+			Add<UILabel>(navi, "Transform/Button/YesButton/Lbl1_Title");
+			Add<UIButton>(navi, "Transform/Button/YesButton");
+			Add<UISprite>(navi, "Transform/BackGround/BackGround");
+			navi.AddComponent<UseSkillNavigation>();
+			GameObject cannon_mode = Child(ui, "CannonMode");
+			Add<UISprite>(cannon_mode, "Transform/BarFront");
+			foreach (string part in new[] { "Transform/BarBack", "Transform/Frame", "Transform/Button" })
+			{
+				Child(cannon_mode, part);
+			}
+			cannon_mode.AddComponent<UICannonMode>();
+			CallCharacter call = Add<CallCharacter>(ui, "CallCharacter");
+			Field(call, "m_animatior", call.gameObject.AddComponent<Animator>());
+			Field(call, "m_main", Child(call.gameObject, "Main").transform);
+			Anima anima = Add<Anima>(ui, "FooterUI/Anima");
+			Field(root.GetComponent<AnimaManager>(), "m_anima_disp_object", anima);
+			Add<UILabel>(anima.gameObject, "Count");
+			Add<UILabel>(anima.gameObject, "Label");
+			Gauge(Add<AnimaBar>(anima.gameObject, "AnimaGage"));
+			Add<UISprite>(anima.gameObject, "AnimaGage/GageFore");
+			Child(anima.gameObject, "Effect/GenerationEther");
+			Child(anima.gameObject, "Effect/ConsumptionEther");
+			GameObject pool = Tagged(ui, "FooterUI/JobEnergyPool", "BattleJobEnergyPool");
+			JobEnergyPool energy = pool.AddComponent<JobEnergyPool>();
+			Field(energy, "m_anima_tank_obj", Child(pool, "Transform/Anima"));
+			Add<Animator>(pool, "Transform/Anima");
+			Add<UISprite>(pool, "Transform/Anima/Background/Button/Sprite");
+			Add<UISprite>(pool, "Transform/Generator");
+			Child(pool, "Transform/Grid");
+			Child(pool, "Transform/Background/FullCountEffect");
+			Child(pool, "Transform/PoolFull");
+			root.AddComponent<BattleManager>();
+			root.SetActive(true);
+		}
+
+		/// <summary>The world map's part: the stages and quests of world 1, and the quest chosen.</summary>
+		static GameClass.Quest ChooseQuest(LoggedInGame _game, int _quest_ui_id)
+		{
+			ServerManager.GetStageData stages = ServerManagerSingleton<ServerManager.GetStageData>.instance;
+			stages.Request(GlobalObject.Instance.user_guid, 1, null);
+			_game.RunUntil(stages.IsFinished, 100, "stage data");
+			stages.Reflection();
+			WorldMapDataGetter getter = new WorldMapDataGetter();
+			getter.RequestGetQuestDataByStage(101, GameClass.Quest.eBattleDifficultyMode.NORMAL);
+			_game.RunUntil(() => { getter.Update(); return !getter.IsNeedWait(); }, 100, "quest data");
+			GameClass.Quest quest = GameClass.WorldMapQuestInfo.FindQuest(_quest_ui_id);
+			WorldMapSelectQuest.Change(quest, true, false, true);
+			ServerCache.battleDataParams.quest_type = ServerCache.BattleStartData.eType.WORLDMAP_QUEST;
+			ServerCache.battleDataParams.quest_ui_id = quest.quest_ui_id;
+			return quest;
+		}
+
+		/// <summary>
+		/// The deck popup, shown on the world map with the first deck chosen (its deck list is the deck
+		/// screen's part); the player presses its start button.
+		/// </summary>
+		static void PressStartBattle(SceneManager _scene_manager)
+		{
+			_scene_manager.sceneRootObject = new GameObject("WorldMap");
+			_scene_manager.sceneRootObject.transform.parent = _scene_manager.GetComponentInChildren<UIRoot>().transform;
+			_scene_manager.sceneRoot = _scene_manager.sceneRootObject.AddComponent<SceneRoot>();
+			GameObject popup_object = Child(_scene_manager.sceneRootObject, "PopupSelectDeck");
+			Child(popup_object, "Paint");
+			popup_object.AddComponent<Animator>();
+			PopupSelectDeck popup = popup_object.AddComponent<PopupSelectDeck>();
+			Field(popup, "m_scroll_object", popup_object.AddComponent<ScrollObject>());
+			Field(popup, "m_state", PopupController.eState.OPEN_DONE);
+			popup.OnPressStartBattle();
+		}
+
+		/// <summary>
+		/// Lets the requests in flight end (the stamina timer asks the server after stamina is spent),
+		/// so that the next test's login does not meet one.
+		/// </summary>
+		static void Settle(LoggedInGame _game)
+		{
+			_game.RunUntil(() => !CWww.IsConnecting(), 100, "requests ended");
+		}
+
+		[Fact]
+		public void Won_world_map_battle_posts_its_result_into_the_cache()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			GameClass.Quest quest = ChooseQuest(game, 10101);
+			// The deck popup's start request, as it sends it.
+			ServerManager.WorldMapBattleCheckStart start = ServerManager.WorldMapBattleCheckStart.instance;
+			start.Request(GlobalObject.Instance.user_guid, ServerCache.battleDataParams);
+			game.RunUntil(start.IsFinished, 100, "battle start");
+			start.Reflection();
+			int money = ServerCache.cacheUserData.money;
+			int[] unit_ids = ServerCache.cacheGameData.decks[0].userUnitIds;
+
+			// The won battle's result, as the result screen posts it (BattleResultServerControl).
+			BattleResultManager.BattleResultNeedData won = new BattleResultManager.BattleResultNeedData(GlobalObject.Instance.user_guid, true, null, quest.quest_ui_id, unit_ids, 1, 1, true, false, false);
+			ServerManager.WorldMapBattleResult result = ServerManager.WorldMapBattleResult.instance;
+			result.RequestDontAnim(GlobalObject.Instance.user_guid, ServerCache.battleStartData.quest_ui_id, won);
+			game.RunUntil(result.IsFinished, 100, "battle result");
+			Assert.True(result.isSuccess);
+			result.Reflection();
+
+			Assert.Equal(money + 100, ServerCache.cacheUserData.money);
+			Assert.Equal(6, ServerCache.cacheGameData.itemInfo.CountItem(2001));
+			Assert.Equal(50, System.Array.Find(ServerCache.cacheGameData.userUnits, u => u.id == unit_ids[0]).exp);
+			Assert.True(quest.isCleared);
+			Settle(game);
+		}
+
+		[Fact]
+		public void Weapon_quest_starts_from_the_deck_popup_and_posts_its_result()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			ServerManager.GetWeaponQuest quests = ServerManager.GetWeaponQuest.instance;
+			quests.Request(new[] { 1011 });
+			game.RunUntil(quests.IsFinished, 100, "weapon quests");
+			quests.Reflection();
+			// Chosen on the class-up screen, as PopupSelectQuestEvolution does.
+			GameClass.WeaponQuestInfo.WeaponQuest quest = ServerCache.cacheGameData.weaponQuestInfo.FindQuest(101101);
+			WorldMapSelectQuest.Change(quest, true);
+			ServerCache.battleDataParams.quest_type = ServerCache.BattleStartData.eType.WEAPON_QUEST;
+			ServerCache.battleDataParams.weapon_quest_id = quest.weapon_quest_id;
+			int genki = ServerCache.cacheUserData.genki_point;
+			SceneManager scene_manager = SceneManager.Search();
+			PressStartBattle(scene_manager);
+			game.RunUntil(() => BlinderPanel.instance.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
+			Assert.Equal(genki - 5, ServerCache.cacheUserData.genki_point);
+			Assert.Equal(ServerCache.BattleStartData.eType.WEAPON_QUEST, ServerCache.battleStartData.quest_type);
+			Assert.Equal(3, ServerCache.battleStartData.battle_data.playerUnits.Length);
+
+			int money = ServerCache.cacheUserData.money;
+			BattleResultManager.BattleResultNeedData won = new BattleResultManager.BattleResultNeedData(GlobalObject.Instance.user_guid, true, null, 0, ServerCache.cacheGameData.decks[0].userUnitIds, 1, 1, true, true, true);
+			ServerManager.WeaponQuestBattleResult result = ServerManager.WeaponQuestBattleResult.instance;
+			result.RequestDontAnim(GlobalObject.Instance.user_guid, ServerCache.battleStartData.weapon_quest_id, won);
+			game.RunUntil(result.IsFinished, 100, "weapon quest result");
+			Assert.True(result.isSuccess);
+			result.Reflection();
+			Assert.Equal(money + 80, ServerCache.cacheUserData.money);
+			Assert.True(ServerCache.cacheGameData.weaponQuestInfo.FindQuest(101101).isCleared);
+			Settle(game);
+		}
+
+		[Fact]
+		public void World_map_battle_from_the_deck_popup_loads_its_heroes_and_boss_and_they_meet()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			// A player past the first battle's tutorial (that tutorial is its own job).
+			ServerCache.cacheGameData.tutorial.flag |= 1L << (int)Tutorial.eFlags.BATTLE_DESC1;
+			ChooseQuest(game, 10101);
+			SceneManager scene_manager = SceneManager.Search();
+			PressStartBattle(scene_manager);
+
+			// The blinder's closing clip ends with the change of screen (its event, fired here).
+			BlinderPanel blinder = BlinderPanel.instance;
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
+			blinder.OnCloseEnd();
+			game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "Battle", 100, "battle screen");
+			BuildBattleScene(scene_manager);
+			BattleManager manager = scene_manager.sceneRootObject.GetComponent<BattleManager>();
+			EngineHost.Step(2);
+			EngineHost.ThrowExceptions = true;
+			try
+			{
+				game.RunUntil(() => manager.state == BattleManager.eState.BATTLE, 300, "battle under way");
+				UnitManager units = manager.unitManager;
+				TelvaTixBase knight = (TelvaTixBase)units.playerUnits.Find(u => u.unitId == 101);
+				Assert.Equal(900f, knight.lifeHpMax, 3);
+				Assert.Equal(300f, knight.attackPower, 3);
+				Assert.Contains(units.waveTargetEnemies, e => e.isBoss);
+
+				// The player taps the knight's button: the ship takes him and its drop clip puts him
+				// on the field (the clip's spawn event, fired here).
+				manager.battleUI.FindUnitButton(knight).OnClick();
+				game.RunUntil(() => !knight.IsStatePlyStandBy(), 100, "knight in the ship");
+				units.cannonUnit.GetComponentInChildren<EventReceiverCannon>().OnSpawnUnit();
+				game.RunUntil(() => knight.IsAttacking() && units.enemyUnits.Exists(e => e.IsAttacking()), 2000, "knight and enemies fighting");
+
+				// What a won wave and a continue do with the player units, the ship among them.
+				units.InitPlayerUnits(true);
+				Assert.NotNull(units.IsTherePlayerUnit(knight.uId));
+				units.AllPlayerUnitsDelightForce();
+				EngineHost.Step();
+				Assert.True(knight.IsStateDelight());
+				Settle(game);
+			}
+			finally
+			{
+				EngineHost.ThrowExceptions = false;
+			}
+		}
+	}
+}
