@@ -707,8 +707,8 @@ namespace UnityEngine
 		}
 
 		// As the engine's serializer does, a serialised field of an array, List or [Serializable] class type
-		// is never null on a new component or ScriptableObject: it gets an empty value, also inside a class
-		// value its field initialiser made.
+		// is never null on a new component or ScriptableObject: it gets an empty value, also inside a
+		// [Serializable] value that is already set.
 		internal static void FillSerializedFields(object o, int depth)
 		{
 			if (depth > 3) return;
