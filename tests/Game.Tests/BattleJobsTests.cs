@@ -296,15 +296,6 @@ namespace Game.Tests
 			popup.OnPressStartBattle();
 		}
 
-		/// <summary>
-		/// Lets the requests in flight end (the stamina timer asks the server after stamina is spent),
-		/// so that the next test's login does not meet one.
-		/// </summary>
-		static void Settle(LoggedInGame _game)
-		{
-			_game.RunUntil(() => !CWww.IsConnecting(), 100, "requests ended");
-		}
-
 		[Fact]
 		public void Won_world_map_battle_posts_its_result_into_the_cache()
 		{
@@ -330,7 +321,6 @@ namespace Game.Tests
 			Assert.Equal(6, ServerCache.cacheGameData.itemInfo.CountItem(2001));
 			Assert.Equal(50, System.Array.Find(ServerCache.cacheGameData.userUnits, u => u.id == unit_ids[0]).exp);
 			Assert.True(quest.isCleared);
-			Settle(game);
 		}
 
 		[Fact]
@@ -363,7 +353,6 @@ namespace Game.Tests
 			result.Reflection();
 			Assert.Equal(money + 80, ServerCache.cacheUserData.money);
 			Assert.True(ServerCache.cacheGameData.weaponQuestInfo.FindQuest(101101).isCleared);
-			Settle(game);
 		}
 
 		[Fact]
@@ -407,8 +396,7 @@ namespace Game.Tests
 				units.AllPlayerUnitsDelightForce();
 				EngineHost.Step();
 				Assert.True(knight.IsStateDelight());
-				Settle(game);
-			}
+				}
 			finally
 			{
 				EngineHost.ThrowExceptions = false;

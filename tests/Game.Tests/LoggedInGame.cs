@@ -31,8 +31,10 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(condition, maxFrames), what + " not reached in " + maxFrames + " frames");
 		}
 
+		/// <summary>Lets the requests in flight end first, so that the next test's login meets none.</summary>
 		public void Dispose()
 		{
+			EngineHost.RunUntil(() => !CWww.IsConnecting(), 100);
 			GameServer.Server.Stop();
 			EngineHost.Reset();
 			try { Directory.Delete(DataDir, true); } catch (IOException) { }
