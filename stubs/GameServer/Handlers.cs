@@ -627,16 +627,19 @@ namespace GameServer
 			bool is_sub = c.Flag( "is_sub" );
 			int level = I( building[ "level" ] ), level_sub = I( building[ "level_sub" ] );
 			int town_level = I( town[ "user_town" ][ "level" ] );
+			int type = I( TownStatic()[ "town_buildings" ].AsArray().FirstOrDefault( _b => I( _b[ "id" ] ) == building_id )?[ "type" ] );
+			// A production building (type 1) raises its speed and count together: its popup shows the
+			// row of the next level_sub and its sub_need_exp.
+			bool by_sub = is_sub || type == 1;
 			JsonNode next = ( (JsonArray)TownStatic()[ "town_buildings_level_params" ] ).FirstOrDefault( _p => I( _p[ "building_id" ] ) == building_id
-				&& I( _p[ "level" ] ) == ( is_sub ? level : level + 1 ) && I( _p[ "level_sub" ] ) == ( is_sub ? level_sub + 1 : 0 ) );
+				&& I( _p[ "level" ] ) == ( is_sub ? level : level + 1 ) && I( _p[ "level_sub" ] ) == ( by_sub ? level_sub + 1 : 0 ) );
 			if( next == null || I( next[ is_sub ? "sub_release_town_level" : "release_town_level" ] ) > town_level )
 			{
 				return Error( "LIMIT_OVER", "Town", "The building can't be raised further yet." );
 			}
 			// The level's need is paid as the client's levelup popup shows it: rings for a workshop
 			// (type 2), else the warehouse's materials (flowers for a type 1 building other than 1).
-			int need = I( next[ is_sub ? "sub_need_exp" : "need_exp" ] );
-			int type = I( TownStatic()[ "town_buildings" ].AsArray().FirstOrDefault( _b => I( _b[ "id" ] ) == building_id )?[ "type" ] );
+			int need = I( next[ by_sub ? "sub_need_exp" : "need_exp" ] );
 			List<JsonNode> stored = type == 2 ? new List<JsonNode>() : town[ "user_town_storage_items" ].AsArray()
 				.Where( _s => I( _s[ "item_production_type" ] ) == ( type == 1 && building_id != 1 ? 1 : 2 ) ).ToList();
 			if( ( type == 2 ? I( c.User[ "ring" ] ) : stored.Sum( _s => I( _s[ "item_count" ] ) ) ) < need )
