@@ -297,13 +297,14 @@ public class UnitManager : BattleBehaviour
 	/// <summary>
 	/// On a revival the units that were on the field stay where they are and the others go back
 	/// into the cannon; otherwise every unit is reset to stand-by with full HP. The ship, which
-	/// Cannon.Init adds to the player units, is left to the battle manager.
+	/// Cannon.Init adds to the player units, is set up again without a new model.
 	/// </summary>
 	public void InitPlayerUnits(bool _is_revival)
 	{
 		foreach (UnitBase unit in m_player_units) {
 			TelvaTixBase player = unit as TelvaTixBase;
 			if (player == null) {
+				((Cannon)unit).Init(false);
 				continue;
 			}
 			if (_is_revival) {

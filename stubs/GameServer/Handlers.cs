@@ -101,7 +101,7 @@ namespace GameServer
 				{ "user/check_serial_code", CheckSerialCode },
 				{ "user_deck/set_decks", SetDecks },
 				// units and weapons
-				{ "unit/get_weapon_levelup_material_datas", c => Ok( "weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", m_master.Get( "game" )[ "weaponLevelTable" ][ "levels" ][ "weapon_materials" ] ) },
+				{ "unit/get_weapon_levelup_material_datas", c => Ok( "weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", WeaponSoulMaterials() ) },
 				{ "weapon_reinforce/level_up", WeaponLevelUp },
 				{ "weapon_reinforce/tutorial_level_up", WeaponLevelUp },
 				{ "weapon/check_newmark", c => { JsonObject w = FindUserWeaponByMaster( c, c.Int( "weapon_id" ) ); if( w != null ) w[ c.Str( "target" ) == "town" ? "is_checked_town" : "is_checked" ] = true; return Ok(); } },
@@ -1085,7 +1085,16 @@ namespace GameServer
 				"new_quest_data", variable, "new_stage_data", stages, "cannon_data", new JsonArray(),
 				"next_playable_quest_ui_id", win ? NextPlayableQuest( c, mode ) : quest_ui_id,
 				"join_unit", new JsonArray(), "join_weapon", new JsonArray(), "scenario", null, "review_display_count", 0,
-				"weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", new JsonArray() );
+				"weaponLevelTable", m_master.Get( "game" )[ "weaponLevelTable" ], "weaponSoulMaterials", WeaponSoulMaterials() );
+		}
+
+		/// <summary>
+		/// The level table's soul materials (WeaponLevelTable.WeaponMaterials rows), which the client
+		/// puts in place of the table's own.
+		/// </summary>
+		private JsonNode WeaponSoulMaterials()
+		{
+			return m_master.Get( "game" )[ "weaponLevelTable" ][ "levels" ][ "weapon_materials" ];
 		}
 
 		/// <summary>

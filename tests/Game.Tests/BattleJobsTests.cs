@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -6,11 +7,11 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Battle jobs on the stand-ins: a world-map battle started from the deck popup, run through the
-	/// battle screen (whose prefab and art the test builds as the host would) up to the fight, a won
-	/// battle's result posted, and a weapon quest started and ended.
+	/// battle screen (whose prefab, art and clips' events the test gives as the host would) to a won
+	/// battle's posted result or a lost battle's continue, and a weapon quest started and ended.
 	/// </summary>
 	[Collection("Engine")]
-	public class BattleJobsTests
+	public class BattleJobsTests : System.IDisposable
 	{
 		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
@@ -74,12 +75,20 @@ namespace Game.Tests
 			return Prefab<T>(_path, typeof(GameObject));
 		}
 
-		/// <summary>A unit's model as its prefab holds it: the animator, the animation events' receiver and a body.</summary>
-		static GameObject UnitModel<T>(string _path, float _radius) where T : EventReceiverUnit
+		/// <summary>
+		/// A unit's model as its prefab holds it: the animator, the animation events' receiver, a body
+		/// that takes hits and, for a unit that strikes, the hit collider its attack clips open.
+		/// </summary>
+		static GameObject UnitModel<T>(string _path, float _radius, bool _strikes = true) where T : EventReceiverUnit
 		{
 			Prefab<Animator>(_path);
-			Prefab<CircleCollider2D>(_path).radius = _radius;
-			return Prefab<T>(_path).gameObject;
+			GameObject model = Prefab<T>(_path).gameObject;
+			Add<CircleCollider2D>(model, "DmgCannonBullet").radius = _radius;
+			if (_strikes)
+			{
+				Add<CircleCollider2D>(model, "AtkBattleNormal").radius = _radius * 2f;
+			}
+			return model;
 		}
 
 		/// <summary>A gauge's front and trailing bars.</summary>
@@ -132,7 +141,7 @@ namespace Game.Tests
 			energy.AddComponent<TweenScale>();
 			Widgets<UISprite>(energy, "Sprite", "SpriteBlack", "SpriteWhite");
 			Add<TweenAlpha>(energy, "SpriteWhite");
-			GameObject ship = UnitModel<EventReceiverCannon>("Ship/Ship_0001/Ship_0001", 150f);
+			GameObject ship = UnitModel<EventReceiverCannon>("Ship/Ship_0001/Ship_0001", 150f, false);
 			foreach (string part in new[] { "Center/Body/Damage_Lv1", "Center/Body/Damage_Lv2", "Center/Body/Damage_Lv3", "Center/FirePoint" })
 			{
 				Child(ship, part);
@@ -157,6 +166,29 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The result screen, as its prefab holds it: the win and the loss parts and the result's sender.</summary>
+		static void BuildResultScreen(GameObject _result)
+		{
+			_result.SetActive(false);
+			_result.AddComponent<BattleResultServerControl>();
+			BattleResultManager manager = _result.AddComponent<BattleResultManager>();
+			BattleResultWin win = Field(manager, "m_result_win", Add<BattleResultWin>(_result, "Win"));
+			GameObject w = win.gameObject;
+			Field(win, "m_anm_logo", Add<Animator>(w, "Logo"));
+			Field(win, "m_obj_get_result", Child(w, "GetResult"));
+			Field(win, "m_next_button", Add<UIButton>(w, "NextButton"));
+			Field(win, "m_label_quest_title", Add<UILabel>(w, "QuestTitle"));
+			Field(win, "m_unit_level_up", Add<BattleResultUnitLevelUp>(w, "LevelUp"));
+			Field(win, "m_mission", Add<BattleResultWinMission>(w, "GetResult/Mission"));
+			Field(win, "m_get_gold", Add<BattleResultWinGetGold>(w, "GetResult/Gold"));
+			Field(win, "m_get_treasure", Add<BattleResultWinGetTreasure>(w, "GetResult/Treasure"));
+			Field(win, "m_result_title", Child(w, "Title").transform);
+			Field(win, "m_play_time", Add<UILabel>(w, "PlayTime"));
+			BattleResultLose lose = Field(manager, "m_result_lose", Add<BattleResultLose>(_result, "Lose"));
+			Field(lose, "m_anm_logo", Add<Animator>(lose.gameObject, "Logo"));
+			Field(lose, "m_next_button", Add<UIButton>(lose.gameObject, "NextButton"));
+		}
+
 		/// <summary>
 		/// The host's part: the battle screen's objects, as its prefab ("Scenes/Battle", not here) holds
 		/// them, built under the blank root that SceneManager loaded.
@@ -167,6 +199,7 @@ namespace Game.Tests
 			Tagged(_scene_manager.gameObject, "TapEffect", "TapEffect").AddComponent<TapEffect>();
 			Child(Tagged(_scene_manager.gameObject, "CutinCamera", "CutinCamera"), "Effects");
 			_scene_manager.gameObject.AddComponent<ResourceABLoadList>();
+			_scene_manager.gameObject.AddComponent<PopupListManager>();
 			BuildBattlePrefabs();
 
 			// Built inactive and then woken together, as a prefab's objects are.
@@ -197,7 +230,7 @@ namespace Game.Tests
 			GameObject ui = Tagged(root, "Camera(10)UI/BattleUI", "BattleUI");
 			ui.AddComponent<BattleUI>();
 			ui.AddComponent<BattleUIEffect>();
-			Child(ui, "BattleResult").AddComponent<BattleResultManager>().gameObject.SetActive(false);
+			BuildResultScreen(Child(ui, "BattleResult"));
 			GameObject talk = Child(ui, "BattleScenario");
 			foreach (string side in new[] { "Right/ScenarioFrame", "Left/ScenarioFrame" })
 			{
@@ -296,31 +329,138 @@ namespace Game.Tests
 			popup.OnPressStartBattle();
 		}
 
+		/// <summary>
+		/// The events the units' clips carry (the clips are art, not here), fired as the engine would
+		/// while the game's own states play a motion: an attack opens its hit collider (collision 1) a
+		/// third into the motion and closes it (0) at two thirds; the ship's drop puts the hero down.
+		/// </summary>
+		class ClipEvents : MonoBehaviour
+		{
+			public UnitManager units;
+			readonly System.Collections.Generic.Dictionary<Animator, float> m_times = new System.Collections.Generic.Dictionary<Animator, float>();
+
+			static bool Crossed(float _from, float _to, float _at) { return _from < _at && _to >= _at; }
+
+			void LateUpdate()
+			{
+				foreach (UnitBase unit in units.playerUnits.Concat(units.enemyUnits))
+				{
+					EventReceiverUnit receiver = unit.GetComponentInChildren<EventReceiverUnit>();
+					Animator animator = receiver.GetComponent<Animator>();
+					AnimatorStateInfo motion = animator.GetCurrentAnimatorStateInfo(0);
+					float time = motion.normalizedTime, before;
+					if (!m_times.TryGetValue(animator, out before) || before > time)
+					{
+						before = -1f;
+					}
+					m_times[animator] = time;
+					if (motion.IsName("Ship_Drop") && Crossed(before, time, 0.5f))
+					{
+						((EventReceiverCannon)receiver).OnSpawnUnit();
+					}
+					if (motion.IsName("Btl_Atk01_Loop") || motion.IsName("Btl_Atk"))
+					{
+						if (Crossed(before, time, 0.3f)) receiver.OnNormalAttackColliderEnable(new AnimationEvent { intParameter = 1 });
+						if (Crossed(before, time, 0.6f)) receiver.OnNormalAttackColliderEnable(new AnimationEvent { intParameter = 0 });
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// A player past the first battle's tutorial picks quest 1-1 and presses the deck popup's start;
+		/// the blinder's closing clip ends with the change of screen (its event, fired here), the host
+		/// builds the battle screen, and the battle runs until it is under way.
+		/// </summary>
+		static BattleManager StartBattle(LoggedInGame _game)
+		{
+			ServerCache.cacheGameData.tutorial.flag |= 1L << (int)Tutorial.eFlags.BATTLE_DESC1;
+			ChooseQuest(_game, 10101);
+			SceneManager scene_manager = SceneManager.Search();
+			PressStartBattle(scene_manager);
+			BlinderPanel blinder = BlinderPanel.instance;
+			_game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
+			blinder.OnCloseEnd();
+			_game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "Battle", 100, "battle screen");
+			BuildBattleScene(scene_manager);
+			BattleManager manager = scene_manager.sceneRootObject.GetComponent<BattleManager>();
+			manager.gameObject.AddComponent<ClipEvents>().units = manager.unitManager;
+			EngineHost.Step(2);
+			EngineHost.ThrowExceptions = true;
+			_game.RunUntil(() => manager.state == BattleManager.eState.BATTLE, 300, "battle under way");
+			return manager;
+		}
+
+		/// <summary>Exceptions of the game are logged again, as the other tests expect.</summary>
+		public void Dispose()
+		{
+			EngineHost.ThrowExceptions = false;
+		}
+
 		[Fact]
-		public void Won_world_map_battle_posts_its_result_into_the_cache()
+		public void World_map_battle_from_the_deck_popup_is_won_and_posts_its_result()
 		{
 			using LoggedInGame game = new LoggedInGame();
-			GameClass.Quest quest = ChooseQuest(game, 10101);
-			// The deck popup's start request, as it sends it.
-			ServerManager.WorldMapBattleCheckStart start = ServerManager.WorldMapBattleCheckStart.instance;
-			start.Request(GlobalObject.Instance.user_guid, ServerCache.battleDataParams);
-			game.RunUntil(start.IsFinished, 100, "battle start");
-			start.Reflection();
 			int money = ServerCache.cacheUserData.money;
-			int[] unit_ids = ServerCache.cacheGameData.decks[0].userUnitIds;
+			int drops = ServerCache.cacheGameData.itemInfo.CountItem(2001);
+			BattleManager manager = StartBattle(game);
+			UnitManager units = manager.unitManager;
+			TelvaTixBase knight = (TelvaTixBase)units.playerUnits.Find(u => u.unitId == 101);
+			Assert.Equal(900f, knight.lifeHpMax, 3);
+			Assert.Equal(300f, knight.attackPower, 3);
+			UnitEnemyBase boss = units.waveTargetEnemies.Find(e => e.isBoss);
 
-			// The won battle's result, as the result screen posts it (BattleResultServerControl).
-			BattleResultManager.BattleResultNeedData won = new BattleResultManager.BattleResultNeedData(GlobalObject.Instance.user_guid, true, null, quest.quest_ui_id, unit_ids, 1, 1, true, false, false);
-			ServerManager.WorldMapBattleResult result = ServerManager.WorldMapBattleResult.instance;
-			result.RequestDontAnim(GlobalObject.Instance.user_guid, ServerCache.battleStartData.quest_ui_id, won);
-			game.RunUntil(result.IsFinished, 100, "battle result");
-			Assert.True(result.isSuccess);
-			result.Reflection();
+			// The player taps the knight's button: the ship takes him and drops him on the field.
+			manager.battleUI.FindUnitButton(knight).OnClick();
+			game.RunUntil(() => manager.state == BattleManager.eState.RESULT_FIX, 3000, "battle won");
+			Assert.True(boss.lifeHp <= 0);
+			Assert.True(knight.lifeHp < knight.lifeHpMax);
 
+			// The result screen posts the win and reflects the answer; the weapons' soul materials stay.
+			game.RunUntil(BattleResultServerControl.IsSuccess, 300, "result posted");
+			Assert.NotEmpty(ServerCache.cacheGameData.weaponLevelTable.levels.weapon_materials);
 			Assert.Equal(money + 100, ServerCache.cacheUserData.money);
-			Assert.Equal(6, ServerCache.cacheGameData.itemInfo.CountItem(2001));
-			Assert.Equal(50, System.Array.Find(ServerCache.cacheGameData.userUnits, u => u.id == unit_ids[0]).exp);
-			Assert.True(quest.isCleared);
+			Assert.Equal(drops + 1, ServerCache.cacheGameData.itemInfo.CountItem(2001));
+			Assert.Equal(50, System.Array.Find(ServerCache.cacheGameData.userUnits, u => u.id == knight.m_player_data.id).exp);
+			Assert.True(GameClass.WorldMapQuestInfo.FindQuest(10101).isCleared);
+		}
+
+		/// <summary>The continue popup's prefab (Popup/PopupBattleContinue): its buttons, counts and drop list.</summary>
+		static void ContinuePopupPrefab()
+		{
+			PopupBattleContinue popup = Prefab<PopupBattleContinue>("Popup/PopupBattleContinue");
+			GameObject p = popup.gameObject;
+			p.AddComponent<UIPanel>();
+			p.AddComponent<Animator>();
+			Field(popup, "m_button_yes", Add<UIButton>(p, "TransformObject/Yes"));
+			Add<UILabel>(p, "TransformObject/Yes/Lbl1_Count");
+			Field(popup, "m_button_no", Add<UIButton>(p, "TransformObject/No"));
+			Field(popup, "m_parent_item", Add<UIGrid>(p, "TransformObject/Items"));
+			Widgets<UILabel>(p, "TransformObject/Coin/Lbl1_Coin", "TransformObject/Orb/Lbl1_Orb");
+		}
+
+		[Fact]
+		public void Lost_battle_offers_continue_and_the_continue_revives_the_units()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			ContinuePopupPrefab();
+			int jewels = ServerCache.cacheUserData.jewel;
+			BattleManager manager = StartBattle(game);
+			UnitManager units = manager.unitManager;
+
+			// No hero is sent: the enemies reach the ship and sink it.
+			game.RunUntil(() => manager.state == BattleManager.eState.RESULT_FIX, 3000, "battle lost");
+			Assert.True(units.cannonUnit.isDeadEnd);
+			PopupBattleContinue popup = null;
+			game.RunUntil(() => (popup = PopupListManager.instance.activePopup as PopupBattleContinue) != null && popup.state == PopupController.eState.OPEN_DONE, 300, "continue offered");
+
+			// The player continues: the jewels are spent and the battle goes on with the ship revived.
+			UICamera.Click(popup.transform.Find("TransformObject/Yes").gameObject);
+			game.RunUntil(() => manager.state == BattleManager.eState.BATTLE, 300, "battle resumed");
+			Assert.Equal(jewels - ServerCache.battleStartData.continue_cost, ServerCache.cacheUserData.jewel);
+			Assert.False(units.cannonUnit.isDeadEnd);
+			Assert.Equal(units.cannonUnit.lifeHpMax, units.cannonUnit.lifeHp);
+			Assert.True(units.cannonUnit.IsCanSpwanUnit());
 		}
 
 		[Fact]
@@ -353,54 +493,6 @@ namespace Game.Tests
 			result.Reflection();
 			Assert.Equal(money + 80, ServerCache.cacheUserData.money);
 			Assert.True(ServerCache.cacheGameData.weaponQuestInfo.FindQuest(101101).isCleared);
-		}
-
-		[Fact]
-		public void World_map_battle_from_the_deck_popup_loads_its_heroes_and_boss_and_they_meet()
-		{
-			using LoggedInGame game = new LoggedInGame();
-			// A player past the first battle's tutorial (that tutorial is its own job).
-			ServerCache.cacheGameData.tutorial.flag |= 1L << (int)Tutorial.eFlags.BATTLE_DESC1;
-			ChooseQuest(game, 10101);
-			SceneManager scene_manager = SceneManager.Search();
-			PressStartBattle(scene_manager);
-
-			// The blinder's closing clip ends with the change of screen (its event, fired here).
-			BlinderPanel blinder = BlinderPanel.instance;
-			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
-			blinder.OnCloseEnd();
-			game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "Battle", 100, "battle screen");
-			BuildBattleScene(scene_manager);
-			BattleManager manager = scene_manager.sceneRootObject.GetComponent<BattleManager>();
-			EngineHost.Step(2);
-			EngineHost.ThrowExceptions = true;
-			try
-			{
-				game.RunUntil(() => manager.state == BattleManager.eState.BATTLE, 300, "battle under way");
-				UnitManager units = manager.unitManager;
-				TelvaTixBase knight = (TelvaTixBase)units.playerUnits.Find(u => u.unitId == 101);
-				Assert.Equal(900f, knight.lifeHpMax, 3);
-				Assert.Equal(300f, knight.attackPower, 3);
-				Assert.Contains(units.waveTargetEnemies, e => e.isBoss);
-
-				// The player taps the knight's button: the ship takes him and its drop clip puts him
-				// on the field (the clip's spawn event, fired here).
-				manager.battleUI.FindUnitButton(knight).OnClick();
-				game.RunUntil(() => !knight.IsStatePlyStandBy(), 100, "knight in the ship");
-				units.cannonUnit.GetComponentInChildren<EventReceiverCannon>().OnSpawnUnit();
-				game.RunUntil(() => knight.IsAttacking() && units.enemyUnits.Exists(e => e.IsAttacking()), 2000, "knight and enemies fighting");
-
-				// What a won wave and a continue do with the player units, the ship among them.
-				units.InitPlayerUnits(true);
-				Assert.NotNull(units.IsTherePlayerUnit(knight.uId));
-				units.AllPlayerUnitsDelightForce();
-				EngineHost.Step();
-				Assert.True(knight.IsStateDelight());
-				}
-			finally
-			{
-				EngineHost.ThrowExceptions = false;
-			}
 		}
 	}
 }
