@@ -1,7 +1,7 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -13,46 +13,11 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class BattleJobsTests : System.IDisposable
 	{
-		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-		static T Field<T>(object _target, string _name, T _value)
-		{
-			System.Type type = _target.GetType();
-			while (type.GetField(_name, Private) == null)
-			{
-				type = type.BaseType;
-			}
-			type.GetField(_name, Private).SetValue(_target, _value);
-			return _value;
-		}
-
-		/// <summary>A child at the path below the parent, made with the parts missing.</summary>
-		static GameObject Child(GameObject _parent, string _path)
-		{
-			Transform t = _parent.transform;
-			foreach (string name in _path.Split('/'))
-			{
-				Transform next = t.Find(name);
-				if (next == null)
-				{
-					next = new GameObject(name).transform;
-					next.parent = t;
-				}
-				t = next;
-			}
-			return t.gameObject;
-		}
-
-		static T Add<T>(GameObject _parent, string _path) where T : Component
-		{
-			return Child(_parent, _path).AddComponent<T>();
-		}
-
 		static void Widgets<T>(GameObject _parent, params string[] _paths) where T : Component
 		{
 			foreach (string path in _paths)
 			{
-				Add<T>(_parent, path);
+				Child<T>(_parent, path);
 			}
 		}
 
@@ -83,10 +48,10 @@ namespace Game.Tests
 		{
 			Prefab<Animator>(_path);
 			GameObject model = Prefab<T>(_path).gameObject;
-			Add<CircleCollider2D>(model, "DmgCannonBullet").radius = _radius;
+			Child<CircleCollider2D>(model, "DmgCannonBullet").radius = _radius;
 			if (_strikes)
 			{
-				Add<CircleCollider2D>(model, "AtkBattleNormal").radius = _radius * 2f;
+				Child<CircleCollider2D>(model, "AtkBattleNormal").radius = _radius * 2f;
 			}
 			return model;
 		}
@@ -94,14 +59,14 @@ namespace Game.Tests
 		/// <summary>A gauge's front and trailing bars.</summary>
 		static T Gauge<T>(T _gauge) where T : BattleGauge
 		{
-			Field(_gauge, "m_sprt_gauge_front", Add<UISprite>(_gauge.gameObject, "Front"));
-			Field(_gauge, "m_sprt_gauge_center", Add<UISprite>(_gauge.gameObject, "Center"));
+			Set(_gauge, "m_sprt_gauge_front", Child<UISprite>(_gauge.gameObject, "Front"));
+			Set(_gauge, "m_sprt_gauge_center", Child<UISprite>(_gauge.gameObject, "Center"));
 			return _gauge;
 		}
 
 		static void HpBarPrefab(string _path)
 		{
-			Field(Gauge(Prefab<HpBar>(_path)), "m_gauge_sprite_name_list", new System.Collections.Generic.List<string> { "Gauge" });
+			Set(Gauge(Prefab<HpBar>(_path)), "m_gauge_sprite_name_list", new System.Collections.Generic.List<string> { "Gauge" });
 		}
 
 		/// <summary>A hero's button of the battle's footer.</summary>
@@ -111,20 +76,20 @@ namespace Game.Tests
 			GameObject b = button.gameObject;
 			b.AddComponent<Animator>();
 			button.obj_char = new[] { Child(b, "Pivot/Character_Standby"), Child(b, "Pivot/Character_Battle") };
-			Add<UISprite>(b, "Pivot/Character_Standby/CostGauge/Gauge");
-			button.spr_weapon = new[] { Add<UISprite>(b, "Pivot/Weapon0"), Add<UISprite>(b, "Pivot/Weapon1") };
-			button.spr_weapon_sub = new[] { Add<UISprite>(b, "Pivot/Sub0/Weapon"), Add<UISprite>(b, "Pivot/Sub1/Weapon") };
-			button.spr_weapon_white = Add<UISprite>(b, "Pivot/WeaponWhite");
-			button.artsPointCount = Add<UILabel>(b, "Pivot/ArtsPoint");
-			button.classLevel = Add<UILabel>(b, "Pivot/ClassLevel");
-			button.elementTitle = Add<UILabel>(b, "Pivot/Element/Title");
-			button.elementSprite = Add<UISprite>(b, "Pivot/Element/Icon");
-			button.elementPercent = Add<UILabel>(b, "Pivot/Element/Percent");
+			Child<UISprite>(b, "Pivot/Character_Standby/CostGauge/Gauge");
+			button.spr_weapon = new[] { Child<UISprite>(b, "Pivot/Weapon0"), Child<UISprite>(b, "Pivot/Weapon1") };
+			button.spr_weapon_sub = new[] { Child<UISprite>(b, "Pivot/Sub0/Weapon"), Child<UISprite>(b, "Pivot/Sub1/Weapon") };
+			button.spr_weapon_white = Child<UISprite>(b, "Pivot/WeaponWhite");
+			button.artsPointCount = Child<UILabel>(b, "Pivot/ArtsPoint");
+			button.classLevel = Child<UILabel>(b, "Pivot/ClassLevel");
+			button.elementTitle = Child<UILabel>(b, "Pivot/Element/Title");
+			button.elementSprite = Child<UISprite>(b, "Pivot/Element/Icon");
+			button.elementPercent = Child<UILabel>(b, "Pivot/Element/Percent");
 			button.elementUp = Child(b, "Pivot/Element/Up");
 			Widgets<UILabel>(b, "Pivot/Standby/Cost/Lbl1_Cost", "Pivot/Character_Standby/Unit/Lbl1_PenaltyCost");
 			Widgets<UISprite>(b, "Pivot/Character_Standby/Unit/UnitButtonActive", "Pivot/Character_Battle/Unit/UnitButtonActive", "Pivot/Standby/StandbyIcon",
 				"Pivot/Character_Standby/Unit/UnitFrame/Frame", "Pivot/Character_Battle/Unit/UnitFrame/Frame");
-			Add<UIGrid>(b, "Pivot/NeedSkillEnergy");
+			Child<UIGrid>(b, "Pivot/NeedSkillEnergy");
 			foreach (string part in new[] { "Pivot/Standby/Cost/CostupIcon", "Pivot/Standby/Cost/CostdownIcon", "Pivot/Standby/Cost/Icon", "Pivot/Standby/Friend", "Pivot/Standby/Cannon", "Pivot/Standby/Ground", "Pivot/Background/Cannon", "Pivot/Background/Ground" })
 			{
 				Child(b, part);
@@ -140,7 +105,7 @@ namespace Game.Tests
 			GameObject energy = Prefab<JobEnergy>("Prefabs/Battle/JobEnergy").gameObject;
 			energy.AddComponent<TweenScale>();
 			Widgets<UISprite>(energy, "Sprite", "SpriteBlack", "SpriteWhite");
-			Add<TweenAlpha>(energy, "SpriteWhite");
+			Child<TweenAlpha>(energy, "SpriteWhite");
 			GameObject ship = UnitModel<EventReceiverCannon>("Ship/Ship_0001/Ship_0001", 150f, false);
 			foreach (string part in new[] { "Center/Body/Damage_Lv1", "Center/Body/Damage_Lv2", "Center/Body/Damage_Lv3", "Center/FirePoint" })
 			{
@@ -172,21 +137,21 @@ namespace Game.Tests
 			_result.SetActive(false);
 			_result.AddComponent<BattleResultServerControl>();
 			BattleResultManager manager = _result.AddComponent<BattleResultManager>();
-			BattleResultWin win = Field(manager, "m_result_win", Add<BattleResultWin>(_result, "Win"));
+			BattleResultWin win = Set(manager, "m_result_win", Child<BattleResultWin>(_result, "Win"));
 			GameObject w = win.gameObject;
-			Field(win, "m_anm_logo", Add<Animator>(w, "Logo"));
-			Field(win, "m_obj_get_result", Child(w, "GetResult"));
-			Field(win, "m_next_button", Add<UIButton>(w, "NextButton"));
-			Field(win, "m_label_quest_title", Add<UILabel>(w, "QuestTitle"));
-			Field(win, "m_unit_level_up", Add<BattleResultUnitLevelUp>(w, "LevelUp"));
-			Field(win, "m_mission", Add<BattleResultWinMission>(w, "GetResult/Mission"));
-			Field(win, "m_get_gold", Add<BattleResultWinGetGold>(w, "GetResult/Gold"));
-			Field(win, "m_get_treasure", Add<BattleResultWinGetTreasure>(w, "GetResult/Treasure"));
-			Field(win, "m_result_title", Child(w, "Title").transform);
-			Field(win, "m_play_time", Add<UILabel>(w, "PlayTime"));
-			BattleResultLose lose = Field(manager, "m_result_lose", Add<BattleResultLose>(_result, "Lose"));
-			Field(lose, "m_anm_logo", Add<Animator>(lose.gameObject, "Logo"));
-			Field(lose, "m_next_button", Add<UIButton>(lose.gameObject, "NextButton"));
+			Set(win, "m_anm_logo", Child<Animator>(w, "Logo"));
+			Set(win, "m_obj_get_result", Child(w, "GetResult"));
+			Set(win, "m_next_button", Child<UIButton>(w, "NextButton"));
+			Set(win, "m_label_quest_title", Child<UILabel>(w, "QuestTitle"));
+			Set(win, "m_unit_level_up", Child<BattleResultUnitLevelUp>(w, "LevelUp"));
+			Set(win, "m_mission", Child<BattleResultWinMission>(w, "GetResult/Mission"));
+			Set(win, "m_get_gold", Child<BattleResultWinGetGold>(w, "GetResult/Gold"));
+			Set(win, "m_get_treasure", Child<BattleResultWinGetTreasure>(w, "GetResult/Treasure"));
+			Set(win, "m_result_title", Child(w, "Title").transform);
+			Set(win, "m_play_time", Child<UILabel>(w, "PlayTime"));
+			BattleResultLose lose = Set(manager, "m_result_lose", Child<BattleResultLose>(_result, "Lose"));
+			Set(lose, "m_anm_logo", Child<Animator>(lose.gameObject, "Logo"));
+			Set(lose, "m_next_button", Child<UIButton>(lose.gameObject, "NextButton"));
 		}
 
 		/// <summary>
@@ -223,10 +188,10 @@ namespace Game.Tests
 			Tagged(field, "BattleShells", "BattleShells").AddComponent<UnitShellManager>();
 			Child(field, "CannonMock/UnitImage");
 			Child(field, "CannonMock/Bottom");
-			Add<BallisticIndicator>(field, "CannonMock/BallisticIndicator");
+			Child<BallisticIndicator>(field, "CannonMock/BallisticIndicator");
 			Child(field, "CannonMock").AddComponent<Cannon>();
 			Child(root, "SMCutinArea").AddComponent<SMCutinManager>();
-			Add<Camera>(root, "Camera(10)UI");
+			Child<Camera>(root, "Camera(10)UI");
 			GameObject ui = Tagged(root, "Camera(10)UI/BattleUI", "BattleUI");
 			ui.AddComponent<BattleUI>();
 			ui.AddComponent<BattleUIEffect>();
@@ -234,9 +199,9 @@ namespace Game.Tests
 			GameObject talk = Child(ui, "BattleScenario");
 			foreach (string side in new[] { "Right/ScenarioFrame", "Left/ScenarioFrame" })
 			{
-				Add<Animator>(talk, side);
+				Child<Animator>(talk, side);
 				Widgets<UILabel>(talk, side + "/Pivot/Lbl1_Name", side + "/Pivot/Lbl1_Text");
-				Add<UISprite>(talk, side + "/Pivot/Attach/Icon/Sprite");
+				Child<UISprite>(talk, side + "/Pivot/Attach/Icon/Sprite");
 			}
 			talk.AddComponent<BattleTalkController>();
 			talk.AddComponent<BattleTalkManager>();
@@ -247,46 +212,46 @@ namespace Game.Tests
 			Child(ui, "FooterUI/CannonUnitButtons/Attach");
 			Child(ui, "Induction/InductionPos");
 			Child(ui, "Induction/InductionPos_2");
-			Add<DragNavigation>(ui, "Induction");
+			Child<DragNavigation>(ui, "Induction");
 			Child(ui, "ButtonPause");
 			Child(ui, "ButtonSpeedUpVisual");
-			Field(ui.GetComponent<BattleUI>(), "m_mask", Add<SpriteRenderer>(ui, "Mask"));
-			DropItemCounter counter = Add<DropItemCounter>(ui, "HeaderUI/CollectItems/Items");
-			Field(counter, "m_label_gold", Add<UILabel>(counter.gameObject, "Gold"));
-			Field(counter, "m_label_treasure", Add<UILabel>(counter.gameObject, "Treasure"));
-			Field(counter, "m_label_item", Add<UILabel>(counter.gameObject, "Item"));
-			SoulSkillButton soul = Add<SoulSkillButton>(ui, "FooterUI/SoulButton");
-			Field(soul, "m_buttonObj", Child(soul.gameObject, "Button"));
-			Field(soul, "m_attachObj", Child(soul.gameObject, "Attach"));
+			Set(ui.GetComponent<BattleUI>(), "m_mask", Child<SpriteRenderer>(ui, "Mask"));
+			DropItemCounter counter = Child<DropItemCounter>(ui, "HeaderUI/CollectItems/Items");
+			Set(counter, "m_label_gold", Child<UILabel>(counter.gameObject, "Gold"));
+			Set(counter, "m_label_treasure", Child<UILabel>(counter.gameObject, "Treasure"));
+			Set(counter, "m_label_item", Child<UILabel>(counter.gameObject, "Item"));
+			SoulSkillButton soul = Child<SoulSkillButton>(ui, "FooterUI/SoulButton");
+			Set(soul, "m_buttonObj", Child(soul.gameObject, "Button"));
+			Set(soul, "m_attachObj", Child(soul.gameObject, "Attach"));
 			GameObject navi = Child(ui, "UseSkillNavigation");
-			Add<UILabel>(navi, "Transform/Button/YesButton/Lbl1_Title");
-			Add<UIButton>(navi, "Transform/Button/YesButton");
-			Add<UISprite>(navi, "Transform/BackGround/BackGround");
+			Child<UILabel>(navi, "Transform/Button/YesButton/Lbl1_Title");
+			Child<UIButton>(navi, "Transform/Button/YesButton");
+			Child<UISprite>(navi, "Transform/BackGround/BackGround");
 			navi.AddComponent<UseSkillNavigation>();
 			GameObject cannon_mode = Child(ui, "CannonMode");
-			Add<UISprite>(cannon_mode, "Transform/BarFront");
+			Child<UISprite>(cannon_mode, "Transform/BarFront");
 			foreach (string part in new[] { "Transform/BarBack", "Transform/Frame", "Transform/Button" })
 			{
 				Child(cannon_mode, part);
 			}
 			cannon_mode.AddComponent<UICannonMode>();
-			CallCharacter call = Add<CallCharacter>(ui, "CallCharacter");
-			Field(call, "m_animatior", call.gameObject.AddComponent<Animator>());
-			Field(call, "m_main", Child(call.gameObject, "Main").transform);
-			Anima anima = Add<Anima>(ui, "FooterUI/Anima");
-			Field(root.GetComponent<AnimaManager>(), "m_anima_disp_object", anima);
-			Add<UILabel>(anima.gameObject, "Count");
-			Add<UILabel>(anima.gameObject, "Label");
-			Gauge(Add<AnimaBar>(anima.gameObject, "AnimaGage"));
-			Add<UISprite>(anima.gameObject, "AnimaGage/GageFore");
+			CallCharacter call = Child<CallCharacter>(ui, "CallCharacter");
+			Set(call, "m_animatior", call.gameObject.AddComponent<Animator>());
+			Set(call, "m_main", Child(call.gameObject, "Main").transform);
+			Anima anima = Child<Anima>(ui, "FooterUI/Anima");
+			Set(root.GetComponent<AnimaManager>(), "m_anima_disp_object", anima);
+			Child<UILabel>(anima.gameObject, "Count");
+			Child<UILabel>(anima.gameObject, "Label");
+			Gauge(Child<AnimaBar>(anima.gameObject, "AnimaGage"));
+			Child<UISprite>(anima.gameObject, "AnimaGage/GageFore");
 			Child(anima.gameObject, "Effect/GenerationEther");
 			Child(anima.gameObject, "Effect/ConsumptionEther");
 			GameObject pool = Tagged(ui, "FooterUI/JobEnergyPool", "BattleJobEnergyPool");
 			JobEnergyPool energy = pool.AddComponent<JobEnergyPool>();
-			Field(energy, "m_anima_tank_obj", Child(pool, "Transform/Anima"));
-			Add<Animator>(pool, "Transform/Anima");
-			Add<UISprite>(pool, "Transform/Anima/Background/Button/Sprite");
-			Add<UISprite>(pool, "Transform/Generator");
+			Set(energy, "m_anima_tank_obj", Child(pool, "Transform/Anima"));
+			Child<Animator>(pool, "Transform/Anima");
+			Child<UISprite>(pool, "Transform/Anima/Background/Button/Sprite");
+			Child<UISprite>(pool, "Transform/Generator");
 			Child(pool, "Transform/Grid");
 			Child(pool, "Transform/Background/FullCountEffect");
 			Child(pool, "Transform/PoolFull");
@@ -324,8 +289,8 @@ namespace Game.Tests
 			Child(popup_object, "Paint");
 			popup_object.AddComponent<Animator>();
 			PopupSelectDeck popup = popup_object.AddComponent<PopupSelectDeck>();
-			Field(popup, "m_scroll_object", popup_object.AddComponent<ScrollObject>());
-			Field(popup, "m_state", PopupController.eState.OPEN_DONE);
+			Set(popup, "m_scroll_object", popup_object.AddComponent<ScrollObject>());
+			Set(popup, "m_state", PopupController.eState.OPEN_DONE);
 			popup.OnPressStartBattle();
 		}
 
@@ -432,10 +397,10 @@ namespace Game.Tests
 			GameObject p = popup.gameObject;
 			p.AddComponent<UIPanel>();
 			p.AddComponent<Animator>();
-			Field(popup, "m_button_yes", Add<UIButton>(p, "TransformObject/Yes"));
-			Add<UILabel>(p, "TransformObject/Yes/Lbl1_Count");
-			Field(popup, "m_button_no", Add<UIButton>(p, "TransformObject/No"));
-			Field(popup, "m_parent_item", Add<UIGrid>(p, "TransformObject/Items"));
+			Set(popup, "m_button_yes", Child<UIButton>(p, "TransformObject/Yes"));
+			Child<UILabel>(p, "TransformObject/Yes/Lbl1_Count");
+			Set(popup, "m_button_no", Child<UIButton>(p, "TransformObject/No"));
+			Set(popup, "m_parent_item", Child<UIGrid>(p, "TransformObject/Items"));
 			Widgets<UILabel>(p, "TransformObject/Coin/Lbl1_Coin", "TransformObject/Orb/Lbl1_Orb");
 		}
 

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -19,17 +20,6 @@ namespace Game.Tests
 		public BattleTests()
 		{
 			EngineHost.Reset();
-		}
-
-		static T Field<T>(object _target, string _name, T _value)
-		{
-			System.Type type = _target.GetType();
-			while (type.GetField(_name, Private) == null)
-			{
-				type = type.BaseType;
-			}
-			type.GetField(_name, Private).SetValue(_target, _value);
-			return _value;
 		}
 
 		static AIBrain Brain(AIElement _part, string _script)
@@ -392,8 +382,8 @@ namespace Game.Tests
 		{
 			// Ground at 0 and a hover offset of 25: the unit rises 10 a frame and stops at 25.
 			UnitEnemyZakoFuwa enemy = new GameObject("fuwa").AddComponent<UnitEnemyZakoFuwa>();
-			Field(enemy, "base_pos_y", 0f);
-			Field(enemy, "m_basic_local_position_y", 25f);
+			Set(enemy, "base_pos_y", 0f);
+			Set(enemy, "m_basic_local_position_y", 25f);
 			MethodInfo rise = typeof(UnitEnemyZakoFuwa).GetMethod("StmUpdateDownPost", Private);
 
 			List<float> heights = new List<float>();
@@ -412,8 +402,8 @@ namespace Game.Tests
 			GameObject image = new GameObject("UnitImage");
 			image.transform.parent = root.transform;
 			TelvaTixBase hero = root.AddComponent<TelvaTixBase>();
-			Field(hero, "m_transform_unit_image", image.transform);
-			Animator animator = Field(hero, "m_unit_animation", image.AddComponent<Animator>());
+			Set(hero, "m_transform_unit_image", image.transform);
+			Animator animator = Set(hero, "m_unit_animation", image.AddComponent<Animator>());
 			hero.m_player_data = new GameClass.BattlePlayerUnit();
 
 			// The enemy's body spans x 400 to 600; the hero stops 75 short of its front, at 325.
@@ -457,7 +447,7 @@ namespace Game.Tests
 			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
 			body.radius = 50f;
 			body.transform.position = new Vector3(_x, 0f, 0f);
-			Field(unit, "m_checked_colliders", new CircleCollider2D[] { body, body, body, body, body });
+			Set(unit, "m_checked_colliders", new CircleCollider2D[] { body, body, body, body, body });
 			return unit;
 		}
 
@@ -468,9 +458,9 @@ namespace Game.Tests
 			UnitScriptedBase enemy = Unit<UnitScriptedBase>(0f);
 			UnitScriptedBase.AttackTargetFilter filter = new UnitScriptedBase.AttackTargetFilter(500);
 			filter.SetRange(200, 500);
-			Field(enemy, "m_attack_filters", new List<UnitScriptedBase.AttackTargetFilter> { filter });
+			Set(enemy, "m_attack_filters", new List<UnitScriptedBase.AttackTargetFilter> { filter });
 			TelvaTixBase hero = Unit<TelvaTixBase>(-150f);
-			Field<IStateMachine>(hero, "m_fsm_unit", new StateMachine<TelvaTixBase.eState>(TelvaTixBase.eState.IDLE));
+			Set<IStateMachine>(hero, "m_fsm_unit", new StateMachine<TelvaTixBase.eState>(TelvaTixBase.eState.IDLE));
 			UnitScriptedBase.AttackTarget target = new UnitScriptedBase.AttackTarget(1);
 			target.target = hero;
 			enemy.targets.Add(target);

@@ -1,6 +1,6 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -10,39 +10,6 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class DataTablesTests
 	{
-		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-		static void Set(object _target, string _name, object _value)
-		{
-			System.Type type = _target.GetType();
-			while (type.GetField(_name, Private) == null)
-			{
-				type = type.BaseType;
-			}
-			type.GetField(_name, Private).SetValue(_target, _value);
-		}
-
-		static GameObject Node(GameObject _parent, string _name)
-		{
-			GameObject go = new GameObject(_name);
-			go.transform.parent = _parent.transform;
-			return go;
-		}
-
-		static T Child<T>(GameObject _parent, string _name) where T : Component
-		{
-			return Node(_parent, _name).AddComponent<T>();
-		}
-
-		// A popup's prefab as PopupListManager opens it: its panel, its animator and its controller.
-		static T Popup<T>() where T : PopupController
-		{
-			GameObject prefab = Resources.Load<GameObject>("Popup/" + typeof(T).Name);
-			prefab.AddComponent<UIPanel>();
-			prefab.AddComponent<Animator>();
-			return prefab.AddComponent<T>();
-		}
-
 		[Fact]
 		public void First_battle_tutorial_steps_through_its_lines()
 		{
@@ -61,25 +28,25 @@ namespace Game.Tests
 			// The serif and attention prefabs with the widgets their fields hold.
 			GameObject serif_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialSerif");
 			TutorialSerif serif = serif_prefab.AddComponent<TutorialSerif>();
-			Child<UISprite>(Node(serif_prefab, "Transform"), "Character");
+			Child<UISprite>(Child(serif_prefab, "Transform"), "Character");
 			Set(serif, "m_scenario_label", Child<UILabel>(serif_prefab, "Text"));
 			Set(serif, "m_scenario_label_dummy", Child<UILabel>(serif_prefab, "Dummy"));
 			Set(serif, "m_chara_name_label", Child<UILabel>(serif_prefab, "Name"));
-			Set(serif, "m_next_obj", Node(serif_prefab, "Next"));
+			Set(serif, "m_next_obj", Child(serif_prefab, "Next"));
 			Set(serif, "m_collider", Child<BoxCollider>(serif_prefab, "Collider"));
-			Set(serif, "m_mask", Node(serif_prefab, "Mask"));
+			Set(serif, "m_mask", Child(serif_prefab, "Mask"));
 
 			GameObject attention_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialAttention02");
 			TutorialAttention attention = attention_prefab.AddComponent<TutorialAttention>();
 			Set(attention, "m_frame", Child<UISprite>(attention_prefab, "Frame"));
 			Set(attention, "m_zwrite", Child<UITexture>(attention_prefab, "ZWrite"));
-			Set(attention, "m_attention_tap", Node(attention_prefab, "Tap"));
+			Set(attention, "m_attention_tap", Child(attention_prefab, "Tap"));
 			Set(attention, "m_attention_tap_icon", Child<UILabel>(attention_prefab, "TapIcon").gameObject);
-			Set(attention, "m_attention_simple_icon", Node(attention_prefab, "Icon"));
-			GameObject under = Node(attention_prefab, "IconUnder");
+			Set(attention, "m_attention_simple_icon", Child(attention_prefab, "Icon"));
+			GameObject under = Child(attention_prefab, "IconUnder");
 			Child<UISprite>(under, "Sprite01");
 			Set(attention, "m_attention_simple_icon_under", under);
-			Set(attention, "m_mask", Node(attention_prefab, "Mask"));
+			Set(attention, "m_mask", Child(attention_prefab, "Mask"));
 
 			game.RunUntil(() => UITutorialManager.Instance != null, 10, "tutorial manager");
 			UITutorialManager.Setup(Tutorial.eFlags.BATTLE_DESC1);
@@ -104,7 +71,7 @@ namespace Game.Tests
 			GameObject.FindWithTag("SceneManager").GetComponent<SceneManager>().sceneRoot = new GameObject("WorldMap").AddComponent<SceneRoot>();
 			new GameObject("PopupListManager").AddComponent<PopupListManager>();
 			new GameObject("ResourceABLoadList").AddComponent<ResourceABLoadList>();
-			PopupOrbShop shop = Popup<PopupOrbShop>();
+			PopupOrbShop shop = PopupPrefab<PopupOrbShop>();
 			Set(shop, "m_now_orb_count", Child<UILabel>(shop.gameObject, "OrbCount"));
 			Set(shop, "m_grid", Child<UIGrid>(shop.gameObject, "Grid"));
 			OrbShopContent content = Child<OrbShopContent>(shop.gameObject, "Content");
@@ -113,8 +80,8 @@ namespace Game.Tests
 			{
 				Set(content, label, Child<UILabel>(content.gameObject, label));
 			}
-			Set(content, "m_parent_item_icon", Node(content.gameObject, "Icon").transform);
-			PopupCommonWindow window = Popup<PopupCommonWindow>();
+			Set(content, "m_parent_item_icon", Child(content.gameObject, "Icon").transform);
+			PopupCommonWindow window = PopupPrefab<PopupCommonWindow>();
 			Set(window, "m_title", Child<UILabel>(window.gameObject, "Title"));
 			Set(window, "m_comment", Child<UILabel>(window.gameObject, "Comment"));
 

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -31,19 +32,19 @@ namespace Game.Tests
 			Deck frame = prefab.AddComponent<Deck>();
 			foreach (string grid in new[] { "m_cannon_unit_grid", "m_ground_unit_grid" })
 			{
-				typeof(Deck).GetField(grid, Private).SetValue(frame, TownJobsTests.Child(prefab, grid).transform);
+				typeof(Deck).GetField(grid, Private).SetValue(frame, Child(prefab, grid).transform);
 				for (int i = 0; i < 5; i++)
 				{
-					GameObject slot = TownJobsTests.Child(prefab, grid + "/" + i);
+					GameObject slot = Child(prefab, grid + "/" + i);
 					slot.AddComponent<UIButton>();
 					slot.AddComponent<BoxCollider>();
-					TownJobsTests.Child(slot, "HeroInfo");
-					TownJobsTests.Child(slot, "Lock");
+					Child(slot, "HeroInfo");
+					Child(slot, "Lock");
 				}
 			}
-			typeof(Deck).GetField("m_guest_unit", Private).SetValue(frame, TownJobsTests.Child(prefab, "Guest"));
-			typeof(Deck).GetField("m_label_deck_num", Private).SetValue(frame, TownJobsTests.Child(prefab, "Num").AddComponent<UILabel>());
-			typeof(Deck).GetField("m_label_deck_max_num", Private).SetValue(frame, TownJobsTests.Child(prefab, "Max").AddComponent<UILabel>());
+			typeof(Deck).GetField("m_guest_unit", Private).SetValue(frame, Child(prefab, "Guest"));
+			typeof(Deck).GetField("m_label_deck_num", Private).SetValue(frame, Child(prefab, "Num").AddComponent<UILabel>());
+			typeof(Deck).GetField("m_label_deck_max_num", Private).SetValue(frame, Child(prefab, "Max").AddComponent<UILabel>());
 			GameObject screen = new GameObject("DeckEdit");
 			screen.SetActive(false);
 			DeckEditManager manager = screen.AddComponent<DeckEditManager>();

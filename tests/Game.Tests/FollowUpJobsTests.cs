@@ -3,6 +3,7 @@ using System.Collections;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -33,15 +34,6 @@ namespace Game.Tests
 			_game.RunUntil(() => TownCamera.instance.isLoaded, 60, "town user and camera");
 		}
 
-		/// <summary>A popup's prefab with its component, the panel and the animator its opening plays.</summary>
-		static T Popup<T>(string _name) where T : Component
-		{
-			GameObject prefab = Resources.Load<GameObject>("Popup/" + _name);
-			prefab.AddComponent<UIPanel>();
-			prefab.AddComponent<Animator>();
-			return prefab.AddComponent<T>();
-		}
-
 		/// <summary>
 		/// The host's part for a prefab: each serialised widget field left empty gets a child of its name
 		/// holding that widget, itself filled the same way (parts made beforehand are kept as made).
@@ -56,7 +48,7 @@ namespace Game.Tests
 					if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(_part) as UnityEngine.Object != null
 						|| !is_object && (!typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType.IsAbstract))
 						continue;
-					GameObject child = TownJobsTests.Child(_part.gameObject, field.Name);
+					GameObject child = Child(_part.gameObject, field.Name);
 					Component made = is_object ? null : child.GetComponent(field.FieldType);
 					if (!is_object && made == null)
 					{
@@ -75,21 +67,21 @@ namespace Game.Tests
 			OpenTown(game);
 			// TownManager then has TownUnitManager load the units: the unit prefab, the spots they stand
 			// on and the resident's figure.
-			TownJobsTests.Child(Resources.Load<GameObject>("Prefabs/Units/UnitBase"), "UnitImage");
-			TownJobsTests.Child(Resources.Load<GameObject>("Town/Point/AreaPosition"), "Unit_Position_01");
+			Child(Resources.Load<GameObject>("Prefabs/Units/UnitBase"), "UnitImage");
+			Child(Resources.Load<GameObject>("Town/Point/AreaPosition"), "Unit_Position_01");
 			Resources.Load<GameObject>("Town/Units/Resident101").AddComponent<Animator>();
 			TownUnitManager.instance.Init();
 			game.RunUntil(() => TownUnitManager.instance.isLoaded, 60, "town units");
 			TownUnitManager.instance.Run();
 			// The balloon's prefab: the popup camera, and the Top and Under layouts with their labels and tails.
 			Resources.Load<GameObject>("Camera/Camera(20)Pop").AddComponent<Camera>();
-			GameObject balloon = Popup<PopupTownSerif>("PopupTownSerif").gameObject;
+			GameObject balloon = PopupPrefab<PopupTownSerif>().gameObject;
 			foreach (string layout in new[] { "Top", "Under" })
 			{
 				foreach (string label in new[] { "Lbl1_ContentDummy", "Lbl1_Content", "Lbl1_Name" })
-					TownJobsTests.Child(balloon, "TransformObject/" + layout + "/" + label).AddComponent<UILabel>();
+					Child(balloon, "TransformObject/" + layout + "/" + label).AddComponent<UILabel>();
 				foreach (string sprite in new[] { "FontFrame", "FrameTail", "FrameTail_Top" })
-					TownJobsTests.Child(balloon, "TransformObject/" + layout + "/BackGround/" + sprite).AddComponent<UISprite>();
+					Child(balloon, "TransformObject/" + layout + "/BackGround/" + sprite).AddComponent<UISprite>();
 			}
 
 			// The field's touch hits the resident: it talks (talk 1, two lines); each line is typed out
@@ -123,10 +115,10 @@ namespace Game.Tests
 			using var game = new LoggedInGame();
 			OpenTown(game);
 			// The levelup popup's prefab with its widgets, and the labels it fills for a production building.
-			PopupTownBuildingLevelup part = Popup<PopupTownBuildingLevelup>("PopupTownBuildingLevelup");
+			PopupTownBuildingLevelup part = PopupPrefab<PopupTownBuildingLevelup>();
 			Fill(part);
 			foreach (string label in new[] { "ProductionSpeed/Lbl1_Count", "ProductionSpeed/Lbl1_Next", "ProductionCount/Lbl1_Count", "ProductionCount/Lbl1_Next" })
-				TownJobsTests.Child(part.gameObject, "m_go_production_flower/" + label).AddComponent<UILabel>();
+				Child(part.gameObject, "m_go_production_flower/" + label).AddComponent<UILabel>();
 			// As the mill's menu (MenuMaterialBase) opens it: speed and count rise together, for 2 of the
 			// new user's 2 timbers.
 			PopupTownBuildingLevelup popup = PopupListManager.instance.Open<PopupTownBuildingLevelup>();
@@ -146,23 +138,23 @@ namespace Game.Tests
 		{
 			GameObject root = new GameObject("CharacterReceive");
 			root.AddComponent<ResourceABLoadList>();
-			GameObject icon = TownJobsTests.Child(root, "m_chara_receive_result/m_weapon_icon_list/m_present_weapon_icon_base");
+			GameObject icon = Child(root, "m_chara_receive_result/m_weapon_icon_list/m_present_weapon_icon_base");
 			icon.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
 			icon.AddComponent<CharaReceiveResultWeaponIcon>();
 			foreach (string screen in new[] { "m_chara_receive_result", "m_chara_receive_overlap" })
 			{
-				TownJobsTests.Child(root, screen + "/m_info_obj/Name/Lbl1_HeroName").AddComponent<UILabel>();
-				TownJobsTests.Child(root, screen).AddComponent<Animator>();
+				Child(root, screen + "/m_info_obj/Name/Lbl1_HeroName").AddComponent<UILabel>();
+				Child(root, screen).AddComponent<Animator>();
 			}
-			TownJobsTests.Child(root, "m_chara_receive_result/m_parameter_obj/Kizuna/Message").AddComponent<SkillMessage>();
-			TownJobsTests.Child(root, "m_chara_receive_result/m_parameter_obj/IconArea").AddComponent<UIGrid>();
-			TownJobsTests.Child(root, "m_chara_receive_result/Parameter/VoiceButton").AddComponent<UIButton>();
-			TownJobsTests.Child(root, "m_chara_receive_overlap/m_kizuna_level_obj/Message").AddComponent<SkillMessage>();
-			TownJobsTests.Child(root, "m_chara_receive_overlap/Status/VoiceButton").AddComponent<UIButton>();
-			TownJobsTests.Child(root, "m_chara_receive_effect/m_battle_unit_attach/UnitAttach");
-			TownJobsTests.Child(root, "m_chara_receive_effect").AddComponent<Animator>();
-			TownJobsTests.Child(root, "m_blinder").AddComponent<Animator>();
-			TownJobsTests.Child(root, "m_background_effect/m_receive_character_illust").AddComponent<Animator>();
+			Child(root, "m_chara_receive_result/m_parameter_obj/Kizuna/Message").AddComponent<SkillMessage>();
+			Child(root, "m_chara_receive_result/m_parameter_obj/IconArea").AddComponent<UIGrid>();
+			Child(root, "m_chara_receive_result/Parameter/VoiceButton").AddComponent<UIButton>();
+			Child(root, "m_chara_receive_overlap/m_kizuna_level_obj/Message").AddComponent<SkillMessage>();
+			Child(root, "m_chara_receive_overlap/Status/VoiceButton").AddComponent<UIButton>();
+			Child(root, "m_chara_receive_effect/m_battle_unit_attach/UnitAttach");
+			Child(root, "m_chara_receive_effect").AddComponent<Animator>();
+			Child(root, "m_blinder").AddComponent<Animator>();
+			Child(root, "m_background_effect/m_receive_character_illust").AddComponent<Animator>();
 			CharacterReceiveManager manager = root.AddComponent<CharacterReceiveManager>();
 			Fill(manager);
 			manager.charaReceiveResult.gameObject.SetActive(false);

@@ -1,7 +1,7 @@
 using System.Collections;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -11,16 +11,9 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class GachaInformationTests
 	{
-		const BindingFlags FIELDS = BindingFlags.NonPublic | BindingFlags.Instance;
-
 		public GachaInformationTests()
 		{
 			EngineHost.Reset();
-		}
-
-		static void Set<T>(object target, string field, object value)
-		{
-			typeof(T).GetField(field, FIELDS).SetValue(target, value);
 		}
 
 		static void Run(IEnumerator routine)
@@ -43,21 +36,21 @@ namespace Game.Tests
 		public void Gacha_detail_hides_the_pick_up_panel_when_the_next_gacha_lists_its_features_itself()
 		{
 			GachaInfoPickUp pick_up = new GameObject("PickUp").AddComponent<GachaInfoPickUp>();
-			Set<GachaInfoPickUp>(pick_up, "m_info_sprite", new GameObject("Sprite").AddComponent<UISprite>());
-			Set<GachaInfoPickUp>(pick_up, "m_character_grid", new GameObject("Grid").AddComponent<UIGrid>());
-			Set<GachaInfoPickUp>(pick_up, "m_original_character", new GameObject("Chara").AddComponent<GachaInfoPickupCharacter>());
+			Set(pick_up, "m_info_sprite", new GameObject("Sprite").AddComponent<UISprite>());
+			Set(pick_up, "m_character_grid", new GameObject("Grid").AddComponent<UIGrid>());
+			Set(pick_up, "m_original_character", new GameObject("Chara").AddComponent<GachaInfoPickupCharacter>());
 			pick_up.gameObject.SetActive(false);
 
 			GachaInformationDetailItem item = new GameObject("Detail").AddComponent<GachaInformationDetailItem>();
 			GameObject label_parts = new GameObject("LabelParts");
 			label_parts.AddComponent<UILabel>();
 			label_parts.AddComponent<UILabelLink>();
-			Set<InformationDetailItem>(item, "m_title_label", new GameObject("Title").AddComponent<UILabel>());
-			Set<InformationDetailItem>(item, "m_description_table", new GameObject("Table").AddComponent<UITable>());
-			Set<InformationDetailItem>(item, "m_description_label_parts", label_parts.GetComponent<UILabel>());
-			Set<GachaInformationDetailItem>(item, "m_gacha_info_pick_up", pick_up);
-			Set<GachaInformationDetailItem>(item, "m_grid_table", new GameObject("Grid").AddComponent<UITable>());
-			Set<GachaInformationDetailItem>(item, "m_banner", new GameObject("Banner").AddComponent<BannerIllust>());
+			Set(item, "m_title_label", new GameObject("Title").AddComponent<UILabel>());
+			Set(item, "m_description_table", new GameObject("Table").AddComponent<UITable>());
+			Set(item, "m_description_label_parts", label_parts.GetComponent<UILabel>());
+			Set(item, "m_gacha_info_pick_up", pick_up);
+			Set(item, "m_grid_table", new GameObject("Grid").AddComponent<UITable>());
+			Set(item, "m_banner", new GameObject("Banner").AddComponent<BannerIllust>());
 
 			// A gacha whose text has no feature list shows the pick-up panel.
 			Run(item.SetData(Gacha(1, "Plain text")));

@@ -1,6 +1,6 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -10,34 +10,9 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class GachaShopRulesTests
 	{
-		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
 		public GachaShopRulesTests()
 		{
 			EngineHost.Reset();
-		}
-
-		static T Field<T>(object _target, string _name, T _value)
-		{
-			System.Type type = _target.GetType();
-			while (type.GetField(_name, Private) == null)
-			{
-				type = type.BaseType;
-			}
-			type.GetField(_name, Private).SetValue(_target, _value);
-			return _value;
-		}
-
-		static T Read<T>(object _target, string _name)
-		{
-			return (T)_target.GetType().GetField(_name, Private).GetValue(_target);
-		}
-
-		static GameObject Child(GameObject _parent, string _name)
-		{
-			GameObject obj = new GameObject(_name);
-			obj.transform.SetParent(_parent.transform);
-			return obj;
 		}
 
 		[Fact]
@@ -49,18 +24,18 @@ namespace Game.Tests
 			OtherHelpContentItem item = template.AddComponent<OtherHelpContentItem>();
 			foreach (string name in new string[] { "m_item_type_top", "m_item_type_center", "m_item_type_bottom" })
 			{
-				Field(item, name, Child(template, name)).SetActive(false);
+				Set(item, name, Child(template, name)).SetActive(false);
 			}
-			Field(item, "m_back", Child(template, "Back").AddComponent<UISprite>());
-			Field(item, "m_set_anchor", Child(template, "Anchor").AddComponent<UISprite>());
-			Field(item, "m_mask", Child(template, "Mask").AddComponent<UISprite>());
+			Set(item, "m_back", Child(template, "Back").AddComponent<UISprite>());
+			Set(item, "m_set_anchor", Child(template, "Anchor").AddComponent<UISprite>());
+			Set(item, "m_mask", Child(template, "Mask").AddComponent<UISprite>());
 
 			GameObject root = new GameObject("Help");
 			root.SetActive(false);
 			UIGrid grid = Child(root, "Grid").AddComponent<UIGrid>();
 			OtherHelpContent content = root.AddComponent<OtherHelpContent>();
-			Field(content, "m_content_item", template);
-			Field(content, "m_content_item_parent", grid);
+			Set(content, "m_content_item", template);
+			Set(content, "m_content_item_parent", grid);
 			root.SetActive(true);
 
 			string[] shown = new string[4];
@@ -69,7 +44,7 @@ namespace Game.Tests
 				OtherHelpContentItem made = grid.transform.Find("ContentItem" + i).GetComponent<OtherHelpContentItem>();
 				foreach (string name in new string[] { "m_item_type_top", "m_item_type_center", "m_item_type_bottom" })
 				{
-					if (Read<GameObject>(made, name).activeSelf)
+					if (Get<GameObject>(made, name).activeSelf)
 					{
 						shown[i] += name.Substring("m_item_type_".Length);
 					}
@@ -91,7 +66,7 @@ namespace Game.Tests
 			PopupWordContent parent = list.AddComponent<PopupWordContent>();
 			GameObject go = new GameObject("Item");
 			OtherHelpContentItem item = go.AddComponent<OtherHelpContentItem>();
-			Field(item, "m_parent", parent);
+			Set(item, "m_parent", parent);
 
 			// A closed item asks the list to open it; the list is idle, so nothing answers "busy".
 			item.OnPressButton();

@@ -1,6 +1,7 @@
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -14,16 +15,6 @@ namespace Game.Tests
 			EngineHost.Reset();
 		}
 
-		static void Field(object _target, string _name, object _value)
-		{
-			System.Type type = _target.GetType();
-			while (type.GetField(_name, Private) == null)
-			{
-				type = type.BaseType;
-			}
-			type.GetField(_name, Private).SetValue(_target, _value);
-		}
-
 		[Fact]
 		public void Bounce_comes_back_to_its_start_height_after_the_bound_time()
 		{
@@ -35,9 +26,9 @@ namespace Game.Tests
 			TelvaTixBase hero = root.AddComponent<TelvaTixBase>();
 			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
 			body.radius = 50f;
-			Field(hero, "m_checked_colliders", new CircleCollider2D[] { body, body, body, body, body });
-			Field(hero, "m_shot_gravity_value", 3600f);
-			Field(hero, "m_shot_effect_timer", 10f);
+			Set(hero, "m_checked_colliders", new CircleCollider2D[] { body, body, body, body, body });
+			Set(hero, "m_shot_gravity_value", 3600f);
+			Set(hero, "m_shot_effect_timer", 10f);
 
 			// Nobody to bounce to: a full-range hop that lands at its start height after T.
 			Vector2 v = (Vector2)typeof(TelvaTixBase).GetMethod("BoundReflectCalc", Private).Invoke(hero, new object[] { true });

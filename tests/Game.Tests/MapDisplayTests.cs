@@ -1,16 +1,11 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
 	public class MapDisplayTests
 	{
-		static void Set(object o, string name, object v)
-		{
-			o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, v);
-		}
-
 		[Fact]
 		public void RoadsByStartSpecialMatchTheStartNotTheEnd()
 		{

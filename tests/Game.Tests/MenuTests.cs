@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -23,17 +24,6 @@ namespace Game.Tests
 		public MenuTests()
 		{
 			EngineHost.Reset();
-		}
-
-		static T Field<T>(object _target, string _name, T _value)
-		{
-			System.Type type = _target.GetType();
-			while (type.GetField(_name, Private) == null)
-			{
-				type = type.BaseType;
-			}
-			type.GetField(_name, Private).SetValue(_target, _value);
-			return _value;
 		}
 
 		[Fact]
@@ -219,28 +209,12 @@ namespace Game.Tests
 			Assert.True(EngineHost.RunUntil(() => button.IsOpenAnimationFinished(), 60));
 		}
 
-		private static GameObject MakePath(GameObject _root, string _path)
-		{
-			GameObject parent = _root;
-			foreach (string name in _path.Split('/'))
-			{
-				Transform child = parent.transform.Find(name);
-				if (child == null)
-				{
-					child = new GameObject(name).transform;
-					child.SetParent(parent.transform);
-				}
-				parent = child.gameObject;
-			}
-			return parent;
-		}
-
 		[Fact]
 		public void Scenario_fade_colour_is_read_from_hex_into_the_mask()
 		{
 			GameObject root = new GameObject("Scenario");
-			MakePath(root, "Camera(10)UI/Panel(02)UI/BackLog/ScrollView/Lbl1_Title").AddComponent<UILabel>();
-			MakePath(root, "Camera(10)UI/Panel(60)Mask");
+			Child(root, "Camera(10)UI/Panel(02)UI/BackLog/ScrollView/Lbl1_Title").AddComponent<UILabel>();
+			Child(root, "Camera(10)UI/Panel(60)Mask");
 			ScenarioViewer viewer = root.AddComponent<ScenarioViewer>();
 			typeof(ScenarioViewer).GetField("m_character_list", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
 				.SetValue(viewer, new List<ScenarioCharaController>());
@@ -525,11 +499,11 @@ namespace Game.Tests
 
 			GameObject go = new GameObject("PopupMoveUserPasswordInput", typeof(Animator));
 			PopupMoveUserPasswordInput popup = go.AddComponent<PopupMoveUserPasswordInput>();
-			UIButton export = Field(popup, "m_btn_export", new GameObject("export").AddComponent<UIButton>());
-			UIInput pass = Field(popup, "m_input_label", new GameObject("pass").AddComponent<UIInput>());
-			UIInput confirm = Field(popup, "m_input_confirm_label", new GameObject("confirm").AddComponent<UIInput>());
-			GameObject default_label = Field(popup, "m_default_warning_label", new GameObject("default"));
-			GameObject mismatch_label = Field(popup, "m_mismatch_warning_label", new GameObject("mismatch"));
+			UIButton export = Set(popup, "m_btn_export", new GameObject("export").AddComponent<UIButton>());
+			UIInput pass = Set(popup, "m_input_label", new GameObject("pass").AddComponent<UIInput>());
+			UIInput confirm = Set(popup, "m_input_confirm_label", new GameObject("confirm").AddComponent<UIInput>());
+			GameObject default_label = Set(popup, "m_default_warning_label", new GameObject("default"));
+			GameObject mismatch_label = Set(popup, "m_mismatch_warning_label", new GameObject("mismatch"));
 			typeof(PopupMoveUserPasswordInput).GetMethod("Load", Private).Invoke(popup, null);
 
 			pass.value = "password1";

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -93,17 +94,6 @@ namespace Game.Tests
 			game.RunUntil(() => lineup.GetExchangeItems[0].exchange_count != -1, 300, "lineup fetched again");
 		}
 
-		static GameObject Under(GameObject _parent, params string[] _names)
-		{
-			foreach (string name in _names)
-			{
-				GameObject child = new GameObject(name);
-				child.transform.SetParent(_parent.transform);
-				_parent = child;
-			}
-			return _parent;
-		}
-
 		[Fact]
 		public void Tap_on_a_paused_story_line_goes_on()
 		{
@@ -111,9 +101,9 @@ namespace Game.Tests
 			new GameObject("SoundManager").AddComponent<SoundManager>();
 			new GameObject("Global").AddComponent<GlobalObject>();
 			GameObject root = new GameObject("Scenario");
-			GameObject ui = Under(root, "Camera(10)UI");
-			Under(ui, "Panel(02)UI", "BackLog", "ScrollView", "Lbl1_Title").AddComponent<UILabel>();
-			Under(ui, "Panel(60)Mask");
+			GameObject ui = Child(root, "Camera(10)UI");
+			Child(ui, "Panel(02)UI/BackLog/ScrollView/Lbl1_Title").AddComponent<UILabel>();
+			Child(ui, "Panel(60)Mask");
 			ScenarioViewer viewer = root.AddComponent<ScenarioViewer>();
 			ScenarioEngine engine = root.GetComponent<ScenarioEngine>();
 			// A line ending in an [l] pause, then a 5 second wait.

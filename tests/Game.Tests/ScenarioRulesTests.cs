@@ -1,6 +1,7 @@
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -17,11 +18,6 @@ namespace Game.Tests
 			EngineHost.Reset();
 			new GameObject("SoundManager").AddComponent<SoundManager>();
 			new GameObject("Global").AddComponent<GlobalObject>();
-		}
-
-		static void Set(PrologueController _prologue, string _field, object _value)
-		{
-			typeof(PrologueController).GetField(_field, Private).SetValue(_prologue, _value);
 		}
 
 		[Fact]

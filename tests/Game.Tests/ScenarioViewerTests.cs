@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -20,33 +21,12 @@ namespace Game.Tests
 			new GameObject("Global").AddComponent<GlobalObject>();
 		}
 
-		static void Set(ScenarioViewer _viewer, string _field, object _value)
-		{
-			typeof(ScenarioViewer).GetField(_field, Private).SetValue(_viewer, _value);
-		}
-
-		static GameObject MakePath(GameObject _root, string _path)
-		{
-			GameObject parent = _root;
-			foreach (string name in _path.Split('/'))
-			{
-				Transform child = parent.transform.Find(name);
-				if (child == null)
-				{
-					child = new GameObject(name).transform;
-					child.SetParent(parent.transform);
-				}
-				parent = child.gameObject;
-			}
-			return parent;
-		}
-
 		[Fact]
 		public void Skip_button_finishes_a_scenario_wait_in_one_frame()
 		{
 			GameObject root = new GameObject("Scenario");
-			MakePath(root, "Camera(10)UI/Panel(02)UI/BackLog/ScrollView/Lbl1_Title").AddComponent<UILabel>();
-			MakePath(root, "Camera(10)UI/Panel(60)Mask");
+			Child(root, "Camera(10)UI/Panel(02)UI/BackLog/ScrollView/Lbl1_Title").AddComponent<UILabel>();
+			Child(root, "Camera(10)UI/Panel(60)Mask");
 			ScenarioViewer viewer = root.AddComponent<ScenarioViewer>();
 			Set(viewer, "m_character_list", new List<ScenarioCharaController>());
 			Set(viewer, "m_remove_character_list", new List<ScenarioCharaController>());

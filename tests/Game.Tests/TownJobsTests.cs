@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -21,23 +22,6 @@ namespace Game.Tests
 		public void Dispose()
 		{
 			m_game.Dispose();
-		}
-
-		/// <summary>The object at a path below the root, made where it is missing (a part of a prefab).</summary>
-		internal static GameObject Child(GameObject _root, string _path)
-		{
-			Transform trans = _root.transform;
-			foreach (string name in _path.Split('/'))
-			{
-				Transform child = trans.Find(name);
-				if (child == null)
-				{
-					child = new GameObject(name).transform;
-					child.parent = trans;
-				}
-				trans = child;
-			}
-			return trans.gameObject;
 		}
 
 		/// <summary>Changes the user's saved state on the server stand-in (as time passing would), which then starts again.</summary>

@@ -3,6 +3,7 @@ using System.Reflection;
 using GameClass;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -26,7 +27,7 @@ namespace Game.Tests
 		static T Part<T>(TownStatus _status, string _field) where T : Component
 		{
 			T component = new GameObject(_field).AddComponent<T>();
-			typeof(TownStatus).GetField(_field, Private).SetValue(_status, component);
+			Set(_status, _field, component);
 			return component;
 		}
 

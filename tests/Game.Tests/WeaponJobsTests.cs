@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -13,8 +13,6 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class WeaponJobsTests : IDisposable
 	{
-		const BindingFlags FIELDS = BindingFlags.NonPublic | BindingFlags.Instance;
-
 		private readonly LoggedInGame m_game = new LoggedInGame();
 
 		public WeaponJobsTests()
@@ -27,37 +25,6 @@ namespace Game.Tests
 		public void Dispose()
 		{
 			m_game.Dispose();
-		}
-
-		static void Set(object _target, string _field, object _value)
-		{
-			_target.GetType().GetField(_field, FIELDS).SetValue(_target, _value);
-		}
-
-		/// <summary>The child at a path below a parent (made as needed), with a component of the type.</summary>
-		static T Child<T>(Transform _parent, string _path) where T : Component
-		{
-			Transform node = _parent;
-			foreach (string name in _path.Split('/'))
-			{
-				Transform next = node.Find(name);
-				if (next == null)
-				{
-					next = new GameObject(name).transform;
-					next.SetParent(node);
-				}
-				node = next;
-			}
-			return node.GetComponent<T>() ?? node.gameObject.AddComponent<T>();
-		}
-
-		/// <summary>The popup's prefab as PopupListManager loads it, holding its component and an animator.</summary>
-		static T PopupPrefab<T>() where T : PopupController
-		{
-			GameObject prefab = Resources.Load<GameObject>("Popup/" + typeof(T).Name);
-			prefab.AddComponent<UIPanel>();
-			prefab.AddComponent<Animator>();
-			return prefab.AddComponent<T>();
 		}
 
 		void Wait(Func<bool> _condition, string _what)
@@ -74,19 +41,19 @@ namespace Game.Tests
 			ServerManager.GetWeaponLevelupMaterial.instance.Reflection();
 
 			PopupCommonWindow window = PopupPrefab<PopupCommonWindow>();
-			Set(window, "m_title", Child<UILabel>(window.transform, "Title"));
-			Set(window, "m_comment", Child<UILabel>(window.transform, "Comment"));
+			Set(window, "m_title", Child<UILabel>(window.gameObject, "Title"));
+			Set(window, "m_comment", Child<UILabel>(window.gameObject, "Comment"));
 			PopupPrefab<PopupHeroClassUpComplete>();
 			PopupHeroClassUpConfirmation popup = PopupPrefab<PopupHeroClassUpConfirmation>();
 			foreach (string field in new[] { "m_unit_name_obj", "m_battle_unit_obj", "m_before_param_obj", "m_after_param_obj", "m_special_motion_obj", "m_leader_skill_obj" })
 			{
-				Set(popup, field, Child<Transform>(popup.transform, field));
+				Set(popup, field, Child<Transform>(popup.gameObject, field));
 			}
-			Set(popup, "m_title_obj", Child<UILabel>(popup.transform, "Title/CoinCount/Lbl1_Count").transform.parent.parent);
-			Set(popup, "m_require_materials_obj", Child<UILabel>(popup.transform, "Materials/Coin/Lbl1_Count").transform.parent.parent);
-			Set(popup, "m_done_button", Child<BoxCollider>(popup.transform, "Done"));
-			Set(popup, "m_weapon_quest_button", Child<BoxCollider>(popup.transform, "Quest"));
-			Set(popup, "m_level_over", Child<Transform>(popup.transform, "LevelOver").gameObject);
+			Set(popup, "m_title_obj", Child<UILabel>(popup.gameObject, "Title/CoinCount/Lbl1_Count").transform.parent.parent);
+			Set(popup, "m_require_materials_obj", Child<UILabel>(popup.gameObject, "Materials/Coin/Lbl1_Count").transform.parent.parent);
+			Set(popup, "m_done_button", Child<BoxCollider>(popup.gameObject, "Done"));
+			Set(popup, "m_weapon_quest_button", Child<BoxCollider>(popup.gameObject, "Quest"));
+			Set(popup, "m_level_over", Child(popup.gameObject, "LevelOver"));
 			Set(popup, "m_ability_option_transforms", new Transform[0]);
 
 			GameObject screen = new GameObject("ClassPowerUp");
@@ -115,45 +82,45 @@ namespace Game.Tests
 			GameObject root = new GameObject("GachaScenes");
 			root.SetActive(false);
 			GachaScenesManager manager = root.AddComponent<GachaScenesManager>();
-			TownBlinderPanel blinder = Child<TownBlinderPanel>(root.transform, "Blinder");
+			TownBlinderPanel blinder = Child<TownBlinderPanel>(root, "Blinder");
 			blinder.gameObject.AddComponent<Animator>();
 			Set(manager, "m_blinder", blinder);
-			GachaScenesBackGroundEffect background = Child<GachaScenesBackGroundEffect>(root.transform, "BackGroundEffect");
-			Set(background, "m_magic_effect", Child<Transform>(background.transform, "Magic").gameObject);
-			Set(background, "m_gacha_character_illust", Child<GachaCharacterIllust>(background.transform, "Illust"));
+			GachaScenesBackGroundEffect background = Child<GachaScenesBackGroundEffect>(root, "BackGroundEffect");
+			Set(background, "m_magic_effect", Child(background.gameObject, "Magic"));
+			Set(background, "m_gacha_character_illust", Child<GachaCharacterIllust>(background.gameObject, "Illust"));
 			Set(manager, "m_background_effect", background);
 
-			GachaScenesTop top = Child<GachaScenesTop>(root.transform, "Top");
+			GachaScenesTop top = Child<GachaScenesTop>(root, "Top");
 			top.gameObject.AddComponent<Animator>();
-			Set(top, "m_once_gacha_label", Child<UILabel>(top.transform, "Once"));
-			Set(top, "m_change_event_gacha_button", Child<UIButton>(top.transform, "EventGacha"));
-			Set(top, "m_scroll_view", Child<UIScrollView>(top.transform, "Banners"));
-			Set(top, "m_wrap_banner_parent", Child<UIWrapContent>(top.transform, "Banners/Wrap"));
-			Child<UICenterOnChild>(top.transform, "Banners/Wrap");
-			Set(top, "m_gacha_character_introduction", Child<GachaCharacterIntroduction>(top.transform, "Pickup"));
-			Set(top, "m_mascot_serif", Child<UILabel>(top.transform, "Serif"));
+			Set(top, "m_once_gacha_label", Child<UILabel>(top.gameObject, "Once"));
+			Set(top, "m_change_event_gacha_button", Child<UIButton>(top.gameObject, "EventGacha"));
+			Set(top, "m_scroll_view", Child<UIScrollView>(top.gameObject, "Banners"));
+			Set(top, "m_wrap_banner_parent", Child<UIWrapContent>(top.gameObject, "Banners/Wrap"));
+			Child<UICenterOnChild>(top.gameObject, "Banners/Wrap");
+			Set(top, "m_gacha_character_introduction", Child<GachaCharacterIntroduction>(top.gameObject, "Pickup"));
+			Set(top, "m_mascot_serif", Child<UILabel>(top.gameObject, "Serif"));
 			Set(top, "m_banner_objects", new GameObject[0]);
 			Set(manager, "m_gacha_top", top);
 
-			GachaScenesResult result = Child<GachaScenesResult>(root.transform, "Result");
+			GachaScenesResult result = Child<GachaScenesResult>(root, "Result");
 			result.gameObject.AddComponent<Animator>();
-			CharaReceiveResultWeaponIconList icons = Child<CharaReceiveResultWeaponIconList>(result.transform, "Icons");
-			Set(icons, "m_grid", Child<UIGrid>(icons.transform, "Grid"));
-			CharaReceiveResultWeaponIcon icon = Child<CharaReceiveResultWeaponIcon>(icons.transform, "Icon");
+			CharaReceiveResultWeaponIconList icons = Child<CharaReceiveResultWeaponIconList>(result.gameObject, "Icons");
+			Set(icons, "m_grid", Child<UIGrid>(icons.gameObject, "Grid"));
+			CharaReceiveResultWeaponIcon icon = Child<CharaReceiveResultWeaponIcon>(icons.gameObject, "Icon");
 			icon.gameObject.AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Ui/Gacha/Result_Icon");
 			Set(icons, "m_present_weapon_icon_base", icon);
 			Set(result, "m_weapon_icon_list", icons);
-			Set(result, "m_info_obj", Child<Transform>(result.transform, "Info"));
-			Transform parameter = Child<Transform>(result.transform, "Parameter");
-			Child<SkillMessage>(parameter, "Kizuna/Message");
-			Child<UIGrid>(parameter, "IconArea");
-			Child<UIButton>(parameter, "VoiceButton");
-			Child<UILabel>(parameter, "Cost/Lbl1_Count");
+			Set(result, "m_info_obj", Child<Transform>(result.gameObject, "Info"));
+			Transform parameter = Child<Transform>(result.gameObject, "Parameter");
+			Child<SkillMessage>(parameter.gameObject, "Kizuna/Message");
+			Child<UIGrid>(parameter.gameObject, "IconArea");
+			Child<UIButton>(parameter.gameObject, "VoiceButton");
+			Child<UILabel>(parameter.gameObject, "Cost/Lbl1_Count");
 			Set(result, "m_parameter_obj", parameter);
-			Set(result, "m_battle_unit_obj", Child<Transform>(result.transform, "BattleUnit"));
-			Set(result, "m_leader_skill_obj", Child<Transform>(result.transform, "LeaderSkill"));
-			Set(result, "m_has_shiori_value_label", Child<UILabel>(result.transform, "Jewel"));
-			Set(result, "m_once_gacha_label", Child<UILabel>(result.transform, "Once"));
+			Set(result, "m_battle_unit_obj", Child<Transform>(result.gameObject, "BattleUnit"));
+			Set(result, "m_leader_skill_obj", Child<Transform>(result.gameObject, "LeaderSkill"));
+			Set(result, "m_has_shiori_value_label", Child<UILabel>(result.gameObject, "Jewel"));
+			Set(result, "m_once_gacha_label", Child<UILabel>(result.gameObject, "Once"));
 			Set(result, "m_option_transforms", new Transform[0]);
 			result.gameObject.SetActive(false);
 			Set(manager, "m_gacha_result", result);

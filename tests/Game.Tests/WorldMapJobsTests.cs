@@ -1,8 +1,8 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -13,29 +13,10 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class WorldMapJobsTests
 	{
-		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-		static void Set(object target, string field, object value)
-		{
-			target.GetType().GetField(field, Private).SetValue(target, value);
-		}
-
-		static W Get<W>(object owner, string field)
-		{
-			return (W)owner.GetType().GetField(field, Private).GetValue(owner);
-		}
-
-		static Transform Child(GameObject parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.parent = parent.transform;
-			return go.transform;
-		}
-
 		// A widget of the prefab under its own child, set on the component's field.
 		static W Part<W>(Component owner, string field) where W : Component
 		{
-			W widget = Child(owner.gameObject, field).gameObject.AddComponent<W>();
+			W widget = Child(owner.gameObject, field).AddComponent<W>();
 			Set(owner, field, widget);
 			return widget;
 		}
@@ -68,7 +49,7 @@ namespace Game.Tests
 			camera.tag = "MainCamera";
 			Set(camera.AddComponent<WorldMapCameraController>(), "m_main_panel", panel);
 			WorldMapManager manager = root.AddComponent<WorldMapManager>();
-			WorldMap map = Child(root, "Map").gameObject.AddComponent<WorldMap>();
+			WorldMap map = Child(root, "Map").AddComponent<WorldMap>();
 			foreach (string field in new[] { "m_stage_root", "m_stage_road_root", "m_area_hit_root", "m_area_center_root" })
 				Part<Transform>(map, field);
 			Set(manager, "m_world_map", map);
@@ -80,15 +61,6 @@ namespace Game.Tests
 			Assert.Equal(101, map.activeStageData.id);
 		}
 
-		// The popup's prefab at Popup/<class>: its controller on a panel with an animator.
-		static T PopupPrefab<T>() where T : MonoBehaviour
-		{
-			GameObject prefab = Resources.Load<GameObject>("Popup/" + typeof(T).Name);
-			prefab.AddComponent<UIPanel>();
-			prefab.AddComponent<Animator>();
-			return prefab.AddComponent<T>();
-		}
-
 		// The player starts the install whose files lie in the folder, on the same server, and waits for its
 		// login or its error; gives the layer server errors open on.
 		static Transform Launch(LoggedInGame game, string files)
@@ -98,7 +70,7 @@ namespace Game.Tests
 			EngineHost.Reset();
 			EngineHost.LoadFirstScene("SplashScene");
 			// The splash scene's error popup layer and the screen popups open on.
-			GameObject errors = Child(Child(GameObject.FindWithTag("SceneManager"), "UIRoot").gameObject, "Camera(95)ErrorPop").gameObject;
+			GameObject errors = Child(GameObject.FindWithTag("SceneManager"), "UIRoot/Camera(95)ErrorPop");
 			errors.AddComponent<Camera>();
 			errors.AddComponent<FakeScene>();
 			Part<UILabel>(PopupPrefab<PopupServerError>(), "m_message_label");
@@ -121,8 +93,8 @@ namespace Game.Tests
 			Part<UIButton>(set, "m_btn_export");
 			Part<UIInput>(set, "m_input_label");
 			Part<UIInput>(set, "m_input_confirm_label");
-			Set(set, "m_default_warning_label", Child(set.gameObject, "Default").gameObject);
-			Set(set, "m_mismatch_warning_label", Child(set.gameObject, "Mismatch").gameObject);
+			Set(set, "m_default_warning_label", Child(set.gameObject, "Default"));
+			Set(set, "m_mismatch_warning_label", Child(set.gameObject, "Mismatch"));
 			set = PopupListManager.instance.Open<PopupMoveUserPasswordInput>();
 			game.RunUntil(() => set.state != PopupController.eState.LOAD, 10, "password popup");
 			Get<UIInput>(set, "m_input_label").value = "harbor88";

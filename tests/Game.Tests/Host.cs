@@ -1,0 +1,71 @@
+using System.Reflection;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The host's part that the screen tests share: what a prefab would hold for the game's components,
+	/// made by hand (its children, its serialised fields, a popup's prefab).
+	/// </summary>
+	public static class Host
+	{
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		/// <summary>The private field of the name on the target's type or the nearest base type that has it.</summary>
+		static FieldInfo FieldOf(object _target, string _name)
+		{
+			System.Type type = _target.GetType();
+			while (type.GetField(_name, Private) == null)
+			{
+				type = type.BaseType;
+			}
+			return type.GetField(_name, Private);
+		}
+
+		/// <summary>Sets a private serialised field, as the prefab holds it; gives back the value.</summary>
+		public static T Set<T>(object _target, string _name, T _value)
+		{
+			FieldOf(_target, _name).SetValue(_target, _value);
+			return _value;
+		}
+
+		/// <summary>Reads a private serialised field.</summary>
+		public static T Get<T>(object _target, string _name)
+		{
+			return (T)FieldOf(_target, _name).GetValue(_target);
+		}
+
+		/// <summary>The object at a path below the parent, each part of it made where it is missing.</summary>
+		public static GameObject Child(GameObject _parent, string _path)
+		{
+			Transform node = _parent.transform;
+			foreach (string name in _path.Split('/'))
+			{
+				Transform next = node.Find(name);
+				if (next == null)
+				{
+					next = new GameObject(name).transform;
+					next.SetParent(node);
+				}
+				node = next;
+			}
+			return node.gameObject;
+		}
+
+		/// <summary>The object at a path below the parent (made as needed), with a component of the type.</summary>
+		public static T Child<T>(GameObject _parent, string _path) where T : Component
+		{
+			GameObject node = Child(_parent, _path);
+			return node.GetComponent<T>() ?? node.AddComponent<T>();
+		}
+
+		/// <summary>A popup's prefab at Popup/&lt;class&gt; as PopupListManager opens it: a panel, an animator and its controller.</summary>
+		public static T PopupPrefab<T>() where T : Component
+		{
+			GameObject prefab = Resources.Load<GameObject>("Popup/" + typeof(T).Name);
+			prefab.AddComponent<UIPanel>();
+			prefab.AddComponent<Animator>();
+			return prefab.AddComponent<T>();
+		}
+	}
+}
