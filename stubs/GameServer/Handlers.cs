@@ -871,16 +871,12 @@ namespace GameServer
 				?? decks.FirstOrDefault( _d => I( _d[ "id" ] ) == I( c.User[ "active_deck_id" ] ) ) );
 		}
 
-		private JsonObject StartWorldMapBattle( Call c )
+		/// <summary>
+		/// Takes a quest's stamina (its recovery time starts when it was full): null, or the refusal to answer.
+		/// </summary>
+		private JsonObject SpendStamina( Call c, int need )
 		{
-			int quest_ui_id = c.Int( "quest_ui_id" );
-			JsonObject quest = m_master.Quest( quest_ui_id );
-			if( quest == null || !(bool)QuestAnswer( c, quest )[ "is_playable" ] )
-			{
-				return Error( "CAN_NOT_PLAY_QUEST", "Quest", "This quest can't be played yet." );
-			}
 			UpdateGenki( c );
-			int need = I( quest[ "need_stamina" ] );
 			int genki = I( c.User[ "genki_point" ] );
 			if( genki < need )
 			{
@@ -892,6 +888,22 @@ namespace GameServer
 			}
 			c.User[ "genki_point" ] = genki - need;
 			UpdateGenki( c );
+			return null;
+		}
+
+		private JsonObject StartWorldMapBattle( Call c )
+		{
+			int quest_ui_id = c.Int( "quest_ui_id" );
+			JsonObject quest = m_master.Quest( quest_ui_id );
+			if( quest == null || !(bool)QuestAnswer( c, quest )[ "is_playable" ] )
+			{
+				return Error( "CAN_NOT_PLAY_QUEST", "Quest", "This quest can't be played yet." );
+			}
+			JsonObject refused = SpendStamina( c, I( quest[ "need_stamina" ] ) );
+			if( refused != null )
+			{
+				return refused;
+			}
 
 			int quest_battle_id = I( quest[ "quest_battle_id" ] );
 			JsonObject battle = NewBattle( c, quest_ui_id, quest_battle_id, m_master.Battle( quest_battle_id.ToString() ) ?? new JsonObject() );
@@ -1158,19 +1170,11 @@ namespace GameServer
 			{
 				return Error( "CAN_NOT_PLAY_QUEST", "Quest", "This quest can't be played." );
 			}
-			UpdateGenki( c );
-			int need = I( quest[ "need_stamina" ] );
-			int genki = I( c.User[ "genki_point" ] );
-			if( genki < need )
+			JsonObject refused = SpendStamina( c, I( quest[ "need_stamina" ] ) );
+			if( refused != null )
 			{
-				return Error( "STAMINA_SHORTAGE", "Stamina", "Not enough stamina." );
+				return refused;
 			}
-			if( genki >= I( c.User[ "genki_point_max" ] ) )
-			{
-				c.State[ "genki_time" ] = UnixNow();
-			}
-			c.User[ "genki_point" ] = genki - need;
-			UpdateGenki( c );
 
 			int quest_battle_id = I( quest[ "quest_battle_id" ] );
 			JsonObject battle = NewBattle( c, 0, quest_battle_id, m_master.Battle( quest_battle_id.ToString() ) ?? new JsonObject() );
