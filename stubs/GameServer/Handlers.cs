@@ -994,6 +994,28 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// A won quest's progress and its Variable answer: each mission kept once cleared, else as
+		/// reported; cleared (2 with every mission) and one more win.
+		/// </summary>
+		private static void CountWin( JsonObject progress, JsonObject variable, Func<int, bool> reported )
+		{
+			bool all = true;
+			for( int m = 1; m <= 3; m++ )
+			{
+				bool before = (bool?)progress[ "is_cleared_mission" + m ] == true;
+				bool done = before || reported( m );
+				variable[ "is_cleared_mission" + m + "_before" ] = before;
+				variable[ "is_cleared_mission" + m ] = done;
+				progress[ "is_cleared_mission" + m ] = done;
+				all &= done;
+			}
+			progress[ "is_cleared" ] = all ? 2 : 1;
+			progress[ "win_play_count" ] = I( progress[ "win_play_count" ] ) + 1;
+			variable[ "is_cleared" ] = I( progress[ "is_cleared" ] );
+			variable[ "win_play_count" ] = I( progress[ "win_play_count" ] );
+		}
+
+		/// <summary>
 		/// Marks the quest cleared (missions as reported) and returns the VariableWorldMapQuest and
 		/// the stages whose flags changed.
 		/// </summary>
@@ -1013,23 +1035,9 @@ namespace GameServer
 			{
 				[ "quest_ui_id" ] = quest_ui_id,
 				[ "is_cleared_before" ] = I( progress[ "is_cleared" ] ),
-				[ "is_cleared_mission1_before" ] = (bool)progress[ "is_cleared_mission1" ],
-				[ "is_cleared_mission2_before" ] = (bool)progress[ "is_cleared_mission2" ],
-				[ "is_cleared_mission3_before" ] = (bool)progress[ "is_cleared_mission3" ],
 				[ "is_first_clear" ] = first_clear,
 			};
-			bool all = true;
-			for( int m = 1; m <= 3; m++ )
-			{
-				bool done = (bool)progress[ "is_cleared_mission" + m ] || ( missions != null && missions[ m - 1 ] );
-				progress[ "is_cleared_mission" + m ] = done;
-				variable[ "is_cleared_mission" + m ] = done;
-				all &= done;
-			}
-			progress[ "is_cleared" ] = all ? 2 : 1;
-			progress[ "win_play_count" ] = I( progress[ "win_play_count" ] ) + 1;
-			variable[ "is_cleared" ] = I( progress[ "is_cleared" ] );
-			variable[ "win_play_count" ] = I( progress[ "win_play_count" ] );
+			CountWin( progress, variable, _m => missions != null && missions[ _m - 1 ] );
 
 			changed_stages = new JsonArray();
 			foreach( JsonObject stage in m_master.Stages.Cast<JsonObject>() )
@@ -1215,20 +1223,7 @@ namespace GameServer
 					c.State[ "quests" ][ weapon_quest_id.ToString() ] = progress;
 				}
 				variable = new JsonObject { [ "weapon_quest_id" ] = weapon_quest_id, [ "is_cleared_before" ] = I( progress[ "is_cleared" ] ), [ "is_first_clear" ] = I( progress[ "is_cleared" ] ) == 0 };
-				bool all = true;
-				for( int m = 1; m <= 3; m++ )
-				{
-					bool before = (bool?)progress[ "is_cleared_mission" + m ] == true;
-					bool done = before || c.Flag( "is_clear_mission" + m );
-					variable[ "is_cleared_mission" + m + "_before" ] = before;
-					variable[ "is_cleared_mission" + m ] = done;
-					progress[ "is_cleared_mission" + m ] = done;
-					all &= done;
-				}
-				progress[ "is_cleared" ] = all ? 2 : 1;
-				progress[ "win_play_count" ] = I( progress[ "win_play_count" ] ) + 1;
-				variable[ "is_cleared" ] = I( progress[ "is_cleared" ] );
-				variable[ "win_play_count" ] = I( progress[ "win_play_count" ] );
+				CountWin( progress, variable, _m => c.Flag( "is_clear_mission" + _m ) );
 			}
 			UpdateGenki( c );
 			return Ok( "battleResultUser", c.User, "battleResultUnits", result_units, "dropItemInfo", new JsonArray(), "unitExp", unit_exp,
