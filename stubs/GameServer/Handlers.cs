@@ -342,7 +342,7 @@ namespace GameServer
 			for( int i = 1; i <= I( start[ "deck_count" ] ); i++ )
 			{
 				JsonObject deck = new JsonObject { [ "id" ] = NextId( state, "deck" ), [ "deck_id" ] = i };
-				JsonObject layout = (JsonObject)start[ "deck" ];
+				JsonObject layout = (JsonObject)( start[ "decks" ]?[ i.ToString() ] ?? start[ "deck" ] );
 				deck[ "cannon_user_weapon_ids" ] = DeckSlots( weapons, layout != null ? (JsonArray)layout[ "cannon" ] : null, 2 );
 				deck[ "ground_user_weapon_ids" ] = DeckSlots( weapons, layout != null ? (JsonArray)layout[ "ground" ] : null, 5 );
 				decks.Add( deck );
@@ -907,7 +907,7 @@ namespace GameServer
 		/// </summary>
 		private JsonObject NewBattle( Call c, int quest_ui_id, int quest_battle_id, JsonObject battle )
 		{
-			JsonObject deck = FindDeck( c, c.Int( "deck_id" ) );
+			JsonObject deck = FindDeck( c, battle[ "deck_id" ] != null ? I( battle[ "deck_id" ] ) : c.Int( "deck_id" ) );
 			JsonObject cannon = (JsonObject)( (JsonArray)c.State[ "cannons" ][ "user_cannons" ] )[ 0 ];
 			battle[ "cannonShip" ] = cannon[ "cannonShip" ]?.DeepClone();
 			battle[ "cannonShipParam" ] = cannon[ "cannonShipLevel" ]?.DeepClone();

@@ -2,7 +2,8 @@
 // EngineHost.ResourcesPath (Resources/ beside the program); a path names a file without its extension.
 // .txt/.json/.bytes/.csv/.xml give a TextAsset, a .json file fills a ScriptableObject, .png/.jpg a texture.
 // Art that isn't shipped gets a blank placeholder named after the path (a prefab is an empty GameObject,
-// holding the asked-for component when a component type is asked for); missing data gives null.
+// holding the asked-for component when a component type is asked for: the prefab's own one when the
+// placeholder loaded as a GameObject holds it); missing data gives null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,9 @@ namespace UnityEngine
 			Object asset = null;
 			string file = FindFile(path);
 			if (file != null) asset = FromBytes(File.ReadAllBytes(file), Path.GetExtension(file), Path.GetFileName(path), systemTypeInstance);
+			Object prefab;
+			if (asset == null && typeof(Component).IsAssignableFrom(systemTypeInstance) && s_Cache.TryGetValue(typeof(GameObject).FullName + ":" + path, out prefab) && prefab != null)
+				asset = ((GameObject)prefab).GetComponent(systemTypeInstance);
 			if (asset == null && (file == null || systemTypeInstance != typeof(TextAsset))) asset = Placeholder(Path.GetFileName(path), systemTypeInstance);
 			if (asset != null) s_Cache[key] = asset;
 			return asset;

@@ -35,7 +35,7 @@ namespace Game.Tests
 			return prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
 		}
 
-		static T Prefab<T>(string _path) where T : Component
+		internal static T Prefab<T>(string _path) where T : Component
 		{
 			return Prefab<T>(_path, typeof(GameObject));
 		}
@@ -44,7 +44,7 @@ namespace Game.Tests
 		/// A unit's model as its prefab holds it: the animator, the animation events' receiver, a body
 		/// that takes hits and, for a unit that strikes, the hit collider its attack clips open.
 		/// </summary>
-		static GameObject UnitModel<T>(string _path, float _radius, bool _strikes = true) where T : EventReceiverUnit
+		internal static GameObject UnitModel<T>(string _path, float _radius, bool _strikes = true) where T : EventReceiverUnit
 		{
 			Prefab<Animator>(_path);
 			GameObject model = Prefab<T>(_path).gameObject;
@@ -158,7 +158,7 @@ namespace Game.Tests
 		/// The host's part: the battle screen's objects, as its prefab ("Scenes/Battle", not here) holds
 		/// them, built under the blank root that SceneManager loaded.
 		/// </summary>
-		static void BuildBattleScene(SceneManager _scene_manager)
+		internal static void BuildBattleScene(SceneManager _scene_manager)
 		{
 			// Parts of the global scene the battle uses: the tap effect and the cut-in camera.
 			Tagged(_scene_manager.gameObject, "TapEffect", "TapEffect").AddComponent<TapEffect>();
@@ -183,7 +183,7 @@ namespace Game.Tests
 			camera.AddComponent<BattleCamera>();
 			GameObject field = Child(root, "BattleField");
 			Tagged(field, "UnitManager", "UnitManager").AddComponent<UnitManager>();
-			Tagged(field, "StageBackground", "StageBackgroundManager").AddComponent<StageBackgroundManager>();
+			Tagged(field, "StageBackgroundManager", "StageBackgroundManager").AddComponent<StageBackgroundManager>();
 			Tagged(field, "BattleEffects", "BattleEffects").AddComponent<BattleEffectGenerator>();
 			Tagged(field, "BattleShells", "BattleShells").AddComponent<UnitShellManager>();
 			Child(field, "CannonMock/UnitImage");
@@ -246,7 +246,7 @@ namespace Game.Tests
 			Child<UISprite>(anima.gameObject, "AnimaGage/GageFore");
 			Child(anima.gameObject, "Effect/GenerationEther");
 			Child(anima.gameObject, "Effect/ConsumptionEther");
-			GameObject pool = Tagged(ui, "FooterUI/JobEnergyPool", "BattleJobEnergyPool");
+			GameObject pool = Tagged(ui, "FooterTopUI/JobEnergyPool", "BattleJobEnergyPool");
 			JobEnergyPool energy = pool.AddComponent<JobEnergyPool>();
 			Set(energy, "m_anima_tank_obj", Child(pool, "Transform/Anima"));
 			Child<Animator>(pool, "Transform/Anima");
@@ -297,9 +297,10 @@ namespace Game.Tests
 		/// <summary>
 		/// The events the units' clips carry (the clips are art, not here), fired as the engine would
 		/// while the game's own states play a motion: an attack opens its hit collider (collision 1) a
-		/// third into the motion and closes it (0) at two thirds; the ship's drop puts the hero down.
+		/// third into the motion and closes it (0) at two thirds; the ship's drop puts the hero down and then
+		/// readies the ship for the next.
 		/// </summary>
-		class ClipEvents : MonoBehaviour
+		internal class ClipEvents : MonoBehaviour
 		{
 			public UnitManager units;
 			readonly System.Collections.Generic.Dictionary<Animator, float> m_times = new System.Collections.Generic.Dictionary<Animator, float>();
@@ -322,6 +323,10 @@ namespace Game.Tests
 					if (motion.IsName("Ship_Drop") && Crossed(before, time, 0.5f))
 					{
 						((EventReceiverCannon)receiver).OnSpawnUnit();
+					}
+					if (motion.IsName("Ship_Drop") && Crossed(before, time, 0.9f))
+					{
+						((EventReceiverCannon)receiver).OnStandbySetUnit();
 					}
 					if (motion.IsName("Btl_Atk01_Loop") || motion.IsName("Btl_Atk"))
 					{

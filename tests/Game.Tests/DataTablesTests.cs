@@ -25,28 +25,7 @@ namespace Game.Tests
 			map.AddComponent<WorldMapManager>();
 			Child<UIScrollView>(map, "ScrollView");
 
-			// The serif and attention prefabs with the widgets their fields hold.
-			GameObject serif_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialSerif");
-			TutorialSerif serif = serif_prefab.AddComponent<TutorialSerif>();
-			Child<UISprite>(Child(serif_prefab, "Transform"), "Character");
-			Set(serif, "m_scenario_label", Child<UILabel>(serif_prefab, "Text"));
-			Set(serif, "m_scenario_label_dummy", Child<UILabel>(serif_prefab, "Dummy"));
-			Set(serif, "m_chara_name_label", Child<UILabel>(serif_prefab, "Name"));
-			Set(serif, "m_next_obj", Child(serif_prefab, "Next"));
-			Set(serif, "m_collider", Child<BoxCollider>(serif_prefab, "Collider"));
-			Set(serif, "m_mask", Child(serif_prefab, "Mask"));
-
-			GameObject attention_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialAttention02");
-			TutorialAttention attention = attention_prefab.AddComponent<TutorialAttention>();
-			Set(attention, "m_frame", Child<UISprite>(attention_prefab, "Frame"));
-			Set(attention, "m_zwrite", Child<UITexture>(attention_prefab, "ZWrite"));
-			Set(attention, "m_attention_tap", Child(attention_prefab, "Tap"));
-			Set(attention, "m_attention_tap_icon", Child<UILabel>(attention_prefab, "TapIcon").gameObject);
-			Set(attention, "m_attention_simple_icon", Child(attention_prefab, "Icon"));
-			GameObject under = Child(attention_prefab, "IconUnder");
-			Child<UISprite>(under, "Sprite01");
-			Set(attention, "m_attention_simple_icon_under", under);
-			Set(attention, "m_mask", Child(attention_prefab, "Mask"));
+			TutorialPrefabs();
 
 			game.RunUntil(() => UITutorialManager.Instance != null, 10, "tutorial manager");
 			UITutorialManager.Setup(Tutorial.eFlags.BATTLE_DESC1);

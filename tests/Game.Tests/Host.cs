@@ -5,7 +5,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The host's part that the screen tests share: what a prefab would hold for the game's components,
-	/// made by hand (its children, its serialised fields, a popup's prefab).
+	/// made by hand (its children, its serialised fields, a popup's prefab, the tutorials' prefabs).
 	/// </summary>
 	public static class Host
 	{
@@ -57,6 +57,32 @@ namespace Game.Tests
 		{
 			GameObject node = Child(_parent, _path);
 			return node.GetComponent<T>() ?? node.AddComponent<T>();
+		}
+
+		/// <summary>The tutorials' text box and attention prefabs with the widgets their fields hold.</summary>
+		public static void TutorialPrefabs()
+		{
+			GameObject serif_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialSerif");
+			TutorialSerif serif = serif_prefab.AddComponent<TutorialSerif>();
+			Child<UISprite>(Child(serif_prefab, "Transform"), "Character");
+			Set(serif, "m_scenario_label", Child<UILabel>(serif_prefab, "Text"));
+			Set(serif, "m_scenario_label_dummy", Child<UILabel>(serif_prefab, "Dummy"));
+			Set(serif, "m_chara_name_label", Child<UILabel>(serif_prefab, "Name"));
+			Set(serif, "m_next_obj", Child(serif_prefab, "Next"));
+			Set(serif, "m_collider", Child<BoxCollider>(serif_prefab, "Collider"));
+			Set(serif, "m_mask", Child(serif_prefab, "Mask"));
+
+			GameObject attention_prefab = Resources.Load<GameObject>("Ui/Tutorial/Prefab/TutorialAttention02");
+			TutorialAttention attention = attention_prefab.AddComponent<TutorialAttention>();
+			Set(attention, "m_frame", Child<UISprite>(attention_prefab, "Frame"));
+			Set(attention, "m_zwrite", Child<UITexture>(attention_prefab, "ZWrite"));
+			Set(attention, "m_attention_tap", Child(attention_prefab, "Tap"));
+			Set(attention, "m_attention_tap_icon", Child<UILabel>(attention_prefab, "TapIcon").gameObject);
+			Set(attention, "m_attention_simple_icon", Child(attention_prefab, "Icon"));
+			GameObject under = Child(attention_prefab, "IconUnder");
+			Child<UISprite>(under, "Sprite01");
+			Set(attention, "m_attention_simple_icon_under", under);
+			Set(attention, "m_mask", Child(attention_prefab, "Mask"));
 		}
 
 		/// <summary>A popup's prefab at Popup/&lt;class&gt; as PopupListManager opens it: a panel, an animator and its controller.</summary>
