@@ -259,8 +259,8 @@ namespace Game.Tests
 			root.SetActive(true);
 		}
 
-		/// <summary>The world map's part: the stages and quests of world 1, and the quest chosen.</summary>
-		static GameClass.Quest ChooseQuest(LoggedInGame _game, int _quest_ui_id)
+		/// <summary>The world map's part: the stages of world 1 and the quests of stage 101, as a tap on it loads them.</summary>
+		internal static void LoadStageQuests(LoggedInGame _game)
 		{
 			ServerManager.GetStageData stages = ServerManagerSingleton<ServerManager.GetStageData>.instance;
 			stages.Request(GlobalObject.Instance.user_guid, 1, null);
@@ -269,6 +269,12 @@ namespace Game.Tests
 			WorldMapDataGetter getter = new WorldMapDataGetter();
 			getter.RequestGetQuestDataByStage(101, GameClass.Quest.eBattleDifficultyMode.NORMAL);
 			_game.RunUntil(() => { getter.Update(); return !getter.IsNeedWait(); }, 100, "quest data");
+		}
+
+		/// <summary>The world map's part: the quest chosen.</summary>
+		static GameClass.Quest ChooseQuest(LoggedInGame _game, int _quest_ui_id)
+		{
+			LoadStageQuests(_game);
 			GameClass.Quest quest = GameClass.WorldMapQuestInfo.FindQuest(_quest_ui_id);
 			WorldMapSelectQuest.Change(quest, true, false, true);
 			ServerCache.battleDataParams.quest_type = ServerCache.BattleStartData.eType.WORLDMAP_QUEST;

@@ -193,13 +193,7 @@ namespace Game.Tests
 			game.RunUntil(() => { TapLine(camera.GetComponentInChildren<TutorialSerif>()); return map_tutorial.GetCurrentPage() == 1; }, 300, "world map lines");
 
 			// The player taps the stage: the map loads its quests and opens their popup; then the tutorial's quest.
-			ServerManager.GetStageData stages = ServerManagerSingleton<ServerManager.GetStageData>.instance;
-			stages.Request(GlobalObject.Instance.user_guid, 1, null);
-			game.RunUntil(stages.IsFinished, 100, "stage data");
-			stages.Reflection();
-			WorldMapDataGetter getter = new WorldMapDataGetter();
-			getter.RequestGetQuestDataByStage(101, GameClass.Quest.eBattleDifficultyMode.NORMAL);
-			game.RunUntil(() => { getter.Update(); return !getter.IsNeedWait(); }, 100, "quest data");
+			BattleJobsTests.LoadStageQuests(game);
 			PopupListManager.instance.Open<PopupSelectQuest>(new PopupSelectQuest.RequestData(GameClass.WorldMapQuestInfo.FindStage(101)), null);
 			game.RunUntil(() => map_tutorial.GetCurrentPage() == 2, 300, "quest popup");
 			Transform popup = PopupSelectQuest.instance.transform;
