@@ -5,7 +5,8 @@ using static Game.Tests.Host;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs that rest on the data tables shipped in Resources: the tutorial's lines and the orb shop's limit.
+	/// Jobs that rest on the data tables shipped in Resources: the tutorial's lines, the prologue's
+	/// lines and the orb shop's limit.
 	/// </summary>
 	[Collection("Engine")]
 	public class DataTablesTests
@@ -40,6 +41,30 @@ namespace Game.Tests
 			shown.Tap();
 			game.RunUntil(() => shown.isFinish, 10, "end of the lines");
 			Assert.Equal(Tutorial.eFlags.BATTLE_DESC1, UITutorialManager.currentTutorialFlag);
+		}
+
+		[Fact]
+		public void Prologue_shows_its_first_line()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			// The prologue's prefab: its mask, its text labels and their animator, and the illustration's attach.
+			GameObject prefab = Resources.Load<GameObject>("Ui/Prologue/Prologue");
+			Child<UISprite>(prefab, "Panel(10)Mask/Mask");
+			Child<UILabel>(prefab, "Panel(00)Main/Panel(05)Illust/MainText/Anim/AnimTransform/Panel/Label");
+			Child<UILabel>(prefab, "Panel(00)Main/Panel(05)Illust/MainText/Anim/AnimTransform/Panel/LabelEff");
+			Child<Animator>(prefab, "Panel(00)Main/Panel(05)Illust/MainText/Anim");
+			Child(prefab, "Panel(00)Main/Panel(05)Illust/IllustAttach");
+			PrologueController prologue = new PrologueController();
+			prologue.Initialize(new GameObject("Attach").transform);
+			GlobalObject.Instance.StartCoroutine(prologue.Load());
+			game.RunUntil(() => prologue.isLoaded, 100, "prologue loaded");
+			// The text animator's controller enters its "Default" state.
+			Get<Animator>(prologue, "m_animator").Play("Default");
+			UILabel label = Get<UILabel>(prologue, "m_label_text");
+
+			// Its owner starts it and updates it every frame.
+			game.RunUntil(() => { prologue.Start(true); prologue.Update(); return label.text != null && label.text.Length > 0; }, 600, "first line");
+			Assert.Equal(ResourceManager.LoadToLocal<s_prologue>("ScriptableObject/s_prologue").records.Find(r => r.id == 1).text, label.text);
 		}
 
 		[Fact]
