@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.Host;
@@ -12,8 +11,6 @@ namespace Game.Tests
 	[Collection("Engine")]
 	public class DeckSwipeTests
 	{
-		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
 		[Fact]
 		public void A_swipe_on_the_deck_list_selects_the_deck_shown()
 		{
@@ -32,7 +29,7 @@ namespace Game.Tests
 			Deck frame = prefab.AddComponent<Deck>();
 			foreach (string grid in new[] { "m_cannon_unit_grid", "m_ground_unit_grid" })
 			{
-				typeof(Deck).GetField(grid, Private).SetValue(frame, Child(prefab, grid).transform);
+				Set(frame, grid, Child(prefab, grid).transform);
 				for (int i = 0; i < 5; i++)
 				{
 					GameObject slot = Child(prefab, grid + "/" + i);
@@ -42,16 +39,16 @@ namespace Game.Tests
 					Child(slot, "Lock");
 				}
 			}
-			typeof(Deck).GetField("m_guest_unit", Private).SetValue(frame, Child(prefab, "Guest"));
-			typeof(Deck).GetField("m_label_deck_num", Private).SetValue(frame, Child(prefab, "Num").AddComponent<UILabel>());
-			typeof(Deck).GetField("m_label_deck_max_num", Private).SetValue(frame, Child(prefab, "Max").AddComponent<UILabel>());
+			Set(frame, "m_guest_unit", Child(prefab, "Guest"));
+			Set(frame, "m_label_deck_num", Child(prefab, "Num").AddComponent<UILabel>());
+			Set(frame, "m_label_deck_max_num", Child(prefab, "Max").AddComponent<UILabel>());
 			GameObject screen = new GameObject("DeckEdit");
 			screen.SetActive(false);
 			DeckEditManager manager = screen.AddComponent<DeckEditManager>();
 			GameObject list = new GameObject("DeckList");
 			ScrollObject scroll = list.AddComponent<ScrollObject>();
-			typeof(DeckEditManager).GetField("m_scroll_object", Private).SetValue(manager, scroll);
-			typeof(DeckEditManager).GetField("m_grid_deck", Private).SetValue(manager, list);
+			Set(manager, "m_scroll_object", scroll);
+			Set(manager, "m_grid_deck", list);
 			screen.SetActive(true);
 			game.RunUntil(() => manager.isLoaded, 60, "deck edit screen loaded");
 			Assert.Equal(0, ServerCache.deckManager.selectDeckDataIdx);

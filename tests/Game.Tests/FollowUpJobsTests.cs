@@ -124,7 +124,7 @@ namespace Game.Tests
 			PopupTownBuildingLevelup popup = PopupListManager.instance.Open<PopupTownBuildingLevelup>();
 			popup.SetBuildingParam(1, 1, TownUtility.eLevelupType.SPEED_AND_CREATE);
 			game.RunUntil(() => popup.state == PopupController.eState.OPEN_DONE, 60, "levelup popup open");
-			Assert.True(((UIButton)typeof(PopupTownBuildingLevelup).GetField("m_button_yes", Private).GetValue(popup)).isEnabled);
+			Assert.True(Get<UIButton>(popup, "m_button_yes").isEnabled);
 
 			popup.TapOk();
 
@@ -172,7 +172,7 @@ namespace Game.Tests
 			GameObject camera = new GameObject("TutorialCamera");
 			camera.tag = "TutorialCamera";
 			camera.AddComponent<Camera>();
-			typeof(UITutorialManager).GetField("m_parent_header", Private).SetValue(camera.AddComponent<UITutorialManager>(), camera.transform);
+			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
 			foreach (string hero in new[] { "Weapon_1041", "Weapon_1011" })
 			{
 				GameObject figure = Resources.Load<GameObject>("Units/" + hero + "/" + hero);

@@ -22,7 +22,7 @@ namespace Game.Tests
 			GameObject screen = new GameObject("OtherInputCode");
 			UIInput input = new GameObject("Input").AddComponent<UIInput>();
 			OtherInputCodeManager manager = screen.AddComponent<OtherInputCodeManager>();
-			typeof(OtherInputCodeManager).GetField("m_input", Private).SetValue(manager, input);
+			Set(manager, "m_input", input);
 			screen.AddComponent<OtherInputCodeServerControl>();
 			ServerManager.CheckSerialCode request = ServerManagerSingleton<ServerManager.CheckSerialCode>.instance;
 
@@ -107,7 +107,7 @@ namespace Game.Tests
 			ScenarioViewer viewer = root.AddComponent<ScenarioViewer>();
 			ScenarioEngine engine = root.GetComponent<ScenarioEngine>();
 			// A line ending in an [l] pause, then a 5 second wait.
-			typeof(ScenarioEngine).GetField("m_infos", Private).SetValue(engine, new List<ScenarioInfo> {
+			Set(engine, "m_infos", new List<ScenarioInfo> {
 				new ScenarioInfo(0f, Vector3.zero, ScenarioInfo.eCommand.PAUSE),
 				new ScenarioInfo(0f, Vector3.zero, ScenarioInfo.eCommand.WAIT_TIME, null, false, 0, 5f) });
 			typeof(ScenarioEngine).GetMethod("ExecuteEvents", Private).Invoke(engine, new object[] { 0, null });
@@ -115,7 +115,7 @@ namespace Game.Tests
 			viewer.OnClick();
 			EngineHost.Step();
 
-			Assert.Equal(5f, (float)typeof(ScenarioViewer).GetField("m_wait", Private).GetValue(viewer));
+			Assert.Equal(5f, Get<float>(viewer, "m_wait"));
 		}
 	}
 }
