@@ -44,11 +44,14 @@ public class AchievementItem : GMonoBehaviour
 
     private GameClass.AchievementInfo.AchievementData m_achievement;
 
-    public void SetData(GameClass.AchievementInfo.AchievementData _achievement)
+    public void SetData(GameClass.AchievementInfo.AchievementData _achievement, bool _attach_icon = true)
     {
         this.m_achievement = _achievement;
         this.Draw();
-        this.AttachIcon();
+        if (_attach_icon)
+        {
+            this.AttachIcon();
+        }
     }
 
     public GameClass.AchievementInfo.AchievementData GetData()

@@ -42,6 +42,11 @@ public class AchievementListManager : GMonoBehaviour
         }
         this.m_achievement_list.Clear();
         this.m_achievement_list.AddRange(achieve_list);
+        foreach (AchievementItem keptItem in achieve_list)
+        {
+            // A reused row is drawn with its achievement's new data and keeps its icon.
+            keptItem.SetData(Array.Find(_achievements, _data => _data.achievement_id == keptItem.GetData().achievement_id), false);
+        }
         foreach (GameClass.AchievementInfo.AchievementData achievementData in new_data_list)
         {
             AchievementItem achievementItem2 = (AchievementItem)UnityEngine.Object.Instantiate(this.m_select_item_obj, this.m_grid.transform);

@@ -191,6 +191,7 @@ public class WorldMapServerControl : GMonoBehaviour
 			if( ServerManagerSingleton<ServerManager.GetPresentInfo>.instance.isSuccess )
 			{
 				GameClass.PresentInfo present_info = ServerManagerSingleton<ServerManager.GetPresentInfo>.instance.GetResult();
+				ServerCache.WriteServerCache( present_info );
 				
 				PopupListManager.instance.Open<PopupPresentBox>( present_info, null );
 			}

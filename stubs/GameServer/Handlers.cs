@@ -1830,6 +1830,7 @@ namespace GameServer
 			}
 			JsonObject reward = NewReward( I( achievement[ "reward_type" ] ) );
 			Grant( c, reward, I( achievement[ "reward_type" ] ), I( achievement[ "reward_id" ] ), I( achievement[ "reward_value" ] ) );
+			( (JsonArray)reward[ "present_data" ] ).Add( new JsonObject { [ "title" ] = (string)achievement[ "title" ], [ "content_type" ] = I( achievement[ "reward_type" ] ), [ "content_id" ] = I( achievement[ "reward_id" ] ), [ "content_value" ] = I( achievement[ "reward_value" ] ) } );
 			if( c.State[ "achievements_received" ] == null ) c.State[ "achievements_received" ] = new JsonArray();
 			( (JsonArray)c.State[ "achievements_received" ] ).Add( c.Int( "achievement_id" ) );
 			return Ok( "achievement_info", AchievementInfo( c ), "reward_data", reward );

@@ -38,7 +38,7 @@ namespace Game.Tests
 		/// The host's part for a prefab: each serialised widget field left empty gets a child of its name
 		/// holding that widget, itself filled the same way (parts made beforehand are kept as made).
 		/// </summary>
-		static void Fill(Component _part)
+		internal static void Fill(Component _part)
 		{
 			for (Type type = _part.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
 			{

@@ -40,22 +40,28 @@ namespace Game.Tests
 			Assert.Equal("DB_ERROR_NOT_SERIAL_CODE", Send("NO-SUCH-CODE"));
 		}
 
+		/// <summary>The quests won on the server, each as its battle posts its start and its won result.</summary>
+		internal static void WinOnServer(params int[] _quests)
+		{
+			using HttpClient http = new HttpClient();
+			foreach (int battle in _quests)
+			{
+				foreach (string path in new[] { "battle_worldmap/start_worldmap_battle", "battle_worldmap/result_worldmap_battle" })
+				{
+					FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> {
+						{ "uid", GlobalObject.Instance.user_guid }, { "quest_ui_id", battle.ToString() }, { "is_win", "1" }, { "user_unit_ids", "[]" } });
+					Assert.Contains("SUCCESS", http.PostAsync(Constants.SERVER_NAME + path, form).Result.Content.ReadAsStringAsync().Result);
+				}
+			}
+		}
+
 		[Fact]
 		public void Quest_story_watched_to_its_end_clears_its_quest()
 		{
 			using var game = new LoggedInGame();
 			string guid = GlobalObject.Instance.user_guid;
 			// 1-1 and 1-2 won on the server, which opens the story quest 1-3.
-			using HttpClient http = new HttpClient();
-			foreach (int battle in new[] { 10101, 10102 })
-			{
-				foreach (string path in new[] { "battle_worldmap/start_worldmap_battle", "battle_worldmap/result_worldmap_battle" })
-				{
-					FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> {
-						{ "uid", guid }, { "quest_ui_id", battle.ToString() }, { "is_win", "1" }, { "user_unit_ids", "[]" } });
-					Assert.Contains("SUCCESS", http.PostAsync(Constants.SERVER_NAME + path, form).Result.Content.ReadAsStringAsync().Result);
-				}
-			}
+			WinOnServer(10101, 10102);
 			// The map's stages and stage 101's quests, as the map and its quest list fetch them.
 			ServerManager.GetStageData stages = ServerManagerSingleton<ServerManager.GetStageData>.instance;
 			stages.Request(guid, 1, GlobalObject.Instance.stageIconDataManager.GetData(1));
