@@ -61,7 +61,7 @@ public class CapsuleShopManager : AbstractGachaManager
 		m_exchange_prizes = ServerManagerSingleton<ServerManager.GetExchangeShopLineupItem>.instance.GetExchangeItems;
 		//取引可能交換アイテムがない場合などは、通信を行う
 		if (m_exchange_prizes == null || m_exchange_prizes.Length <= 0
-			|| GlobalObject.Instance.serverDataReloadManager.IsNeedReload(ServerDataReloadManager.ePlace.CAPSULE_SHOP))
+			|| !GlobalObject.Instance.serverDataReloadManager.IsNeedReload(ServerDataReloadManager.ePlace.CAPSULE_SHOP))
         {
             StartCoroutine(GetExchangeShopInfo());
 			// LoadWait is overridden as empty, so base.LoadWait is called directly once items are

@@ -101,6 +101,7 @@ public class PopupHeroPowerUpSelect : PopupController
 		}
 
 		SoundUtil.PlaySE_PositiveButton();
+		PopupListManager.instance.Open<PopupHeroOption>();
 	}
 
 	public void OnClickOpenStatus()

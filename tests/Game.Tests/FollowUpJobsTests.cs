@@ -38,9 +38,9 @@ namespace Game.Tests
 		/// The host's part for a prefab: each serialised widget field left empty gets a child of its name
 		/// holding that widget, itself filled the same way (parts made beforehand are kept as made).
 		/// </summary>
-		static void Fill(Component _part)
+		internal static void Fill(Component _part)
 		{
-			for (Type type = _part.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+			for (Type type = _part.GetType(); type.IsSubclassOf(typeof(MonoBehaviour)); type = type.BaseType)
 			{
 				foreach (FieldInfo field in type.GetFields(Private | BindingFlags.DeclaredOnly))
 				{
@@ -134,7 +134,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The receive screen's objects, as its prefab holds them.</summary>
-		static CharacterReceiveManager ReceiveScreen()
+		internal static CharacterReceiveManager ReceiveScreen()
 		{
 			GameObject root = new GameObject("CharacterReceive");
 			root.AddComponent<ResourceABLoadList>();
@@ -183,10 +183,7 @@ namespace Game.Tests
 			foreach ((int weapon_id, string name) in new[] { (1041, "Long Bow"), (1011, "Iron Sword") })
 			{
 				// The present box receives the present and boots the receive screen (PopupPresentBox.ServerAccess).
-				ServerManager.ReceivePresent receive = ServerManagerSingleton<ServerManager.ReceivePresent>.instance;
-				receive.Request(Array.Find(ServerCache.cacheGameData.userPresents.presentData, _p => _p.content_id == weapon_id).id, false);
-				game.RunUntil(() => receive.IsFinished(), 300, "present received");
-				receive.Reflection();
+				ServerManager.ReceivePresent receive = MenuJobsTests.ReceivePresent(game, weapon_id);
 				CharacterReceiveManager.SetData(BootLoader.Scenes.WorldMap, receive.GetRewardData().overlap_weapons[0]);
 				CharacterReceiveManager manager = ReceiveScreen();
 				game.RunUntil(() => manager.isLoaded, 10, "receive screen");

@@ -79,19 +79,63 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Capsule_shop_fetches_its_lineup_again_after_the_reload_time()
+		public void Capsule_shop_after_a_weapon_prize_shows_the_servers_new_lineup()
 		{
 			using var game = new LoggedInGame();
-			// The lineup of an earlier visit, a day ago; it has changed on the server since.
-			ServerManager.GetExchangeShopLineupItem lineup = ServerManagerSingleton<ServerManager.GetExchangeShopLineupItem>.instance;
-			lineup.Request(GlobalObject.Instance.user_guid);
-			game.RunUntil(() => lineup.IsFinished(), 300, "lineup");
-			lineup.Reflection();
-			lineup.GetExchangeItems[0].exchange_count = -1;
-			GlobalObject.Instance.serverDataReloadManager.capsule_shop_get_data = GlobalObject.Instance.serverTime.serverDateTime.AddDays(-1);
+			// The sword held already, received again from the present box, turns into the capsule the prize costs.
+			MenuJobsTests.ReceivePresent(game, 1011);
+			SceneManager scenes = SceneManager.Search();
+			new GameObject("Popups").AddComponent<PopupListManager>();
+			// The shop screen's prefab (its grid and the row it copies for each prize) and the confirmation's.
+			GameObject prefab = Resources.Load<GameObject>("Scenes/CapsuleShop");
+			prefab.AddComponent<SceneRoot>();
+			prefab.AddComponent<ResourceABLoadList>();
+			CapsuleShopManager shop = prefab.AddComponent<CapsuleShopManager>();
+			Set(shop, "m_grid", Child<UIGrid>(prefab, "Grid"));
+			FollowUpJobsTests.Fill(Set(shop, "m_item_original", Child<CapsuleShopExchangeItem>(prefab, "Row")));
+			FollowUpJobsTests.Fill(PopupPrefab<PopupCapsuleShopConfirmation>());
+			// The rows' item and weapon icons, as their prefabs hold them.
+			GameObject item_icon = Resources.Load<GameObject>("IconItem/IconItemPrefab/IconItem");
+			Child(item_icon, "Pivot/ItemInfo/RaritySoul");
+			IconWeapon weapon_icon = Resources.Load<GameObject>("IconUnit/Weapon/WeaponPrefab/IconWeapon").AddComponent<IconWeapon>();
+			foreach (IconBase icon in new IconBase[] { item_icon.AddComponent<IconItem>(), weapon_icon })
+			{
+				FollowUpJobsTests.Fill(icon);
+				icon.gameObject.AddComponent<UIButton>();
+			}
+			GameObject info = Get<GameObject>(weapon_icon, "m_icon_info");
+			for (int rare = 1; rare <= 5; rare++)
+			{
+				Child(info, "Rarity/Rare" + rare);
+				Child(info, "RarityBack/Rare" + rare);
+			}
+			foreach (string label in new[] { "Level/Lbl1_Level", "Hp/Lbl1_Hp", "Atk/Lbl1_Atk", "Def/Lbl1_Def", "Cost/Lbl1_Cost", "BaseLevel/Lbl1_Level" })
+			{
+				Child<UILabel>(info, label);
+			}
+			new GameObject("TapEffect", typeof(Camera)).tag = "TapEffect";
+			Transform Row(int _index) => scenes.sceneRootObject?.transform.Find("Grid/ExchangeItem" + _index);
+			scenes.ChangeScene("CapsuleShop");
+			GameObject first = scenes.sceneRootObject;
+			game.RunUntil(() => Row(2) != null, 300, "the shop's lineup");
 
-			new GameObject("CapsuleShop").AddComponent<CapsuleShopManager>();
-			game.RunUntil(() => lineup.GetExchangeItems[0].exchange_count != -1, 300, "lineup fetched again");
+			// The one-time sword is tapped and its exchange confirmed; the receive screen comes up, and its Done
+			// brings the shop back.
+			Row(2).GetComponent<CapsuleShopExchangeItem>().OnClickExchange();
+			MenuJobsTests.Opened<PopupCapsuleShopConfirmation>(game).OnClickDone();
+			game.RunUntil(() => ServerManagerSingleton<ServerManager.ExchangePrize>.instance.IsFinished(), 300, "exchange");
+			GameObject figure = Resources.Load<GameObject>("Units/Weapon_1012/Weapon_1012");
+			figure.AddComponent<Animator>();
+			figure.AddComponent<AnimationOverride>();
+			CharacterReceiveManager receive = FollowUpJobsTests.ReceiveScreen();
+			game.RunUntil(() => receive.isLoaded, 10, "receive screen");
+			receive.charaReceiveResult.OnClickDone();
+			BlinderPanel blinder = BlinderPanel.instance;
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
+			blinder.OnCloseEnd();
+			game.RunUntil(() => scenes.sceneRootObject != first && Row(2) != null, 300, "the shop again");
+
+			Assert.Equal("0", Get<UILabel>(Row(2).GetComponent<CapsuleShopExchangeItem>(), "m_exchange_count").text);
 		}
 
 		[Fact]
