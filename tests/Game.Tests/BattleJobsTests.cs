@@ -125,6 +125,24 @@ namespace Game.Tests
 			control.deactivatedRight = Child(control.gameObject, "DeactivatedRight");
 			control.overall = Child(control.gameObject, "Overall");
 			control.m_direction = Child(control.gameObject, "Direction").transform;
+			// A skill's area (over enemies, over friends) and range bar, and the skill's cut-in.
+			foreach (string range in new[] { "ArtsRange_AirGround", "ArtsRange_AirGround2" })
+			{
+				LSHitArea area = Prefab<LSHitArea>("Prefabs/Battle/" + range);
+				area.mLeftLine = Child(area.gameObject, "Left").transform;
+				area.mRightLine = Child(area.gameObject, "Right").transform;
+			}
+			Prefab<LSEnableRangeArea>("Prefabs/Battle/LSFSEnableRangeBar");
+			foreach (string side in new[] { OKUtility.PATH_EFFECT_SKILL_CUTIN_LEFT, OKUtility.PATH_EFFECT_SKILL_CUTIN_RIGHT })
+			{
+				GameObject cutin = Prefab<EventReceiverBattleEffect>(side).gameObject;
+				Child(cutin, "Unit_Attach");
+				Child<TextMesh>(cutin, "SpecialMotionCutin/Lbl1_Text");
+				foreach (string part in new[] { "Back_Plane/Eff_CutIn_Gradation01", "Shock01_root/Eff_CutIn_Shock01_01", "Shock01_root/Eff_CutIn_Shock01_02", "Shock01_root/Eff_CutIn_Shock01_03" })
+				{
+					Child<SpriteRenderer>(cutin, "Eff_CutIn_Back/Eff_CutIn_" + part);
+				}
+			}
 			foreach (string bar in new[] { OKUtility.PATH_HP_BAR_S_PREFAB, OKUtility.PATH_HP_BAR_M_PREFAB, OKUtility.PATH_HP_BAR_BOSS_PREFAB, OKUtility.PATH_HP_BAR_CANNON_PREFAB })
 			{
 				HpBarPrefab(bar);
@@ -228,6 +246,8 @@ namespace Game.Tests
 			Child<UIButton>(navi, "Transform/Button/YesButton");
 			Child<UISprite>(navi, "Transform/BackGround/BackGround");
 			navi.AddComponent<UseSkillNavigation>();
+			Child<UIButton>(navi, "Transform/Button/YesButton").onClick.Add(new EventDelegate(navi.GetComponent<UseSkillNavigation>().OnExecLS));
+			Child<LSFSDescription>(ui, "LSFSDescription");
 			GameObject cannon_mode = Child(ui, "CannonMode");
 			Child<UISprite>(cannon_mode, "Transform/BarFront");
 			foreach (string part in new[] { "Transform/BarBack", "Transform/Frame", "Transform/Button" })
@@ -303,8 +323,8 @@ namespace Game.Tests
 		/// <summary>
 		/// The events the units' clips carry (the clips are art, not here), fired as the engine would
 		/// while the game's own states play a motion: an attack opens its hit collider (collision 1) a
-		/// third into the motion and closes it (0) at two thirds; the ship's drop puts the hero down and then
-		/// readies the ship for the next.
+		/// third into the motion and closes it (0) at two thirds; a skill's setup motion starts its cut-in
+		/// halfway; the ship's drop puts the hero down and then readies the ship for the next.
 		/// </summary>
 		internal class ClipEvents : MonoBehaviour
 		{
@@ -333,6 +353,10 @@ namespace Game.Tests
 					if (motion.IsName("Ship_Drop") && Crossed(before, time, 0.9f))
 					{
 						((EventReceiverCannon)receiver).OnStandbySetUnit();
+					}
+					if (motion.IsName("Btl_Sp01_SetUp") && Crossed(before, time, 0.5f))
+					{
+						receiver.OnPlayCutIn();
 					}
 					if (motion.IsName("Btl_Atk01_Loop") || motion.IsName("Btl_Atk"))
 					{
@@ -399,6 +423,35 @@ namespace Game.Tests
 			Assert.Equal(drops + 1, ServerCache.cacheGameData.itemInfo.CountItem(2001));
 			Assert.Equal(50, System.Array.Find(ServerCache.cacheGameData.userUnits, u => u.id == knight.m_player_data.id).exp);
 			Assert.True(GameClass.WorldMapQuestInfo.FindQuest(10101).isCleared);
+		}
+
+		[Fact]
+		public void Hero_skill_is_used_when_its_energy_is_there_and_plays_its_cut_in()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			BattleManager manager = StartBattle(game);
+			TelvaTixBase knight = (TelvaTixBase)manager.unitManager.playerUnits.Find(u => u.unitId == 101);
+			BattleUnitButton button = manager.battleUI.FindUnitButton(knight);
+			JobEnergyPool pool = manager.jobEnergyPool;
+			int need = knight.m_player_data.special_motion_info.need_energy;
+
+			// The pool's next energies are of the knight's job (set as the first battle's tutorial sets them).
+			// The player waits until the pool holds his skill's energy, sends him out and taps his button
+			// again until the skill's area shows; then confirms the skill.
+			game.RunUntil(() => { pool.SetNextEnergyType(GameClass.WeaponParams.eJobType.ATTACKER); return pool.IsHasEnergy(knight.jobTypes, need); }, 1200, "knight's energy");
+			game.RunUntil(() => { if (manager.battleUI.IsCanPushUnitButton() && Time.frameCount % 20 == 0) button.OnClick(); return manager.battleUI.StateSelectArea(); }, 600, "skill's area");
+			UICamera.Click(manager.battleUI.transform.Find("UseSkillNavigation/Transform/Button/YesButton").gameObject);
+
+			// His skill's motion plays its cut-in, whose clip ends it; the skill ends having spent the energy.
+			game.RunUntil(() => manager.cutinManager.IsCutinPlaying, 300, "cut-in");
+			EventReceiverBattleEffect cutin = GameObject.FindWithTag("CutinCamera").GetComponentInChildren<EventReceiverBattleEffect>();
+			Assert.Equal("Burst !!", cutin.GetComponentInChildren<TextMesh>().text);
+			cutin.SendMessage("OnCutinFinish");
+			game.RunUntil(() => manager.battleUI.IsCanPushUnitButton() && !manager.pauseActvSkill, 300, "skill's end");
+			Assert.False(pool.IsHasEnergy(knight.jobTypes, need));
+			// The battle's opening talk was shown in its first wave.
+			Assert.Equal(1, manager.currentWave);
+			Assert.Equal("Slimes ahead. Stay close to the ship!", manager.battleUI.transform.Find("BattleScenario/Left/ScenarioFrame/Pivot/Lbl1_Text").GetComponent<UILabel>().text);
 		}
 
 		/// <summary>The continue popup's prefab (Popup/PopupBattleContinue): its buttons, counts and drop list.</summary>

@@ -75,7 +75,7 @@ namespace Game.Tests
 			return map;
 		}
 
-		/// <summary>The tutorial battle's art as its prefabs hold it: the four heroes, the ranger's arrow, the flyer, the enemy base, the skill's area and the ship's parts.</summary>
+		/// <summary>The tutorial battle's art as its prefabs hold it: the four heroes, the ranger's arrow, the flyer, the enemy base and the ship's parts.</summary>
 		static void BuildTutorialBattlePrefabs()
 		{
 			foreach (string hero in new[] { "Weapon_4601", "Weapon_4701", "Weapon_4801", "Weapon_5201" })
@@ -90,10 +90,6 @@ namespace Game.Tests
 			GameObject base_model = BattleJobsTests.UnitModel<EventReceiverEnemyZako>("Enemies/Enemy_5001/Enemy_5001", 150f, false);
 			base_model.AddComponent<HeadquarterSettings>().flowers = new[] { Child<CircleCollider2D>(base_model, "Flower").transform };
 			base_model.AddComponent<DamagePart>().sources = new[] { new DamagePart.DamagePartDescriptor { source = base_model.transform } };
-			LSHitArea area = BattleJobsTests.Prefab<LSHitArea>("Prefabs/Battle/ArtsRange_AirGround");
-			area.mLeftLine = Child(area.gameObject, "Left").transform;
-			area.mRightLine = Child(area.gameObject, "Right").transform;
-			BattleJobsTests.Prefab<LSEnableRangeArea>("Prefabs/Battle/LSFSEnableRangeBar");
 			BattleJobsTests.Prefab<Animator>(OKUtility.PATH_EFFECT_WAVE_CLEAR02);
 			BattleJobsTests.Prefab<UISprite>(OKUtility.PATH_SHIP_BALLISTIC_MARK);
 			BattleJobsTests.Prefab<UISprite>(OKUtility.PATH_SHIP_BATTEN_MARK);
@@ -112,10 +108,8 @@ namespace Game.Tests
 			GameObject ui = _manager.battleUI.gameObject;
 			Child(ui, "FooterTopUI/JobEnergyPool/Transform/Anima/FocusPoint");
 			Child<Animator>(ui, "CannonMode/Transform/Button");
-			Child<LSFSDescription>(ui, "LSFSDescription");
 			UseSkillNavigation navi = ui.GetComponentInChildren<UseSkillNavigation>();
 			Child<UIButton>(navi.gameObject, "Transform/Button/CancelButton");
-			Child<UIButton>(navi.gameObject, "Transform/Button/YesButton").onClick.Add(new EventDelegate(navi.OnExecLS));
 			Child<Camera>(_manager.gameObject, "CameraRoot/BackCamera").tag = "BackCamera";
 			Child(_manager.unitManager.cannonUnit.gameObject, "FirePoint");
 			BattleResultWin win = ui.GetComponentInChildren<BattleResultWin>(true);
