@@ -216,7 +216,7 @@ public class FlashbackManager : BattleManager
 		for (int i = 0; i < FLASHBACK_ENEMIES.Length; i++)
 		{
 			GameClass.BattleEnemyUnit data = new GameClass.BattleEnemyUnit();
-			data.data_name = FLASHBACK_ENEMIES[i];
+			data.data_name = data.prefab_path = FLASHBACK_ENEMIES[i];
 			data.component_id = 99999;
 			// Only the first enemy gets a fixed HP of 1500. The rest pass -1.
 			data.hp = (i == 0) ? 1500 : -1;
@@ -233,7 +233,7 @@ public class FlashbackManager : BattleManager
 
 		//敵ラスボス配置
 		GameClass.BattleEnemyUnit boss_data = new GameClass.BattleEnemyUnit();
-		boss_data.data_name = "Ene/Ene9999/Ene9999";
+		boss_data.data_name = boss_data.prefab_path = "Ene/Ene9999/Ene9999";
 		boss_data.component_id = 99999;
 		boss_data.hp = 1000000;
 		boss_data.attack = 50;

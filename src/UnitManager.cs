@@ -657,13 +657,14 @@ public class UnitManager : BattleBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The player units and the enemies. The ship is among the player units once it is set up
+	/// (Cannon.Init adds it); the flashback's ship never is.
+	/// </summary>
 	private List<UnitBase> GetAllUnits()
 	{
 		List<UnitBase> units = new List<UnitBase>(m_player_units);
 		units.AddRange(m_enemy_units);
-		if (cannonUnit != null) {
-			units.Add(cannonUnit);
-		}
 		return units;
 	}
 

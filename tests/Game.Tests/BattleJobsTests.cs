@@ -178,6 +178,12 @@ namespace Game.Tests
 		/// </summary>
 		internal static void BuildBattleScene(SceneManager _scene_manager)
 		{
+			BuildBattleScene<BattleManager, BattleUI>(_scene_manager);
+		}
+
+		/// <summary>A battle screen with the manager and the UI of its kind (the flashback's prefab holds its own).</summary>
+		static void BuildBattleScene<TManager, TUI>(SceneManager _scene_manager) where TManager : BattleManager where TUI : BattleUI
+		{
 			// Parts of the global scene the battle uses: the tap effect and the cut-in camera.
 			Tagged(_scene_manager.gameObject, "TapEffect", "TapEffect").AddComponent<TapEffect>();
 			Child(Tagged(_scene_manager.gameObject, "CutinCamera", "CutinCamera"), "Effects");
@@ -211,7 +217,7 @@ namespace Game.Tests
 			Child(root, "SMCutinArea").AddComponent<SMCutinManager>();
 			Child<Camera>(root, "Camera(10)UI");
 			GameObject ui = Tagged(root, "Camera(10)UI/BattleUI", "BattleUI");
-			ui.AddComponent<BattleUI>();
+			ui.AddComponent<TUI>();
 			ui.AddComponent<BattleUIEffect>();
 			BuildResultScreen(Child(ui, "BattleResult"));
 			GameObject talk = Child(ui, "BattleScenario");
@@ -275,7 +281,7 @@ namespace Game.Tests
 			Child(pool, "Transform/Grid");
 			Child(pool, "Transform/Background/FullCountEffect");
 			Child(pool, "Transform/PoolFull");
-			root.AddComponent<BattleManager>();
+			root.AddComponent<TManager>();
 			root.SetActive(true);
 		}
 
@@ -452,6 +458,79 @@ namespace Game.Tests
 			// The battle's opening talk was shown in its first wave.
 			Assert.Equal(1, manager.currentWave);
 			Assert.Equal("Slimes ahead. Stay close to the ship!", manager.battleUI.transform.Find("BattleScenario/Left/ScenarioFrame/Pivot/Lbl1_Text").GetComponent<UILabel>().text);
+		}
+
+		/// <summary>
+		/// The flashback's screen, as its prefab ("Scenes/Flashback") holds it: the battle screen's parts
+		/// with the flashback's manager and UI, its scenes' animator (whose clips' events reach the manager),
+		/// its choice button and no energy pool; and the art its heroes, enemies and stage load.
+		/// </summary>
+		static FlashbackManager BuildFlashbackScene(SceneManager _scene_manager)
+		{
+			Child(Prefab<Transform>("BtlBg/Stage_0001/Stage_0001").gameObject, "PanelStageNear");
+			foreach (string hero in new[] { "Weapon_1012", "Weapon_1041", "Weapon_4601", "Weapon_4701" })
+			{
+				UnitModel<EventReceiverPlayer>("Units/" + hero + "/" + hero, 40f);
+			}
+			GameObject atlas = Prefab<AnimationOverride>("Units/Weapon_1021/Weapon_1021").gameObject;
+			atlas.AddComponent<UnitSpecialMotionSetting>().smSettingParams = new[] { new UnitSpecialMotionSetting.SpecialMotionSettingParam() };
+			foreach (string enemy in new[] { "Ene0017_Msize/Ene0017_Msize", "Ene0018/Ene0018", "Ene0017/Ene0017", "Ene9999/Ene9999" })
+			{
+				UnitModel<EventReceiverEnemyZako>("Ene/" + enemy, 40f);
+			}
+			BuildBattleScene<FlashbackManager, FlashbackUI>(_scene_manager);
+			FlashbackManager manager = _scene_manager.sceneRootObject.GetComponent<FlashbackManager>();
+			manager.animHandle = Child<Animator>(manager.gameObject, "Flashback");
+			manager.animHandle.gameObject.AddComponent<EventReceiverAi>();
+			FlashbackUI ui = (FlashbackUI)manager.battleUI;
+			ui.scenarioButton = Child<ScenarioSelectButton>(ui.gameObject, "ScenarioSelectButton");
+			ui.scenarioButton.gameObject.AddComponent<Animator>();
+			Child<UILabel>(ui.scenarioButton.gameObject, "Pivot/BackGround/Sprite/Lbl1_Title");
+			ui.scenarioButton.gameObject.SetActive(false);
+			Object.Destroy(ui.transform.Find("FooterTopUI/JobEnergyPool").gameObject);
+			return manager;
+		}
+
+		[Fact]
+		public void Opening_flashback_loads_its_enemies_and_runs_to_its_end()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			// Once the splash has gone on, the title sends a player without the opening's flag to the
+			// flashback (TitleManager.NextScene); the blinder's clips end with the change of screen and its opening.
+			SceneManager scene_manager = SceneManager.Search();
+			BlinderPanel blinder = BlinderPanel.instance;
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("FadeIn"), 300, "splash's end");
+			scene_manager.ChangeSceneWithAnimation("Flashback", BlinderPanel.eBlindType.BLIND);
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
+			blinder.OnCloseEnd();
+			game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "Flashback", 100, "flashback screen");
+			FlashbackManager manager = BuildFlashbackScene(scene_manager);
+			EngineHost.Step(2);
+			EngineHost.ThrowExceptions = true;
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("ToScene"), 100, "blinder opening");
+			blinder.OnOpenEnd();
+
+			// Its four enemies and its last boss are loaded with their models.
+			game.RunUntil(() => manager.unitManager.enemyUnits.Count == 5, 300, "flashback's enemies");
+			Assert.All(manager.unitManager.enemyUnits, enemy => Assert.NotNull(enemy.unitImage.GetComponentInChildren<EventReceiverEnemyZako>()));
+
+			// Its scenes end with their clips' notifications (the clips are art, not here), fired as the
+			// engine would while the flashback waits on a scene rather than on a talk; the player takes the
+			// choice it offers; at its end the blinder closes on the way to the world map.
+			EventReceiverAi clips = manager.animHandle.GetComponent<EventReceiverAi>();
+			FlashbackManager.FLASHBACK_PHASE[] talks = { FlashbackManager.FLASHBACK_PHASE.FIRST_TALK, FlashbackManager.FLASHBACK_PHASE.SECOND_TALK, FlashbackManager.FLASHBACK_PHASE.THIRD_TALK, FlashbackManager.FLASHBACK_PHASE.FIFTH_TALK, FlashbackManager.FLASHBACK_PHASE.AFTER_ATTACK };
+			game.RunUntil(() =>
+			{
+				UICamera.Click(((FlashbackUI)manager.battleUI).scenarioButton.gameObject);
+				if (Time.frameCount % 30 == 0 && System.Array.IndexOf(talks, Get<FlashbackManager.FLASHBACK_PHASE>(manager, "m_current_phase")) < 0)
+				{
+					clips.OnNotify(BattleManager.BATTLE_NOTIFICATION.ANIM_OVER);
+				}
+				return blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind");
+			}, 3000, "flashback's end");
+			Assert.Equal("Hold on. I will not leave you behind!", manager.battleUI.transform.Find("BattleScenario/Left/ScenarioFrame/Pivot/Lbl1_Text").GetComponent<UILabel>().text);
+			blinder.OnCloseEnd();
+			game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "WorldMap", 100, "world map");
 		}
 
 		/// <summary>The continue popup's prefab (Popup/PopupBattleContinue): its buttons, counts and drop list.</summary>
