@@ -125,6 +125,24 @@ namespace Game.Tests
 			control.deactivatedRight = Child(control.gameObject, "DeactivatedRight");
 			control.overall = Child(control.gameObject, "Overall");
 			control.m_direction = Child(control.gameObject, "Direction").transform;
+			// A skill's area (over enemies, over friends) and range bar, and the skill's cut-in.
+			foreach (string range in new[] { "ArtsRange_AirGround", "ArtsRange_AirGround2" })
+			{
+				LSHitArea area = Prefab<LSHitArea>("Prefabs/Battle/" + range);
+				area.mLeftLine = Child(area.gameObject, "Left").transform;
+				area.mRightLine = Child(area.gameObject, "Right").transform;
+			}
+			Prefab<LSEnableRangeArea>("Prefabs/Battle/LSFSEnableRangeBar");
+			foreach (string side in new[] { OKUtility.PATH_EFFECT_SKILL_CUTIN_LEFT, OKUtility.PATH_EFFECT_SKILL_CUTIN_RIGHT })
+			{
+				GameObject cutin = Prefab<EventReceiverBattleEffect>(side).gameObject;
+				Child(cutin, "Unit_Attach");
+				Child<TextMesh>(cutin, "SpecialMotionCutin/Lbl1_Text");
+				foreach (string part in new[] { "Back_Plane/Eff_CutIn_Gradation01", "Shock01_root/Eff_CutIn_Shock01_01", "Shock01_root/Eff_CutIn_Shock01_02", "Shock01_root/Eff_CutIn_Shock01_03" })
+				{
+					Child<SpriteRenderer>(cutin, "Eff_CutIn_Back/Eff_CutIn_" + part);
+				}
+			}
 			foreach (string bar in new[] { OKUtility.PATH_HP_BAR_S_PREFAB, OKUtility.PATH_HP_BAR_M_PREFAB, OKUtility.PATH_HP_BAR_BOSS_PREFAB, OKUtility.PATH_HP_BAR_CANNON_PREFAB })
 			{
 				HpBarPrefab(bar);
@@ -160,6 +178,12 @@ namespace Game.Tests
 		/// </summary>
 		internal static void BuildBattleScene(SceneManager _scene_manager)
 		{
+			BuildBattleScene<BattleManager, BattleUI>(_scene_manager);
+		}
+
+		/// <summary>A battle screen with the manager and the UI of its kind (the flashback's prefab holds its own).</summary>
+		static void BuildBattleScene<TManager, TUI>(SceneManager _scene_manager) where TManager : BattleManager where TUI : BattleUI
+		{
 			// Parts of the global scene the battle uses: the tap effect and the cut-in camera.
 			Tagged(_scene_manager.gameObject, "TapEffect", "TapEffect").AddComponent<TapEffect>();
 			Child(Tagged(_scene_manager.gameObject, "CutinCamera", "CutinCamera"), "Effects");
@@ -193,7 +217,7 @@ namespace Game.Tests
 			Child(root, "SMCutinArea").AddComponent<SMCutinManager>();
 			Child<Camera>(root, "Camera(10)UI");
 			GameObject ui = Tagged(root, "Camera(10)UI/BattleUI", "BattleUI");
-			ui.AddComponent<BattleUI>();
+			ui.AddComponent<TUI>();
 			ui.AddComponent<BattleUIEffect>();
 			BuildResultScreen(Child(ui, "BattleResult"));
 			GameObject talk = Child(ui, "BattleScenario");
@@ -228,6 +252,8 @@ namespace Game.Tests
 			Child<UIButton>(navi, "Transform/Button/YesButton");
 			Child<UISprite>(navi, "Transform/BackGround/BackGround");
 			navi.AddComponent<UseSkillNavigation>();
+			Child<UIButton>(navi, "Transform/Button/YesButton").onClick.Add(new EventDelegate(navi.GetComponent<UseSkillNavigation>().OnExecLS));
+			Child<LSFSDescription>(ui, "LSFSDescription");
 			GameObject cannon_mode = Child(ui, "CannonMode");
 			Child<UISprite>(cannon_mode, "Transform/BarFront");
 			foreach (string part in new[] { "Transform/BarBack", "Transform/Frame", "Transform/Button" })
@@ -255,7 +281,7 @@ namespace Game.Tests
 			Child(pool, "Transform/Grid");
 			Child(pool, "Transform/Background/FullCountEffect");
 			Child(pool, "Transform/PoolFull");
-			root.AddComponent<BattleManager>();
+			root.AddComponent<TManager>();
 			root.SetActive(true);
 		}
 
@@ -303,8 +329,8 @@ namespace Game.Tests
 		/// <summary>
 		/// The events the units' clips carry (the clips are art, not here), fired as the engine would
 		/// while the game's own states play a motion: an attack opens its hit collider (collision 1) a
-		/// third into the motion and closes it (0) at two thirds; the ship's drop puts the hero down and then
-		/// readies the ship for the next.
+		/// third into the motion and closes it (0) at two thirds; a skill's setup motion starts its cut-in
+		/// halfway; the ship's drop puts the hero down and then readies the ship for the next.
 		/// </summary>
 		internal class ClipEvents : MonoBehaviour
 		{
@@ -333,6 +359,10 @@ namespace Game.Tests
 					if (motion.IsName("Ship_Drop") && Crossed(before, time, 0.9f))
 					{
 						((EventReceiverCannon)receiver).OnStandbySetUnit();
+					}
+					if (motion.IsName("Btl_Sp01_SetUp") && Crossed(before, time, 0.5f))
+					{
+						receiver.OnPlayCutIn();
 					}
 					if (motion.IsName("Btl_Atk01_Loop") || motion.IsName("Btl_Atk"))
 					{
@@ -399,6 +429,108 @@ namespace Game.Tests
 			Assert.Equal(drops + 1, ServerCache.cacheGameData.itemInfo.CountItem(2001));
 			Assert.Equal(50, System.Array.Find(ServerCache.cacheGameData.userUnits, u => u.id == knight.m_player_data.id).exp);
 			Assert.True(GameClass.WorldMapQuestInfo.FindQuest(10101).isCleared);
+		}
+
+		[Fact]
+		public void Hero_skill_is_used_when_its_energy_is_there_and_plays_its_cut_in()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			BattleManager manager = StartBattle(game);
+			TelvaTixBase knight = (TelvaTixBase)manager.unitManager.playerUnits.Find(u => u.unitId == 101);
+			BattleUnitButton button = manager.battleUI.FindUnitButton(knight);
+			JobEnergyPool pool = manager.jobEnergyPool;
+			int need = knight.m_player_data.special_motion_info.need_energy;
+
+			// The pool's next energies are of the knight's job (set as the first battle's tutorial sets them).
+			// The player waits until the pool holds his skill's energy, sends him out and taps his button
+			// again until the skill's area shows; then confirms the skill.
+			game.RunUntil(() => { pool.SetNextEnergyType(GameClass.WeaponParams.eJobType.ATTACKER); return pool.IsHasEnergy(knight.jobTypes, need); }, 1200, "knight's energy");
+			game.RunUntil(() => { if (manager.battleUI.IsCanPushUnitButton() && Time.frameCount % 20 == 0) button.OnClick(); return manager.battleUI.StateSelectArea(); }, 600, "skill's area");
+			UICamera.Click(manager.battleUI.transform.Find("UseSkillNavigation/Transform/Button/YesButton").gameObject);
+
+			// His skill's motion plays its cut-in, whose clip ends it; the skill ends having spent the energy.
+			game.RunUntil(() => manager.cutinManager.IsCutinPlaying, 300, "cut-in");
+			EventReceiverBattleEffect cutin = GameObject.FindWithTag("CutinCamera").GetComponentInChildren<EventReceiverBattleEffect>();
+			Assert.Equal("Burst !!", cutin.GetComponentInChildren<TextMesh>().text);
+			cutin.SendMessage("OnCutinFinish");
+			game.RunUntil(() => manager.battleUI.IsCanPushUnitButton() && !manager.pauseActvSkill, 300, "skill's end");
+			Assert.False(pool.IsHasEnergy(knight.jobTypes, need));
+			// The battle's opening talk was shown in its first wave.
+			Assert.Equal(1, manager.currentWave);
+			Assert.Equal("Slimes ahead. Stay close to the ship!", manager.battleUI.transform.Find("BattleScenario/Left/ScenarioFrame/Pivot/Lbl1_Text").GetComponent<UILabel>().text);
+		}
+
+		/// <summary>
+		/// The flashback's screen, as its prefab ("Scenes/Flashback") holds it: the battle screen's parts
+		/// with the flashback's manager and UI, its scenes' animator (whose clips' events reach the manager),
+		/// its choice button and no energy pool; and the art its heroes, enemies and stage load.
+		/// </summary>
+		static FlashbackManager BuildFlashbackScene(SceneManager _scene_manager)
+		{
+			Child(Prefab<Transform>("BtlBg/Stage_0001/Stage_0001").gameObject, "PanelStageNear");
+			foreach (string hero in new[] { "Weapon_1012", "Weapon_1041", "Weapon_4601", "Weapon_4701" })
+			{
+				UnitModel<EventReceiverPlayer>("Units/" + hero + "/" + hero, 40f);
+			}
+			GameObject atlas = Prefab<AnimationOverride>("Units/Weapon_1021/Weapon_1021").gameObject;
+			atlas.AddComponent<UnitSpecialMotionSetting>().smSettingParams = new[] { new UnitSpecialMotionSetting.SpecialMotionSettingParam() };
+			foreach (string enemy in new[] { "Ene0017_Msize/Ene0017_Msize", "Ene0018/Ene0018", "Ene0017/Ene0017", "Ene9999/Ene9999" })
+			{
+				UnitModel<EventReceiverEnemyZako>("Ene/" + enemy, 40f);
+			}
+			BuildBattleScene<FlashbackManager, FlashbackUI>(_scene_manager);
+			FlashbackManager manager = _scene_manager.sceneRootObject.GetComponent<FlashbackManager>();
+			manager.animHandle = Child<Animator>(manager.gameObject, "Flashback");
+			manager.animHandle.gameObject.AddComponent<EventReceiverAi>();
+			FlashbackUI ui = (FlashbackUI)manager.battleUI;
+			ui.scenarioButton = Child<ScenarioSelectButton>(ui.gameObject, "ScenarioSelectButton");
+			ui.scenarioButton.gameObject.AddComponent<Animator>();
+			Child<UILabel>(ui.scenarioButton.gameObject, "Pivot/BackGround/Sprite/Lbl1_Title");
+			ui.scenarioButton.gameObject.SetActive(false);
+			Object.Destroy(ui.transform.Find("FooterTopUI/JobEnergyPool").gameObject);
+			return manager;
+		}
+
+		[Fact]
+		public void Opening_flashback_loads_its_enemies_and_runs_to_its_end()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			// Once the splash has gone on, the title sends a player without the opening's flag to the
+			// flashback (TitleManager.NextScene); the blinder's clips end with the change of screen and its opening.
+			SceneManager scene_manager = SceneManager.Search();
+			BlinderPanel blinder = BlinderPanel.instance;
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("FadeIn"), 300, "splash's end");
+			scene_manager.ChangeSceneWithAnimation("Flashback", BlinderPanel.eBlindType.BLIND);
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
+			blinder.OnCloseEnd();
+			game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "Flashback", 100, "flashback screen");
+			FlashbackManager manager = BuildFlashbackScene(scene_manager);
+			EngineHost.Step(2);
+			EngineHost.ThrowExceptions = true;
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("ToScene"), 100, "blinder opening");
+			blinder.OnOpenEnd();
+
+			// Its four enemies and its last boss are loaded with their models.
+			game.RunUntil(() => manager.unitManager.enemyUnits.Count == 5, 300, "flashback's enemies");
+			Assert.All(manager.unitManager.enemyUnits, enemy => Assert.NotNull(enemy.unitImage.GetComponentInChildren<EventReceiverEnemyZako>()));
+
+			// Its scenes end with their clips' notifications (the clips are art, not here), fired as the
+			// engine would while the flashback waits on a scene rather than on a talk; the player takes the
+			// choice it offers; at its end the blinder closes on the way to the world map.
+			EventReceiverAi clips = manager.animHandle.GetComponent<EventReceiverAi>();
+			FlashbackManager.FLASHBACK_PHASE[] talks = { FlashbackManager.FLASHBACK_PHASE.FIRST_TALK, FlashbackManager.FLASHBACK_PHASE.SECOND_TALK, FlashbackManager.FLASHBACK_PHASE.THIRD_TALK, FlashbackManager.FLASHBACK_PHASE.FIFTH_TALK, FlashbackManager.FLASHBACK_PHASE.AFTER_ATTACK };
+			game.RunUntil(() =>
+			{
+				UICamera.Click(((FlashbackUI)manager.battleUI).scenarioButton.gameObject);
+				if (Time.frameCount % 30 == 0 && System.Array.IndexOf(talks, Get<FlashbackManager.FLASHBACK_PHASE>(manager, "m_current_phase")) < 0)
+				{
+					clips.OnNotify(BattleManager.BATTLE_NOTIFICATION.ANIM_OVER);
+				}
+				return blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind");
+			}, 3000, "flashback's end");
+			Assert.Equal("Hold on. I will not leave you behind!", manager.battleUI.transform.Find("BattleScenario/Left/ScenarioFrame/Pivot/Lbl1_Text").GetComponent<UILabel>().text);
+			blinder.OnCloseEnd();
+			game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "WorldMap", 100, "world map");
 		}
 
 		/// <summary>The continue popup's prefab (Popup/PopupBattleContinue): its buttons, counts and drop list.</summary>
