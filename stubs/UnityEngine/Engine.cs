@@ -25,6 +25,7 @@ namespace UnityEngine
 		static int s_ActiveSceneHandle = s_NextSceneHandle++;
 		internal static string s_ActiveSceneName = "";
 		static PendingScene s_PendingScene;
+		static bool s_BuildingScene;
 
 		class InvokeEntry
 		{
@@ -118,7 +119,7 @@ namespace UnityEngine
 				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (t != null && go.GetComponent(t) == null && !t.IsAbstract) AttachRaw(go, t);
 			Component c = (Component)Activator.CreateInstance(type, true);
-			FillSerializedFields(c, 0);
+			if (s_BuildingScene || go.m_Transform.root.m_GameObject.m_IsAsset) FillSerializedFields(c, 0);
 			c.m_GameObject = go;
 			go.m_Components.Add(c);
 			if (c.EngineTicks) s_Tickers.Add(c);
@@ -606,8 +607,10 @@ namespace UnityEngine
 			Action build;
 			if (EngineHost.s_SceneBuilders.TryGetValue(p.name, out build))
 			{
+				s_BuildingScene = true;
 				try { build(); }
 				catch (Exception e) { HandleException(e); }
+				finally { s_BuildingScene = false; }
 			}
 			else Debug.LogError("Scene '" + p.name + "' couldn't be loaded: no builder is registered with EngineHost.RegisterScene.");
 		}
@@ -634,7 +637,7 @@ namespace UnityEngine
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject root = CloneTree(source, map);
 			foreach (KeyValuePair<Object, Object> pair in new List<KeyValuePair<Object, Object>>(map))
-				if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
+				if (pair.Key is Component && !(pair.Key is Transform)) { CopyFields(pair.Key, pair.Value, map); FillSerializedFields(pair.Value, 0); }
 			root.name = source.name + "(Clone)";
 			Transform rt = root.m_Transform, st = source.m_Transform;
 			if (parent != null)
@@ -707,8 +710,9 @@ namespace UnityEngine
 		}
 
 		// As the engine's serializer does, a serialised field of an array, List or [Serializable] class type
-		// is never null on a new component or ScriptableObject: it gets an empty value, also inside a
-		// [Serializable] value that is already set.
+		// is never null on a component that a scene, a prefab or an asset holds or that Instantiate copies, nor
+		// on a new ScriptableObject: it gets an empty value, also inside a [Serializable] value that is already
+		// set. A component that AddComponent adds at run time to an object of the scene keeps its nulls.
 		internal static void FillSerializedFields(object o, int depth)
 		{
 			if (depth > 3) return;

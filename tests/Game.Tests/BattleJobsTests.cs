@@ -56,6 +56,13 @@ namespace Game.Tests
 			return model;
 		}
 
+		/// <summary>A hero's model and the sound list of its bundle, as their prefabs hold them.</summary>
+		internal static void HeroModel(string _hero)
+		{
+			UnitModel<EventReceiverPlayer>("Units/" + _hero + "/" + _hero, 40f);
+			Prefab<BattleSoundController>("Units/" + _hero + "/BattleSoundList");
+		}
+
 		/// <summary>A gauge's front and trailing bars.</summary>
 		static T Gauge<T>(T _gauge) where T : BattleGauge
 		{
@@ -113,7 +120,7 @@ namespace Game.Tests
 			}
 			foreach (string hero in new[] { "Weapon_1011", "Weapon_1021", "Weapon_1031" })
 			{
-				UnitModel<EventReceiverPlayer>("Units/" + hero + "/" + hero, 40f);
+				HeroModel(hero);
 			}
 			UnitModel<EventReceiverEnemyZako>("Enemies/Enemy_0501/Enemy_0501", 40f);
 			UnitModel<EventReceiverEnemyZako>("Enemies/Enemy_0601/Enemy_0601", 80f);
@@ -171,8 +178,8 @@ namespace Game.Tests
 			GameObject root = _scene_manager.sceneRootObject;
 			root.SetActive(false);
 			root.tag = "SceneRoot";
-			_scene_manager.sceneRoot = root.AddComponent<SceneRoot>();
-			root.AddComponent<Preloader>();
+			_scene_manager.sceneRoot = SceneRootOn(root);
+			root.AddComponent<Preloader>().preloadList = new Preloader.PreloadItem[0];
 			root.AddComponent<AnimaManager>();
 			root.AddComponent<CutinManager>();
 			root.AddComponent<EntryEnemyManager>();

@@ -72,7 +72,7 @@ namespace Game.Tests
 		{
 			using LoggedInGame game = new LoggedInGame();
 			// A screen's scene root and popup list, and the popups' prefabs with the widgets their fields hold.
-			GameObject.FindWithTag("SceneManager").GetComponent<SceneManager>().sceneRoot = new GameObject("WorldMap").AddComponent<SceneRoot>();
+			GameObject.FindWithTag("SceneManager").GetComponent<SceneManager>().sceneRoot = SceneRootOn(new GameObject("WorldMap"));
 			new GameObject("PopupListManager").AddComponent<PopupListManager>();
 			new GameObject("ResourceABLoadList").AddComponent<ResourceABLoadList>();
 			PopupOrbShop shop = PopupPrefab<PopupOrbShop>();

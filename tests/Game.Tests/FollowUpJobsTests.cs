@@ -20,7 +20,7 @@ namespace Game.Tests
 		/// The town screen's objects; TownManager loads the user's town and starts the camera (the field's
 		/// art, which it loads next, isn't here).
 		/// </summary>
-		static void OpenTown(LoggedInGame _game)
+		internal static void OpenTown(LoggedInGame _game)
 		{
 			SceneManager.Search().sceneRoot = new GameObject("TownScene").AddComponent<SceneRoot>();
 			new GameObject("Popups").AddComponent<PopupListManager>();
@@ -65,11 +65,8 @@ namespace Game.Tests
 		{
 			using var game = new LoggedInGame();
 			OpenTown(game);
-			// TownManager then has TownUnitManager load the units: the unit prefab, the spots they stand
-			// on and the resident's figure.
-			Child(Resources.Load<GameObject>("Prefabs/Units/UnitBase"), "UnitImage");
-			Child(Resources.Load<GameObject>("Town/Point/AreaPosition"), "Unit_Position_01");
-			Resources.Load<GameObject>("Town/Units/Resident101").AddComponent<Animator>();
+			// TownManager then has TownUnitManager load the units.
+			TownJobsTests.UnitPrefabs();
 			TownUnitManager.instance.Init();
 			game.RunUntil(() => TownUnitManager.instance.isLoaded, 60, "town units");
 			TownUnitManager.instance.Run();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -57,6 +58,14 @@ namespace Game.Tests
 		{
 			GameObject node = Child(_parent, _path);
 			return node.GetComponent<T>() ?? node.AddComponent<T>();
+		}
+
+		/// <summary>The screen's SceneRoot on the object, with the empty popup stack that its scene holds.</summary>
+		public static SceneRoot SceneRootOn(GameObject _screen)
+		{
+			SceneRoot scene_root = _screen.AddComponent<SceneRoot>();
+			scene_root.popupStack = new List<GameObject>();
+			return scene_root;
 		}
 
 		/// <summary>The tutorials' text box and attention prefabs with the widgets their fields hold.</summary>

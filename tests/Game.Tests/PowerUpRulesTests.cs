@@ -1,6 +1,7 @@
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -25,7 +26,7 @@ namespace Game.Tests
 			new GameObject("Global", typeof(ServerTime), typeof(GlobalObject));
 			GameObject scenes = new GameObject("SceneManager");
 			scenes.tag = "SceneManager";
-			scenes.AddComponent<SceneManager>().sceneRoot = new GameObject("ClassPowerUpScene").AddComponent<SceneRoot>();
+			scenes.AddComponent<SceneManager>().sceneRoot = SceneRootOn(new GameObject("ClassPowerUpScene"));
 			new GameObject("Popups").AddComponent<PopupListManager>();
 			GameObject popup = Resources.Load<GameObject>("Popup/PopupHeroClassUpConfirmation");
 			popup.AddComponent<UIPanel>();

@@ -47,6 +47,27 @@ namespace Game.Tests
 			m_game.RunUntil(() => GlobalObject.Instance.serverTownUserChache.user_town_buildings?.Count > 0, 60, "town user");
 		}
 
+		/// <summary>
+		/// What TownUnitManager loads for the new user's units, as their prefabs hold it: the unit prefab,
+		/// the town's spots (the second 300 to the right, a path between them), the residents' figures and
+		/// the hero's model with its animator's controller.
+		/// </summary>
+		internal static void UnitPrefabs()
+		{
+			Child(Resources.Load<GameObject>("Prefabs/Units/UnitBase"), "UnitImage");
+			GameObject spots = Resources.Load<GameObject>("Town/Point/AreaPosition");
+			DijkstraNode start = Child<DijkstraNode>(spots, "Unit_Position_01");
+			DijkstraNode end = Child<DijkstraNode>(spots, "Unit_Position_02");
+			end.transform.localPosition = new Vector3(300f, 0f, 0f);
+			start.m_paths.Add(new DijkstraPath { m_node = end });
+			end.m_paths.Add(new DijkstraPath { m_node = start });
+			foreach (string figure in new[] { "Town/Units/Resident101", "Town/Units/Resident111", "Town/Units/Resident201" })
+			{
+				Resources.Load<GameObject>(figure).AddComponent<Animator>();
+			}
+			Resources.Load<GameObject>("Units/Weapon_1021/Weapon_1021").AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Units/Weapon_1021/Weapon_1021");
+		}
+
 		[Fact]
 		public void Tapping_the_lumber_mill_collects_its_finished_timber()
 		{
@@ -67,10 +88,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void A_resident_walks_from_its_start_point_to_its_end_point()
+		{
+			FollowUpJobsTests.OpenTown(m_game);
+			// TownManager then has TownUnitManager load the units; the porter walks from spot 1 to spot 2.
+			UnitPrefabs();
+			TownUnitManager.instance.Init();
+			m_game.RunUntil(() => TownUnitManager.instance.isLoaded, 60, "town units");
+			TownUnitBase porter = TownUnitManager.instance.GetTownUnit(111);
+			Assert.Equal(0f, porter.transform.localPosition.x);
+
+			// TownManager runs the units each frame.
+			m_game.RunUntil(() => { TownUnitManager.instance.Run(); return porter.transform.localPosition.x == 300f; }, 150, "porter at its end point");
+		}
+
+		[Fact]
 		public void A_windmill_levelup_takes_the_materials_its_level_needs()
 		{
 			OpenTown();
-			SceneManager.Search().sceneRoot = new GameObject("TownScene").AddComponent<SceneRoot>();
+			SceneManager.Search().sceneRoot = SceneRootOn(new GameObject("TownScene"));
 			new GameObject("Popups").AddComponent<PopupListManager>();
 			// The levelup popup's prefab: the widgets it fills for a warehouse.
 			GameObject prefab = Resources.Load<GameObject>("Popup/PopupTownBuildingLevelup");

@@ -24,7 +24,7 @@ namespace Game.Tests
 		/// <summary>
 		/// The serialised parts of a prefab's component that the test doesn't set one by one: each empty
 		/// object, transform or component field gets a child of its own holding it (a game component's
-		/// parts likewise).
+		/// parts likewise); an empty array field holds no entries.
 		/// </summary>
 		static void Parts(Component _owner)
 		{
@@ -32,6 +32,10 @@ namespace Game.Tests
 			{
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
+					if (field.GetValue(_owner) == null && field.FieldType.IsArray && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+					{
+						field.SetValue(_owner, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
+					}
 					if (field.GetValue(_owner) != null || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))
 						|| !(field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)))
 					{
@@ -54,7 +58,7 @@ namespace Game.Tests
 			GameObject map = Child(_scene_manager.GetComponentInChildren<UIRoot>().gameObject, "WorldMap");
 			map.tag = "SceneRoot";
 			_scene_manager.sceneRootObject = map;
-			_scene_manager.sceneRoot = map.AddComponent<SceneRoot>();
+			_scene_manager.sceneRoot = SceneRootOn(map);
 			map.AddComponent<PinchRecognizer>();
 			map.AddComponent<WorldMapManager>();
 			map.AddComponent<ResourceABLoadList>();
@@ -80,7 +84,7 @@ namespace Game.Tests
 		{
 			foreach (string hero in new[] { "Weapon_4601", "Weapon_4701", "Weapon_4801", "Weapon_5201" })
 			{
-				BattleJobsTests.UnitModel<EventReceiverPlayer>("Units/" + hero + "/" + hero, 40f);
+				BattleJobsTests.HeroModel(hero);
 			}
 			BattleJobsTests.Prefab<UnitAttackSetting>("Units/Weapon_5201/Weapon_5201");
 			CircleCollider2D arrow = Child<CircleCollider2D>(BattleJobsTests.Prefab<UnitShellPlayerArrow>("Units/Weapon_5201/Eff/Btl_Atk01/Eff_Btl_Shell01").gameObject, "Hit");
