@@ -87,6 +87,44 @@ namespace Game.Tests
 			m_game.RunUntil(() => TownUtility.GetItemNum(3001) == 3, 30, "timber in the warehouse");
 		}
 
+		/// <summary>The item icon's prefab (IconItem/IconItemPrefab) that the town's menus list items with.</summary>
+		internal static void ItemIconPrefab()
+		{
+			new GameObject("ResourceABLoadList").AddComponent<ResourceABLoadList>();
+			IconItem icon = ResourceABLoadList.GetLoadObject<GameObject>(OKUtility.PATH_ASSET_ITEM_ICON_PATH, OKUtility.PATH_ASSET_ITEM_ICON_OBJECT).AddComponent<IconItem>();
+			TutorialBattleTests.Parts(icon);
+			Child(icon.gameObject, "Pivot/ItemInfo/RaritySoul");
+		}
+
+		[Fact]
+		public void Tapping_the_workshop_collects_its_finished_goods_into_the_warehouse()
+		{
+			EditServerUser(_state => _state["town"]["user_town_proc_items"] = new JsonArray(
+				new JsonObject { ["building_id"] = 13, ["item_id"] = 3002, ["finish_date"] = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") }));
+			OpenTown();
+			// The workshop's menu prefab, which it reads its goods from, and the icons it lists them with.
+			ItemIconPrefab();
+			GameObject menu = Resources.Load<GameObject>("Ui/TownUi/Prefab/HighGradeProduction");
+			foreach (string part in new[] { "Close", "Pop/ItemList/BackGround_4/Close", "Pop/ItemList/BackGround_8/Close", "Header/FacilityInfo/InfoButton",
+				"Footer/ProductionList/ProductionSpeed/LvUpButton", "Footer/ProductionList/ProductionSpeed/LvUpTrue", "Footer/ProductionList/ItemList",
+				"Footer/ProductionList/ProductionTime/ShortProduction/ShortButton", "Pop/ItemList/Key/Next", "Pop/ItemList/Key/Back", "Pop/ItemList/Grid/Item1/Attach", "Pop/ItemList/Grid/Item1/Check" })
+			{
+				Child<UIButton>(menu, part);
+			}
+			Child<UIGrid>(menu, "Pop/ItemList/Grid");
+			foreach (string label in new[] { "Footer/ProductionList/ProductionTime/Lbl1_Time", "Footer/ProductionList/ProductionTime/ShortProduction/OrbCount/Lbl1_Count", "Header/FacilityInfo/Lbl1_Title" })
+			{
+				Child<UILabel>(menu, label);
+			}
+			TownBuildingProcItem workshop = new GameObject("Build013").AddComponent<TownBuildingProcItem>();
+			workshop.Init(TownUtility.GetUserBuilding(13), TownUtility.GetStaticBuilding(13));
+			EngineHost.Step(3);
+
+			workshop.OnTouch(workshop, true);
+
+			m_game.RunUntil(() => TownUtility.GetItemNum(3002) == 1, 30, "plank in the warehouse");
+		}
+
 		[Fact]
 		public void A_resident_walks_from_its_start_point_to_its_end_point()
 		{

@@ -26,7 +26,7 @@ namespace Game.Tests
 		/// object, transform or component field gets a child of its own holding it (a game component's
 		/// parts likewise); an empty array field holds no entries.
 		/// </summary>
-		static void Parts(Component _owner)
+		internal static void Parts(Component _owner)
 		{
 			for (System.Type type = _owner.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
 			{
