@@ -47,6 +47,27 @@ namespace Game.Tests
 			m_game.RunUntil(() => GlobalObject.Instance.serverTownUserChache.user_town_buildings?.Count > 0, 60, "town user");
 		}
 
+		/// <summary>
+		/// What TownUnitManager loads for the new user's units, as their prefabs hold it: the unit prefab,
+		/// the town's spots (the second 300 to the right, a path between them), the residents' figures and
+		/// the hero's model with its animator's controller.
+		/// </summary>
+		internal static void UnitPrefabs()
+		{
+			Child(Resources.Load<GameObject>("Prefabs/Units/UnitBase"), "UnitImage");
+			GameObject spots = Resources.Load<GameObject>("Town/Point/AreaPosition");
+			DijkstraNode start = Child<DijkstraNode>(spots, "Unit_Position_01");
+			DijkstraNode end = Child<DijkstraNode>(spots, "Unit_Position_02");
+			end.transform.localPosition = new Vector3(300f, 0f, 0f);
+			start.m_paths.Add(new DijkstraPath { m_node = end });
+			end.m_paths.Add(new DijkstraPath { m_node = start });
+			foreach (string figure in new[] { "Town/Units/Resident101", "Town/Units/Resident111", "Town/Units/Resident201" })
+			{
+				Resources.Load<GameObject>(figure).AddComponent<Animator>();
+			}
+			Resources.Load<GameObject>("Units/Weapon_1021/Weapon_1021").AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Units/Weapon_1021/Weapon_1021");
+		}
+
 		[Fact]
 		public void Tapping_the_lumber_mill_collects_its_finished_timber()
 		{
@@ -66,11 +87,64 @@ namespace Game.Tests
 			m_game.RunUntil(() => TownUtility.GetItemNum(3001) == 3, 30, "timber in the warehouse");
 		}
 
+		/// <summary>The item icon's prefab (IconItem/IconItemPrefab) that the town's menus list items with.</summary>
+		internal static void ItemIconPrefab()
+		{
+			new GameObject("ResourceABLoadList").AddComponent<ResourceABLoadList>();
+			IconItem icon = ResourceABLoadList.GetLoadObject<GameObject>(OKUtility.PATH_ASSET_ITEM_ICON_PATH, OKUtility.PATH_ASSET_ITEM_ICON_OBJECT).AddComponent<IconItem>();
+			TutorialBattleTests.Parts(icon);
+			Child(icon.gameObject, "Pivot/ItemInfo/RaritySoul");
+		}
+
+		[Fact]
+		public void Tapping_the_workshop_collects_its_finished_goods_into_the_warehouse()
+		{
+			EditServerUser(_state => _state["town"]["user_town_proc_items"] = new JsonArray(
+				new JsonObject { ["building_id"] = 13, ["item_id"] = 3002, ["finish_date"] = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss") }));
+			OpenTown();
+			// The workshop's menu prefab, which it reads its goods from, and the icons it lists them with.
+			ItemIconPrefab();
+			GameObject menu = Resources.Load<GameObject>("Ui/TownUi/Prefab/HighGradeProduction");
+			foreach (string part in new[] { "Close", "Pop/ItemList/BackGround_4/Close", "Pop/ItemList/BackGround_8/Close", "Header/FacilityInfo/InfoButton",
+				"Footer/ProductionList/ProductionSpeed/LvUpButton", "Footer/ProductionList/ProductionSpeed/LvUpTrue", "Footer/ProductionList/ItemList",
+				"Footer/ProductionList/ProductionTime/ShortProduction/ShortButton", "Pop/ItemList/Key/Next", "Pop/ItemList/Key/Back", "Pop/ItemList/Grid/Item1/Attach", "Pop/ItemList/Grid/Item1/Check" })
+			{
+				Child<UIButton>(menu, part);
+			}
+			Child<UIGrid>(menu, "Pop/ItemList/Grid");
+			foreach (string label in new[] { "Footer/ProductionList/ProductionTime/Lbl1_Time", "Footer/ProductionList/ProductionTime/ShortProduction/OrbCount/Lbl1_Count", "Header/FacilityInfo/Lbl1_Title" })
+			{
+				Child<UILabel>(menu, label);
+			}
+			TownBuildingProcItem workshop = new GameObject("Build013").AddComponent<TownBuildingProcItem>();
+			workshop.Init(TownUtility.GetUserBuilding(13), TownUtility.GetStaticBuilding(13));
+			EngineHost.Step(3);
+
+			workshop.OnTouch(workshop, true);
+
+			m_game.RunUntil(() => TownUtility.GetItemNum(3002) == 1, 30, "plank in the warehouse");
+		}
+
+		[Fact]
+		public void A_resident_walks_from_its_start_point_to_its_end_point()
+		{
+			FollowUpJobsTests.OpenTown(m_game);
+			// TownManager then has TownUnitManager load the units; the porter walks from spot 1 to spot 2.
+			UnitPrefabs();
+			TownUnitManager.instance.Init();
+			m_game.RunUntil(() => TownUnitManager.instance.isLoaded, 60, "town units");
+			TownUnitBase porter = TownUnitManager.instance.GetTownUnit(111);
+			Assert.Equal(0f, porter.transform.localPosition.x);
+
+			// TownManager runs the units each frame.
+			m_game.RunUntil(() => { TownUnitManager.instance.Run(); return porter.transform.localPosition.x == 300f; }, 150, "porter at its end point");
+		}
+
 		[Fact]
 		public void A_windmill_levelup_takes_the_materials_its_level_needs()
 		{
 			OpenTown();
-			SceneManager.Search().sceneRoot = new GameObject("TownScene").AddComponent<SceneRoot>();
+			SceneManager.Search().sceneRoot = SceneRootOn(new GameObject("TownScene"));
 			new GameObject("Popups").AddComponent<PopupListManager>();
 			// The levelup popup's prefab: the widgets it fills for a warehouse.
 			GameObject prefab = Resources.Load<GameObject>("Popup/PopupTownBuildingLevelup");
