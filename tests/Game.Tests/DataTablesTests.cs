@@ -5,7 +5,7 @@ using static Game.Tests.Host;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs that rest on the data tables shipped in Resources: the tutorial's lines, the prologue's
+	/// Jobs that rest on the data tables shipped in Resources: the tutorials' lines, the prologue's
 	/// lines and the orb shop's limit.
 	/// </summary>
 	[Collection("Engine")]
@@ -41,6 +41,51 @@ namespace Game.Tests
 			shown.Tap();
 			game.RunUntil(() => shown.isFinish, 10, "end of the lines");
 			Assert.Equal(Tutorial.eFlags.BATTLE_DESC1, UITutorialManager.currentTutorialFlag);
+		}
+
+		[Fact]
+		public void Gacha_tutorial_steps_through_its_lines_to_the_tutorial_draw()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			SceneManager scene_manager = SceneManager.Search();
+			GameObject camera = Child(scene_manager.gameObject, "UI Root/TutorialCamera");
+			camera.tag = "TutorialCamera";
+			camera.AddComponent<Camera>();
+			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			TutorialPrefabs();
+			// The world map's gacha button boots the gacha screen; the banner scrolls below it.
+			GameObject map = TutorialBattleTests.BuildWorldMap(scene_manager);
+			Child<Camera>(map, "Camera(10)UI");
+			GameObject button = Child(map, "Camera(10)UI/Panel(02)UI/ButtonsBottomLeft/Gacha");
+			button.AddComponent<UIButton>().onClick.Add(new EventDelegate(button.AddComponent<BootLoader>().BootGacha));
+			Child<ScrollObject>(map, "Camera(10)UI/Panel(02)UI/Bottom/Banner/Illust/Grid");
+			BattleJobsTests.Prefab<SceneRoot>("Scenes/Gacha");
+			game.RunUntil(() => UITutorialManager.Instance != null, 10, "tutorial manager");
+
+			// After the first battle the world map's basic tutorial starts the gacha's; its line leads to the button.
+			UITutorialManager.Setup(Tutorial.eFlags.GACHA);
+			UITutorialController tutorial = UITutorialManager.activeTutorialController;
+			TutorialSerif serif = null;
+			game.RunUntil(() => { TutorialBattleTests.TapLine(serif = camera.GetComponentInChildren<TutorialSerif>()); return tutorial.GetCurrentPage() == 1; }, 300, "world map line");
+			UICamera.Click(button);
+			BlinderPanel blinder = BlinderPanel.instance;
+			game.RunUntil(() => blinder.animator.GetCurrentAnimatorStateInfo(0).IsName("Blind"), 100, "blinder closing");
+			blinder.OnCloseEnd();
+			game.RunUntil(() => scene_manager.sceneRootObject != null && scene_manager.sceneRootObject.name == "Gacha", 100, "gacha screen");
+			GameObject screen = scene_manager.sceneRootObject;
+			Child(screen, "Camera(-20)Back/Panel/GachaTop/BackGround/Character");
+			WeaponJobsTests.GachaScreen(screen);
+
+			// The gacha screen's lines tapped through (the price's count-down waits for a tap too), then the free draw.
+			game.RunUntil(() => { TutorialBattleTests.TapLine(serif); if (tutorial.GetCurrentPage() == 6) serif.Tap(); return tutorial.GetCurrentPage() == 8; }, 1200, "gacha lines");
+			UICamera.Click(screen.transform.Find("Camera(10)UI/Panel(02)UI/GachaTop/Gacha/Buttons/Gacha/Single/Single").gameObject);
+			game.RunUntil(() => ServerManager.DrawTutorialGacha.instance.IsFinished() && tutorial.endFlag, 300, "tutorial draw");
+			Assert.True(ServerManager.DrawTutorialGacha.instance.isSuccess);
+
+			// The server has set the gacha tutorial's flag.
+			ServerManager.GetGameDatas.instance.Request(GlobalObject.Instance.user_guid);
+			game.RunUntil(() => ServerManager.GetGameDatas.instance.IsFinished(), 300, "game data");
+			Assert.True(ServerManager.GetGameDatas.instance.GetData<GameClass.GameDatas>().tutorial.IsOnFlag(Tutorial.eFlags.GACHA));
 		}
 
 		[Fact]

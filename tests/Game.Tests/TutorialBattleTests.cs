@@ -49,7 +49,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The world map's screen and the quests' popup with the quest rows it lists, as their prefabs hold them.</summary>
-		static GameObject BuildWorldMap(SceneManager _scene_manager)
+		internal static GameObject BuildWorldMap(SceneManager _scene_manager)
 		{
 			GameObject map = Child(_scene_manager.GetComponentInChildren<UIRoot>().gameObject, "WorldMap");
 			map.tag = "SceneRoot";
@@ -140,7 +140,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The player taps a line of the text box once it waits for the tap.</summary>
-		static void TapLine(TutorialSerif _serif)
+		internal static void TapLine(TutorialSerif _serif)
 		{
 			if (_serif != null && Get<GameObject>(_serif, "m_next_obj").activeSelf && !_serif.isFinish)
 			{

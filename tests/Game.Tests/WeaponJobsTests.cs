@@ -76,10 +76,9 @@ namespace Game.Tests
 			Assert.Equal(money - 100, ServerCache.cacheUserData.money);
 		}
 
-		/// <summary>The gacha screen: the manager with its blinder, effect background, top and result screen.</summary>
-		static GachaScenesManager GachaScreen()
+		/// <summary>The gacha screen on its root: the manager with its blinder, effect background, top and result screen.</summary>
+		internal static GachaScenesManager GachaScreen(GameObject root)
 		{
-			GameObject root = new GameObject("GachaScenes");
 			root.SetActive(false);
 			GachaScenesManager manager = root.AddComponent<GachaScenesManager>();
 			TownBlinderPanel blinder = Child<TownBlinderPanel>(root, "Blinder");
@@ -90,9 +89,10 @@ namespace Game.Tests
 			Set(background, "m_gacha_character_illust", Child<GachaCharacterIllust>(background.gameObject, "Illust"));
 			Set(manager, "m_background_effect", background);
 
-			GachaScenesTop top = Child<GachaScenesTop>(root, "Top");
+			GachaScenesTop top = Child<GachaScenesTop>(root, "Camera(10)UI/Panel(02)UI/GachaTop");
 			top.gameObject.AddComponent<Animator>();
-			Set(top, "m_once_gacha_label", Child<UILabel>(top.gameObject, "Once"));
+			Set(top, "m_once_gacha_label", Child<UILabel>(top.gameObject, "Gacha/Buttons/Gacha/Single/Single/Lbl1_Count"));
+			Child<UIButton>(top.gameObject, "Gacha/Buttons/Gacha/Single/Single").onClick.Add(new EventDelegate(top.OnDrawGacha1));
 			Set(top, "m_change_event_gacha_button", Child<UIButton>(top.gameObject, "EventGacha"));
 			Set(top, "m_scroll_view", Child<UIScrollView>(top.gameObject, "Banners"));
 			Set(top, "m_wrap_banner_parent", Child<UIWrapContent>(top.gameObject, "Banners/Wrap"));
@@ -138,7 +138,7 @@ namespace Game.Tests
 		[Fact]
 		public void Tutorial_draw_shows_the_drawn_weapon_on_the_result_screen()
 		{
-			GachaScenesManager manager = GachaScreen();
+			GachaScenesManager manager = GachaScreen(new GameObject("GachaScenes"));
 			Wait(() => manager.gachaInfo != null, "gacha info");
 
 			manager.DrawTutorialGacha(EffectEnd(), false);
