@@ -16,10 +16,7 @@ namespace Game.Tests
 		{
 			using LoggedInGame game = new LoggedInGame();
 			// The tutorial camera of the scenes, and the world map the first battle's tutorial starts on.
-			GameObject camera = new GameObject("TutorialCamera");
-			camera.tag = "TutorialCamera";
-			camera.AddComponent<Camera>();
-			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			GameObject camera = TutorialCamera(new GameObject("TutorialCamera"));
 			GameObject map = new GameObject("WorldMap");
 			map.tag = "SceneRoot";
 			map.AddComponent<PinchRecognizer>();
@@ -48,10 +45,7 @@ namespace Game.Tests
 		{
 			using LoggedInGame game = new LoggedInGame();
 			SceneManager scene_manager = SceneManager.Search();
-			GameObject camera = Child(scene_manager.gameObject, "UI Root/TutorialCamera");
-			camera.tag = "TutorialCamera";
-			camera.AddComponent<Camera>();
-			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			GameObject camera = TutorialCamera(Child(scene_manager.gameObject, "UI Root/TutorialCamera"));
 			TutorialPrefabs();
 			// The world map's gacha button boots the gacha screen; the banner scrolls below it.
 			GameObject map = TutorialBattleTests.BuildWorldMap(scene_manager);

@@ -166,10 +166,7 @@ namespace Game.Tests
 			// Parts of the scenes the screen uses: popups, the tutorial camera, and the heroes' figures.
 			SceneManager.Search().sceneRoot = new GameObject("ReceiveScene").AddComponent<SceneRoot>();
 			new GameObject("Popups").AddComponent<PopupListManager>();
-			GameObject camera = new GameObject("TutorialCamera");
-			camera.tag = "TutorialCamera";
-			camera.AddComponent<Camera>();
-			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			GameObject camera = TutorialCamera(new GameObject("TutorialCamera"));
 			foreach (string hero in new[] { "Weapon_1041", "Weapon_1011" })
 			{
 				GameObject figure = Resources.Load<GameObject>("Units/" + hero + "/" + hero);

@@ -68,6 +68,15 @@ namespace Game.Tests
 			return scene_root;
 		}
 
+		/// <summary>The object as the scenes' tutorial camera, with the tutorial manager below its header.</summary>
+		public static GameObject TutorialCamera(GameObject _camera)
+		{
+			_camera.tag = "TutorialCamera";
+			_camera.AddComponent<Camera>();
+			Set(_camera.AddComponent<UITutorialManager>(), "m_parent_header", _camera.transform);
+			return _camera;
+		}
+
 		/// <summary>The tutorials' text box and attention prefabs with the widgets their fields hold.</summary>
 		public static void TutorialPrefabs()
 		{

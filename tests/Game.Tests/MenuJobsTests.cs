@@ -6,7 +6,7 @@ using static Game.Tests.Host;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Menu jobs of issue 25 (the hero option, the glossary), run as a player runs them on the server stand-in.
+	/// Menu jobs (the hero option, the glossary), run as a player runs them on the server stand-in.
 	/// </summary>
 	[Collection("Engine")]
 	public class MenuJobsTests

@@ -8,7 +8,7 @@ using static Game.Tests.Host;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Jobs of the game's own code joined by issue 20, run as a player runs them on the server stand-in.
+	/// Jobs of the game's own code, run as a player runs them on the server stand-in.
 	/// </summary>
 	[Collection("Engine")]
 	public class OwnCodeJobsTests

@@ -172,10 +172,7 @@ namespace Game.Tests
 			using LoggedInGame game = new LoggedInGame();
 			// The tutorial camera of the global scene, the world map and the art of the tutorial battle.
 			SceneManager scene_manager = SceneManager.Search();
-			GameObject camera = Child(scene_manager.gameObject, "UI Root/TutorialCamera");
-			camera.tag = "TutorialCamera";
-			camera.AddComponent<Camera>();
-			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			GameObject camera = TutorialCamera(Child(scene_manager.gameObject, "UI Root/TutorialCamera"));
 			TutorialPrefabs();
 			GameObject map = BuildWorldMap(scene_manager);
 			BuildTutorialBattlePrefabs();
