@@ -141,6 +141,42 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void The_towns_first_tutorial_shows_its_first_line()
+		{
+			SceneManager scene_manager = SceneManager.Search();
+			GameObject camera = Child(scene_manager.gameObject, "UI Root/TutorialCamera");
+			camera.tag = "TutorialCamera";
+			camera.AddComponent<Camera>();
+			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			TutorialPrefabs();
+			FollowUpJobsTests.OpenTown(m_game);
+			// The town scene's prefab, loaded under the scene manager: the town manager, the memories
+			// house with its crystals, the back camera, and the town's popups.
+			Transform town = scene_manager.sceneRoot.transform;
+			town.SetParent(scene_manager.transform);
+			TownManager.instance.transform.SetParent(town);
+			GameObject house = Child(town.gameObject, "MemoriesHouse");
+			foreach (string crystal in new[] { "02", "06", "04", "07" })
+				Child<Animator>(house, "Crystal/Shinto_Shrine_" + crystal);
+			house.AddComponent<BoxCollider>();
+			house.AddComponent<MemoriesHouse>();
+			Child<Camera>(town.gameObject, "BackCamera").tag = "BackCamera";
+			new GameObject("TownPopups").AddComponent<TownPopupManager>();
+			UnitPrefabs();
+			TownUnitManager.instance.Init();
+			m_game.RunUntil(() => TownUnitManager.instance.isLoaded && UITutorialManager.Instance != null, 60, "town units");
+
+			// Once loaded, TownManager starts the town's tutorials (its field's art isn't here): a new
+			// user's first is TOWN_DESC1.
+			UITutorialManager.Setup(Tutorial.eFlags.TOWN_DESC5);
+
+			// Its first line types out, the user's name in it.
+			string first = TutorialSerif.ReplaceColorCode("Welcome to your town, [username]!", ServerCache.cacheUserData.nickname);
+			m_game.RunUntil(() => camera.GetComponentInChildren<TutorialSerif>()?.transform.Find("Text").GetComponent<UILabel>().text.Contains(first) == true, 600, "first line");
+			Assert.Equal(Tutorial.eFlags.TOWN_DESC1, UITutorialManager.currentTutorialFlag);
+		}
+
+		[Fact]
 		public void A_windmill_levelup_takes_the_materials_its_level_needs()
 		{
 			OpenTown();
