@@ -144,10 +144,7 @@ namespace Game.Tests
 		public void The_towns_first_tutorial_shows_its_first_line()
 		{
 			SceneManager scene_manager = SceneManager.Search();
-			GameObject camera = Child(scene_manager.gameObject, "UI Root/TutorialCamera");
-			camera.tag = "TutorialCamera";
-			camera.AddComponent<Camera>();
-			Set(camera.AddComponent<UITutorialManager>(), "m_parent_header", camera.transform);
+			GameObject camera = TutorialCamera(Child(scene_manager.gameObject, "UI Root/TutorialCamera"));
 			TutorialPrefabs();
 			FollowUpJobsTests.OpenTown(m_game);
 			// The town scene's prefab, loaded under the scene manager: the town manager, the memories
