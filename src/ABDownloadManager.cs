@@ -183,6 +183,9 @@ public class ABDownloadManager : MonoBehaviour
 	/// </summary>
 	public void RetryDownload()
 	{
+		for( int i = 0, max = m_needUpdateABList.Count; i < max; i++ ){
+			m_needUpdateABList[i].ResetDownloadCount();
+		}
 		ChangeState( eState.DOWNLOAD_AB );
 	}
 	
@@ -327,14 +330,15 @@ public class ABDownloadManager : MonoBehaviour
 
 		// バージョンチェック/
 		m_progress_total = 0.0f;
+		m_needUpdateABList.Clear();
 		for (int i = m_abVersionDatas.Length, l = 0; l < i; ++l)
 		{
 			ABVersion data = m_abVersionDatas[l];
 
 			// 更新が必要ならダウンロードリストへ
 			if(ABLoader.IsNeedUpdate(data.ab_name, data.ver)) {
-				// The list is never cleared before adding, so a second StartDownload on the same
-				// component keeps bundles left in the list from the last run.
+				// The list is cleared before this loop, so a second StartDownload on the same
+				// component does not keep bundles left in the list from the last run.
 				m_needUpdateABList.Add(data);
 			}
 		}
@@ -502,7 +506,7 @@ public class ABDownloadManager : MonoBehaviour
 		concurrent.Clear();
 
 		// Set directly, not through ChangeState, so no STANDBY handling runs; RetryDownload leaves
-		// this state, and the retry counts are not reset.
+		// this state and resets the retry counts.
 		m_state = eState.DOWNLOAD_ERROR_WAIT;
 	}
 
