@@ -146,7 +146,7 @@ public class AddTownArea : GMonoBehaviour {
         }
 
         // Find returns null when no static area matches m_area_id; MoveCameraAddArea checks for
-        // that, but the label text below reads m_area_data.name directly.
+        // that, and the label text below falls back to an empty name.
         m_area_data = GlobalObject.Instance.serverTownStaticChache.town_areas.Find((GameClass.TownArea ta) =>
         {
             return ta.id == m_area_id;
@@ -156,7 +156,7 @@ public class AddTownArea : GMonoBehaviour {
         // Indicate starts the reveal animation.
         if(m_indicate_object != null) {
             string area_key = "Town_Area";
-            string name = string.Format(StaticTextLoader.GetCommonTextByKey(area_key), m_area_data.name);
+            string name = string.Format(StaticTextLoader.GetCommonTextByKey(area_key), m_area_data != null ? m_area_data.name : string.Empty);
 
             m_indicate_object.transform.Find("Name/Lbl1_NameFore").GetComponent<UILabel>().text = name;
             m_indicate_object.transform.Find("Name/Lbl1_NameBack").GetComponent<UILabel>().text = name;
