@@ -411,7 +411,7 @@ public class AlterationController
 					damage = m_unit.lifeHpMax * (_action.parameters[PARAMETER_DAMAGE_VALUE] / 100.0f);
 					break;
 				case DAMAGE_VALUE_TYPE.ATTACKER_ATTACK_PERCENTAGE:
-					damage = _action.parameters[PARAMETER_DAMAGE_VALUE];
+					damage = (_attacker!=null ? _attacker.attackPower : m_unit.attackPower) * (_action.parameters[PARAMETER_DAMAGE_VALUE] / 100.0f);
 					break;
 				case DAMAGE_VALUE_TYPE.FIXED_DAMAGE:
 					damage = _action.parameters[PARAMETER_DAMAGE_VALUE];
