@@ -233,8 +233,8 @@ public class AreaController : GMonoBehaviour {
     /// </summary>
     private void UpdateWareHouseMaterial()
     {
-        // This reads serverTownUserChache without the null check that Init makes on it.
-        if (GlobalObject.Instance.serverTownUserChache.user_town_storage_items == null)
+        // This checks serverTownUserChache for null, as Init does.
+        if (GlobalObject.Instance.serverTownUserChache == null || GlobalObject.Instance.serverTownUserChache.user_town_storage_items == null)
         {
             return;
         }
