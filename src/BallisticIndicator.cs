@@ -302,6 +302,11 @@ public class BallisticIndicator : GMonoBehaviour
 			{
 				return true;
 			}
+
+			if (pos.y <= 0)
+			{
+				return false;
+			}
 		}
 
 		return false;
