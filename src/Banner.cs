@@ -92,11 +92,13 @@ public class Banner : GMonoBehaviour
 			{
 				if (!m_is_quest_counter)
 				{
-					// Other banner types need both dates to parse, because DateTime.Parse throws
-					// on an empty string. The banner shows only strictly between from_date and the
-					// end date.
+					// Other banner types need from_date to parse, because DateTime.Parse throws
+					// on an empty string. An empty end date means the banner has no end. The banner
+					// shows only strictly between from_date and the end date.
 					System.DateTime from_date = System.DateTime.Parse(banner_data[i].from_date);
-					System.DateTime end_date = System.DateTime.Parse(banner_data[i].banner_end_date);
+					System.DateTime end_date = string.IsNullOrEmpty(banner_data[i].banner_end_date)
+						? System.DateTime.MaxValue
+						: System.DateTime.Parse(banner_data[i].banner_end_date);
 					
 					if (from_date < GlobalObject.Instance.serverTime.serverDateTime
 						&& end_date > GlobalObject.Instance.serverTime.serverDateTime)
