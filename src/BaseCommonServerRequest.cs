@@ -24,9 +24,9 @@ public class BaseCommonServerRequest : GMonoBehaviour {
 			}
 			else
 			{
-				// After 30 seconds this sends TimeoutEvent again without yielding, repeating in
-				// the same frame until the request reports finished.
+				// After 30 seconds this sends TimeoutEvent once and stops checking.
 				this.gameObject.SendMessage("TimeoutEvent");
+				yield break;
 			}
 		}
 
