@@ -991,7 +991,7 @@ public class BattleCamera : CameraBase
 			if (_target)
 			{
 				this.m_boss_warning_finish = false;
-				this.m_boss_warning_dst_xpos = _target.transformex.position.x;
+				this.m_boss_warning_dst_xpos = _target.transformex.localPosition.x;
 				// The start x and size are saved so MOVE_BOSS_END can return to them.
 				this.m_boss_warning_src_xpos = this.m_target_camera_pos.x;
 				this.m_boss_warning_src_camera_size = this.m_target_camera_size;
@@ -1690,7 +1690,7 @@ public class BattleCamera : CameraBase
 			position.x -= this.m_offset_x;
 		}
 		// Unfrozen: eases from the freeze start toward the computed position. Frozen: eases toward
-		// the current spot, then holds m_cutscene_freeze_from.
+		// m_cutscene_freeze_from, then holds it.
 		if (!this.m_cutscene_freeze)
 		{
 			if (this.m_cutscene_freeze_timer > 0f)
@@ -1710,7 +1710,7 @@ public class BattleCamera : CameraBase
 			{
 				this.m_cutscene_freeze_timer = 0f;
 			}
-			position = Easing.Ease(position, this.trsMainCamera.position, 1f - this.m_cutscene_freeze_timer / this.m_cutscene_freeze_timer_max, Easing.EASING_TYPE.OUT);
+			position = Easing.Ease(position, this.m_cutscene_freeze_from, 1f - this.m_cutscene_freeze_timer / this.m_cutscene_freeze_timer_max, Easing.EASING_TYPE.OUT);
 		}
 		else
 		{
