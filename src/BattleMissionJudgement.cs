@@ -204,11 +204,11 @@ public class BattleMissionJudgement
     private bool CheckCharacterSex()
     {
         foreach (GameClass.BattlePlayerUnit b in BattleManager.battleData.playerUnits ) {
-            // The helper is checked unconditionally, with no check for an empty helper slot.
             if (b.gender != m_mission_param)
                 return false;
         }
-        if (BattleManager.battleData.helperUnit.gender != m_mission_param)
+        // A helper weapon id of 0 means no helper, so it is skipped.
+        if (BattleManager.battleData.helperUnit.weapon_id != 0 && BattleManager.battleData.helperUnit.gender != m_mission_param)
         {
             return false;
         }
