@@ -71,6 +71,7 @@ public class BattleQuest : QuestListBase
         if (null != m_event_time)
         {
             m_quest_time_count.transform.parent.gameObject.SetActive(true);
+            m_updating_remain_time = false;
             StartCoroutine(UpdateEventRemainTime(m_event_time));
         }
         else
