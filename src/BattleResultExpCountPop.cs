@@ -101,7 +101,8 @@ public class BattleResultExpCountPop : BattleResultBehaviour {
 		if (battleResult.battleResultUnits == null) {
 			Debug.LogError("battleResult.battleResultUnits が null です.",this);
 		}
-		// Logging does not stop this loop, so a null list still throws here.
+		// A null list is skipped, leaving the max level at 1.
+		if (battleResult.battleResultUnits != null)
 		foreach (var unit in battleResult.battleResultUnits) {
 			if (unit_max_level < unit.before.level) {
 				unit_max_level = unit.before.level;
