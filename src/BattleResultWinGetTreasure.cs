@@ -312,10 +312,10 @@ public class BattleResultWinGetTreasure : BattleResultBehaviour
 	/// </summary>
 	private void CreateDropItem()
 	{
-		// With no drop info the treasure list stays null, so RoutineTreasureOpen must not be
-		// reached in that case.
+		// With no drop info the treasure list is left empty, so RoutineTreasureOpen opens nothing.
 		if( battleResult.dropItemInfo == null )
 		{
+			m_treasure_list = new List<TreasureBox>();
 			return;
 		}
 
