@@ -82,11 +82,12 @@ public class BattleTalk : MonoBehaviour
 	/// </summary>
 	public void SetTalkInfo( GameClass.BattleTalkInfo _info )
 	{
-		// The same speaker only swaps name, icon and text without replaying the open animation; a
+		// While open, the same speaker only swaps name, icon and text without replaying the open animation; a
 		// new speaker needs a close and reopen.
 		if( IsSameCharacter( _info ) )
 		{ // 表示中のキャラと変わらない場合テキストのみ表示
 			m_talk_info = _info;
+			if( stateMachine.stateCur == eState.CLOSE ) m_is_need_open = true;
 			SetCharacter( m_talk_info );
 			SetText( m_talk_info.text.Replace( "【ななしごんべ】", ServerCache.cacheUserData.nickname ) );
 		}
