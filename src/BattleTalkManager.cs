@@ -194,6 +194,7 @@ public class BattleTalkManager : BattleBehaviour
 				// Reset for each candidate; only BATTLE_START and ENEMY_BOSS_ENTRY set a start
 				// delay.
 				m_wait_time = 0;
+				m_set_wave = 0;
 				switch( talk.talkData.trigger_type )
 				{
 				// 戦闘開始時
