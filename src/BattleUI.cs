@@ -50,9 +50,13 @@ public class BattleUI : BattleBehaviour
 		{
 			if (m_unit_buttons_baller == null)
 			{
-				// If the cannon button path throws, the header button container is used instead.
+				// If the cannon button path is missing or throws, the header button container is used instead.
 				try{
 					m_unit_buttons_baller = transformex.transform.FindChild("FooterUI/CannonUnitButtons/Attach");
+					if (m_unit_buttons_baller == null)
+					{
+						m_unit_buttons_baller = transformex.transform.FindChild("HeaderUI/UnitButtons/Attach");
+					}
 				}
 				catch(System.Exception)
 				{
@@ -155,8 +159,8 @@ public class BattleUI : BattleBehaviour
 	private float m_start_xpos_baller;
 
 	/// <summary>
-	/// Unlike the header and the footer top, the footer's UIAnchors keep running every frame
-	/// (runOnlyOnce false).
+	/// Like the header and the footer top, the footer's UIAnchors run only once
+	/// (runOnlyOnce true).
 	/// </summary>
 	private Transform footer
 	{
@@ -176,7 +180,7 @@ public class BattleUI : BattleBehaviour
 				UIAnchor[] anchors = m_footer.gameObject.GetComponentsInChildren<UIAnchor>();
 				foreach (UIAnchor anchor in anchors)
 				{
-					anchor.runOnlyOnce = false;
+					anchor.runOnlyOnce = true;
 				}
 			}
 			return m_footer;
