@@ -59,8 +59,8 @@ public class ButtonAnimation : GMonoBehaviour
 		else {
 			if (m_animator == null) return;
 			
-			// Exact equality with 1.0 is needed; the release returns to Idle only then.
-			if (m_animator.GetCurrentAnimatorStateInfo(0).normalizedTime == 1.0f) {
+			// The release returns to Idle once the current animation has reached its end.
+			if (m_animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f) {
 				m_animator.Play(m_Idle_anm_name,0,0.0f);
 			}
 		}
