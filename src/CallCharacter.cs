@@ -11,6 +11,8 @@ public class CallCharacter : GMonoBehaviour
     [SerializeField] private Transform m_main = null;
     [SerializeField] private Transform m_shadow = null;
     private IEnumerator m_routine = null;
+    private GameObject m_spawned_unit = null;
+    private GameObject m_spawned_shadow = null;
 
 	/// <summary>
 	/// 再生が終了したか
@@ -39,8 +41,25 @@ public class CallCharacter : GMonoBehaviour
 	{
 		// アタッチし保持しているアニメーションを再生
 		gameObject.SetActive(true);
-        // SpawnCutinUnit can return null, and the next line would then fail.
+        if (m_spawned_unit != null)
+        {
+            Destroy(m_spawned_unit);
+            m_spawned_unit = null;
+        }
+        if (m_spawned_shadow != null)
+        {
+            Destroy(m_spawned_shadow);
+            m_spawned_shadow = null;
+        }
+        // SpawnCutinUnit can return null; the cut-in is then hidden again.
         GameObject unit = SpawnCutinUnit(unit_image);
+        if (unit == null)
+        {
+            m_routine = null;
+            gameObject.SetActive(false);
+            return;
+        }
+        m_spawned_unit = unit;
         unit.transform.SetParent(m_main);
         unit.transform.localPosition = Vector3.zero;
         unit.transform.localScale = Vector3.one;
@@ -54,6 +73,7 @@ public class CallCharacter : GMonoBehaviour
         // The shadow is a copy of the unit with every sprite tinted black, so it always matches
         // the unit's pose.
         GameObject shadow = Instantiate(unit) as GameObject;
+        m_spawned_shadow = shadow;
         shadow.transform.SetParent(m_shadow);
         shadow.transform.localPosition = Vector3.zero;
         shadow.transform.localScale = Vector3.one;
@@ -64,8 +84,8 @@ public class CallCharacter : GMonoBehaviour
             image.color = Color.black;
         }
 
-        // Calling this again before the animation ends replaces the running routine, and earlier
-        // spawned units are not removed.
+        // Calling this again before the animation ends replaces the running routine; earlier
+        // spawned units are removed first.
         m_routine = RoutineDisplayCharacter();
 	}
 
