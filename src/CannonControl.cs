@@ -104,7 +104,7 @@ public class CannonControl : BattleBehaviour {
 			}
 		} else {
 			m_direction.localScale = Vector3.one;
-			activated.SetActive(true);
+			activated.SetActive(m_on);
 		}
 	}
 
