@@ -767,9 +767,13 @@ public class CannonDockManager : AbstractPartyManager
         {
             // サーバーから情報を取得するまで待機.
             yield return StartCoroutine(ServerAccessCannonViewUpdate());
-            // A failed update leaves m_scene_change false and stops here. The retry popup handles
-            // the rest.
-            if (this.m_scene_change == false) yield break;
+            // A failed update leaves m_scene_change false, re-enables the button and stops here.
+            // The retry popup handles the rest.
+            if (this.m_scene_change == false)
+            {
+                m_on_press_custom = false;
+                yield break;
+            }
         }
 
         // 自己より子供に別ポップアップがあるか.
