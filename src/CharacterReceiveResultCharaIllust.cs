@@ -31,7 +31,8 @@ public class CharacterReceiveResultCharaIllust : UnityEngine.MonoBehaviour
     public void Draw()
     {
         this.gameObject.SetActive(true);
-        // Uses the Animator cached in Start, so Draw must not run before Start.
+        // Uses the Animator cached in Start, fetching it here if Start has not run yet.
+        if (m_animator == null) m_animator = this.GetComponent<Animator>();
         m_animator.Play("Appearance", 0, 0f);
     }
 }
