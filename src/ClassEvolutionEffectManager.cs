@@ -133,6 +133,7 @@ public class ClassEvolutionEffectManager : AbstractUIManager
 			// 次シーンへ戻る
 			SceneManager scene_manager = GameObject.FindGameObjectWithTag("SceneManager").GetComponent<SceneManager>();
 			scene_manager.ChangeSceneWithAnimation(NEXT_SCENE_NAME, BlinderPanel.eBlindType.FADE_IN, string.Empty);
+			ClassEvolutionEffect.ResetDefaultBgmVolume();
 			return true;
 		}
 		// 演出中
