@@ -80,6 +80,7 @@ public class CommonActionManager
 
 	public void SyncAttackInfo()
 	{
+		if ( m_common_actions == null ) return ;
 		foreach (CommonActionBase e in m_common_actions)
 		{
 			e.SyncAttackInfo();
@@ -93,7 +94,7 @@ public class CommonActionManager
 	public void EnterMotion()
 	{
 		m_action_index = 0;
-		for (int i = 0; i < m_common_actions.Count; ++i) 
+		for (int i = 0; m_common_actions != null && i < m_common_actions.Count; ++i) 
 		{
 			if (m_common_actions[i].IsReady())
 			{
@@ -127,6 +128,7 @@ public class CommonActionManager
 	/// </summary>
 	public void AddGauge( float _gauge )
 	{
+		if ( m_common_actions == null ) return ;
 		if (0 <= m_action_index && m_action_index < m_common_actions.Count && m_common_actions[m_action_index].action.trigger_type == GameClass.CommonAction.eTrigger.GAUGE) return ;
 
 
@@ -140,6 +142,7 @@ public class CommonActionManager
 	
 	public void SetHp( float _hp )
 	{
+		if ( m_common_actions == null ) return ;
 		m_common_actions.ForEach( (CommonActionBase action) => 
 		                         {
 										action.SetHp(_hp);
@@ -149,6 +152,7 @@ public class CommonActionManager
 	
 	public void AddDownCount()
 	{
+		if ( m_common_actions == null ) return ;
 		m_common_actions.ForEach( (CommonActionBase action) => 
 		                         {
 										action.AddDownCount();
