@@ -78,8 +78,13 @@ public class CommonServerRequest : BaseCommonServerRequest
 
 		Request(_url,_prms);
 		// This waits for the response or for the base class's timeout check. After a timeout, the
-		// code below still reads the response.
+		// handle is released and the response is not read.
 		yield return StartCoroutine(ResponceCheckForTimeOut());
+		if( mState == eState.TIMEOUT ){
+			CWww.Kill(m_www_gid);
+			m_www_gid = 0;
+			yield break;
+		}
 		m_server_res_string = CWww.GetText(m_www_gid);
 		
 		// Success is decided from the response body only, not from the transport status.
