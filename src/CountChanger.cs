@@ -16,6 +16,7 @@ class CountChanger {
 	private float m_value_per_sec;
 	private float m_extension_scale = 1.0f;
 	private float m_changed_value_abs;
+	private float m_step_carry = 0.0f;
 
 	private readonly Dictionary<Direction, bool> m_is_cut_count = new Dictionary<Direction, bool>{
 		{ Direction.Up,false },
@@ -98,6 +99,7 @@ class CountChanger {
 		this.NeedSecond = 0.05f * order_of_magnitude * order_of_magnitude * this.m_extension_scale;
 
 		this.m_value_per_sec = this.m_changed_value_abs / this.NeedSecond;
+		this.m_step_carry = 0.0f;
 
 		if(this.m_count_start_delegate != null) {
 			this.m_count_start_delegate.Execute();
@@ -111,12 +113,15 @@ class CountChanger {
 	}
 
 	/// <summary>
-	/// The per-frame step is rounded to a whole number. The count finishes when the step would
+	/// The per-frame step is rounded to a whole number and the remainder carries to the next
+	/// frame. The count finishes when the step would
 	/// reach or pass the target, so it never overshoots.
 	/// </summary>
 	private void CountValue(){
 		//今回のフレームで更新する値
-		int update_vale = Mathf.RoundToInt( Time.deltaTime * this.m_value_per_sec * ((this.m_direction == Direction.Up) ? 1 : -1));
+		float step = Time.deltaTime * this.m_value_per_sec * ((this.m_direction == Direction.Up) ? 1 : -1) + this.m_step_carry;
+		int update_vale = Mathf.RoundToInt(step);
+		this.m_step_carry = step - update_vale;
 
 		//数え終わるかどうかの判定
 		bool is_counting = (this.m_direction == Direction.Up) ?
