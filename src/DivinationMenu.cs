@@ -804,6 +804,10 @@ public class DivinationMenu : BaseTownMenu
 				m_src_items[_i] = null;
 			}
 		}
+		for (int _i = 0, _max = m_arcana_list.Count; _i < _max; ++_i) {
+			m_arcana_list[_i].Release();
+		}
+		m_arcana_list.Clear();
 
 		m_ui_objects.Release();
 
