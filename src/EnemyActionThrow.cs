@@ -103,6 +103,7 @@ public class EnemyActionThrow : CommonActionBase {
                     UnitBase.eMoveDirection _nowDir = m_unit.moveDirection;
                     float range = m_unit.attackRange;
 
+                    Vector3 move_vec = (_nowDir == UnitBase.eMoveDirection.LEFT) ? Vector3.left : Vector3.right;
                     UnitBase target = (UnitBase)m_unit.GetMainTarget();
                     if (target != null) {
                         // Moving left aims at the target's far edge (globalMaxX), otherwise at its
@@ -111,10 +112,9 @@ public class EnemyActionThrow : CommonActionBase {
                         // Range is divided by the target's x scale, so with a gap of 6 and target
                         // scale 2 the range is 3.
                         range = (Mathf.Abs(x - fire_pos.x) / target.transformex.lossyScale.x);
+                        // Collider slot 4 is used as the aim point.
+                        move_vec = new Vector3(target.checkedColliders[4].bounds.center.x, target.checkedColliders[4].bounds.center.y, target.checkedColliders[4].bounds.center.z) - fire_pos;
                     }
-                    // This line reads target even when GetMainTarget returned null, and uses
-                    // collider slot 4 as the aim point.
-                    Vector3 move_vec = new Vector3(target.checkedColliders[4].bounds.center.x, target.checkedColliders[4].bounds.center.y, target.checkedColliders[4].bounds.center.z) - fire_pos;
                     // z is zeroed so the shell moves only in the 2D battle plane.
                     move_vec.z = 0.0f;
 
