@@ -370,8 +370,8 @@ public class EnemyHeadquarterBase : UnitEnemyBase {
 		return list;
 	}
 	public override bool HasWeakpoint(){
-		// Uses the chosen index, so this throws if no flower was collected.
-		return (flowers[flower_num] != null);
+		// Uses the chosen index; returns false if no flower was collected.
+		return (flower_num < flowers.Count && flowers[flower_num] != null);
 	}
 	public override void EffectDamagePart(Collider2D col, DamageInfo _dmg_info){
 		int size = 1;
