@@ -617,6 +617,7 @@ public class EntryEnemyManager : BattleBehaviour {
 				data.birthInitiator = _initiator;
 				data.SetEnemyGroup( _enemy_group );
 				CreateEnemyZakoGroup( data, false, _pos_x, _anim_id  );
+				break;
 			}
 		}
 	}
@@ -625,8 +626,8 @@ public class EntryEnemyManager : BattleBehaviour {
 	private List<UnitEnemyBase> CreateBoss( int _wave ) {
 		List<BattleEnemyGroup> temp_boss_group = null;
 		
-		// Falls back to area-0 boss groups when none target this wave; a miss adds null to the
-		// list.
+		// Falls back to area-0 boss groups when none target this wave; a miss leaves the list
+		// empty.
 		temp_boss_group = m_boss_group_list.FindAll( group => ( group.enemyGroup.defence_area == _wave ) );
 	
 		if( temp_boss_group == null || temp_boss_group.Count <= 0) {
@@ -636,12 +637,16 @@ public class EntryEnemyManager : BattleBehaviour {
 				                                              		                 && group.enemyGroup.stage_enemies[ 0 ].enemy.component_id < 50001
 				                                              		                 || group.enemyGroup.stage_enemies[ 0 ].enemy.component_id == 99999 ) ) );
 				temp_boss_group = new List<BattleEnemyGroup>( );
-				temp_boss_group.Add( boss_group );
+				if( boss_group != null ) {
+					temp_boss_group.Add( boss_group );
+				}
 			}
 			else {
 				BattleEnemyGroup boss_group = m_boss_group_list.Find( group => ( group.enemyGroup.defence_area == 0 ) );
 				temp_boss_group = new List<BattleEnemyGroup>();
-				temp_boss_group.Add( boss_group );
+				if( boss_group != null ) {
+					temp_boss_group.Add( boss_group );
+				}
 			}
 		}
 		
