@@ -123,13 +123,22 @@ public class FlashbackManager : BattleManager
 	//返信
 	void ConnectWait()
 	{
-		// Polls every frame. If the result is null the state stays CONNECT_WAIT indefinitely.
+		// Polls every frame. If the result is null an error dialog is shown and retry sends the request again.
 		if ( ServerManager.FlashbackBattleStart.instance.IsFinished() )
 		{
 			m_battle_data = ServerManager.FlashbackBattleStart.instance.GetResult();
 			if ( m_battle_data != null )
 			{
 				ChangeState( eState.LOAD );
+			}
+			else
+			{
+				ChangeState( eState.NONE );
+				ServerErrorManager.Setup(ServerManager.FlashbackBattleStart.instance.GetErrorData(), ServerErrorManager.eButtonType.RETRY,
+					() =>
+					{
+						ChangeState( eState.CONNECT );
+					});
 			}
 		}
 	}
