@@ -74,7 +74,7 @@ public class Flower : GMonoBehaviour
                         }
                         foreach (SpriteRenderer sr in srs)
                         {
-                            if (!sr.name.EndsWith("_Damage"))
+                            if (!sr.name.Contains("_Damage"))
                             {
                                 sr.color = Color.white;
                             }
@@ -83,7 +83,7 @@ public class Flower : GMonoBehaviour
                     case 1:
                         foreach (SpriteRenderer sr in srs)
                         {
-                            if (sr.name.EndsWith("_Damage"))
+                            if (sr.name.Contains("_Damage"))
             			    {
                                 sr.color = new Color(0f, 0f, 0f, 0f);
             		        }
