@@ -133,6 +133,10 @@ public class FooterTownBadgeController : MonoBehaviour {
 	public void Setup()
 	{
 		m_is_disp = false;
+		if (m_obj_badge != null)
+		{
+			m_obj_badge.SetActive(m_is_disp);
+		}
 		m_target_time_sec = -1;
 		m_is_setuped = true;
 		m_town_enable_on_setup = TownUtility.IsTownEnable();
