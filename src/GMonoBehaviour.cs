@@ -25,7 +25,7 @@ public class GMonoBehaviour : MonoBehaviour
                 {
                     // Equals(null) goes through the UnityEngine.Object override, so a destroyed or
                     // unassigned link also counts as null.
-                    if (info.GetValue(this).Equals(null))
+                    if (info.GetValue(this) == null || info.GetValue(this).Equals(null))
                     {
                         Debug.LogError(
                             "【GameObjectのリンク切れ】\n"
