@@ -98,6 +98,8 @@ public class GachaScenesResultBase : GMonoBehaviour
 		if (GachaScenesManager.instance.gachaInfo.once_gacha_price <= ServerCache.cacheUserData.jewel)
 		{
 			m_button_lock = true;
+			BackButtonDispatcher.Remove(m_backbtn_dispatcher_id);
+			m_backbtn_dispatcher_id = 0;
 			GachaScenesManager.instance.DrawGachaOne(DrawGachaOneDelegate(), false);
 		}
 		// ガチャ１回を引けない
