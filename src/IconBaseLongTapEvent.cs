@@ -132,6 +132,18 @@ public class IconBaseLongTapEvent : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// 無効化・破棄時にインジケータを消す
+    /// </summary>
+    private void OnDisable()
+    {
+        if (m_current_effect != null)
+        {
+            Destroy(m_current_effect);
+            m_current_effect = null;
+        }
+    }
+
     private void OnLongPress()
     {
 
