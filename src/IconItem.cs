@@ -251,7 +251,7 @@ public class IconItem : IconBase {
 			m_soul_rarerity = transform.FindChild( "Pivot/ItemInfo/RaritySoul" ).gameObject;
 			// Rarity 0 or less falls back to the item's rarity. For example, rarity 3 activates
 			// the child "Rare3".
-			m_soul_rarerity.transform.FindChild ("Rare" + ( 0 < _rarity ? _rarity : m_item_data.rarity)).gameObject.SetActive (true);
+			m_soul_rarerity.transform.FindChild ("Rare" + ( 0 < _rarity ? _rarity : m_item_data.rarity)).gameObject.SetActive (_flag);
         }
     }
 
