@@ -175,9 +175,8 @@ public class ImportItemMenu : BaseTownMenu {
 			});
 		}
 			
-		// Icon buttons are only ever added, never removed. With 5 icons and 3 items, the
-		// difference is -2 and nothing is cloned. The loop below then fills only the first 3
-		// icons, and the other 2 keep their old data.
+		// Missing icon buttons are cloned, and extra ones are released. With 5 icons and 3 items,
+		// the difference is -2, so the last 2 icons are removed and the loop below fills the rest.
 		int difference_num = datalist.Count - m_item_icon_button_list.Count;
 		if( difference_num > 0 )
 		{
@@ -191,6 +190,14 @@ public class ImportItemMenu : BaseTownMenu {
 				m_item_icon_button_list.Add( icon_button ); // IconButtonリストに追加
 			}
 			m_go_original_item.SetActive( false );
+		}
+		else if( difference_num < 0 )
+		{
+			for( int i = m_item_icon_button_list.Count - 1; i >= datalist.Count; i-- )
+			{
+				m_item_icon_button_list[i].Release();
+				m_item_icon_button_list.RemoveAt( i );
+			}
 		}
 		for( int i = 0, max = datalist.Count; i < max; i++ )
 		{
