@@ -245,7 +245,7 @@ public class JobEnergyPool : BattleBehaviour
 	public bool UseEnergy( List<WeaponParams.eJobType> _job_types, int _count )
 	{
 		// Checks the table count, which can include orbs already reserved for destruction or
-		// disabled, so fewer than _count may be destroyed below.
+		// disabled, so the usable matches are counted again below.
 		if ( !IsHasEnergy( _job_types, _count ) )
 		{
 			return false;
@@ -263,6 +263,11 @@ public class JobEnergyPool : BattleBehaviour
 					
 					return false;
 				} );
+
+		if ( _use_energy_list.Count < _count )
+		{
+			return false;
+		}
 
 		// Takes matches in list order, so the oldest suitable orbs are spent first.
 		for ( int l = 0, j = 0; j < _use_energy_list.Count && l < _count; j++, l++ )
@@ -522,6 +527,11 @@ public class JobEnergyPool : BattleBehaviour
 	/// </summary>
 	public void AddNewEnergy(int _skill_id = 0, UnitBase _skill_user = null)
 	{
+		if ( !IsGeneratable() )
+		{
+			return;
+		}
+
 		JobEnergy _energy = GenerateEnergy( LotGenerateEnergyType(),_skill_id,_skill_user );
 		AddEnergy ( _energy );
 	}
