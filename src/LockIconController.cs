@@ -182,7 +182,7 @@ public class LockIconController : MonoBehaviour
 		return cmpHit[0];
 	}
 
-	void OnDestory()
+	void OnDestroy()
 	{
 		LockIconControllerManager.Remove(this);
 	}
