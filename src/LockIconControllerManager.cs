@@ -35,6 +35,7 @@ public class LockIconControllerManager : MonoBehaviour
 		{
 			// The next Add after this recreates the manager.
 			GameObject.Destroy(m_instance.gameObject);
+			m_instance = null;
 		}
 	}
 
