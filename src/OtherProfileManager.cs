@@ -246,6 +246,10 @@ public class OtherProfileManager : AbstractOtherManager
         {
             return data.id == _user_weapon_id;
         });
+        if (_leader_weapon_params == null)
+        {
+            return;
+        }
 
         IconWeapon _icon = IconWeapon.Create(m_player_leader_parent, "IconWeapon");
         OKUtility.SetLayerRecursive(_icon.gameObject, m_player_leader_parent.gameObject.layer);
