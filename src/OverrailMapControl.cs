@@ -381,6 +381,9 @@ public class OverrailMapControl : GMonoBehaviour {
 			if( Mathf.Abs( aimIconAlpha - iconAlpha ) < 0.001f ) {
 				iconAlpha = aimIconAlpha;
 			}
+			foreach( var renderer in iconSpriteRenderers ) {
+				renderer.color = new Color( renderer.color.r, renderer.color.g, renderer.color.b, iconAlpha );
+			}
 		}
 	}
 
