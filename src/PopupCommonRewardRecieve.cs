@@ -168,9 +168,11 @@ public class PopupCommonRewardRecieve : PopupController
 
 		foreach(GameClass.PresentData data in reward_data.present_data)
 		{
-			// Every entry takes the reward's original asset type, so all entries are drawn as that
-			// type.
-			data.content_type = reward_data.getOrgAssetType;
+			// A single entry takes the reward's original asset type; multiple entries keep their own
+			// types.
+			if( !m_is_multi ) {
+				data.content_type = reward_data.getOrgAssetType;
+			}
 			SetIcon( data );
 		}
 
