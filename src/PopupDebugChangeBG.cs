@@ -92,6 +92,7 @@ public class PopupDebugChangeBG : PopupController
 			obj.transform.FindChild(PATH_NAME_LABEL).GetComponent<UILabel>().text = path;
 		}
 		
+		m_original_object.SetActive(false);
 		m_grid.Reposition();
 	}
 
