@@ -57,13 +57,21 @@ public class PopupEventInformation : PopupController
 		// 初回Doneの場合
 		if (state != eState.OPEN_DONE)
 		{
-			m_original.SetData((GameClass.AbstractNoticeInfo.AbstractNotice)m_notice_info);
-			m_original.gameObject.SetActive(true);
-
-			StartCoroutine(this.RepositionCoroutine());
+			if (m_notice_info != null)
+			{
+				ApplyNoticeInfo();
+			}
 		}
 
 		base.OnPopupOpenDone();
+	}
+
+	private void ApplyNoticeInfo()
+	{
+		m_original.SetData((GameClass.AbstractNoticeInfo.AbstractNotice)m_notice_info);
+		m_original.gameObject.SetActive(true);
+
+		StartCoroutine(this.RepositionCoroutine());
 	}
     
 	// ========================================
@@ -93,6 +101,12 @@ public class PopupEventInformation : PopupController
 			if(m_notice_info != null) {
 				// キャッシュに登録
 				ServerCache.AddNoticeInfo(m_notice_info);
+
+				// 既に開き終わっていれば反映
+				if (state == eState.OPEN_DONE)
+				{
+					ApplyNoticeInfo();
+				}
 			}
 		}
 		
