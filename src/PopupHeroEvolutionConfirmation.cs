@@ -220,7 +220,7 @@ public class PopupHeroEvolutionConfirmation : PopupController
                 {
                     param.comment = StaticTextLoader.GetCommonTextByKey("EvolutionError_NotClearedQuest");
                 }
-                else if (m_require_material.FindRequireCoin(m_select_weapon) > ServerCache.cacheUserData.money)
+                else if (null != m_require_material && m_require_material.FindRequireCoin(m_select_weapon) > ServerCache.cacheUserData.money)
                 {
                     param.comment = StaticTextLoader.GetCommonTextByKey("EvolutionError_CoinShortage");
                 }
@@ -232,6 +232,8 @@ public class PopupHeroEvolutionConfirmation : PopupController
 
     private bool CannotCompensateItems(GameClass.WeaponParams _weapon)
     {
+        if (null == m_require_material) return false;
+
         var variableitems = m_require_material.FindRequireItems(_weapon);
 
         // Collects the ids of required items whose needed count exceeds the owned count.
@@ -333,11 +335,14 @@ public class PopupHeroEvolutionConfirmation : PopupController
 
         // 必要素材
         m_ui_require_materials = new UIRequireMaterials(m_require_materials_obj);
-        m_ui_require_materials.SetRequireCoin(
-            m_require_material.FindRequireCoin(m_select_weapon).ToString("#,0"));
+        if (null != m_require_material)
+        {
+            m_ui_require_materials.SetRequireCoin(
+                m_require_material.FindRequireCoin(m_select_weapon).ToString("#,0"));
 
-        m_ui_require_materials.SetRequireItems(
-            m_require_material.FindRequireItems(m_select_weapon));
+            m_ui_require_materials.SetRequireItems(
+                m_require_material.FindRequireItems(m_select_weapon));
+        }
 
         foreach (IconItem icon in m_ui_require_materials.iconList)
         {
