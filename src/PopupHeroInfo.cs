@@ -281,6 +281,24 @@
                     }
                     this.m_battle_unit_list.Clear();
                 }
+
+                if (this.m_hero_illust_red_star_list != null)
+                {
+                    foreach (UIHeroIllust hero in this.m_hero_illust_red_star_list.Values)
+                    {
+                        hero.Unload();
+                    }
+                    this.m_hero_illust_red_star_list.Clear();
+                }
+
+                if (this.m_battle_unit_red_star_list != null)
+                {
+                    foreach (UIBattleUnit playable in this.m_battle_unit_red_star_list.Values)
+                    {
+                        playable.Unload();
+                    }
+                    this.m_battle_unit_red_star_list.Clear();
+                }
 			}
 
 			// Garbage collection is requested in every scene, including Gacha where nothing was
