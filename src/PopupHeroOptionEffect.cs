@@ -19,7 +19,7 @@ public class PopupHeroOptionEffect : PopupController
     {
         if (state != eState.CLOSE_DONE)
         {
-            HeaderMenuController.instance.SetActive(false);
+            HeaderMenuController.instance.SetActive(true);
         }
 
         base.OnPopupCloseDone();
