@@ -165,7 +165,7 @@ public class PopupList {
 	/// </summary>
 	private ePopup m_popup = ePopup.STANDBY;	//開くポップアップ指定
 	/// <summary>
-	/// Not cleared after opening, so a later Open(popup, event) call reuses the last argument
+	/// Cleared after opening, so a later Open(popup, event) call does not reuse the last argument
 	/// passed through the three-argument overload.
 	/// </summary>
 	private object m_arg = null;			//開くポップアップにセットする物
@@ -247,6 +247,7 @@ public class PopupList {
 			// Resetting the request here keeps later Update calls from opening the same popup
 			// again.
 			this.m_popup = ePopup.STANDBY;		//ポップアップ開放リクエスト終了
+			this.m_arg = null;
 		}
 	}
 }
