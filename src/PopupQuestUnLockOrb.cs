@@ -246,6 +246,7 @@ public class PopupQuestUnLockOrb : PopupController
                 ServerErrorManager.eButtonType.YES_RETRY,
                 delegate
                 {
+                    m_is_request = true;
                     StartCoroutine( RequestOpenLockStage() );
                 },
                 null);
