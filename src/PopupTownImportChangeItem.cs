@@ -144,7 +144,7 @@ public class PopupTownImportChangeItem : PopupController
 		// 所持ふんどし数
 		m_label_have_funditem_num.text = ServerCache.cacheUserData.jewel.ToString();
 
-		m_label_use_funditem_num.text = "1";
+		m_label_use_funditem_num.text = GlobalObject.Instance.serverTownUserChache.user_town.exchange_update_item_count.ToString();
 	}
 
 
