@@ -723,14 +723,16 @@ public class PopupTownMemory : PopupController
         //次のものを表示
         //「TransformClose」にステートが切り替わるまでFlag更新して待つ。
         AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(0);
-        if (!info.IsName("TransformClose"))
+        while (!info.IsName("TransformClose"))
         {
             yield return null;
+            info = animator.GetCurrentAnimatorStateInfo(0);
         }
         //終了するまでFlag更新して待つ。
-        if (info.normalizedTime < 1.0f)
+        while (info.normalizedTime < 1.0f)
         {
             yield return null;
+            info = animator.GetCurrentAnimatorStateInfo(0);
         }
 
         //すべてOFF
@@ -755,16 +757,19 @@ public class PopupTownMemory : PopupController
         }
 
         animator.Play("TransformOpen", 0, 0.0f);
+        info = animator.GetCurrentAnimatorStateInfo(0);
 
         //「TransformOpen」にステートが切り替わるまでFlag更新して待つ。
-        if (!info.IsName("TransformOpen"))
+        while (!info.IsName("TransformOpen"))
         {
             yield return null;
+            info = animator.GetCurrentAnimatorStateInfo(0);
         }
         //終了するまでFlag更新して待つ。
-        if (info.normalizedTime < 1.0f)
+        while (info.normalizedTime < 1.0f)
         {
             yield return null;
+            info = animator.GetCurrentAnimatorStateInfo(0);
         }
 
         SetButtonEnabledFlag(true);
