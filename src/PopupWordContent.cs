@@ -158,6 +158,7 @@ public class PopupWordContent : PopupController
 			int         target_result       = GetSelectObjectIndex();
 
 			m_scroll_bar_target = target_result * (1.0f / (contentCount + targetCellCount - SCREEN_BOTTOM_ITEMS));
+			m_scroll_bar_target = Mathf.Max( m_scroll_bar_target, 0.0f );
 			m_scroll_bar.value  = Mathf.Lerp( m_scroll_bar.value, m_scroll_bar_target, m_lerp_value / 2);
 
 			if( !IsMovingChildren() ) {
