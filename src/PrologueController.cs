@@ -161,6 +161,7 @@ public class PrologueController
 		}
 		if(m_root != null)
 		{
+			GameObject.Destroy(m_root);
 			m_root = null;
 		}
 		if(m_illust != null)
@@ -546,9 +547,10 @@ public class PrologueController
 		if(m_skip_type == eSkipType.None)
 			return false;
 
-		// An outside request is never cleared, so once made it counts as skip input on every later
-		// frame.
-		return Input.GetMouseButtonUp(0) || m_is_request_skip_outer;
+		// An outside request counts as skip input once and is then cleared.
+		bool isRequested = m_is_request_skip_outer;
+		m_is_request_skip_outer = false;
+		return Input.GetMouseButtonUp(0) || isRequested;
 	}
 
 	/// <summary>
