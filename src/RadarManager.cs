@@ -169,7 +169,7 @@ public class RadarManager : BattleBehaviour {
 	}
 
 	private float GetRadarVerticalPos( float _world_pos ){
-		float w_pos = ( _world_pos - WORLD_H_MIN ) * ( RADAR_H_DISTANCE / WORLD_H_DISTANCE );
+		float w_pos = RADAR_H_MAX + ( _world_pos - WORLD_H_MIN ) * ( RADAR_H_DISTANCE / WORLD_H_DISTANCE );
 		w_pos = Mathf.Clamp( w_pos, RADAR_H_MIN, RADAR_H_MAX );
 		return w_pos;
 	}
