@@ -24,8 +24,8 @@ public class ReinforceData{
 	//レアな素材が保持されているか
 	public bool isRareItem{
 		get{
-			// Counts entries whose use_num was overwritten to zero, unlike useItems.
-			return this.m_use_item_list.Exists(item => HIGH_RARITY <= item.rarity );
+			// Skips entries whose use_num was overwritten to zero, like useItems.
+			return this.m_use_item_list.Exists(item => 0 < item.use_num && HIGH_RARITY <= item.rarity );
 		}
 	}
 	
@@ -78,8 +78,8 @@ public class ReinforceData{
 		get{
 			List<uint> list = new List<uint>();
 			foreach(GameClass.UseItemData data in this.m_use_item_list){
-				// Includes entries with use_num zero, as isRareItem does.
-				if(HIGH_RARITY <= data.rarity){
+				// Skips entries with use_num zero, as isRareItem does.
+				if(0 < data.use_num && HIGH_RARITY <= data.rarity){
 					list.Add(data.user_item_id);
 				}
 			}
