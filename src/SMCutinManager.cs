@@ -52,11 +52,11 @@ public class SMCutinManager : GMonoBehaviour
 					return false;
 				}
 
-				// A cut-in whose unit is dead switches to MOVE_OUT but is not stepped this frame
-				// and its counter is not advanced.
-				if(cutin.unit.isDeadEnd){
+				// A cut-in whose unit is dead switches to MOVE_OUT once, with its counter restarted,
+				// and is then stepped like any other cut-in.
+				if(cutin.unit.isDeadEnd && cutin.state != SMCutin.eState.MOVE_OUT){
 					cutin.state = SMCutin.eState.MOVE_OUT;
-					return false;
+					cutin.counter = 0;
 				}
 			
 
