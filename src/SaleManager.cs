@@ -109,12 +109,17 @@ public class SaleManager : GMonoBehaviour
 		}
 		else
 		{
-			// The retry calls SaleOpenSale. Because open is already true, that call does nothing
-			// unless the button was hidden in between.
+			// The retry clears the guard and then calls SaleOpenSale, so the request is sent again.
 			ServerErrorManager.Setup(ServerManagerSingleton<ServerManager.OpenSale>.instance.GetErrorData(), 
 			                         ServerErrorManager.eButtonType.RETRY, 
-			                         new PopupServerError.RetryMethod(SaleOpenSale), null);
+			                         new PopupServerError.RetryMethod(RetryOpenSale), null);
 		}
+	}
+
+	private void RetryOpenSale()
+	{
+		open = false;
+		SaleOpenSale();
 	}
 
 	public void OnPressSale()
