@@ -89,8 +89,9 @@ public class ScenarioBGController : MonoBehaviour
 		}
 		else
 		{
-			// A new load while a fade runs overwrites m_next_bg and leaves the old object in the
+			// A new load while a fade runs replaces m_next_bg and removes the old object from the
 			// scene.
+			if (m_next_bg != null) Object.Destroy(m_next_bg);
 			m_next_bg = o;
 		}
 	}
@@ -190,6 +191,7 @@ public class ScenarioBGController : MonoBehaviour
 		}
 		else
 		{
+			m_bg_anim_infinit = false;
 			m_bg_anim_time = time;
 		}
 		m_is_animation = true;
