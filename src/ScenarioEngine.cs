@@ -157,9 +157,8 @@ public class ScenarioEngine : GMonoBehaviour
 		// index, so one call executes commands until one stops or the list ends.
 		for(; _index > -1; _index = this.ExecuteEvent(_infos[_index])) {
 			this.m_index = _index;
-			// Bounds are checked against m_infos even when another list is passed in, so the
-			// one-entry error list relies on SET_TEXT returning a stopping or non-advancing value.
-			if(this.m_infos.Count <= _index) {
+			// Bounds are checked against the list being executed.
+			if(_infos.Count <= _index) {
 				break;
 			}
 		}
@@ -303,6 +302,7 @@ public class ScenarioEngine : GMonoBehaviour
 		// i is incremented before the match test, so on a match it is the index just after the
 		// TAG, and execution resumes at the command following the tag.
 		int i = 0;
+		bool found = false;
 		foreach(ScenarioInfo item in m_infos)
 		{
 			i++;
@@ -311,13 +311,14 @@ public class ScenarioEngine : GMonoBehaviour
 				continue;
 			}
 			if (item.text.CompareTo(_str) == 0) {
+				found = true;
 				break;
 			}
 
 		}
 
-		// An unknown tag leaves i equal to Count, so the call returns without moving or unpausing.
-		if(i >= this.m_infos.Count)
+		// An unknown tag leaves found false, so the call returns without moving or unpausing.
+		if(!found)
 		{
 			return;
 		}
