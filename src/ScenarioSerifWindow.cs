@@ -331,7 +331,7 @@ public class ScenarioSerifWindow : MonoBehaviour
 			else
 			{
 				// A forced close hides the object at once and skips the close animation.
-				Common.GoSetActive( Common.GoFindChild( gameObject, "TransformObject/Pivot" ), false );
+				Common.GoSetActive( Common.GoFindChild( gameObject, "TransformObject/Anim/AnimTransform" ), false );
 			}
 		}
 	}
