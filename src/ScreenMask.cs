@@ -142,6 +142,9 @@ public class ScreenMask : MonoBehaviour
 		}
 		mask_pattern = _pattern;
 
+		foreach(GameObject obj in objs) {
+			if(obj != null) { Destroy(obj); }
+		}
 		objs.Clear();
 
 		// Positions are laid out in a 720-high space and scaled to the real screen height, e.g. a
@@ -203,7 +206,9 @@ public class ScreenMask : MonoBehaviour
 				}
 				xi++;
 			}
-		}catch(System.Exception) {
+		}catch(System.Exception e) {
+			mask_pattern = null;
+			Debug.LogException(e);
 		}
 	}
 
