@@ -316,7 +316,7 @@ public class ScrollObject : GMonoBehaviour
 		m_next.transform.localPosition = new Vector3( m_now.transform.localPosition.x - m_placement_interval, 0.0f, 0.0f );
 
 		// give drag interval to next next object
-		if (!m_banner)
+		if (!m_banner && m_next_next != null)
 			m_next_next.transform.localPosition = new Vector3((m_now.transform.localPosition.x - m_placement_interval) * 2.0f, 0.0f, 0.0f);
 
 		// スクロール音
@@ -347,7 +347,7 @@ public class ScrollObject : GMonoBehaviour
 		m_next.transform.localPosition = new Vector3( m_now.transform.localPosition.x + m_placement_interval, 0.0f, 0.0f );
 
 		// give drag interval to next next object
-		if (!m_banner)
+		if (!m_banner && m_next_next != null)
 			m_next_next.transform.localPosition = new Vector3((m_now.transform.localPosition.x + m_placement_interval) * 2.0f, 0.0f, 0.0f);
 
 		// スクロール音
@@ -376,7 +376,7 @@ public class ScrollObject : GMonoBehaviour
 		m_next.transform.localPosition = new Vector3( 0.0f, m_now.transform.localPosition.y + m_placement_interval, 0.0f );
 
 		// give drag interval to next next object
-		if (!m_banner)
+		if (!m_banner && m_next_next != null)
 			m_next_next.transform.localPosition = new Vector3(0.0f, (m_now.transform.localPosition.y + m_placement_interval) * 2.0f, 0.0f);
 
 		// 状態遷移
@@ -400,7 +400,7 @@ public class ScrollObject : GMonoBehaviour
 		m_next.transform.localPosition = new Vector3( 0.0f, m_now.transform.localPosition.y - m_placement_interval, 0.0f );
 
 		// give drag interval to next next object
-		if (!m_banner)
+		if (!m_banner && m_next_next != null)
 			m_next_next.transform.localPosition = new Vector3(0.0f, (m_now.transform.localPosition.y - m_placement_interval) * 2.0f, 0.0f);
 
 		// 状態遷移
@@ -432,6 +432,8 @@ public class ScrollObject : GMonoBehaviour
 		m_next = this.transform.GetChild( _next_id ).gameObject;
 		if (!m_banner)
 			m_next_next = transform.GetChild((_next_id + _next_id - _now_id + transform.childCount) % transform.childCount).gameObject;
+		if (m_prev == m_next) m_prev = null;
+		if (m_next_next == m_now) m_next_next = null;
 	}
 
 
