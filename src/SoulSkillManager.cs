@@ -212,7 +212,7 @@ public class SoulSkillManager
 
         switch (_skill_target)
         {
-        case eSoulSkillTarget.NONE: rslt = true; break;
+        case eSoulSkillTarget.NONE: rslt = false; break;
         case eSoulSkillTarget.ALL_PLAYER: rslt = true; break;
         case eSoulSkillTarget.ELEMENT_NONE: rslt = _player_data.atk_element_type == UnitBase.eUnitElementType.NONE; break;
         case eSoulSkillTarget.ELEMENT_FIRE: rslt = _player_data.atk_element_type == UnitBase.eUnitElementType.FIRE; break;
