@@ -374,12 +374,13 @@ public class StageBackgroundManager : BattleBehaviour
     }
 
     /// <summary>
-    /// Hides every child while a cut scene is shown and shows them again afterwards.
+    /// Hides every child except the inactive templates while a cut scene is shown and shows them again afterwards.
     /// </summary>
     public void OnCutSceneHide(bool on)
     {
         foreach (Transform child in this.transform)
         {
+            if (child.gameObject == m_prefab_stage_object || child.gameObject == m_prefab_break_object) continue;
             child.gameObject.SetActive(!on);
         }
     }
