@@ -332,7 +332,7 @@ public class StageIcon : MonoBehaviour
     if (_set_brightness_immediate)
       this.SetBrightnessImmediately(_brightness);
     else
-      this.SetBrightness(_brightness);
+      this.SetAimBrightness(_brightness);
     if ((UnityEngine.Object)this.m_owner_map.stageIconManager.activeStage == (UnityEngine.Object)this)
       this.m_flag_icon_root.gameObject.SetActive(true);
     else
