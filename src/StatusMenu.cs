@@ -49,9 +49,10 @@ public class StatusMenu : GMonoBehaviour
 
 	public virtual void Init()
 	{
-		// The icon is built before the readiness checks, so it is created even when the rest of
-		// Init returns early.
-		this.CreateUnitIcon( ServerCache.cacheUserData.favorite_unit_id );
+		// Once the game data is loaded, the icon is built before the readiness checks, so it is
+		// created even when the rest of Init returns early.
+		if( ServerCache.cacheGameData != null )
+			this.CreateUnitIcon( ServerCache.cacheUserData.favorite_unit_id );
 		if( ! GlobalObject.Instance.isStandby ) return;
 		if( ServerCache.cacheGameData == null )	return;
 
