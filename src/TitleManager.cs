@@ -609,6 +609,7 @@ public class TitleManager : SceneRootManagerBase
                         if (this.m_prologue_ctrl.isLoaded)
                         {
                             this.m_prologue_phase = eProloguePhase.FadeOut;
+                            this.blinderPanel.FadeOut();
                         }
                         else
                         {
