@@ -78,7 +78,8 @@ public class TownBlinderPanel : MonoBehaviour
 
     public void PlayClose()
     {
-        // Close and open do not set m_current_anm_name, so IsFade does not report them.
+        // Close and open clear m_current_anm_name, so IsFade does not report them.
+        m_current_anm_name = string.Empty;
         this.animator.Play(m_anima_name[eBlindType.BLIND]);
     }
 
@@ -88,6 +89,7 @@ public class TownBlinderPanel : MonoBehaviour
 
     public void PlayOpen()
     {
+        m_current_anm_name = string.Empty;
         this.animator.Play(m_anima_name[eBlindType.TO_SCENE]);
     }
 
