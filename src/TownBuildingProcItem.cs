@@ -503,7 +503,10 @@ public class TownBuildingProcItem : TownBuildingBase
 				m_go_item_collect.SetActive(false);
 
 				//!< 経験値タイプの取得
-				TownUtility.CreateExpEffectByLocal(m_spline.startPos, m_add_exp);
+				if (m_spline != null)
+				{
+					TownUtility.CreateExpEffectByLocal(m_spline.startPos, m_add_exp);
+				}
 
 				//!< 標準状態に戻す
 				stateMachine.ChangeState(eState.STAND_BY);
