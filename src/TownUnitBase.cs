@@ -354,6 +354,7 @@ public class TownUnitBase : TownObjectBase
 	{
 		//　スピード
 		m_speed = unitAction.move_speed_rate * 0.01f;
+		m_repeat_move_flag = false;
 
 		//　座標
 		SetUnitPosition();
@@ -392,8 +393,7 @@ public class TownUnitBase : TownObjectBase
 		//　移動＝繰り返しあり
 		case GameClass.UserTownUnitAction.MotionId.REPEAT_MOVE:
 		case GameClass.UserTownUnitAction.MotionId.REPEAT_DRUNK_MOVE:
-			// The flag is never cleared here. A unit reset from a repeating action to a one-shot
-			// action keeps repeating.
+			// The flag is cleared above for every action, so only these actions keep it set.
 			m_repeat_move_flag = true;
 			m_sm.ChangeState( eState.TOWN_MOVE );
 			break;
@@ -469,7 +469,7 @@ public class TownUnitBase : TownObjectBase
 		// same test gives these units a Z margin of 0.
 		if( unitAction.start_point.IndexOf( "Unit_Position_MB" ) >= 0 )
 		{
-			BoxCollider b = m_unit_go.GetComponent<BoxCollider>();
+			BoxCollider b = base.gameObject.GetComponent<BoxCollider>();
 			if (b != null)
 			{
 				b.enabled = false;
