@@ -181,12 +181,17 @@ public class TownUnitEmotion : GMonoBehaviour
             return;
         }
 
+        if (m_emotion == null)
+        {
+            return;
+        }
+
         // アイドルか酔っ払いの時のみ
         if (town_unit_base.state == TownUnitBase.eState.TOWN_IDLE
             || town_unit_base.state == TownUnitBase.eState.TOWN_DRUNK )
         {
-            // m_emotion is used with no null check, so a failed prefab load with a WAIT condition
-            // throws here.
+            // m_emotion was checked above, so a failed prefab load with a WAIT condition
+            // leaves nothing to show.
             m_emotion.SetActive(true);
         }
         else
