@@ -329,7 +329,7 @@ public class TownUnitManager : TouchController
 
         if (userTownQuest != null)
         {
-            return GetTownUnit(userTownQuest.npc_id);
+            return m_units.Find((TownUnitBase unit) => { return unit.unitType == GameClass.eTownUnitType.NPC_UNIT && unit.unitId == userTownQuest.npc_id; });
         }
 
         return null;
