@@ -745,6 +745,7 @@ public static class TownUtility
 			{
 				release_level = CheckLevelCapMaterialBuilding( _building_id, level + 1, _lvup_type );
 			}
+			if( release_level == 0 ) return true;
 		}
 		else if( building_type == eBuildingType.ITEMBOX_JUNIOR )
 		{
@@ -760,7 +761,7 @@ public static class TownUtility
 		}
 
 		// For the CREATE_MATERIAL branch, the Check* helpers return 0 when the level is already
-		// unlocked, so this returns false in that case. Only GetLevelCapWarehouse returns the raw
+		// unlocked, which returns true above. Only GetLevelCapWarehouse returns the raw
 		// unlock level.
 		if( release_level <= 0 ) return false;
 
@@ -2446,8 +2447,8 @@ public static class TownUtility
 		// 作るのに使う時間を計算
 		float rate = GetCreateSpeedCoefficient( _building_id, currentSpeedLevel );
 		// The base time is divided by the speed rate. For example, 600 seconds at rate 1.5 gives
-		// 400. If there is no level row the rate is 0, and the float division gives infinity,
-		// which the int cast turns into an undefined value.
+		// 400. If there is no level row the rate is 0, and -1 is returned as when no time is found.
+		if( rate <= 0 ) return -1;
 		create_time = (int)( create_time / rate );
 		
 		return create_time;
@@ -2467,7 +2468,7 @@ public static class TownUtility
 	{
 		// LV設定
 		TownBuildingLevelParam levelParam = GetStaticBuildingParam( _building_id, _level, eLevelupType.SPEED );
-		// Returns 0 when no row exists, and GetCreateTownItemTime then divides by this value.
+		// Returns 0 when no row exists, and GetCreateTownItemTime then returns -1.
 		if( levelParam == null ) return 0;
 		return levelParam.speed;
 	}
