@@ -77,7 +77,7 @@ public class UIContentImage : MonoBehaviour {
 		// A 180 degree turn about Y mirrors the image. Rotate adds to the current rotation, so
 		// calling this again adds another turn.
 		_invert_target.Rotate(0, _invert ? 180f : 0, 0);
-		Inverted = true;
+		Inverted = _invert;
 	}
 
 	// 指定サイズでTextureをResize
