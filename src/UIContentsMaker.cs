@@ -65,12 +65,12 @@ public partial class UIContentsMaker {
 		/// Lazily captures the text before each [img] or [list] tag and swallows one trailing
 		/// newline, so a tag on its own line leaves no blank line behind.
 		/// </summary>
-		const string SEPARATE_TAG_BEFORE_TEXT_PATTERN = @"(?:(?<before>(.*?)))(?<value>(?:((\[img[^\]]+\])|(\[list[^\]]+\]))))" + "\n?";
+		const string SEPARATE_TAG_BEFORE_TEXT_PATTERN = @"(?:(?<before>(.*?)))(?<value>(?:((\[img[^\]]+\])|(\[list[^\]]+\]))))" + @"\n?";
 		/// <summary>
 		/// Captures only the text after the final tag up to the end; the lookbehind keeps the tag
-		/// itself out of the captured text.
+		/// itself out of the captured text, and one newline right after the tag is skipped as above.
 		/// </summary>
-		const string SEPARATE_TAG_LAST_TEXT_PATTERN = @"(?<=((?<value>(?:((\[img[^\]]+\])|(\[list[^\]]+\]))))))(?:(?<after>.*?))$";
+		const string SEPARATE_TAG_LAST_TEXT_PATTERN = @"(?<=((?<value>(?:((\[img[^\]]+\])|(\[list[^\]]+\]))))))\n?(?:(?<after>(?:(?!(\[img[^\]]+\])|(\[list[^\]]+\]))[\s\S])*))\z";
 
 		public interface IContents {}
 		public class Text : IContents {
