@@ -157,10 +157,11 @@ public class UITutorialBattleDesc2 : UITutorialController
         }
         tutorialMask.SetActive( true );
 
-        // End is requested here without returning, so the remaining checks still run this frame.
+        // End is requested here and the remaining checks are skipped this frame.
         if( m_cannon.lifeHp <= 0 )
         {
             uiTutorialManager.End();
+            return;
         }
 
         // battleManager was already dereferenced above, so this check only matters if the cached
