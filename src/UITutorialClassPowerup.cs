@@ -1122,10 +1122,10 @@ public class UITutorialClassPowerup : UITutorialController
             return;
         }
 
-        // The scroll view is disabled again here, right after StmUpdateLastSerif enabled it in the
+        // The scroll view is kept enabled here, as StmUpdateLastSerif enabled it in the
         // same frame.
         var scrView2 = grid.parent.parent.GetComponent<UIScrollView>();
-        scrView2.enabled = false;
+        scrView2.enabled = true;
 
         foreach (Transform child in grid.transform)
         {
@@ -1141,8 +1141,8 @@ public class UITutorialClassPowerup : UITutorialController
                     SoundUtil.PlaySE_PositiveButton();
                     PopupListManager.instance.Open<PopupHeroInfo>( icon.weaponData.id );
                 }));
+                break;
             }
-            break;
         }
     }
 }
