@@ -90,6 +90,9 @@ public class UITutorialFortuneTeller : UITutorialController
         // this controller.
         if (m_scene_root == null)
         {
+            TownUtility.canMoveCameraForTutorial = true;
+            TownUtility.canTouchForTutorial = true;
+            tutorialMask.SetActive(false);
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
             return;
