@@ -431,6 +431,7 @@ public class UITutorialManager : MonoBehaviour
 				m_ui_tutorial_controller.endFlag = true; // 終了
 				controllerDestroyFlag = true; 
 			}
+			End();
 		}
 	}
 
