@@ -96,6 +96,8 @@ public class UITutorialMaterialShop : UITutorialController
         if (m_scene_root == null)
         {
             endFlag = true;
+            TownUtility.canMoveCameraForTutorial = true;
+            UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
             return;
         }
@@ -333,10 +335,12 @@ public class UITutorialMaterialShop : UITutorialController
     void TapMaterialShop()
     {
         // 52 is the building id passed to GetBuilding for the shop.
-        Transform building_transform = TownFieldManager.instance.GetBuilding(52).transform;
+        var building = TownFieldManager.instance.GetBuilding(52);
+        Transform building_transform = building == null ? null : building.transform;
 
         if (building_transform == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
@@ -373,9 +377,11 @@ public class UITutorialMaterialShop : UITutorialController
         
         if (item_transform == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
+            return;
         }
 
         UIButton sprite_button = item_transform.transform.FindChild("Item1(Clone)/1").GetComponent<UIButton>();
@@ -412,15 +418,18 @@ public class UITutorialMaterialShop : UITutorialController
         
         if (popup_ok == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
+            return;
         }
 
         UIButton ok_button = popup_ok.transform.FindChild("TransformObject/Button/Ok").GetComponent<UIButton>();
 
         if (ok_button == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
@@ -454,15 +463,18 @@ public class UITutorialMaterialShop : UITutorialController
         
         if(popup_ok == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
+            return;
         }
 
         UIButton cancle_button = popup_ok.transform.FindChild("TransformObject/Button/Cancel").GetComponent<UIButton>();
 
         if(cancle_button == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
@@ -496,9 +508,11 @@ public class UITutorialMaterialShop : UITutorialController
 
 		if (closeButton_transform == null)
 		{
+			RestoreTown();
 			endFlag = true;
 			UITutorialManager.controllerDestroyFlag = true;
 			m_state_machine.ChangeState(eState.FINISH);
+			return;
 		}
 
 		Vector2 attent_pos = closeButton_transform.transform.position;
@@ -531,15 +545,18 @@ public class UITutorialMaterialShop : UITutorialController
 
         if (popup_ok == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
+            return;
         }
 
         UISprite cost_widget = popup_ok.transform.FindChild("TransformObject/ProductionItem/MaterialCount/Frame").GetComponent<UISprite>();
 
         if (cost_widget == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
@@ -566,9 +583,11 @@ public class UITutorialMaterialShop : UITutorialController
 
         if (replace_button == null)
         {
+            RestoreTown();
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
+            return;
         }
         
         Vector2 attent_pos = replace_button.transform.position;
@@ -589,6 +608,16 @@ public class UITutorialMaterialShop : UITutorialController
     public void OnTap()
     {
         m_tap_flag = true;
+    }
+
+    private void RestoreTown()
+    {
+        TownUtility.canMoveCameraForTutorial = true;
+        Transform field_transform = m_scene_root.transform.FindChild("TownField");
+        BoxCollider[] buildings_box = field_transform.GetComponentsInChildren<BoxCollider>();
+        foreach( var box in buildings_box){
+            box.enabled = true;
+        }
     }
 
     //マスクも行う
