@@ -87,9 +87,11 @@ public class UITutorialRestaurant : UITutorialController
         endFlag = true;
 
         m_scene_root = GameObject.FindGameObjectWithTag("SceneRoot");
-        // With no SceneRoot, input stays locked, but the controller is released and the flow ends.
+        // With no SceneRoot, town input is unlocked, the controller is released and the flow ends.
         if (m_scene_root == null)
         {
+            TownUtility.canMoveCameraForTutorial = true;
+            TownUtility.canTouchForTutorial = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
             return;
