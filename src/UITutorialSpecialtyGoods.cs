@@ -89,10 +89,12 @@ public class UITutorialSpecialtyGoods : UITutorialController
         // state.
         endFlag = true;
 
-        // Without a "SceneRoot"-tagged object the tutorial jumps straight to FINISH, but camera
-        // and touch stay locked because only the TARGET_DESC exit restores them.
+        // Without a "SceneRoot"-tagged object the tutorial jumps straight to FINISH, giving camera
+        // and touch back first.
         m_scene_root = GameObject.FindGameObjectWithTag("SceneRoot");
         if( m_scene_root == null ){
+            TownUtility.canMoveCameraForTutorial = true;
+            TownUtility.canTouchForTutorial      = true;
             UITutorialManager.controllerDestroyFlag = true;
             // The field is used directly here because the stm getter has already created it before
             // running this enter handler.
@@ -130,9 +132,8 @@ public class UITutorialSpecialtyGoods : UITutorialController
     {
         if( tutorialSerif.isFinish )
         {
-            // This goes directly to TARGET_DESC, so FOUCS_TARGET and the building highlight are
-            // never reached from the shown transitions.
-            m_state_machine.ChangeState(eState.TARGET_DESC);
+            // This goes to FOUCS_TARGET, which highlights the building before TARGET_DESC.
+            m_state_machine.ChangeState(eState.FOUCS_TARGET);
         }
     }
 
@@ -185,6 +186,8 @@ public class UITutorialSpecialtyGoods : UITutorialController
 
         var obj = m_scene_root.transform.FindChild(SPECIALTY_GOODS_NAME);
         if( obj == null ){
+            TownUtility.canMoveCameraForTutorial = true;
+            TownUtility.canTouchForTutorial      = true;
             endFlag = true;
             UITutorialManager.controllerDestroyFlag = true;
             m_state_machine.ChangeState(eState.FINISH);
