@@ -547,6 +547,7 @@ public class UITutorialTownCamera : UITutorialController {
 			TownUtility.canTouchForTutorial = true;
 			UITutorialManager.controllerDestroyFlag = true;
 			TownUtility.canMoveCameraForTutorial = true;
+			TownColActive(true);
 
 			endFlag = true;
 			stm.ChangeState(eState.FINISH);
