@@ -532,10 +532,9 @@ public class UITutorialTownDesc3 : UITutorialController
 	{
 		// 三角矢印の位置
 		BoxCollider box_collider = _unit.GetComponent<BoxCollider>();
-		// Unlike the warehouse focus, this height is an absolute y value and is not added to the
-		// unit's own y position.
+		// Like the warehouse focus, this height is added to the unit's own y position.
 		float pos_offset_y = 90.0f * _unit.transform.lossyScale.y * TownCamera.orthographicSize;
-		Vector2 arrow_pos_world = new Vector2(_unit.transform.position.x, pos_offset_y);
+		Vector2 arrow_pos_world = new Vector2(_unit.transform.position.x, _unit.transform.position.y + pos_offset_y);
 
 		// ユニットをフォーカスする
 		Vector2 pinpoint_size = box_collider.size;
