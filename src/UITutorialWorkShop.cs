@@ -87,6 +87,9 @@ public class UITutorialWorkShop : UITutorialController
 		// immediately.
 		if( this.m_scene_root == null )
 		{
+			TownUtility.canMoveCameraForTutorial = true;
+			TownUtility.canTouchForTutorial = true;
+			this.tutorialMask.SetActive(false);
 			UITutorialManager.controllerDestroyFlag = true;
 			this.m_state_machine.ChangeState(eState.FINISH);
 			return;
