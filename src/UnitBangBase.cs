@@ -208,16 +208,18 @@ public class UnitBangBase : IUnitBase
 			duplicate.transform.localPosition = pos;
 			var bang = duplicate.GetComponent<UnitBangBase>();
 			bang.Init(_parent, _attack_info, _species_killer, false);			
+			bang.m_shouldKillCollider = m_shouldKillCollider;
+			bang.m_colliderKillTime = m_colliderKillTime;
 		}
 	}
 
 	//! 初期化
 	public virtual void Init(UnitBase _parent, AttackInfo _attack_info, float colliderKillTime, GameClass.SpeciesKiller _species_killer = null, bool _duplicate = false)
 	{
-		// The kill timer is set after the base Init, so copies made there do not get it.
-		Init(_parent, _attack_info, _species_killer, _duplicate);
+		// The kill timer is set before the base Init, so copies made there get it too.
 		m_shouldKillCollider = true;
 		m_colliderKillTime = colliderKillTime;
+		Init(_parent, _attack_info, _species_killer, _duplicate);
 	}
 
 	//! 当たり判定（トリガー）
