@@ -30,7 +30,7 @@ public class UnitDepthAdjuster
 	public void ResetDepth( float _time = 0 )
 	{
 		// Only starts when no step is in progress and an offset remains.
-		if( m_step_time < 0.0f && m_current_adjustment_value != 0.0f )
+		if( m_step_time <= 0.0f && m_current_adjustment_value != 0.0f )
 		{
 			if( _time < 0.0001f )
 			{
@@ -82,7 +82,7 @@ public class UnitDepthAdjuster
 				// Depth blends from the object-scaled depth toward the default as the unit gets
 				// further from the edge.
 				m_target_value = retained_depth + ( difference_depth * tmp_val * OKUtility.SIDE_DEPTH_MOVE_ADJUST_RATE );
-				m_current_adjustment_value = m_target_value - ( m_default_depth + m_current_adjustment_value );
+				m_current_adjustment_value = m_target_value - m_default_depth;
 				m_target.localPosition = new Vector3( m_target.localPosition.x, m_default_depth + m_current_adjustment_value, m_target.localPosition.z);
 			}
 		}
