@@ -551,8 +551,8 @@ public class UnitEnemyBase : UnitBase {
 				// ターゲットリスト削除し生存ユニットがいなければ最後のウェーブ時はトドメ指示
 				UnitBase	next_target = unitManager.RemoveFromTargetList(this);
 				// This is the final enemy of the last wave. The finisher camera needs
-				// main_attacker to be a player unit, because it is cast without a check.
-				if (unitManager.waveTargetEnemies.Count == 0 && next_target && battleManager.currentWave == battleManager.waveMax ) {
+				// main_attacker to be a player unit, so it only runs when the cast succeeds.
+				if (unitManager.waveTargetEnemies.Count == 0 && next_target && battleManager.currentWave == battleManager.waveMax && (_damage_info.main_attacker as TelvaTixBase) != null) {
 					battleManager.SetFinisher(_damage_info.main_attacker as TelvaTixBase);
 					(_damage_info.main_attacker as TelvaTixBase).SetFinisher();
 					battleCamera.StateChangeEeee( BattleCamera.eState.MOVE_FINISH, _damage_info.main_attacker);
