@@ -1146,7 +1146,7 @@ public class UnitEnemyZako : UnitEnemyBase, AIBrain.IAIApi, IEventBase, IEventEn
 				ai.Init(this);
 			}
 			UnitBangBase bang = new_eff_go.GetComponent<UnitBangBase>();
-			if (bang != null && m_last_normal_atk_collision_index >= 0)
+			if (bang != null && m_last_normal_atk_collision_index > 0)
 			{
 				// The effect uses the attack collision that came before the last recorded index.
 				bang.Init(this, m_atk_normal_collisions[m_last_normal_atk_collision_index - 1], null);
