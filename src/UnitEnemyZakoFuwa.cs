@@ -59,8 +59,7 @@ public class UnitEnemyZakoFuwa : UnitEnemyZako
             transformex.localPosition = new Vector3(transformex.localPosition.x, on ? base_pos_y + m_basic_local_position_y : base_pos_y, transformex.localPosition.z);
         } else {
             flyFrom = transformex.localPosition.y;
-            // The target is an absolute y, while Run adds base_pos_y to the eased value again, so
-            // the eased pair is only consistent when base_pos_y is zero.
+            // The target is an absolute y, and Run writes the eased value as an absolute y too.
             flyTo = on ? base_pos_y + m_basic_local_position_y : base_pos_y;
             flyTimerMax = delay;
             flyTimer = flyTimerMax;
@@ -152,10 +151,10 @@ public class UnitEnemyZakoFuwa : UnitEnemyZako
             // Dying ends the ease at once, jumping to the final height.
             if (lifeHp <= 0)
                 flyTimer = 0;
-            transformex.localPosition = new Vector3(transformex.localPosition.x, base_pos_y + Easing.Ease(flyFrom, flyTo, 1 - (flyTimer / flyTimerMax), flyEasing), transformex.localPosition.z);
-            // The eased value is also kept as the hover offset, so StmUpdateDownPost aims for the
-            // new height afterwards.
-            m_basic_local_position_y = Easing.Ease(flyFrom, flyTo, 1 - (flyTimer / flyTimerMax), flyEasing);
+            transformex.localPosition = new Vector3(transformex.localPosition.x, Easing.Ease(flyFrom, flyTo, 1 - (flyTimer / flyTimerMax), flyEasing), transformex.localPosition.z);
+            // The eased height above base_pos_y is also kept as the hover offset, so
+            // StmUpdateDownPost aims for the new height afterwards.
+            m_basic_local_position_y = Easing.Ease(flyFrom, flyTo, 1 - (flyTimer / flyTimerMax), flyEasing) - base_pos_y;
         }
 
         if (m_flying_layer_index >= 0)
