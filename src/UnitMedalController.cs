@@ -252,8 +252,12 @@ public class UnitMedalController : GMonoBehaviour
             // Orbs gained is the jewel count after the award minus the snapshot taken when the
             // request was sent.
             popup.addOrbNum = ServerCache.cacheUserData.jewel - m_pre_orb_num;
+            popup.Init(m_unit.unitAction, m_get_exp);
         }
-        popup.Init(m_unit.unitAction, m_get_exp);
+        else
+        {
+            m_active_popup = null;
+        }
         stateMachine.ChangeState(eState.GET_MEDAL_POPUP);
     }
 
