@@ -380,7 +380,7 @@ public class UnitScriptedBase : UnitEnemyBase, AIBrain.IAIApi {
 		UnitBase.eAttackType attack_type = _damage_info.attacktype;
 		// The hit part is searched only when there is more than one part group. The index written
 		// is the group index, and the first group that collides wins.
-		if (_damage_info.target != null && m_grouped_parts.Count > 1) {
+		if (_damage_info.target != null && m_grouped_parts != null && m_grouped_parts.Count > 1) {
 			int cnt = m_grouped_parts.Count;
 			if (cnt > 1) {
 				for (int i = 0; i < cnt; ++i) {
@@ -392,9 +392,10 @@ public class UnitScriptedBase : UnitEnemyBase, AIBrain.IAIApi {
 			}
 		}
 
-		// attack_collision is read here without a null check. EffectDamagePart itself does allow
-		// it to be null.
-		_damage_info.attack_type = (int)_damage_info.attack_collision.hit_effect_type;
+		// attack_collision may be null here, as EffectDamagePart also allows.
+		if (_damage_info.attack_collision != null) {
+			_damage_info.attack_type = (int)_damage_info.attack_collision.hit_effect_type;
+		}
 		EffectDamagePart(_damage_info.target == null ? null : _damage_info.target.obj, _damage_info);
 		EffectDamageCombo(attack_type);
 		EffectDamageHpBar(false);
@@ -441,11 +442,12 @@ public class UnitScriptedBase : UnitEnemyBase, AIBrain.IAIApi {
 
 				UnitEnemyBase enemy = unitManager.RemoveFromTargetList(this);
 				// The finisher only triggers when this removal emptied the last wave's target
-				// list. The attacker is cast to TelvaTixBase, so it must be a player unit.
+				// list and the attacker is a player unit, as it is cast to TelvaTixBase.
 				if (unitManager.waveTargetEnemies != null
 					&& unitManager.waveTargetEnemies.Count == 0
 					&& enemy != null
-					&& battleManager.currentWave == battleManager.waveMax) {
+					&& battleManager.currentWave == battleManager.waveMax
+					&& _damage_info.main_attacker is TelvaTixBase) {
 					battleManager.SetFinisher((TelvaTixBase)_damage_info.main_attacker);
 					((TelvaTixBase)_damage_info.main_attacker).SetFinisher();
 
@@ -1418,8 +1420,8 @@ public class UnitScriptedBase : UnitEnemyBase, AIBrain.IAIApi {
 				element.Init(this);
 			}
 			UnitBangBase b = o.GetComponent<UnitBangBase>();
-			if (b  != null && m_last_normal_atk_collision_index >= 0) {
-				// The index is shifted by one, so a stored value of 0 would read index -1.
+			if (b  != null && m_last_normal_atk_collision_index > 0) {
+				// The index is shifted by one, so a stored value of 0 is skipped.
 				b.Init(this, m_actions[m_current_action].action.collisions[m_last_normal_atk_collision_index - 1]);
 				b.Enable();
 			}
