@@ -41,9 +41,9 @@ public class UnitShellBase : IUnitBase
 
 	protected void InitDefaultFPS()
 	{
-		// A targetFrameRate of 0 means no explicit target, so 30 is used to keep frame-scaled
+		// A targetFrameRate of 0 or below means no explicit target, so 30 is used to keep frame-scaled
 		// speeds and gravity finite.
-		this.m_default_fps = UnityEngine.Application.targetFrameRate == 0 ? 30f : UnityEngine.Application.targetFrameRate;
+		this.m_default_fps = UnityEngine.Application.targetFrameRate <= 0 ? 30f : UnityEngine.Application.targetFrameRate;
 	}
 
 	public virtual void Init(GameClass.UnitAttackCollision _atk_collision, bool _is_none_effect, GameClass.SpeciesKiller _killer = null)
