@@ -335,7 +335,9 @@ public class UnitShellEnemyBase : UnitShellBase
 			return;
 		}
 		GameObject obj = GameObject.Instantiate(this.hitEffect);
-		ABLoader.RestoreInfo( obj, m_parent_unit.GetABPath(), effectPath + hitEffect.name);
+		if (m_parent_unit != null) {
+			ABLoader.RestoreInfo( obj, m_parent_unit.GetABPath(), effectPath + hitEffect.name);
+		}
 
 		var angles = obj.transform.localEulerAngles;
 		obj.transform.parent = effectGenerator.transformex.transform;
