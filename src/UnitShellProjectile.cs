@@ -124,8 +124,8 @@ public class UnitShellProjectile : UnitShellBase
 		
 		//	カウントダウン
 		m_timer -= m_dt;
-		// On arrival the shell is snapped to the target and destroyed, but the rest of this frame
-		// still runs with ratio 1.
+		// On arrival the shell is snapped to the target and destroyed, and the rest of this frame
+		// is skipped.
 		if( m_timer <= 0f )
 		{
 			m_timer = 0f;
@@ -136,6 +136,7 @@ public class UnitShellProjectile : UnitShellBase
 				SpawnEffect();
 			}
 			PostDestroyRequest();
+			return;
 		}
 
 		//	完了度％
@@ -466,7 +467,7 @@ public class UnitShellProjectile : UnitShellBase
 					shell.SetDirection( m_parent.moveDirection );
 					shell.SetRange( m_parent.attackRange );
 					shell.Init( m_attack_info, m_parent.isNoneAtkEffect );
-					if( targets != null )
+					if( targets != null && targets.Count > 0 )
 					{
 						if( useLockOnForCluster )
 						{
