@@ -36,11 +36,12 @@ public class UnitSkillTarget
 	}
 	
 	/// <summary>
-	/// Only repositions; the icon of the given type is not activated here.
+	/// Activates the icon of the given type, then repositions.
 	/// </summary>
 	public void Display(eIconType _type)
 	{
 		if (!init) return;
+		m_icons[(int)_type].SetActive(true);
 		RefreshPosition();
 	}
 
