@@ -41,6 +41,9 @@ public class UnitSpecialMotionRapidFireArrows : UnitSpecialMotionBase
 		string arrow_path = m_player.GetArtsPath() + "/Eff" + folder_name + "/" +
 		    string.Format(OKUtility.PATH_ATTACK_OBJECT_ARROW, (m_player.attackCounter > 0 ? m_player.attackCounter : 1));
 		
+		UnitBase.AttackTarget target = m_player.SearchAttackTargetByRange(9999f, true, battleUI.skillMainTargets, false, false);
+		if (!target.IsValid() && m_last_atk_target == null) return;
+
 		var copy = shellManager.UnitShellFactory<UnitShellBase>(arrow_path);
         if (copy == null)
         {
@@ -59,10 +62,9 @@ public class UnitSpecialMotionRapidFireArrows : UnitSpecialMotionBase
         arrow.Init(m_attack_info);
 
         UnitBase.eMoveDirection moveDir = m_player.moveDirection;        
-        UnitBase.AttackTarget target = m_player.SearchAttackTargetByRange(9999f, true, battleUI.skillMainTargets, false, false);
 		if (!target.IsValid())
 		{
-			// If no target was found before, this is null and the lines below throw.
+			// Falls back to the last stored target, which is set whenever this branch is reached.
 			target = m_last_atk_target;
 		}
 		else if (target != m_last_atk_target)
