@@ -253,6 +253,9 @@ public class UseSkillNavigation : MonoBehaviour
 	/// </summary>
 	public void HideSkillDesc()
 	{
+		// The unit is cleared when the description is hidden, so the HP and arts checks apply
+		// while it is shown.
+		m_telvatix = null;
 		m_start_pos = m_move_transform.localPosition;
 		m_target_pos = HIDE_POSITION;
 		m_elapsed_time = 0.0f;
@@ -266,6 +269,7 @@ public class UseSkillNavigation : MonoBehaviour
 	{
 		m_move_transform.localPosition = HIDE_POSITION;
 		m_state = eState.IDLE;
+		m_telvatix = null;
 	}
 
 	/// <summary>
@@ -294,11 +298,8 @@ public class UseSkillNavigation : MonoBehaviour
 		// elapsed puts the panel halfway.
 		Vector3 pos = Vector3.Lerp(m_start_pos, m_target_pos, m_elapsed_time / MOVE_EFFECT_TIME);
 		m_move_transform.localPosition = pos;
-		// The unit is cleared at the end of every slide, including the show slide, so the HP and
-		// arts checks apply only while the panel is moving.
 		if (m_elapsed_time >= MOVE_EFFECT_TIME) {
 			m_state = eState.IDLE;
-			m_telvatix = null;
 		}
 	}
 
@@ -349,10 +350,10 @@ public class UseSkillNavigation : MonoBehaviour
 		}
 
 		if (m_energy_grid) {
-			UISprite[] icons = m_energy_grid.GetComponentsInChildren<UISprite>();
+			UISprite[] icons = m_energy_grid.GetComponentsInChildren<UISprite>(true);
 			UISprite temp_icon = null;
 
-			// The grid must hold at least one active sprite. The first one is kept as the template
+			// The grid must hold at least one sprite. The first one is kept as the template
 			// and the others are removed.
 			for (int i = 0; i < icons.Length; ++i) {
 				if (i == 0) {
@@ -369,6 +370,7 @@ public class UseSkillNavigation : MonoBehaviour
 			// One icon per point of need_energy. Zero leaves the grid empty.
 			for (int i = 0; i < _unit.m_player_data.special_motion_info.need_energy; ++i) {
 				UISprite sprite = Object.Instantiate(temp_icon) as UISprite;
+				sprite.gameObject.SetActive(true);
 				sprite.transform.parent = m_energy_grid.transform;
 				sprite.transform.localPosition = Vector3.zero;
 				sprite.transform.localScale = Vector3.one;
@@ -376,9 +378,8 @@ public class UseSkillNavigation : MonoBehaviour
 				sprite.name = temp_icon.name;
 			}
 
-			// The template goes too. Next time the first active copy serves as the template.
+			// The template is kept hidden and serves as the template again next time.
 			temp_icon.gameObject.SetActive(false);
-			Object.Destroy(temp_icon.gameObject);
 
 			m_energy_grid.Reposition();
 		}
