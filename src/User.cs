@@ -207,7 +207,7 @@ public class User : MonoBehaviour {
 				// These keys are read without a null check, so a file from
 				// SaveResumeBattleEnable(true), which writes only IsEnable, throws on the first of
 				// them.
-				_load_battle.cannon_hp = int.Parse ( _file_obj[BATTLE_CANNON_HP].ToString() );
+				_load_battle.cannon_hp = (int)float.Parse ( _file_obj[BATTLE_CANNON_HP].ToString() );
 				_load_battle.wave = int.Parse ( _file_obj[BATTLE_WAVE].ToString() );
 				if(_file_obj[BATTLE_HELPER_UNIT] != null){
 					_load_battle.helper_unit = MiniJsonWrapper.ToObject<GameClass.BattleHelperUnit>(_file_obj[BATTLE_HELPER_UNIT].ToString());
