@@ -74,7 +74,7 @@ public class UserStatus : StatusMenu {
 		float time = 0.0f;
 
 		// 元気ポイント回復
-		if (m_genki_now < ServerCache.cacheUserData.genki_point) {
+		if (m_genki_now != ServerCache.cacheUserData.genki_point) {
 			m_genki_now = ServerCache.cacheUserData.genki_point;
 
 			// ポイント回復までの最大時間を取得
