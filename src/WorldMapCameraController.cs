@@ -272,8 +272,9 @@ public class WorldMapCameraController : MonoBehaviour {
 			}
 		}
 
-		// The camera positions are recomputed only when one of the edge icons changes; a list with
-		// no visible icons would dereference null here.
+		// The camera positions are recomputed only when one of the edge icons changes; with no
+		// visible icons the previous positions are kept.
+		if (left_clip_obj == null) return;
 		if (left_clip_stage != left_clip_obj ||
 			right_clip_stage != right_clip_obj ||
 			top_clip_stage != top_clip_obj ||
