@@ -105,10 +105,12 @@ public class WorldMapDataGetter
         m_get_error_delegate = ServerManagerSingleton<ServerManager.GetQuestDataById>.instance.GetErrorData;
         m_reflection_delegate = ServerManagerSingleton<ServerManager.GetQuestDataById>.instance.Reflection;
         
-        // Unlike the other requests, this one sets no retry delegate, so the error popup receives
-        // whichever delegate an earlier request left behind, or null.
-        ServerManagerSingleton<ServerManager.GetQuestDataById>.instance.Request(GlobalObject.Instance.user_guid, quest_ids);
-        m_state_machine.ChangeStateImmediate(eState.CONNECTION);
+        m_retry_delegate = () =>
+        {
+            ServerManagerSingleton<ServerManager.GetQuestDataById>.instance.Request(GlobalObject.Instance.user_guid, quest_ids);
+            m_state_machine.ChangeStateImmediate(eState.CONNECTION);
+        };
+        m_retry_delegate.Invoke();
         
     }
     
