@@ -69,8 +69,8 @@ public class WorldMapStateTutorialScenarioClear : WorldMapState
 			// Set only on success; after a failure the state waits until a retry succeeds.
 			load_finish = true;
 
-			// The reward popup needs both a jewel balance above zero and a finished scenario.
-			if (0 < ServerCache.cacheUserData.jewel && GlobalObject.Instance.scenarioEventManager.IsEnd())
+			// The reward popup needs both a pending first-clear reward and a finished scenario.
+			if (ServerCache.firstScenarioCompReward && GlobalObject.Instance.scenarioEventManager.IsEnd())
 			{
 				PopupListManager.instance.Open<PopupBattleFirstClearItem>();
 
