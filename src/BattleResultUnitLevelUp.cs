@@ -185,7 +185,7 @@ public class BattleResultUnitLevelUp : BattleResultBehaviour
 			if (btl_player == null)
 				continue;
 
-			BattleResultUnit result_unit = System.Array.Find<BattleResultUnit>(battleResult.battleResultUnits, (BattleResultUnit data_unit) =>
+			BattleResultUnit result_unit = battleResult.battleResultUnits == null ? null : System.Array.Find<BattleResultUnit>(battleResult.battleResultUnits, (BattleResultUnit data_unit) =>
 			{
 				return data_unit.after.id == btl_player.m_player_data.id;
 			});
