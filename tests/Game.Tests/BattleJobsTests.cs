@@ -611,5 +611,35 @@ namespace Game.Tests
 			Assert.Equal(money + 80, ServerCache.cacheUserData.money);
 			Assert.True(ServerCache.cacheGameData.weaponQuestInfo.FindQuest(101101).isCleared);
 		}
+
+		[Fact]
+		public void Battle_talk_shows_a_line_of_the_same_hero_that_comes_while_his_bubble_closes()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			// The battle screen's talk bubbles, as its prefab holds them.
+			GameObject talk = new GameObject("BattleScenario");
+			foreach (string side in new[] { "Right/ScenarioFrame", "Left/ScenarioFrame" })
+			{
+				Child<Animator>(talk, side);
+				Widgets<UILabel>(talk, side + "/Pivot/Lbl1_Name", side + "/Pivot/Lbl1_Text");
+				Child<UISprite>(talk, side + "/Pivot/Attach/Icon/Sprite");
+			}
+			BattleTalkController controller = talk.AddComponent<BattleTalkController>();
+			controller.Init();
+			BattleTalk bubble = talk.transform.Find("Right/ScenarioFrame").GetComponent<BattleTalk>();
+			GameClass.BattleTalkInfo first = new GameClass.BattleTalkInfo() { unit_id = 101, side = BattleTalk.eType.RIGHT, text = "Go!" };
+			GameClass.BattleTalkInfo next = new GameClass.BattleTalkInfo() { unit_id = 101, side = BattleTalk.eType.RIGHT, text = "Again!" };
+
+			// A talk's line is shown and the talk ends, as BattleTalkManager runs them; while the bubble
+			// closes, the next talk starts with a line of the same hero.
+			controller.StartTalk(new[] { first });
+			game.RunUntil(() => { controller.Run(); return bubble.IsTalkOpen(); }, 100, "first line");
+			controller.EndTalk();
+			game.RunUntil(() => { controller.Run(); return bubble.IsTalkClose(); }, 100, "bubble closing");
+			controller.StartTalk(new[] { next });
+
+			game.RunUntil(() => { controller.Run(); return bubble.IsTalkOpen(); }, 200, "next line shown");
+			Assert.Equal("Again!", talk.transform.Find("Right/ScenarioFrame/Pivot/Lbl1_Text").GetComponent<UILabel>().text);
+		}
 	}
 }
