@@ -95,5 +95,16 @@ namespace Game.Tests
 
 			Assert.Equal(new[] { 1, 1, 0, 0 }, enemies.ConvertAll(e => e.hits).ToArray());
 		}
+
+		[Fact]
+		public void Character_sex_mission_is_cleared_by_a_sortie_of_that_sex_with_no_helper()
+		{
+			// Two heroes of sex 2 go out and no helper is chosen (its slot has no weapon).
+			BattleManager.m_battle_data = new GameClass.BattleData() {
+				playerUnits = new[] { new GameClass.BattlePlayerUnit() { weapon_id = 1, gender = 2 }, new GameClass.BattlePlayerUnit() { weapon_id = 2, gender = 2 } },
+				helperUnit = new GameClass.BattleHelperUnit() };
+
+			Assert.True(new BattleMissionJudgement((int)BattleMissionJudgement.eMissionType.CHARACTER_SEX, 2, null).Judge());
+		}
 	}
 }
