@@ -167,6 +167,18 @@ abstract public class IconBase : GMonoBehaviour
         }
     }
 
+    /// <summary>
+    /// 無効化・破棄時にインジケータを消す
+    /// </summary>
+    private void OnDisable()
+    {
+        if (m_current_effect != null)
+        {
+            Destroy(m_current_effect);
+            m_current_effect = null;
+        }
+    }
+
     #region アイコン表示
     //----------------------------------------
     /// <summary>
