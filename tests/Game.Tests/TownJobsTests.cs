@@ -203,5 +203,21 @@ namespace Game.Tests
 			m_game.RunUntil(() => TownUtility.GetUserBuilding(53).level == 2, 30, "windmill at level 2");
 			Assert.Equal(0, TownUtility.GetItemNum(3001));
 		}
+
+		[Fact]
+		public void The_import_list_refresh_popup_shows_the_jewels_the_refresh_costs()
+		{
+			OpenTown();
+			SceneManager.Search().sceneRoot = SceneRootOn(new GameObject("TownScene"));
+			new GameObject("Popups").AddComponent<PopupListManager>();
+			FollowUpJobsTests.Fill(PopupPrefab<PopupTownImportChangeItem>());
+
+			// The import menu's refresh button opens it.
+			PopupTownImportChangeItem popup = PopupListManager.instance.Open<PopupTownImportChangeItem>();
+			m_game.RunUntil(() => popup.state == PopupController.eState.OPEN_DONE, 60, "refresh popup open");
+
+			// The cost the tap checks and the server charges: 5 jewels for the new user's town.
+			Assert.Equal(GlobalObject.Instance.serverTownUserChache.user_town.exchange_update_item_count.ToString(), Get<UILabel>(popup, "m_label_use_funditem_num").text);
+		}
 	}
 }
