@@ -126,6 +126,8 @@ public class UITutorialTownCamera : UITutorialController {
 		m_scene_root = GameObject.FindGameObjectWithTag("SceneRoot");
 		if(m_scene_root == null)
 		{
+			TownUtility.canMoveCameraForTutorial = true;
+			UITutorialManager.controllerDestroyFlag = true;
 			endFlag = true;
 			m_state_machine.ChangeState(eState.FINISH);
 			return;
