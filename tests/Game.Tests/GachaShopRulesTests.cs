@@ -82,5 +82,35 @@ namespace Game.Tests
 			Assert.Contains(SoundUtil.GetSeDataById((int)SoundInfo.eSeId.UI_DECIDE).name, played);
 			Assert.DoesNotContain(SoundUtil.GetSeDataById((int)SoundInfo.eSeId.UI_CANCEL).name, played);
 		}
+
+		[Fact]
+		public void Gacha_detail_shows_the_text_before_and_after_its_feature_list()
+		{
+			GachaInformationDetailItem item = new GameObject("Detail").AddComponent<GachaInformationDetailItem>();
+			GameObject label_parts = new GameObject("LabelParts");
+			label_parts.AddComponent<UILabel>();
+			label_parts.AddComponent<UILabelLink>();
+			UITable table = new GameObject("Table").AddComponent<UITable>();
+			Set(item, "m_title_label", new GameObject("Title").AddComponent<UILabel>());
+			Set(item, "m_description_table", table);
+			Set(item, "m_description_label_parts", label_parts.GetComponent<UILabel>());
+			Set(item, "m_grid_table", new GameObject("Grid").AddComponent<UITable>());
+			Set(item, "m_banner", new GameObject("Banner").AddComponent<BannerIllust>());
+			GameClass.GachaInfo.Gacha gacha = new GameClass.GachaInfo.Gacha();
+			gacha.feature_weapon_ids = new int[0];
+			gacha.notice = new GameClass.NoticeInfo();
+			gacha.notice.description = "New heroes join![list=\"2\"]\nDraw now.\nOnly this week.";
+
+			System.Collections.IEnumerator routine = item.SetData(gacha);
+			while (routine.MoveNext()) { }
+
+			// The lines around the feature list are shown as the text gives them, each in a label.
+			System.Collections.Generic.List<string> texts = new System.Collections.Generic.List<string>();
+			foreach (UILabel label in table.GetComponentsInChildren<UILabel>(true))
+			{
+				texts.Add(label.text);
+			}
+			Assert.Equal(new[] { "[000000]New heroes join![-]", "[000000]Draw now.\nOnly this week.[-]" }, texts);
+		}
 	}
 }
