@@ -467,6 +467,29 @@ namespace Game.Tests
 			Assert.Equal("Slimes ahead. Stay close to the ship!", manager.battleUI.transform.Find("BattleScenario/Left/ScenarioFrame/Pivot/Lbl1_Text").GetComponent<UILabel>().text);
 		}
 
+		[Fact]
+		public void Skill_area_held_over_enemies_marks_them_as_its_targets()
+		{
+			using LoggedInGame game = new LoggedInGame();
+			BattleManager manager = StartBattle(game);
+			TelvaTixBase knight = (TelvaTixBase)manager.unitManager.playerUnits.Find(u => u.unitId == 101);
+			BattleUnitButton button = manager.battleUI.FindUnitButton(knight);
+			JobEnergyPool pool = manager.jobEnergyPool;
+			int need = knight.m_player_data.special_motion_info.need_energy;
+			game.RunUntil(() => { pool.SetNextEnergyType(GameClass.WeaponParams.eJobType.ATTACKER); return pool.IsHasEnergy(knight.jobTypes, need); }, 1200, "knight's energy");
+			game.RunUntil(() => { if (manager.battleUI.IsCanPushUnitButton() && Time.frameCount % 20 == 0) button.OnClick(); return manager.battleUI.StateSelectArea(); }, 600, "skill's area");
+
+			// The player holds the area over the enemies ahead: each enemy in it shows the target mark.
+			UnitBase enemy = manager.unitManager.enemyUnits.Find(e => !e.isCoreUnit && e.lifeHp > 0);
+			float x = manager.battleCamera.mainCamera.WorldToScreenPoint(enemy.transform.position).x;
+			game.RunUntil(() => { EngineHost.SetMouse(new Vector3(x, Screen.height * 0.6f, 0f), 0, true); return manager.battleUI.isExistSkillTargetInArea; }, 100, "enemies in the area");
+			EngineHost.Step();
+			EngineHost.SetMouse(new Vector3(x, Screen.height * 0.6f, 0f), 0, false);
+			var targets = Get<LSHitArea>(manager.battleUI, "m_skill_area").GetOverlapUnits();
+			Assert.NotEmpty(targets);
+			Assert.All(targets, target => Assert.True(Get<GameObject[]>(target.unitSkillTarget, "m_icons")[0].activeSelf));
+		}
+
 		/// <summary>
 		/// The flashback's screen, as its prefab ("Scenes/Flashback") holds it: the battle screen's parts
 		/// with the flashback's manager and UI, its scenes' animator (whose clips' events reach the manager),
