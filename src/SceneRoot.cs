@@ -253,11 +253,11 @@ public class SceneRoot : GMonoBehaviour {
 		if(popDepth <= popDepthOffset) return;
 		
 
-		var hoge = popupStack.Find((GameObject obj) => obj == _popup );
+		var found = popupStack.Find((GameObject obj) => obj == _popup );
 
 		// The counters drop by one even when _popup is not in the stack, because Remove on a
 		// missing item changes nothing.
-		popupStack.Remove(hoge);
+		popupStack.Remove(found);
 		popDepth -= DEPTH_DISTANCE;
 		popupCount--;
 		
@@ -277,9 +277,9 @@ public class SceneRoot : GMonoBehaviour {
 
 		// Close is expected to go back through ClosePopup, which changes popupStack while this
 		// loop walks it.
-		foreach(var hoge in popupStack)	
+		foreach(var popupObject in popupStack)	
 		{
-			var popup = hoge.GetComponent<PopupController>();
+			var popup = popupObject.GetComponent<PopupController>();
 			// Stack entries without a PopupController are skipped and stay open.
 			if (popup == null) continue;
 
