@@ -57,12 +57,12 @@ public class COAuth {
 	{
 
 		//URLEncode(URLエンコード)　→ hmac_sha256(returnがbyte型のSignature名で出力)
-		string tmp = urlEncode(str.Replace("?",string.Empty), System.Text.Encoding.UTF8);
+		string encodedText = urlEncode(str.Replace("?",string.Empty), System.Text.Encoding.UTF8);
 		// These three characters are put back after encoding, so they end up unescaped in the
 		// signed text.
-		tmp = tmp.Replace("%2D", "-");
-		tmp = tmp.Replace("%5F", "_");
-		tmp = tmp.Replace("%2E", ".");
+		encodedText = encodedText.Replace("%2D", "-");
+		encodedText = encodedText.Replace("%5F", "_");
+		encodedText = encodedText.Replace("%2E", ".");
 		// A non-empty guid is appended to the key, so the same string signs differently per guid.
 		string encodeKey = mHashHmacEncodeKey;
 		if(!string.IsNullOrEmpty(guid))
@@ -71,10 +71,10 @@ public class COAuth {
 		}
 		
 		// Hash key
-		string tmp2 = urlEncode(encodeKey, System.Text.Encoding.UTF8);
+		string hashKey = urlEncode(encodeKey, System.Text.Encoding.UTF8);
 		
-		byte[] dataToSign = System.Text.Encoding.UTF8.GetBytes(tmp);
-		byte[] keyBody = System.Text.Encoding.UTF8.GetBytes(tmp2);
+		byte[] dataToSign = System.Text.Encoding.UTF8.GetBytes(encodedText);
+		byte[] keyBody = System.Text.Encoding.UTF8.GetBytes(hashKey);
 		
 		string signData = signWithHMAC256(dataToSign, keyBody);
 		// The hex output is alphanumeric, so this encoding leaves it unchanged.
