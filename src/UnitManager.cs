@@ -226,7 +226,7 @@ public class UnitManager : BattleBehaviour
 	private GameObject CreateUnitObject(string _name)
 	{
 		LoadUnitBasePrefab();
-		GameObject obj = (GameObject)Instantiate(m_unit_base_prefab);
+		GameObject obj = Instantiate(m_unit_base_prefab);
 		obj.name = _name;
 		obj.transform.parent = transformex.transform;
 		obj.transform.localPosition = Vector3.zero;
