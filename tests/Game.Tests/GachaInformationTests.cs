@@ -6,7 +6,7 @@ using static Game.Tests.Host;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Plain slips mended in the first commit's code, each shown through the game's own path.
+	/// Rules of the gacha information screens, each shown through the game's own path.
 	/// </summary>
 	[Collection("Engine")]
 	public class GachaInformationTests

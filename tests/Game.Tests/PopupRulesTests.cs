@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Plain slips mended in the popup and icon code, each shown through the game's own path.
+	/// Rules of the popup and icon code, each shown through the game's own path.
 	/// </summary>
 	[Collection("Engine")]
 	public class PopupRulesTests

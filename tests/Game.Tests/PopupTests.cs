@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Plain slips mended in the popups and icons (round 5), each shown through the game's own path.
+	/// Rules of the popups and icons, each shown through the game's own path.
 	/// </summary>
 	[Collection("Engine")]
 	public class PopupTests

@@ -6,7 +6,7 @@ using static Game.Tests.Host;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Plain slips mended in the power-up, deck and status screens, each shown through the game's own path.
+	/// Rules of the power-up, deck and status screens, each shown through the game's own path.
 	/// </summary>
 	[Collection("Engine")]
 	public class PowerUpRulesTests
