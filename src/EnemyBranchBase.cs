@@ -149,8 +149,8 @@ public class EnemyBranchBase : UnitEnemyBase {
 			stateMachine.ChangeStateImmediate(UnitEnemyBase.eState.DEAD_DEF_BGN);
 
 			RequestDropItem();
-			// The cast assumes the killing attacker is a player unit.
-			battleManager.SetFinisher((TelvaTixBase)_damage_info.main_attacker);
+			// An attacker that is not a player unit sets no finisher.
+			battleManager.SetFinisher(_damage_info.main_attacker as TelvaTixBase);
 
 		}
 

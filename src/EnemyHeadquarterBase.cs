@@ -234,10 +234,10 @@ public class EnemyHeadquarterBase : UnitEnemyBase {
 			//以下のコードをスルことはないだろう。
 			if(_damage_info.main_attacker != null) {
 				UnitEnemyBase enemy = this.unitManager.RemoveFromTargetList(this);		// 目的キャラからはずす？
-				// Finisher only when this was the last remaining wave target and removal returned
-				// a unit.
+				// Finisher only when this was the last remaining wave target, removal returned
+				// a unit and a player unit made the kill.
 				if(	unitManager.waveTargetEnemies.Count == 0 &&
-					enemy
+					enemy && _damage_info.main_attacker is TelvaTixBase
 				  ) {	// WaveEnemy 0数は現在のターゲットだけ
 					Debug.Log("It's main HeadQuoter !");
 					this.battleManager.SetFinisher((TelvaTixBase)_damage_info.main_attacker);
