@@ -213,8 +213,8 @@ public class PopupTownBuildingInfo : PopupController
 				
 				level = TownUtility.GetCreateNumLevel(buildingId);
 
-                // Level 0 is passed here, so the count shown comes from the level-0 lookup rather
-                // than from the count level shown beside it.
+                // Level 0 is passed here, which reads the current count level, the level shown
+                // beside the count.
                 int cnt = TownUtility.GetCreateTownItemNum(buildingId, 0);
 				
 				createSpeedCount = productionItem_t.FindChild(PATH_PRODUCTION_COUNT+"/"+LABEL_PRODUCTION_NOW).gameObject.GetComponent<UILabel>();

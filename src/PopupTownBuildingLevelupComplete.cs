@@ -198,8 +198,8 @@ public class PopupTownBuildingLevelupComplete : PopupController
 			m_label_level_next.text = cap_type.ToString();
 
 			int now 	= TownUtility.GetCreateTownItemNum(m_building_id, cap_type - 1);
-			// The next count uses level 0 rather than cap_type, matching the lookup in the info
-			// popup; for example, with cap_type 3 the now value is read at level 2.
+			// Level 0 reads the current count level, cap_type, as the info popup does; for
+			// example, with cap_type 3 the now value is read at level 2 and the next at 3.
 			int next 	= TownUtility.GetCreateTownItemNum(m_building_id, 0);
 
 			m_label_production_count_now.text 	= now.ToString();
