@@ -443,16 +443,11 @@ namespace Game.Tests
 		{
 			using LoggedInGame game = new LoggedInGame();
 			BattleManager manager = StartBattle(game);
-			TelvaTixBase knight = (TelvaTixBase)manager.unitManager.playerUnits.Find(u => u.unitId == 101);
-			BattleUnitButton button = manager.battleUI.FindUnitButton(knight);
+			TelvaTixBase knight = OpenKnightsSkillArea(game, manager);
 			JobEnergyPool pool = manager.jobEnergyPool;
 			int need = knight.m_player_data.special_motion_info.need_energy;
 
-			// The pool's next energies are of the knight's job (set as the first battle's tutorial sets them).
-			// The player waits until the pool holds his skill's energy, sends him out and taps his button
-			// again until the skill's area shows; then confirms the skill.
-			game.RunUntil(() => { pool.SetNextEnergyType(GameClass.WeaponParams.eJobType.ATTACKER); return pool.IsHasEnergy(knight.jobTypes, need); }, 1200, "knight's energy");
-			game.RunUntil(() => { if (manager.battleUI.IsCanPushUnitButton() && Time.frameCount % 20 == 0) button.OnClick(); return manager.battleUI.StateSelectArea(); }, 600, "skill's area");
+			// Once the skill's area shows, the player confirms the skill.
 			UICamera.Click(manager.battleUI.transform.Find("UseSkillNavigation/Transform/Button/YesButton").gameObject);
 
 			// His skill's motion plays its cut-in, whose clip ends it; the skill ends having spent the energy.
@@ -472,12 +467,7 @@ namespace Game.Tests
 		{
 			using LoggedInGame game = new LoggedInGame();
 			BattleManager manager = StartBattle(game);
-			TelvaTixBase knight = (TelvaTixBase)manager.unitManager.playerUnits.Find(u => u.unitId == 101);
-			BattleUnitButton button = manager.battleUI.FindUnitButton(knight);
-			JobEnergyPool pool = manager.jobEnergyPool;
-			int need = knight.m_player_data.special_motion_info.need_energy;
-			game.RunUntil(() => { pool.SetNextEnergyType(GameClass.WeaponParams.eJobType.ATTACKER); return pool.IsHasEnergy(knight.jobTypes, need); }, 1200, "knight's energy");
-			game.RunUntil(() => { if (manager.battleUI.IsCanPushUnitButton() && Time.frameCount % 20 == 0) button.OnClick(); return manager.battleUI.StateSelectArea(); }, 600, "skill's area");
+			OpenKnightsSkillArea(game, manager);
 
 			// The player holds the area over the enemies ahead: each enemy in it shows the target mark.
 			UnitBase enemy = manager.unitManager.enemyUnits.Find(e => !e.isCoreUnit && e.lifeHp > 0);
@@ -488,6 +478,22 @@ namespace Game.Tests
 			var targets = Get<LSHitArea>(manager.battleUI, "m_skill_area").GetOverlapUnits();
 			Assert.NotEmpty(targets);
 			Assert.All(targets, target => Assert.True(Get<GameObject[]>(target.unitSkillTarget, "m_icons")[0].activeSelf));
+		}
+
+		/// <summary>
+		/// The pool's next energies are of the knight's job (set as the first battle's tutorial sets them).
+		/// The player waits until the pool holds his skill's energy, sends him out and taps his button
+		/// again until the skill's area shows.
+		/// </summary>
+		static TelvaTixBase OpenKnightsSkillArea(LoggedInGame game, BattleManager manager)
+		{
+			TelvaTixBase knight = (TelvaTixBase)manager.unitManager.playerUnits.Find(u => u.unitId == 101);
+			BattleUnitButton button = manager.battleUI.FindUnitButton(knight);
+			JobEnergyPool pool = manager.jobEnergyPool;
+			int need = knight.m_player_data.special_motion_info.need_energy;
+			game.RunUntil(() => { pool.SetNextEnergyType(GameClass.WeaponParams.eJobType.ATTACKER); return pool.IsHasEnergy(knight.jobTypes, need); }, 1200, "knight's energy");
+			game.RunUntil(() => { if (manager.battleUI.IsCanPushUnitButton() && Time.frameCount % 20 == 0) button.OnClick(); return manager.battleUI.StateSelectArea(); }, 600, "skill's area");
+			return knight;
 		}
 
 		/// <summary>
