@@ -175,7 +175,7 @@ public class BattleMissionJudgement
             if (b.job_type != GameClass.WeaponParams.eJobType.ARIAL && (int)b.job_type != m_mission_param)
                 return false;
         }
-        if ((int)BattleManager.battleData.helperUnit.job_type != m_mission_param && BattleManager.battleData.helperUnit.job_type != GameClass.WeaponParams.eJobType.ARIAL)
+        if (BattleManager.battleData.helperUnit.weapon_id != 0 && (int)BattleManager.battleData.helperUnit.job_type != m_mission_param && BattleManager.battleData.helperUnit.job_type != GameClass.WeaponParams.eJobType.ARIAL)
         {
             return false;
         }

@@ -97,14 +97,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Character_sex_mission_is_cleared_by_a_sortie_of_that_sex_with_no_helper()
+		public void Sex_and_class_missions_are_cleared_by_a_sortie_that_meets_them_with_no_helper()
 		{
-			// Two heroes of sex 2 go out and no helper is chosen (its slot has no weapon).
+			// Two attackers of sex 2 go out and no helper is chosen (its slot has no weapon).
 			BattleManager.m_battle_data = new GameClass.BattleData() {
-				playerUnits = new[] { new GameClass.BattlePlayerUnit() { weapon_id = 1, gender = 2 }, new GameClass.BattlePlayerUnit() { weapon_id = 2, gender = 2 } },
+				playerUnits = new[] { new GameClass.BattlePlayerUnit() { weapon_id = 1, gender = 2, job_type = GameClass.WeaponParams.eJobType.ATTACKER }, new GameClass.BattlePlayerUnit() { weapon_id = 2, gender = 2, job_type = GameClass.WeaponParams.eJobType.ATTACKER } },
 				helperUnit = new GameClass.BattleHelperUnit() };
 
 			Assert.True(new BattleMissionJudgement((int)BattleMissionJudgement.eMissionType.CHARACTER_SEX, 2, null).Judge());
+			Assert.True(new BattleMissionJudgement((int)BattleMissionJudgement.eMissionType.CLASS_LIMIT, (int)GameClass.WeaponParams.eJobType.ATTACKER, null).Judge());
 		}
 	}
 }
