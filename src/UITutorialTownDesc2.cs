@@ -179,7 +179,11 @@ public class UITutorialTownDesc2 : UITutorialController
 		UIButton outskirts_button = InitTapOutskirtsButtonWait();
 		// If the button is not found, the helper returns null and the tutorial ends here, touch
 		// given back. endFlag has already been set by then.
-		if( outskirts_button == null ){ TownUtility.canTouchForTutorial = true; UITutorialManager.controllerDestroyFlag = true; return; }
+		if( outskirts_button == null ){
+			TownUtility.canTouchForTutorial = true;
+			UITutorialManager.controllerDestroyFlag = true;
+			return;
+		}
 		Vector3 sc_pos = m_town_ui_camera.WorldToScreenPoint (outskirts_button.transform.position);
 		Vector3 tuto_camera_pos = tutorialCamera.ScreenToWorldPoint (sc_pos);
 		// フォーカス

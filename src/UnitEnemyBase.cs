@@ -552,7 +552,7 @@ public class UnitEnemyBase : UnitBase {
 				UnitBase	next_target = unitManager.RemoveFromTargetList(this);
 				// This is the final enemy of the last wave. The finisher camera needs
 				// main_attacker to be a player unit, so it only runs when the cast succeeds.
-				if (unitManager.waveTargetEnemies.Count == 0 && next_target && battleManager.currentWave == battleManager.waveMax && (_damage_info.main_attacker as TelvaTixBase) != null) {
+				if (unitManager.waveTargetEnemies.Count == 0 && next_target && battleManager.currentWave == battleManager.waveMax && _damage_info.main_attacker is TelvaTixBase) {
 					battleManager.SetFinisher(_damage_info.main_attacker as TelvaTixBase);
 					(_damage_info.main_attacker as TelvaTixBase).SetFinisher();
 					battleCamera.StateChangeEeee( BattleCamera.eState.MOVE_FINISH, _damage_info.main_attacker);
