@@ -1470,6 +1470,10 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
             filename = filename + "_" + UnitBase.GetElementName( elementType );
         }
 
+        if (!m_attack_target.IsValid() && unitManager.forefrontEnemy == null) {
+            return; //攻撃する敵がいない
+        }
+
         GameObject obj = shellManager.UnitShellFactory<UnitShellBase>( filename );
 
         if( obj == null ) {
@@ -1816,6 +1820,10 @@ public class TelvaTixBase : UnitBase, IEventBase, IEventPlayer {
 
         string filename = "Eff/Eff_Magic/Magic_Btl_Atk_Rod/" + OKUtility.PATH_ATK_OBJ_MAGIC_BALL[(int)atkNormalCollisions[index].atk_element]
             + "/" + string.Format(OKUtility.PATH_ATTACK_OBJECT_ARROW, (m_atk_counter > 0) ? m_atk_counter : 1 );
+
+        if (!m_attack_target.IsValid() && unitManager.forefrontEnemy == null) {
+            return; //攻撃する敵がいない
+        }
 
         GameObject obj = shellManager.UnitShellFactory<UnitShellBase>( filename );
         if( obj == null ) {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -94,6 +95,43 @@ namespace Game.Tests
 			shell.Start();
 
 			Assert.Equal(new[] { 1, 1, 0, 0 }, enemies.ConvertAll(e => e.hits).ToArray());
+		}
+
+		[Fact]
+		public void Thrown_or_rod_shot_with_no_enemy_on_the_field_spawns_no_shell()
+		{
+			// The battle is under way, and no enemy is left on the field.
+			GameObject scene_root = new GameObject("root");
+			scene_root.tag = "SceneRoot";
+			scene_root.AddComponent<Preloader>();
+			StateMachine<BattleManager.eState> battle = new StateMachine<BattleManager.eState>(BattleManager.eState.BATTLE);
+			battle.Add(BattleManager.eState.BATTLE);
+			battle.ChangeStateImmediate(BattleManager.eState.BATTLE);
+			Set(scene_root.AddComponent<BattleManager>(), "m_fsm_btlm", battle);
+			GameObject units = new GameObject("UnitManager");
+			units.tag = "UnitManager";
+			units.AddComponent<UnitManager>();
+			GameObject shells = new GameObject("BattleShells");
+			shells.tag = "BattleShells";
+			shells.AddComponent<UnitShellManager>();
+			BattleJobsTests.Prefab<UnitShellPlayerInstant>("Units/Thrower/Eff/Btl_Atk01/Eff_Btl_Shell01");
+
+			// A thrower's and a rod's attack events come with nothing to aim at.
+			TelvaTixBase hero = Unit<TelvaTixBase>(0f);
+			Set(hero, "m_transform_unit_image", Child<EventReceiverPlayer>(hero.gameObject, "UnitImage").transform);
+			hero.m_player_data = new GameClass.BattlePlayerUnit();
+			Set(hero, "m_shell_path", "Units/Thrower");
+			Set(hero, "m_atk_motion_number", 1);
+			Set(hero, "m_atk_normal_collisions", new List<GameClass.UnitAttackCollision> { new GameClass.UnitAttackCollision() });
+			TelvaTixAttackController controller = Set(hero, "m_atk_controller", new TelvaTixAttackController());
+			Set(controller, "m_attack_setting", hero.gameObject.AddComponent<UnitAttackSetting>());
+
+			typeof(TelvaTixBase).GetMethod("SimpleLongAttack", Private).Invoke(hero, new object[] { hero, 0 });
+			BattleJobsTests.Prefab<UnitShellPlayerInstant>("Eff/Eff_Magic/Magic_Btl_Atk_Rod/Btl_Atk_Fire/Eff_Btl_Shell01");
+			hero.atkNormalCollisions[0].atk_element = UnitBase.eUnitElementType.FIRE;
+			typeof(TelvaTixBase).GetMethod("MagicAttackShot", Private).Invoke(hero, new object[] { hero, 0 });
+
+			Assert.Equal(0, shells.transform.childCount);
 		}
 
 		[Fact]
