@@ -75,7 +75,7 @@ public class CannotSellItemCheck
 	public static void OpenCannotAddItemPopup(GameClass.ItemInfo.ItemData _item_data, EventDelegate _ok_delegate = null)
 	{
 		s_window_text.Record record = StaticTextLoader.GetWindowText("CannotSellItem");
-		PopupListManager.instance.Open<PopupCommonWindow>(new PopupCommonWindow.CommonWindowParam(PopupCommonWindow.eButtonType.OK_ONLY, record.title, record.contents));
+		PopupListManager.instance.Open<PopupCommonWindow>(new PopupCommonWindow.CommonWindowParam(PopupCommonWindow.eButtonType.OK_ONLY, record.title, record.contents), _ok_delegate);
 	}
 
 	/// <summary>

@@ -50,5 +50,24 @@ namespace Game.Tests
 			// An end date in the past alerts.
 			Assert.True(OpensPeriodAlert(TownDataTests.Date(-7200), TownDataTests.Date(-3600)));
 		}
+
+		[Fact]
+		public void Cannot_hold_popup_runs_the_callers_ok_action_on_ok()
+		{
+			GameObject scenes = new GameObject("SceneManager");
+			scenes.tag = "SceneManager";
+			scenes.AddComponent<SceneManager>().sceneRoot = Host.SceneRootOn(new GameObject("WorldMap"));
+			new GameObject("Popups").AddComponent<PopupListManager>();
+			PopupCommonWindow prefab = Host.PopupPrefab<PopupCommonWindow>();
+			Host.Set(prefab, "m_title", Host.Child<UILabel>(prefab.gameObject, "Title"));
+			Host.Set(prefab, "m_comment", Host.Child<UILabel>(prefab.gameObject, "Comment"));
+			bool received = false;
+
+			// An achievement's reward that may not be held twice: its OK goes on to receive it.
+			CannotSellItemCheck.OpenCannotAddItemPopup(new GameClass.ItemInfo.ItemData(), new EventDelegate(() => received = true));
+			((PopupCommonWindow)PopupListManager.instance.activePopup).OnPressOK();
+
+			Assert.True(received);
+		}
 	}
 }
