@@ -290,9 +290,8 @@ public class SoulSkillManager
         case eSoulSkillConditions.ELEMENT_4_LESS_TEAM: rslt = element_count <= 4; break;
         case eSoulSkillConditions.ELEMENT_3_LESS_TEAM: rslt = element_count <= 3; break;
         case eSoulSkillConditions.ELEMENT_2_LESS_TEAM: rslt = element_count <= 2; break;
-        // Requires the count of no-element units to be at least the whole team size, so every
-        // unit, including the helper, must have no element.
-        case eSoulSkillConditions.NONE_ELEMENT_TEAM: rslt = CheckDeckElement(UnitBase.eUnitElementType.NONE, m_player_unit_list.Count, eMatchType.MORE); break;
+        // Requires at least four no-element units, the helper counted among them.
+        case eSoulSkillConditions.NONE_ELEMENT_TEAM: rslt = CheckDeckElement(UnitBase.eUnitElementType.NONE, 4, eMatchType.MORE); break;
         }
 
         return rslt;

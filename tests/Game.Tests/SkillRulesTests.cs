@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Skills: the soul skill description built from its text records.
+	/// Skills: the soul skill description built from its text records, and the team condition that enables the skill.
 	/// </summary>
 	[Collection("Engine")]
 	public class SkillRulesTests
@@ -38,6 +38,23 @@ namespace Game.Tests
 			{
 				cache.SetValue(null, null);
 			}
+		}
+
+		static bool SkillEnabled(GameClass.BattlePlayerUnit[] _units, GameClass.BattleHelperUnit _helper, SoulSkillManager.eSoulSkillConditions _conditions)
+		{
+			BattleManager.m_battle_data = new GameClass.BattleData() { playerUnits = _units, helperUnit = _helper };
+			SoulSkillManager manager = new SoulSkillManager();
+			manager.Init(new GameClass.SoulSkillInfo() { conditions = _conditions });
+			return Host.Get<bool>(manager, "m_is_enable_skill");
+		}
+
+		[Fact]
+		public void NoElementConditionIsMetByFourNoElementUnitsBesideAnElementalHelper()
+		{
+			GameClass.BattlePlayerUnit none = new GameClass.BattlePlayerUnit() { weapon_id = 1, atk_element_type = UnitBase.eUnitElementType.NONE };
+			GameClass.BattleHelperUnit fire = new GameClass.BattleHelperUnit() { weapon_id = 9, atk_element_type = UnitBase.eUnitElementType.FIRE };
+
+			Assert.True(SkillEnabled(new[] { none, none, none, none }, fire, SoulSkillManager.eSoulSkillConditions.NONE_ELEMENT_TEAM));
 		}
 	}
 }
