@@ -165,7 +165,7 @@ public class SoulSkillManager
             m_player_unit_list.Add(data);
         }
 
-        if (BattleManager.battleData.helperUnit != null)
+        if (BattleManager.battleData.helperUnit != null && BattleManager.battleData.helperUnit.weapon_id != 0)
         {
             // The helper unit counts toward the team's element variety and the no-element total.
             m_player_unit_list.Add(BattleManager.battleData.helperUnit);

@@ -56,5 +56,14 @@ namespace Game.Tests
 
 			Assert.True(SkillEnabled(new[] { none, none, none, none }, fire, SoulSkillManager.eSoulSkillConditions.NONE_ELEMENT_TEAM));
 		}
+
+		[Fact]
+		public void OneElementConditionIsMetByAFireTeamSentOutWithNoHelper()
+		{
+			// No helper is chosen: its slot has no weapon and no element.
+			GameClass.BattlePlayerUnit fire = new GameClass.BattlePlayerUnit() { weapon_id = 1, atk_element_type = UnitBase.eUnitElementType.FIRE };
+
+			Assert.True(SkillEnabled(new[] { fire, fire }, new GameClass.BattleHelperUnit(), SoulSkillManager.eSoulSkillConditions.ELEMENT_1_ONLY_TEAM));
+		}
 	}
 }
