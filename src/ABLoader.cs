@@ -1070,7 +1070,7 @@ public class ABLoader : MonoBehaviour
 	#region MonoBehaviour Functions
 	private void Awake() {
 		if (mInstance == null) {
-			mDataStoragePath = Application.persistentDataPath;
+			if (string.IsNullOrEmpty(mDataStoragePath)) mDataStoragePath = Application.persistentDataPath;
 			mInstance = this;	// シングルトンとして登録
 			init();
 		} else {

@@ -449,6 +449,25 @@ namespace Game.Tests
 			Assert.Null(LocalSaveData.ReadFile("missing", dir));
 		}
 
+		// ABLoader's storage path, cleared with its script object and instance as before the first set-up.
+		static FieldInfo FreshAssetLoaderPath()
+		{
+			foreach (string name in new[] { "mScriptGo", "mInstance", "mDataStoragePath" })
+			{
+				typeof(ABLoader).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			}
+			return typeof(ABLoader).GetField("mDataStoragePath", BindingFlags.NonPublic | BindingFlags.Static);
+		}
+
+		[Fact]
+		public void Asset_loader_keeps_the_storage_path_it_is_set_up_with()
+		{
+			FieldInfo path = FreshAssetLoaderPath();
+			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-bundles");
+			ABLoader.SetUp(new GameObject("Loader"), dir, null);
+			Assert.Equal(dir, path.GetValue(null));
+		}
+
 		// Seeds the engine's random numbers so that the next Random.Range(0, 100) gives _value.
 		static void NextRoll(int _value)
 		{
