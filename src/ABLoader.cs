@@ -1101,6 +1101,7 @@ public class ABLoader : MonoBehaviour
 	public static void SetUp(GameObject script_go, string data_storage_path, string server_path, uint time_out_sec = AB_TIME_OUT_SEC_DEFAULT)
 	{
 		if (!string.IsNullOrEmpty(data_storage_path)) mDataStoragePath = data_storage_path;
+		if (string.IsNullOrEmpty(mDataStoragePath)) mDataStoragePath = Application.persistentDataPath;
 		if (!Directory.Exists(mDataStoragePath)) Directory.CreateDirectory(mDataStoragePath);
 		if (!string.IsNullOrEmpty(server_path)) mServerPath = server_path;
 		mTimeOutSec = time_out_sec;

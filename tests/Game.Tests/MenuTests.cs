@@ -468,6 +468,14 @@ namespace Game.Tests
 			Assert.Equal(dir, path.GetValue(null));
 		}
 
+		[Fact]
+		public void Asset_loader_set_up_without_a_storage_path_uses_the_persistent_folder()
+		{
+			FieldInfo path = FreshAssetLoaderPath();
+			ABLoader.SetUp(new GameObject("Loader"), null, null);
+			Assert.Equal(Application.persistentDataPath, path.GetValue(null));
+		}
+
 		// Seeds the engine's random numbers so that the next Random.Range(0, 100) gives _value.
 		static void NextRoll(int _value)
 		{
