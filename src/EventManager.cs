@@ -192,7 +192,7 @@ public class EventManager : GMonoBehaviour
 		GameClass.EventTimes etime = Array.Find<GameClass.EventTimes>(
 			ServerCache.cacheGameData.event_times
 			,a =>
-			{ return a.category == EventManager.eCategory.GACHA; }
+			{ return a.event_time_id == event_time_id && a.category == EventManager.eCategory.GACHA; }
 			);
 		
 		if( etime == null )

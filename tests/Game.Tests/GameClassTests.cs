@@ -154,6 +154,21 @@ namespace Game.Tests
 			Assert.Equal(started, EventManager.GetEventStartDate(8).ToString("yyyy-MM-dd HH:mm:ss"));
 		}
 
+		[Fact]
+		public void Gacha_event_is_running_by_its_own_id()
+		{
+			GameObject global = new GameObject("Global");
+			global.AddComponent<ServerTime>();
+			global.AddComponent<GlobalObject>();
+			// The gacha event listed first is over; the second runs now.
+			SetGameData("{\"event_times\":["
+				+ "{\"event_time_id\":3,\"category\":51,\"start_time\":\"" + TownDataTests.Date(-7200) + "\",\"end_time\":\"" + TownDataTests.Date(-3600) + "\"},"
+				+ "{\"event_time_id\":4,\"category\":51,\"start_time\":\"" + TownDataTests.Date(-60) + "\",\"end_time\":\"" + TownDataTests.Date(3600) + "\"}]}");
+
+			Assert.True(EventManager.IsEnableGachaEvents(4));
+			Assert.False(EventManager.IsEnableGachaEvents(3));
+		}
+
 		private const string CLASS_UP_DATA = "{"
 			+ "\"itemInfo\":{\"userItems\":["
 			+ "{\"item_id\":501,\"count\":5,\"item_value\":1,\"completion_value\":10},"
