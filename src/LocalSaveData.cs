@@ -95,7 +95,7 @@ public class LocalSaveData {
 
 	public static void CleanCacheFolder(string folder_path = null){
 		if( string.IsNullOrEmpty(folder_path)){
-			folder_path = PersistentDataPath;
+			folder_path = CacheDataPath;
 		}	
 
 		if( !IsFolderExists(folder_path)){

@@ -449,6 +449,17 @@ namespace Game.Tests
 			Assert.Null(LocalSaveData.ReadFile("missing", dir));
 		}
 
+		[Fact]
+		public void Cleaning_the_cache_keeps_the_files_outside_the_cache_folder()
+		{
+			LocalSaveData.SetUp();
+			Assert.True(LocalSaveData.WriteFile("kept.txt", "{}"));
+			Assert.True(LocalSaveData.WriteFile("cache_stage_1", "{}", LocalSaveData.CacheDataPath));
+			LocalSaveData.CleanCacheFolder();
+			Assert.False(LocalSaveData.IsFileExists("cache_stage_1", LocalSaveData.CacheDataPath));
+			Assert.True(LocalSaveData.DeleteFile("kept.txt"));
+		}
+
 		// ABLoader's storage path, cleared with its script object and instance as before the first set-up.
 		static FieldInfo FreshAssetLoaderPath()
 		{
