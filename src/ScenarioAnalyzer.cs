@@ -724,9 +724,9 @@ public class ScenarioAnalyzer
 		{
 			return ret;
 		}
-		// float.Parse follows the current culture; a parse error goes up to CommandAnalyze's
-		// catch.
-		ret = float.Parse(val);
+		// float.Parse reads "." as the decimal mark whatever the device's culture; a parse error
+		// goes up to CommandAnalyze's catch.
+		ret = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
 		return ret;
 	}
 	//文字データを、整数にする
@@ -771,7 +771,7 @@ public class ScenarioAnalyzer
 		// NaN).
 		for (int i = 0; i < Mathf.Min(3, vec.Length); i++)
 		{
-			pos.Add(float.Parse(vec[i]));
+			pos.Add(float.Parse(vec[i], System.Globalization.CultureInfo.InvariantCulture));
 		}
 		switch (pos.Count)
 		{

@@ -196,6 +196,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Scenario_times_and_positions_read_alike_where_the_decimal_mark_is_a_comma()
+		{
+			string resources = EngineHost.ResourcesPath;
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-resources");
+			Directory.CreateDirectory(Path.Combine(dir, "Scenario", "Test"));
+			File.WriteAllText(Path.Combine(dir, "Scenario", "Test", "Quest_03.txt"),
+				"[set_bg storage=\"bg\" time=\"0.5\"]\r\n[move_image anim=\"in\" pos=\"1.5,2,0\"]\r\n");
+			List<ScenarioInfo> infos;
+			try
+			{
+				EngineHost.ResourcesPath = dir;
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				infos = new ScenarioAnalyzer().ScenarioAnalyze("Scenario/Test/Quest_03");
+			}
+			finally
+			{
+				EngineHost.ResourcesPath = resources;
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+
+			Assert.Equal(0.5f, infos[0].time);
+			Assert.Equal(1.5f, infos[1].pos.x);
+		}
+
+		[Fact]
 		public void Scenario_choice_waits_for_its_appear_animation_to_play_through()
 		{
 			GameObject go = new GameObject("Select");
