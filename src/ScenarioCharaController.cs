@@ -665,6 +665,7 @@ public class ScenarioCharaController : MonoBehaviour
         if (m_character_prefab == null) return;
 
         m_start_move_position = m_transform_object.localPosition;
+        float world_position_x = m_transform_object.position.x;
         // Setting the world position converts the target into local space. The local start
         // position is restored below.
         m_transform_object.position = target_position;
@@ -673,7 +674,6 @@ public class ScenarioCharaController : MonoBehaviour
         m_target_move_rate = 0.0f;
         
         // 会話ウィンドウの目標位置計算
-        float world_position_x = m_transform_object.position.x;
         float target_world_position_x = m_transform_object.position.x;
         m_transform_object.localPosition = m_start_move_position;
         if (m_serif_window != null)

@@ -73,5 +73,24 @@ namespace Game.Tests
 
 			Assert.True(chara == null);
 		}
+
+		[Fact]
+		public void Speech_bubble_moves_from_where_the_character_stands_to_its_world_target()
+		{
+			ScenarioCharaController chara = new GameObject("Chara").AddComponent<ScenarioCharaController>();
+			Set(chara, "m_character_prefab", new GameObject("Prefab"));
+			Transform body = Set(chara, "m_transform_object", new GameObject("TransformObject").transform);
+			body.position = new Vector3(-2f, 0f, 0f);
+			Camera camera = new GameObject("Camera").AddComponent<Camera>();
+			camera.orthographic = true;
+			ScenarioSerifWindow window = Set(chara, "m_serif_window", new GameObject("Serif").AddComponent<ScenarioSerifWindow>());
+			Set(window, "m_character_camera", camera);
+			Set(window, "m_my_camera", camera);
+
+			chara.SetTargetPositionFromWorld(new Vector2(3f, 0f));
+
+			Assert.Equal(-2f, Get<float>(window, "m_start_position_x"), 3);
+			Assert.Equal(3f, Get<float>(window, "m_target_position_x"), 3);
+		}
 	}
 }
