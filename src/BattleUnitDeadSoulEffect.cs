@@ -59,8 +59,8 @@ public class BattleUnitDeadSoulEffect : GMonoBehaviour {
 	{
 		m_finish_callback = _delegate;
 		
-		// The state changes before m_start_pos is set, so the wait bob starts from the position
-		// the object had before being moved here.
+		// ChangeState only queues WAIT: its Enter, which takes m_start_pos, runs on the first
+		// Update, after the object is moved here, so the wait bob starts at the unit.
 		stateMachine.ChangeState( eState.WAIT );
 		m_unit = _unit;
 		m_elapsed_time = 0;
