@@ -141,24 +141,29 @@ namespace Game.Tests
 			Assert.Null(manager.GetScenarioPath());
 		}
 
-		[Fact]
-		public void Scenario_file_is_read_into_speaker_text_pauses_and_commands()
+		// Reads a scenario script written to a test resources folder under Scenario/Test.
+		static List<ScenarioInfo> AnalyzeScenario(string _name, string _text)
 		{
 			string resources = EngineHost.ResourcesPath;
 			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-resources");
 			Directory.CreateDirectory(Path.Combine(dir, "Scenario", "Test"));
-			File.WriteAllText(Path.Combine(dir, "Scenario", "Test", "Quest_01.txt"),
-				"; a comment\r\n#Alisia:\r\nHello[l]Bye\r\n\r\n@play_se id=\"12\" loop=\"true\"\r\n[p]\r\n");
-			List<ScenarioInfo> infos;
+			File.WriteAllText(Path.Combine(dir, "Scenario", "Test", _name + ".txt"), _text);
 			try
 			{
 				EngineHost.ResourcesPath = dir;
-				infos = new ScenarioAnalyzer().ScenarioAnalyze("Scenario/Test/Quest_01");
+				return new ScenarioAnalyzer().ScenarioAnalyze("Scenario/Test/" + _name);
 			}
 			finally
 			{
 				EngineHost.ResourcesPath = resources;
 			}
+		}
+
+		[Fact]
+		public void Scenario_file_is_read_into_speaker_text_pauses_and_commands()
+		{
+			List<ScenarioInfo> infos = AnalyzeScenario("Quest_01",
+				"; a comment\r\n#Alisia:\r\nHello[l]Bye\r\n\r\n@play_se id=\"12\" loop=\"true\"\r\n[p]\r\n");
 
 			Assert.Equal(new[] { ScenarioInfo.eCommand.PREFIX, ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PAUSE,
 				ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PLAY_SE, ScenarioInfo.eCommand.PAGE_CHANGE,
@@ -173,20 +178,7 @@ namespace Game.Tests
 		[Fact]
 		public void Named_line_with_an_inline_command_keeps_its_text_around_the_command()
 		{
-			string resources = EngineHost.ResourcesPath;
-			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-resources");
-			Directory.CreateDirectory(Path.Combine(dir, "Scenario", "Test"));
-			File.WriteAllText(Path.Combine(dir, "Scenario", "Test", "Quest_02.txt"), "#Alisia:Hello[l]Bye[p]\r\n");
-			List<ScenarioInfo> infos;
-			try
-			{
-				EngineHost.ResourcesPath = dir;
-				infos = new ScenarioAnalyzer().ScenarioAnalyze("Scenario/Test/Quest_02");
-			}
-			finally
-			{
-				EngineHost.ResourcesPath = resources;
-			}
+			List<ScenarioInfo> infos = AnalyzeScenario("Quest_02", "#Alisia:Hello[l]Bye[p]\r\n");
 
 			Assert.Equal(new[] { ScenarioInfo.eCommand.PREFIX, ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PAUSE,
 				ScenarioInfo.eCommand.SET_TEXT, ScenarioInfo.eCommand.PAGE_CHANGE, ScenarioInfo.eCommand.CHANGE_SCENE }, infos.ConvertAll(_i => _i.command));
@@ -198,22 +190,15 @@ namespace Game.Tests
 		[Fact]
 		public void Scenario_times_and_positions_read_alike_where_the_decimal_mark_is_a_comma()
 		{
-			string resources = EngineHost.ResourcesPath;
 			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-			string dir = Path.Combine(Path.GetTempPath(), "menu-tests-resources");
-			Directory.CreateDirectory(Path.Combine(dir, "Scenario", "Test"));
-			File.WriteAllText(Path.Combine(dir, "Scenario", "Test", "Quest_03.txt"),
-				"[set_bg storage=\"bg\" time=\"0.5\"]\r\n[move_image anim=\"in\" pos=\"1.5,2,0\"]\r\n");
 			List<ScenarioInfo> infos;
 			try
 			{
-				EngineHost.ResourcesPath = dir;
 				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-				infos = new ScenarioAnalyzer().ScenarioAnalyze("Scenario/Test/Quest_03");
+				infos = AnalyzeScenario("Quest_03", "[set_bg storage=\"bg\" time=\"0.5\"]\r\n[move_image anim=\"in\" pos=\"1.5,2,0\"]\r\n");
 			}
 			finally
 			{
-				EngineHost.ResourcesPath = resources;
 				System.Globalization.CultureInfo.CurrentCulture = culture;
 			}
 
