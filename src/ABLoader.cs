@@ -707,6 +707,10 @@ public class ABLoader : MonoBehaviour
 
 		// ダウンロードステータスを終了にする
 		downloader.mDlStat = ret;
+		if (downloader.mOnCompleteDownload != null) {
+			downloader.mOnCompleteDownload(downloader.mAbFile.mAbName);
+			mDownloaders.Remove(downloader);
+		}
 	}
 
 	/// <summary>
@@ -985,7 +989,7 @@ public class ABLoader : MonoBehaviour
 						downloader.mDlStat = DL_STAT.ERROR_NOT_DOWNLOAD;
 						Debug.LogWarning("ABLoader/downloader not download! url=" + url + ", error=" + downloader.mWww.error);
 					}
-					if (downloader.mOnCompleteDownload != null) {
+					if (downloader.mOnCompleteDownload != null && downloader.mDlStat != DL_STAT.SAVING) {
 						downloader.mOnCompleteDownload(downloader.mAbFile.mAbName);
 						remove_list.Add(downloader);
 					}

@@ -498,6 +498,43 @@ namespace Game.Tests
 			Assert.Equal(Application.persistentDataPath, path.GetValue(null));
 		}
 
+		// A fresh asset loader on an empty storage folder, downloading folder "f" from the files of the folder returned.
+		static string FreshAssetLoader(string _name)
+		{
+			FreshAssetLoaderPath();
+			string dir = Path.Combine(Path.GetTempPath(), _name);
+			if (Directory.Exists(dir)) Directory.Delete(dir, true);
+			string server = Directory.CreateDirectory(Path.Combine(dir, "server", "asset_bundles", "f", "android")).FullName;
+			ABLoader.SetUp(new GameObject("Loader"), Path.Combine(dir, "store"), new Uri(Path.Combine(dir, "server")).AbsoluteUri + "/");
+			return server;
+		}
+
+		[Fact]
+		public void Asset_loader_calls_back_a_pack_download_once_its_files_are_saved()
+		{
+			string server = FreshAssetLoader("menu-tests-pack");
+			// A pack of 25 one-byte bundles p/b00 to p/b24, more than the loader saves in one frame.
+			MemoryStream pack = new MemoryStream();
+			BinaryWriter writer = new BinaryWriter(pack);
+			writer.Write((short)25);
+			// Each entry: its name (length and 5 bytes), version, start and size, 17 bytes; the data follow.
+			for (int i = 0; i < 25; i++)
+			{
+				writer.Write((short)5);
+				writer.Write(System.Text.Encoding.ASCII.GetBytes("p/b" + i.ToString("00")));
+				writer.Write((short)1);
+				writer.Write(2 + 25 * 17 + i);
+				writer.Write(1);
+			}
+			for (int i = 0; i < 25; i++) writer.Write((byte)i);
+			File.WriteAllBytes(Path.Combine(server, "p.pack"), pack.ToArray());
+
+			bool? saved = null;
+			ABLoader.ReqDownload("p", 1, "f", false, ABLoader.DL_TYPE.PACK, null, _name => saved = !ABLoader.IsNeedUpdate("p/b24", 1));
+			Assert.True(EngineHost.RunUntil(() => saved != null, 30));
+			Assert.True(saved);
+		}
+
 		// Seeds the engine's random numbers so that the next Random.Range(0, 100) gives _value.
 		static void NextRoll(int _value)
 		{
