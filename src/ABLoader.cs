@@ -897,7 +897,7 @@ public class ABLoader : MonoBehaviour
 	{
 		var remove_list = new List<Downloader>();
 		// ダウンロードリクエストのあるアセットバンドル名のリストを作成
-		foreach(Downloader downloader in mDownloaders) {
+		foreach(Downloader downloader in mDownloaders.ToArray()) {
 
 			string ab_name = downloader.mAbFile.mAbName;
 			string folder_name = downloader.mAbFile.mFolderName;

@@ -535,6 +535,25 @@ namespace Game.Tests
 			Assert.True(saved);
 		}
 
+		[Fact]
+		public void Asset_loader_downloads_what_a_finished_download_requests()
+		{
+			string server = FreshAssetLoader("menu-tests-chain");
+			File.WriteAllBytes(Path.Combine(server, "first.unity3d"), new byte[] { 1 });
+			File.WriteAllBytes(Path.Combine(server, "second.unity3d"), new byte[] { 2 });
+			bool second = false;
+			ABLoader.ReqDownload("first", 1, "f", false, ABLoader.DL_TYPE.ASSET_BUNDLE, null, _name => ABLoader.ReqDownload("second", 1, "f", false, ABLoader.DL_TYPE.ASSET_BUNDLE, null, _next => second = true));
+			EngineHost.ThrowExceptions = true;
+			try
+			{
+				Assert.True(EngineHost.RunUntil(() => second, 30));
+			}
+			finally
+			{
+				EngineHost.ThrowExceptions = false;
+			}
+		}
+
 		// Seeds the engine's random numbers so that the next Random.Range(0, 100) gives _value.
 		static void NextRoll(int _value)
 		{
