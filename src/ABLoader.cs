@@ -1652,6 +1652,7 @@ public class ABLoader : MonoBehaviour
 						go = Load<GameObject>(ui_button_data.mPath, ui_button_data.mName, true);
 						break;
 					}
+					if (go == null) continue;
 					var script = go.GetComponent<MonoBehaviour>();
 					EventDelegate.Add(on_click, new EventDelegate(script, ui_button_data.mMethod));
 				}

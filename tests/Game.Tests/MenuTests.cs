@@ -554,6 +554,24 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void Asset_loader_restore_skips_a_button_link_it_cannot_load()
+		{
+			FreshAssetLoader("menu-tests-restore");
+			// The button's handler is in a bundle read only from downloads, which is not downloaded.
+			System.Collections.IDictionary load_types = (System.Collections.IDictionary)typeof(ABLoader).GetField("load_type_list", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			load_types["menu-tests-missing"] = Enum.Parse(typeof(ABLoader).GetNestedType("eLoadType", BindingFlags.NonPublic), "AB_ONLY");
+			ABLinkInfo.Infos infos = new ABLinkInfo.Infos { mIsCutButton = true };
+			ABLinkInfo.Info.UIButtonData handler = new ABLinkInfo.Info.UIButtonData { mLinkTo = ABLinkInfo.LINK_TO.ASSET_BUNDLE, mPath = "menu-tests-missing", mName = "Handler", mMethod = "OnTap" };
+			infos.Add(new ABLinkInfo.Info("Panel", "Panel/Button", new[] { handler }));
+			ABLoader.OpendABTable["menu-tests"] = new ABLoader.OpenedAB("menu-tests") { mAssetBundle = AssetBundle.LoadFromMemory(new byte[0]), mInfos = infos };
+			GameObject panel = new GameObject("Panel");
+			UIButton button = Child(panel, "Button").AddComponent<UIButton>();
+
+			ABLoader.RestoreInfo(panel, "menu-tests", "Panel");
+			Assert.Empty(button.onClick);
+		}
+
 		// Seeds the engine's random numbers so that the next Random.Range(0, 100) gives _value.
 		static void NextRoll(int _value)
 		{
