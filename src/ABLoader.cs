@@ -1087,7 +1087,7 @@ public class ABLoader : MonoBehaviour
 		updateAsyncLoader();
 	}
 	private void OnDestroy() {
-		dispose();
+		if (mInstance == this) dispose();
 		GlobalObject.RequestGC();
 	}
 	#endregion

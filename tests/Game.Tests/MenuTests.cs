@@ -572,6 +572,16 @@ namespace Game.Tests
 			Assert.Empty(button.onClick);
 		}
 
+		[Fact]
+		public void Asset_loader_keeps_its_instance_when_a_second_loader_is_made()
+		{
+			FreshAssetLoader("menu-tests-second");
+			GameObject loader = GameObject.Find("Loader");
+			new GameObject("Other").AddComponent<ABLoader>();
+			EngineHost.Step(2);
+			Assert.NotNull(loader.GetComponent<ABLoader>());
+		}
+
 		// Seeds the engine's random numbers so that the next Random.Range(0, 100) gives _value.
 		static void NextRoll(int _value)
 		{
