@@ -1021,7 +1021,9 @@ public class ABLoader : MonoBehaviour
 	private void updateAsyncOpener()
 	{
 		var new_ao = new List<AsyncOpener>();
-		foreach (var ao in mAsyncOpeners) {
+		var old_ao = mAsyncOpeners;
+		mAsyncOpeners = new_ao;
+		foreach (var ao in old_ao) {
 			if (ao == null) continue;
 			var open_list = ao.mOpenedAB;
 			if (open_list == null || open_list.mABCR == null || open_list.mAssetBundle != null) continue;

@@ -555,6 +555,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Asset_loader_opens_what_a_finished_open_requests()
+		{
+			string server = FreshAssetLoader("menu-tests-open");
+			File.WriteAllBytes(Path.Combine(server, "a.unity3d"), new byte[] { 1 });
+			File.WriteAllBytes(Path.Combine(server, "b.unity3d"), new byte[] { 2 });
+			ABLoader.ReqDownload("a", 1, "f");
+			ABLoader.ReqDownload("b", 1, "f");
+			Assert.True(EngineHost.RunUntil(() => ABLoader.IsSuccessDownload("a") && ABLoader.IsSuccessDownload("b"), 30));
+			ABLoader.RefreshIndexData();
+			ABLoader.OpenAsync("a", _name => ABLoader.OpenAsync("b"));
+			EngineHost.ThrowExceptions = true;
+			try
+			{
+				Assert.True(EngineHost.RunUntil(() => ABLoader.IsOpen("b"), 30));
+			}
+			finally
+			{
+				EngineHost.ThrowExceptions = false;
+			}
+		}
+
+		[Fact]
 		public void Asset_loader_restore_skips_a_button_link_it_cannot_load()
 		{
 			FreshAssetLoader("menu-tests-restore");
