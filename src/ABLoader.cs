@@ -1049,7 +1049,9 @@ public class ABLoader : MonoBehaviour
 	private void updateAsyncLoader()
 	{
 		var new_al = new List<AsyncLoader>();
-		foreach (var al in mAsyncLoaders) {
+		var old_al = mAsyncLoaders;
+		mAsyncLoaders = new_al;
+		foreach (var al in old_al) {
 			if (al == null || al.mABR == null) continue;
 			if (al.mABR.isDone) {
 				var o = al.mABR.asset;
