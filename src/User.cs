@@ -204,9 +204,8 @@ public class User : MonoBehaviour {
 			_load_battle.is_battle_enable = bool.Parse ( _file_obj[BATTLE_IS_ENABLE].ToString() );
 			
 			if(_load_battle.is_battle_enable){
-				// These keys are read without a null check, so a file from
-				// SaveResumeBattleEnable(true), which writes only IsEnable, throws on the first of
-				// them.
+				// These keys are read without a null check: SaveBattleData writes them all and
+				// SaveResumeBattleEnable keeps them.
 				_load_battle.cannon_hp = (int)float.Parse ( _file_obj[BATTLE_CANNON_HP].ToString() );
 				_load_battle.wave = int.Parse ( _file_obj[BATTLE_WAVE].ToString() );
 				if(_file_obj[BATTLE_HELPER_UNIT] != null){
@@ -306,11 +305,11 @@ public class User : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Replaces the whole battle file with only IsEnable. Passing false loads back as an inactive
-	/// battle; passing true produces a file the loader cannot fully read.
+	/// Sets only IsEnable in the battle file and keeps the battle saved in it. Passing false loads
+	/// back as an inactive battle; passing true makes the saved battle resumable again.
 	/// </summary>
 	public void SaveResumeBattleEnable(bool _is_enable) {
-		Dictionary<string, string> saveDataDict = new Dictionary<string, string>();
+		IDictionary saveDataDict = Json.Deserialize(File.Exists(battleFilePath) ? File.ReadAllText(battleFilePath) : null) as IDictionary ?? new Dictionary<string, string>();
 		saveDataDict[BATTLE_IS_ENABLE] = _is_enable ? "true" : "false";
 		string json_text = Json.Serialize(saveDataDict);
 		File.WriteAllText (battleFilePath, json_text);

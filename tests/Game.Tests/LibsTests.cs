@@ -145,5 +145,24 @@ namespace Game.Tests
 			Assert.True(config.reviewed_flag);
 			Assert.Equal(0, config.app_version);
 		}
+
+		[Fact]
+		public void A_battle_enabled_again_for_resume_loads_back_as_it_was_saved()
+		{
+			GameClassTests.SetGameData("{}");
+			User user = new GameObject("User").AddComponent<User>();
+			BattleDropItemData drops = new BattleDropItemData();
+			drops.AddGold(40);
+			user.SaveBattleData(1500f, 3, null, drops);
+			user.SaveResumeBattleEnable(false);
+
+			user.SaveResumeBattleEnable(true);
+			GameClass.BattleSaveData battle = user.LoadBattleSaveData();
+
+			Assert.True(battle.is_battle_enable);
+			Assert.Equal(1500, battle.cannon_hp);
+			Assert.Equal(3, battle.wave);
+			Assert.Equal(40, battle.drop_item_data.goldTotal);
+		}
 	}
 }
