@@ -564,7 +564,8 @@ public class ScenarioCharaController : MonoBehaviour
 
     /// <summary>
     /// Fades the character to gray or to transparent. Hiding does not deactivate the GameObject; it
-    /// only fades it out. A request matching the current active state is ignored.
+    /// only fades it out. A request matching the current state (hidden, or shown and not fading out)
+    /// is ignored.
     /// </summary>
     public void SetActive(bool flag, float fade_time = 0.5f)
     {
@@ -573,7 +574,7 @@ public class ScenarioCharaController : MonoBehaviour
             return;
         }
 
-        if (gameObject.activeSelf == flag)
+        if (gameObject.activeSelf == flag && (!flag || m_target_color.a > 0.0f))
         {
             return;
         }

@@ -92,5 +92,25 @@ namespace Game.Tests
 			Assert.Equal(-2f, Get<float>(window, "m_start_position_x"), 3);
 			Assert.Equal(3f, Get<float>(window, "m_target_position_x"), 3);
 		}
+
+		[Fact]
+		public void Character_faded_out_shows_again_when_asked()
+		{
+			ScenarioCharaController chara = new GameObject("Chara").AddComponent<ScenarioCharaController>();
+			Set(chara, "m_character_prefab", new GameObject("Prefab"));
+			Set(chara, "m_curve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+			SpriteRenderer body = Set(chara, "m_character_sprite", new GameObject("Character").AddComponent<SpriteRenderer>());
+			Set(chara, "m_curr_face_sprite", new GameObject("Face").AddComponent<SpriteRenderer>());
+			MethodInfo update = typeof(ScenarioCharaController).GetMethod("UpdateCharacterColor", Private);
+			// Hidden, as LoadImage leaves it; shown, faded out, then shown again.
+			chara.gameObject.SetActive(false);
+			foreach (bool show in new[] { true, false, true })
+			{
+				chara.SetActive(show, 0f);
+				update.Invoke(chara, new object[] { 0.1f });
+			}
+
+			Assert.Equal(1f, body.color.a, 3);
+		}
 	}
 }
