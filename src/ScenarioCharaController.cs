@@ -786,7 +786,7 @@ public class ScenarioCharaController : MonoBehaviour
         m_curr_color = Color.gray;
         m_character_sprite.color = Color.gray;
 
-        m_curr_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curr_face_sprite.color.a * m_curr_color.a);
+        if (m_curr_face_sprite != null) m_curr_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curr_face_sprite.color.a * m_curr_color.a);
         if (m_next_face_sprite != null) m_next_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_next_face_sprite.color.a * m_curr_color.a);
 
         if (m_serif_window != null)
@@ -960,7 +960,7 @@ public class ScenarioCharaController : MonoBehaviour
         m_curr_color = new_color;
 
         if (m_next_face_sprite != null) m_next_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, (1.0f - m_curr_face_alpha) * m_curr_color.a);
-        m_curr_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curr_face_alpha * m_curr_color.a);
+        if (m_curr_face_sprite != null) m_curr_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curr_face_alpha * m_curr_color.a);
 
         // Removal happens only here, once the fade-out started by RemoveCharacter completes.
         if (m_e_chara_status == eCharaStatus.REMOVE && is_finish)
@@ -1000,14 +1000,14 @@ public class ScenarioCharaController : MonoBehaviour
 
         // The outgoing face uses the inverse curve of the incoming one, and both are scaled by the
         // body alpha.
-        m_curr_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curve.Evaluate(1.0f - m_curr_face_alpha) * m_character_sprite.color.a);
+        if (m_curr_face_sprite != null) m_curr_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curve.Evaluate(1.0f - m_curr_face_alpha) * m_character_sprite.color.a);
         m_next_face_sprite.color = new Color(m_curr_color.r, m_curr_color.g, m_curr_color.b, m_curve.Evaluate(m_curr_face_alpha) * m_character_sprite.color.a);
 
         // After the cross-fade the incoming sprite becomes the current face and the old one is
         // hidden.
         if (m_curr_face_alpha >= 1.0f)
         {
-            m_curr_face_sprite.gameObject.SetActive(false);
+            if (m_curr_face_sprite != null) m_curr_face_sprite.gameObject.SetActive(false);
             m_curr_face_sprite = m_next_face_sprite;
             m_next_face_sprite = null;
             m_curr_face_sprite.gameObject.SetActive(true);

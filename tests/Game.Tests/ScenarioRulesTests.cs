@@ -112,5 +112,22 @@ namespace Game.Tests
 
 			Assert.Equal(1f, body.color.a, 3);
 		}
+
+		[Fact]
+		public void Character_whose_prefab_lacks_its_first_face_fades_in()
+		{
+			ScenarioCharaController chara = new GameObject("Chara").AddComponent<ScenarioCharaController>();
+			Set(chara, "m_character_prefab", new GameObject("Prefab"));
+			Set(chara, "m_transform_object", new GameObject("TransformObject").transform);
+			Set(chara, "m_curve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+			SpriteRenderer body = Set(chara, "m_character_sprite", new GameObject("Character").AddComponent<SpriteRenderer>());
+			// No Normal face in the prefab: LoadImage's ForceSetFace left no current face, and hid it.
+			chara.gameObject.SetActive(false);
+
+			chara.SetActive(true, 1f);
+			chara.CharacterUpdate(0.25f);
+
+			Assert.Equal(0.25f, body.color.a, 3);
+		}
 	}
 }
