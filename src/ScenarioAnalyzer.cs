@@ -89,14 +89,15 @@ public class ScenarioAnalyzer
 
         foreach (var line in texts)
         {
-            // A line that throws is dropped silently and parsing goes on with the next line, so
+            // A line that throws is logged and dropped, and parsing goes on with the next line, so
             // one bad line never aborts the whole script.
             try
             {
                 LineAnalyze(line.Replace("\r", string.Empty));
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                Debug.LogError("ScenarioAnalyze Error :" + line + "\ne : " + e);
             }              
             m++;
         }

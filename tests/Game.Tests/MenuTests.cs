@@ -188,6 +188,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Scenario_line_that_cannot_be_read_is_reported()
+		{
+			TextWriter error = Console.Error;
+			StringWriter log = new StringWriter();
+			try
+			{
+				Console.SetError(log);
+				// A speaker line without its colon.
+				AnalyzeScenario("Quest_04", "#Alisia Hello\r\n");
+			}
+			finally
+			{
+				Console.SetError(error);
+			}
+
+			Assert.Contains("#Alisia Hello", log.ToString());
+		}
+
+		[Fact]
 		public void Scenario_times_and_positions_read_alike_where_the_decimal_mark_is_a_comma()
 		{
 			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
