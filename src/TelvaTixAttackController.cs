@@ -189,7 +189,11 @@ public class TelvaTixAttackController
         if (m_step_type == UnitBase.eStepType.STEP_IN_OUT)
         {
             // Jumps to the last state, STEP_OUT, so the unit still steps back before the attack
-            // ends.
+            // ends; from the setup, before any step-in, the step-out stays where the unit is.
+            if (m_current_state == eAttackState.ATK_SETUP)
+            {
+                m_stepin_start_world_x = m_stepin_target_world_x = m_unit.unitImage.position.x;
+            }
             m_atk_state_index = m_active_atk_state_list.Count - 1;
             ChangeAtkState(m_active_atk_state_list[m_atk_state_index]);
             m_is_need_change_animation = true;

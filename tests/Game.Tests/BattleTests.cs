@@ -438,6 +438,44 @@ namespace Game.Tests
 			Assert.Equal("Btl_Atk01_StepOut", attack());
 		}
 
+		[Fact]
+		public void Hero_cancelled_in_the_setup_of_its_next_attack_steps_out_on_the_spot()
+		{
+			EngineHost.Step(); // a frame's time for the steps to move by
+			GameObject root = new GameObject("unit");
+			GameObject image = new GameObject("UnitImage");
+			image.transform.parent = root.transform;
+			TelvaTixBase hero = root.AddComponent<TelvaTixBase>();
+			Set(hero, "m_transform_unit_image", image.transform);
+			Animator animator = Set(hero, "m_unit_animation", image.AddComponent<Animator>());
+			hero.m_player_data = new GameClass.BattlePlayerUnit();
+			UnitBase enemy = new GameObject("enemy").AddComponent<UnitEnemyZako>();
+			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
+			body.radius = 100f;
+			body.transform.position = new Vector3(500f, 0f, 0f);
+			hero.attackTarget.SetParam(enemy, body);
+			TelvaTixAttackController controller = new TelvaTixAttackController();
+			controller.Init(hero, UnitBase.eStepType.STEP_IN_OUT, 1);
+
+			// A whole first attack from x 0 (step-in toward 325 and out), then the next setup is
+			// cancelled: with no step-in made, the step-out moves nothing.
+			foreach (string clip in new[] { "Btl_Atk01_SetUp", "Btl_Atk01_StepIn", "Btl_Atk01_Loop", "Btl_Atk01_StepOut" })
+			{
+				animator.Play(clip, 0, 1f);
+				controller.Run();
+			}
+			animator.Play("Btl_Atk01_SetUp", 0, 0f);
+			controller.Run();
+			controller.CancelAtk();
+			controller.StartStepMove(0.5f);
+			animator.Play("Btl_Atk01_StepOut", 0, 0f);
+			for (int i = 0; i < 20; i++)
+			{
+				controller.Run();
+			}
+			Assert.Equal(0f, root.transform.position.x);
+		}
+
 		// A unit whose left and right ends are one body of radius 50 at x.
 		static T Unit<T>(float _x) where T : UnitBase
 		{
