@@ -171,6 +171,7 @@ public class TownUnitPosition : GMonoBehaviour
                 });
 
                 next_node = null;   // 初期化
+                CheckNodeCost next_check = null;
 
                 now_node.m_paths.ForEach((DijkstraPath path) =>
                 {
@@ -207,7 +208,7 @@ public class TownUnitPosition : GMonoBehaviour
                             now_cost = check_node.cost;
                             next_node = check_node.node;
                             check_node.prev_node = now_node;
-                            check_node.search_flag = true;
+                            next_check = check_node;
                         }
 
                         return true;
@@ -253,6 +254,7 @@ public class TownUnitPosition : GMonoBehaviour
                 }
                 else
                 {
+                    next_check.search_flag = true;
                     total_cost_list.Add(now_cost);
                     dijkstra_node_list.Add(now_node);
                     prev_node = now_node;

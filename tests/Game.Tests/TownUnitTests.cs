@@ -54,5 +54,26 @@ namespace Game.Tests
 			Assert.Same(search, await Task.WhenAny(search, Task.Delay(5000)));
 			Assert.Null(await search);
 		}
+
+		[Fact]
+		public void Town_unit_route_search_still_tries_a_dearer_neighbour_passed_over_for_a_cheaper_dead_end()
+		{
+			DijkstraNode start = Node("S");
+			DijkstraNode dear = Node("E");
+			DijkstraNode cheap = Node("C");
+			DijkstraNode goal = Node("G");
+			Link(start, dear);
+			Link(start, cheap);
+			Link(dear, goal);
+			start.m_paths[0].m_cost = 5;
+			start.m_paths[1].m_cost = 3;
+			TownUnitPosition position = new GameObject("Position").AddComponent<TownUnitPosition>();
+			foreach (DijkstraNode node in new[] { start, dear, cheap, goal })
+			{
+				position.setTownUnitInfo.Add(new TownUnitPosition.SetTownUnitInfo(node, node.name, Vector3.zero));
+			}
+
+			Assert.Equal(new[] { start, dear, goal }, position.GetPositionList("S", "G"));
+		}
 	}
 }
