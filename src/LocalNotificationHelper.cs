@@ -34,7 +34,7 @@ public class LocalNotificationHelper : GMonoBehaviour
 			if(_interval < 0)
 				m_date_time = _date_time;
 			else{
-				m_date_time = GlobalObject.Instance.serverTime.serverDateTime.AddSeconds(_interval);
+				m_date_time = DateTime.Now.AddSeconds(_interval);
 		    }
 		}
 		public int Id
@@ -110,7 +110,7 @@ public class LocalNotificationHelper : GMonoBehaviour
 		int id_num = 1;
 		int badge_num = 1;
 		foreach( NotifInfo ni in m_notif_infos){
-			TimeSpan subtract_time = ni.dateTime - GlobalObject.Instance.serverTime.serverDateTime;
+			TimeSpan subtract_time = ni.dateTime - DateTime.Now;
 			s_notification_text.Record record = StaticTextLoader.GetNotificationText(ni.Id);
 			if( record == null ){
 				continue;

@@ -167,5 +167,22 @@ namespace Game.Tests
 
 			Assert.Equal(5f, Get<float>(viewer, "m_wait"));
 		}
+
+		[Fact]
+		public void Stamina_notification_is_set_for_when_the_stamina_is_full_on_the_device_clock()
+		{
+			using var game = new LoggedInGame();
+			// The server's clock is an hour ahead of the device's; two stamina points (300 s each) are missing.
+			Set(GlobalObject.Instance.serverTime, "m_server_date_time", System.DateTime.Now.AddHours(1));
+			Set(GlobalObject.Instance.serverTime, "m_receive_time", Time.realtimeSinceStartup);
+			ServerCache.cacheUserData.genki_point = ServerCache.cacheUserData.genki_point_max - 2;
+
+			GlobalObject.Instance.localNotification.Refresh();
+
+			List<ELANNotification> scheduled = (List<ELANNotification>)typeof(ELANManager).GetField("s_scheduled", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			ELANNotification stamina = scheduled.Find(n => n.message == StaticTextLoader.GetNotificationText(0).Text);
+			double seconds = 2 * 300 - GlobalObject.Instance.elapsedTime;
+			Assert.InRange((stamina.fireDate - System.DateTime.Now).TotalSeconds, seconds - 5, seconds);
+		}
 	}
 }
