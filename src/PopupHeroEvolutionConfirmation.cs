@@ -352,8 +352,8 @@ public class PopupHeroEvolutionConfirmation : PopupController
             GameClass.ItemInfo.ItemData[] userItems = ServerCache.cacheGameData.itemInfo.userItems;
             if (userItems.Length > 0)
             {
-                // First throws if the user holds none of the item, so every required item must be
-                // in userItems whenever that list is non-empty.
+                // userItems lists every item the game knows, with count 0 when none is held, so
+                // First finds each required item.
                 callback.parameters[0].value = userItems.First(x => x.item_id == icon.itemData.item_id);
                 icon.transform.GetComponent<UIButton>().onClick.Add(callback);
             }
