@@ -398,23 +398,7 @@ namespace Game.Tests
 		[Fact]
 		public void Hero_steps_back_after_an_attack_it_had_to_step_in_for()
 		{
-			GameObject root = new GameObject("unit");
-			GameObject image = new GameObject("UnitImage");
-			image.transform.parent = root.transform;
-			TelvaTixBase hero = root.AddComponent<TelvaTixBase>();
-			Set(hero, "m_transform_unit_image", image.transform);
-			Animator animator = Set(hero, "m_unit_animation", image.AddComponent<Animator>());
-			hero.m_player_data = new GameClass.BattlePlayerUnit();
-
-			// The enemy's body spans x 400 to 600; the hero stops 75 short of its front, at 325.
-			UnitBase enemy = new GameObject("enemy").AddComponent<UnitEnemyZako>();
-			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
-			body.radius = 100f;
-			body.transform.position = new Vector3(500f, 0f, 0f);
-			hero.attackTarget.SetParam(enemy, body);
-
-			TelvaTixAttackController controller = new TelvaTixAttackController();
-			controller.Init(hero, UnitBase.eStepType.STEP_IN_OUT, 1);
+			TelvaTixAttackController controller = SteppingHero(out GameObject image, out Animator animator);
 
 			// Runs the controller until the attack animation has ended, giving the animation that
 			// plays next.
@@ -442,20 +426,7 @@ namespace Game.Tests
 		public void Hero_cancelled_in_the_setup_of_its_next_attack_steps_out_on_the_spot()
 		{
 			EngineHost.Step(); // a frame's time for the steps to move by
-			GameObject root = new GameObject("unit");
-			GameObject image = new GameObject("UnitImage");
-			image.transform.parent = root.transform;
-			TelvaTixBase hero = root.AddComponent<TelvaTixBase>();
-			Set(hero, "m_transform_unit_image", image.transform);
-			Animator animator = Set(hero, "m_unit_animation", image.AddComponent<Animator>());
-			hero.m_player_data = new GameClass.BattlePlayerUnit();
-			UnitBase enemy = new GameObject("enemy").AddComponent<UnitEnemyZako>();
-			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
-			body.radius = 100f;
-			body.transform.position = new Vector3(500f, 0f, 0f);
-			hero.attackTarget.SetParam(enemy, body);
-			TelvaTixAttackController controller = new TelvaTixAttackController();
-			controller.Init(hero, UnitBase.eStepType.STEP_IN_OUT, 1);
+			TelvaTixAttackController controller = SteppingHero(out GameObject image, out Animator animator);
 
 			// A whole first attack from x 0 (step-in toward 325 and out), then the next setup is
 			// cancelled: with no step-in made, the step-out moves nothing.
@@ -473,7 +444,28 @@ namespace Game.Tests
 			{
 				controller.Run();
 			}
-			Assert.Equal(0f, root.transform.position.x);
+			Assert.Equal(0f, image.transform.parent.position.x);
+		}
+
+		// A hero that steps in and out to attack, its image under its root; the enemy's body spans
+		// x 400 to 600, so the hero stops 75 short of its front, at 325.
+		static TelvaTixAttackController SteppingHero(out GameObject _image, out Animator _animator)
+		{
+			GameObject root = new GameObject("unit");
+			_image = new GameObject("UnitImage");
+			_image.transform.parent = root.transform;
+			TelvaTixBase hero = root.AddComponent<TelvaTixBase>();
+			Set(hero, "m_transform_unit_image", _image.transform);
+			_animator = Set(hero, "m_unit_animation", _image.AddComponent<Animator>());
+			hero.m_player_data = new GameClass.BattlePlayerUnit();
+			UnitBase enemy = new GameObject("enemy").AddComponent<UnitEnemyZako>();
+			CircleCollider2D body = new GameObject("body").AddComponent<CircleCollider2D>();
+			body.radius = 100f;
+			body.transform.position = new Vector3(500f, 0f, 0f);
+			hero.attackTarget.SetParam(enemy, body);
+			TelvaTixAttackController controller = new TelvaTixAttackController();
+			controller.Init(hero, UnitBase.eStepType.STEP_IN_OUT, 1);
+			return controller;
 		}
 
 		// A unit whose left and right ends are one body of radius 50 at x.

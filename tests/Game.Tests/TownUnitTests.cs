@@ -29,6 +29,17 @@ namespace Game.Tests
 			_b.m_paths.Add(new DijkstraPath { m_node = _a });
 		}
 
+		// The town's unit positions, each node named as its spot.
+		static TownUnitPosition Town(params DijkstraNode[] _nodes)
+		{
+			TownUnitPosition position = new GameObject("Position").AddComponent<TownUnitPosition>();
+			foreach (DijkstraNode node in _nodes)
+			{
+				position.setTownUnitInfo.Add(new TownUnitPosition.SetTownUnitInfo(node, node.name, Vector3.zero));
+			}
+			return position;
+		}
+
 		[Fact]
 		public async Task Town_unit_route_search_walks_to_the_goal_and_gives_up_on_an_unreachable_one()
 		{
@@ -40,11 +51,7 @@ namespace Game.Tests
 			Link(start, dead_end);
 			Link(start, middle);
 			Link(middle, goal);
-			TownUnitPosition position = new GameObject("Position").AddComponent<TownUnitPosition>();
-			foreach (DijkstraNode node in new[] { start, dead_end, middle, goal, island })
-			{
-				position.setTownUnitInfo.Add(new TownUnitPosition.SetTownUnitInfo(node, node.name, Vector3.zero));
-			}
+			TownUnitPosition position = Town(start, dead_end, middle, goal, island);
 
 			Assert.Equal(new[] { start, middle, goal }, position.GetPositionList("S", "G"));
 
@@ -67,11 +74,7 @@ namespace Game.Tests
 			Link(dear, goal);
 			start.m_paths[0].m_cost = 5;
 			start.m_paths[1].m_cost = 3;
-			TownUnitPosition position = new GameObject("Position").AddComponent<TownUnitPosition>();
-			foreach (DijkstraNode node in new[] { start, dear, cheap, goal })
-			{
-				position.setTownUnitInfo.Add(new TownUnitPosition.SetTownUnitInfo(node, node.name, Vector3.zero));
-			}
+			TownUnitPosition position = Town(start, dear, cheap, goal);
 
 			Assert.Equal(new[] { start, dear, goal }, position.GetPositionList("S", "G"));
 		}
