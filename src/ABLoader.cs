@@ -1022,6 +1022,7 @@ public class ABLoader : MonoBehaviour
 	{
 		var new_ao = new List<AsyncOpener>();
 		var old_ao = mAsyncOpeners;
+		// 終了したAOはmAsyncOpenersから削除する
 		mAsyncOpeners = new_ao;
 		foreach (var ao in old_ao) {
 			if (ao == null) continue;
@@ -1041,15 +1042,12 @@ public class ABLoader : MonoBehaviour
 				new_ao.Add(ao);
 			}
 		}
-		// 終了したAOはmAsyncOpenersから削除する
-		if (mAsyncOpeners.Count != new_ao.Count) {
-			mAsyncOpeners = new_ao;
-		}
 	}
 	private void updateAsyncLoader()
 	{
 		var new_al = new List<AsyncLoader>();
 		var old_al = mAsyncLoaders;
+		// 終了したALはmAsyncLoadersから削除する
 		mAsyncLoaders = new_al;
 		foreach (var al in old_al) {
 			if (al == null || al.mABR == null) continue;
@@ -1066,10 +1064,6 @@ public class ABLoader : MonoBehaviour
 			} else {
 				new_al.Add(al);
 			}
-		}
-		// 終了したALはmAsyncLoadersから削除する
-		if (mAsyncLoaders.Count != new_al.Count) {
-			mAsyncLoaders = new_al;
 		}
 	}
 
